@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Rebar.Util {
+public class SelectParentOnSelect : MonoBehaviour {
+}
+}

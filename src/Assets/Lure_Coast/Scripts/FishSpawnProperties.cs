@@ -1,0 +1,5 @@
+public class FishSpawnProperties
+{
+    public FishEntry Fish;
+    public Lure AwardedLure;
+}

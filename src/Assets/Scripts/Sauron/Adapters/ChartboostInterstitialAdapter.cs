@@ -1,0 +1,179 @@
+using System;
+using System.Reflection;
+using System.Collections.Generic;
+using UnityEngine;
+using Rebar.Util;
+
+namespace Rebar.Sauron
+{
+	public class ChartboostInterstitialAdapter : InterstitialAdAdapter
+	{
+		private string appID;
+		private string appSignature;
+		
+		private Type chartboostClass;
+		private bool nativeFailure;
+		
+		internal ChartboostInterstitialAdapter(Dictionary<string, object> config) : base(config)
+		{
+			try {
+				chartboostClass = System.Type.GetType("ChartboostSDK.Chartboost, Assembly-CSharp, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null");
+			}
+			catch(Exception) {}
+			
+			if (chartboostClass != null) {
+				ConfigureChartboost(config);
+			}
+		}
+		
+		private void ConfigureChartboost(Dictionary<string, object> config) {
+			appID = config.Get<string, string, object>("appID", null);
+			appSignature = config.Get<string, string, object>("appSignature", null);
+			
+			if (AdManager.Instance.ShouldLoadSampleAds()) {
+				appID = "CHARTBOOST_SAMPLE_APP_ID";
+        		appSignature = "CHARTBOOST_SAMPLE_APP_SIGNATURE";
+			}
+			
+			if (appID == null || appSignature == null || appID.Length == 0 || appSignature.Length == 0) {
+				return;
+			}
+			
+			SauronBehaviour.AssignBackButtonOverride(BackPressedInterruptionListener);
+			
+			EventInfo dfti = chartboostClass.GetEvent("didFailToLoadInterstitial");
+			MethodInfo dfti_method = typeof(ChartboostInterstitialAdapter).GetMethod("DidFailToLoadInterstitialEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+			Delegate dfti_del = Delegate.CreateDelegate(dfti.EventHandlerType, this, dfti_method);
+			dfti.AddEventHandler(null, dfti_del);
+			
+			EventInfo ddi = chartboostClass.GetEvent("didDismissInterstitial");
+			Delegate ddi_del = Delegate.CreateDelegate(ddi.EventHandlerType, this, "DidDismissInterstitialEvent");
+			ddi.AddEventHandler(null, ddi_del);
+			
+			EventInfo dci = chartboostClass.GetEvent("didCloseInterstitial");
+			Delegate dci_del = Delegate.CreateDelegate(dci.EventHandlerType, this, "DidCloseInterstitialEvent");
+			dci.AddEventHandler(null, dci_del);
+			
+			EventInfo dcl = chartboostClass.GetEvent("didClickInterstitial");
+			Delegate dcl_del = Delegate.CreateDelegate(dcl.EventHandlerType, this, "DidClickInterstitialEvent");
+			dcl.AddEventHandler(null, dcl_del);
+			
+			EventInfo dci2 = chartboostClass.GetEvent("didCacheInterstitial");
+			Delegate dci2_del = Delegate.CreateDelegate(dci2.EventHandlerType, this, "DidCacheInterstitialEvent");
+			dci2.AddEventHandler(null, dci2_del);
+			
+			EventInfo ddi2 = chartboostClass.GetEvent("didDisplayInterstitial");
+			Delegate ddi2_del = Delegate.CreateDelegate(ddi2.EventHandlerType, this, "DidShowInterstitialEvent");
+			ddi2.AddEventHandler(null, ddi2_del);
+			
+			try {
+				MethodInfo doCSWDTD = chartboostClass.GetMethod("DoInitLikeValdaRelWantsToDo");
+				doCSWDTD.Invoke(null, new string[]{appID, appSignature});
+			}
+			catch(Exception e) {
+				nativeFailure = true;
+				UnityEngine.Debug.LogError("Unable to initialize chartboost: " + e);
+			}
+		}
+		
+		private void RegisterEvent(string eventName, string delegateName) {
+			EventInfo evt = chartboostClass.GetEvent(eventName);
+			Delegate del = Delegate.CreateDelegate(evt.EventHandlerType, this, delegateName);
+			evt.AddEventHandler(null, del);
+		}
+
+		internal override void LoadAd ()
+		{	
+			if (nativeFailure) {
+				FailedToLoadAd("Chartboost native initialization failed.", true, AdLoadFailureType.AdditionalFail);
+				return;
+			}
+			
+			if (chartboostClass == null) {
+				FailedToLoadAd("Chartboost class was not found.", true, AdLoadFailureType.AdditionalFail);
+				return;
+			}
+			
+			MethodInfo hasInterstitial = chartboostClass.GetMethod("hasInterstitial");
+			bool hasAd = (bool)hasInterstitial.Invoke(null, new string[]{"Default"});
+			if (hasAd) {
+				LoadedAd();
+			} else {
+				MethodInfo cacheInterstitial = chartboostClass.GetMethod("cacheInterstitial");
+				cacheInterstitial.Invoke(null, new string[]{"Default"});
+			}
+		}
+	
+		public override string Type {
+			get {
+				return "Chartboost";
+			}
+		}
+
+		protected override void ShowInterstitial ()
+		{
+			WillShowModalView();
+			
+			MethodInfo hasInterstitial = chartboostClass.GetMethod("hasInterstitial");
+			bool hasAd = (bool)hasInterstitial.Invoke(null, new string[]{"Default"});
+			if (hasAd) {
+				MethodInfo showInterstitial = chartboostClass.GetMethod("showInterstitial");
+				showInterstitial.Invoke(null, new string[]{"Default"});
+			} else {
+				DidShowModalView();
+				WillHideModalView();
+				DidHideModalView();
+			}
+		}
+	
+		private bool BackPressedInterruptionListener() {
+			MethodInfo escapePressed = chartboostClass.GetMethod("EscapePressedIsChartboostUsing");
+			bool pressed = (bool)escapePressed.Invoke(null, null);
+			if (pressed) {
+				return false;
+			} else {
+				return true;
+			}
+		}
+		
+		// Chartboost delegate method for when an interstitial fails to load
+		void DidFailToLoadInterstitialEvent(string location, int errorCode) {
+			if (errorCode == 6) {
+				FailedToLoadAd("Chartboost failed to load an ad with error code: " + errorCode, false, AdLoadFailureType.NotFilled);
+			} else {
+				FailedToLoadAd("Chartboost failed to load an ad with error code: " + errorCode, false, AdLoadFailureType.MiscFail);
+			}
+		}
+
+		// Chartboost delegate method for when an interstitial is about to close
+		void DidDismissInterstitialEvent(string location) {
+			WillHideModalView();
+		}
+
+		// Chartboost delegate method for when an interstitial has closed
+		void DidCloseInterstitialEvent(string location) {
+			DidHideModalView();
+		}
+
+		// Chartboost delegate method for when an interstitial is clicked
+		void DidClickInterstitialEvent(string location) {
+			AdClicked();
+			DidHideModalView();
+		}
+
+		// Chartboost delegate method for when an interstitial has been successfully loaded
+		void DidCacheInterstitialEvent(string location) {
+			LoadedAd();
+		}
+
+		// Chartboost delegate method for when an interstitial is shown
+		void DidShowInterstitialEvent(string location) {
+			DidShowModalView();
+		}
+		
+		public bool IsImpressionVisible() {
+			MethodInfo isImp = chartboostClass.GetMethod("isImpressionVisible");
+			return (bool)isImp.Invoke(null, null);
+		}
+	}
+}

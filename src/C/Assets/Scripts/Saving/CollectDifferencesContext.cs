@@ -1,0 +1,14 @@
+using Rebar.Unity.Persistence.XML;
+using Rebar.Util;
+
+namespace Rebar.Saving
+{
+	public class CollectDifferencesContext
+	{
+		public ISaveGameBase SaveGame;
+		public CollectDifferencesContext()
+		{
+		}
+		
+	}
+}

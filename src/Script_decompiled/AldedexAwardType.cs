@@ -1,0 +1,6 @@
+internal enum AldedexAwardType
+{
+	Raputation,
+	TournamentPoints,
+	Durability
+}

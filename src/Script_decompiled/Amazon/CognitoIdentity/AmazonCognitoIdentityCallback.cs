@@ -1,0 +1,4 @@
+namespace Amazon.CognitoIdentity
+{
+	public delegate void AmazonCognitoIdentityCallback<TResponse>(AmazonCognitoIdentityResult<TResponse> result);
+}

@@ -1,0 +1,8 @@
+namespace Amazon
+{
+	public enum LogMetricsFormatOption
+	{
+		Standard = 0,
+		JSON = 1
+	}
+}

@@ -1,0 +1,9 @@
+public enum AwardID
+{
+	GreatCatch,
+	LevelUp,
+	DailyCatchMedium,
+	DailyCatchLarge,
+	DailyCatchMonster,
+	DailyCatchLegendary
+}

@@ -1,0 +1,9 @@
+public enum DialogResult
+{
+	Yes,
+	No,
+	Cancel,
+	Escape,
+	Dismissed,
+	Destroyed
+}

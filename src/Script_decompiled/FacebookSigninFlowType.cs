@@ -1,0 +1,8 @@
+public enum FacebookSigninFlowType
+{
+	BeforeTutorial,
+	OnStart,
+	Abbreviated,
+	NoCancelConfirmation,
+	Full
+}

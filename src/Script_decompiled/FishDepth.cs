@@ -1,0 +1,7 @@
+public enum FishDepth
+{
+	Undefined,
+	High,
+	Medium,
+	Low
+}

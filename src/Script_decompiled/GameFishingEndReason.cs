@@ -1,0 +1,10 @@
+public enum GameFishingEndReason
+{
+	None,
+	ResetAfterCast,
+	ResetDuringJig,
+	ReeledIn,
+	LineCut,
+	LineSnapped,
+	FishCaught
+}

@@ -1,0 +1,7 @@
+public enum HotspotType
+{
+	None,
+	Normal,
+	Secret,
+	SmartZone
+}

@@ -1,0 +1,6 @@
+public interface IInMobiNativeAdListener
+{
+	void OnNativeRequestSucceeded(IInMobiNativeAd ad);
+
+	void OnNativeRequestFailed(string failure);
+}

@@ -1,0 +1,8 @@
+public interface ITickerMessage
+{
+	string Text { get; }
+
+	bool IsValid(SaveGame saveGame);
+
+	void OnClicked();
+}

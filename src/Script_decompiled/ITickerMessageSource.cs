@@ -1,0 +1,4 @@
+public interface ITickerMessageSource
+{
+	ITickerMessage NextMessage(SaveGame saveGame);
+}

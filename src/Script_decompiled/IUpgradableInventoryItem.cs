@@ -1,0 +1,4 @@
+public interface IUpgradableInventoryItem
+{
+	string Level { get; }
+}

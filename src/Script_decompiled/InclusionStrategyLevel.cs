@@ -1,0 +1,6 @@
+public enum InclusionStrategyLevel
+{
+	None,
+	Public,
+	All
+}

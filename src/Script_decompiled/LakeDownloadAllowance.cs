@@ -1,0 +1,6 @@
+public enum LakeDownloadAllowance
+{
+	Never,
+	WifiOnly,
+	Always
+}

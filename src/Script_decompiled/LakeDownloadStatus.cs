@@ -1,0 +1,9 @@
+public enum LakeDownloadStatus
+{
+	NotStarted,
+	Downloading,
+	Canceled,
+	Success,
+	Failed,
+	NotDownloading
+}

@@ -1,0 +1,7 @@
+public enum LureSwipeDirection
+{
+	Up,
+	Down,
+	Left,
+	Right
+}

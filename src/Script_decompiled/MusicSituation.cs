@@ -1,0 +1,13 @@
+public enum MusicSituation
+{
+	BeforeLaunch,
+	MainMenu,
+	WorldMap,
+	LakeMap,
+	Fishing,
+	NormalFish,
+	LuckyFish,
+	LegendaryFish,
+	Previous,
+	None
+}

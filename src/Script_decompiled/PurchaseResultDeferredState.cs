@@ -1,0 +1,6 @@
+public enum PurchaseResultDeferredState
+{
+	Success,
+	Failure,
+	Cancel
+}

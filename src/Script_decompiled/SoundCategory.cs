@@ -1,0 +1,8 @@
+public enum SoundCategory
+{
+	Ambience,
+	Gameplay,
+	Master,
+	Music,
+	UI
+}

@@ -1,0 +1,6 @@
+public enum TapjoyViewType
+{
+	OFFERWALL,
+	FULL_SCREEN_AD,
+	VIDEO_AD
+}

@@ -1,0 +1,25 @@
+public enum Tutorial
+{
+	Fishing = 1,
+	ClaimDialog,
+	TournamentList,
+	TournamentPoster,
+	ShopLine,
+	ShopLures,
+	ReeledIn,
+	LiveWell,
+	RedeemCode,
+	ProShop,
+	LineTension,
+	CutLine,
+	NeedLine,
+	NeedLure,
+	ExplainRods,
+	ExplainFunds,
+	RescueJigPattern,
+	RescueEnterTournament,
+	RescueBuyLure,
+	RescueUpgradeRodReel,
+	RescueHotspot,
+	ShortRod
+}

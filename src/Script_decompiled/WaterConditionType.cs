@@ -1,0 +1,5 @@
+public enum WaterConditionType
+{
+	Clear,
+	Murky
+}

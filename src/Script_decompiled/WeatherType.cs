@@ -1,0 +1,6 @@
+public enum WeatherType
+{
+	Sunny,
+	LightRain,
+	HeavyRain
+}
