@@ -8,15 +8,15 @@ using Rebar.Util;
 using UnityEngine;
 
 public static class AldedexPlayer {
-	public static int GetExperience(this Player player) {
+	public static int GetExperience(this Rebar.Sauron.TeamPlay.Player player) {
 		return player.ProfileData.Get("xp", 0);
 	}
 	
-	public static int GetLevel(this Player player) {
+	public static int GetLevel(this Rebar.Sauron.TeamPlay.Player player) {
 		return RaputationCalculator.LevelForRaputation(player.GetExperience());
 	}
 	
-	public static string GetTitle(this Player player) {
+	public static string GetTitle(this Rebar.Sauron.TeamPlay.Player player) {
 		var level = player.GetLevel();
 		if (level == 0) {
 			return RaputationCalculator.TitleForLevel(level);
@@ -25,23 +25,23 @@ public static class AldedexPlayer {
 		}
 	}
 	
-	public static int GetTournamentsEntered(this Player player) {
+	public static int GetTournamentsEntered(this Rebar.Sauron.TeamPlay.Player player) {
 		return player.ProfileData.Get("entered", 0);
 	}
 	
-	public static int GetTournamentsPlaced(this Player player) {
+	public static int GetTournamentsPlaced(this Rebar.Sauron.TeamPlay.Player player) {
 		return player.ProfileData.Get("placed", 0);
 	}
 	
-	public static int GetTournamentsWon(this Player player) {
+	public static int GetTournamentsWon(this Rebar.Sauron.TeamPlay.Player player) {
 		return player.ProfileData.Get("won", 0);
 	}
 	
-	public static int GetTournamentPoints(this Player player) {
+	public static int GetTournamentPoints(this Rebar.Sauron.TeamPlay.Player player) {
 		return player.ProfileData.Get("points", 0);
 	}
 	
-	public static List<FishEntry> GetFish(this Player player) {
+	public static List<FishEntry> GetFish(this Rebar.Sauron.TeamPlay.Player player) {
 		var result = new List<FishEntry>();
 		if (player.ProfileData != null) {
 			var fishList = player.ProfileData.GetList("fish");
@@ -61,20 +61,20 @@ public static class AldedexPlayer {
 		return result;
 	}
 
-	public static IEnumerable<Sponsorship> GetSponsors(this Player player) {
+	public static IEnumerable<Sponsorship> GetSponsors(this Rebar.Sauron.TeamPlay.Player player) {
 		var sponsors = player.ProfileData.Get("sponsors", 0UL);
 		return TackleBox.Instance.Inventory.GetItems<Sponsorship>().OrderBy((Sponsorship e) => e.SortOrder).Where((sponsor, index) => sponsors.IsBitSet(index));
 	}
 	
-	public static PlayerData.PlayerCharacterType GetCharacter(this Player player) {
+	public static PlayerData.PlayerCharacterType GetCharacter(this Rebar.Sauron.TeamPlay.Player player) {
 		return (PlayerData.PlayerCharacterType)player.ProfileData.Get("character", 0);
 	}
 	
-	public static PlayerData.PlayerSkinColor GetSkin(this Player player) {
+	public static PlayerData.PlayerSkinColor GetSkin(this Rebar.Sauron.TeamPlay.Player player) {
 		return (PlayerData.PlayerSkinColor)player.ProfileData.Get("skin", 0);
 	}
 	
-	public static void FetchFacebookAvatar(this Player player, Rect rect, Action<Texture2D> callback) {
+	public static void FetchFacebookAvatar(this Rebar.Sauron.TeamPlay.Player player, Rect rect, Action<Texture2D> callback) {
 		if (!player.DisplaySocialImage) {
 			callback(null);
 			return;
@@ -124,7 +124,7 @@ public static class AldedexPlayer {
 		});
 	}
 	
-	public static void FetchFacebookAvatar(this Player player, UnityEngine.UI.Image image, Action<bool> resultCallback) {
+	public static void FetchFacebookAvatar(this Rebar.Sauron.TeamPlay.Player player, UnityEngine.UI.Image image, Action<bool> resultCallback = null) {
 		player.FetchFacebookAvatar(image.GetPixelAdjustedRect(), (Texture2D tex) => {
 			if (tex != null && image) {
 				image.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));

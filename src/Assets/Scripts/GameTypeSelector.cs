@@ -47,7 +47,7 @@ public class GameTypeSelector : MonoBehaviour
 
             TeamPlay teamplay = Owner.SaveGame.TeamPlay;
             teamplay.LoginWithWaitDialog(() => {
-                if (teamplay.Session.LocalPlayer.RegistrationState == Rebar.Sauron.TeamPlay.PlayerRegistrationState.Banned)
+                if (teamplay.Session.LocalPlayer.RegistrationState == Rebar.Sauron.TeamPlay.LocalPlayerRegistrationState.Banned)
                 {
                     // No need to display any error; the local player is banned, so we don't want him in the tournament. If we _did_ show
                     // an error, the error would say something like, "No tournament could be found at ... Please try again later."

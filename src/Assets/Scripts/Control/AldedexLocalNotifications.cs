@@ -90,7 +90,7 @@ public class AldedexLocalNotifications
             {
                 try
                 {
-                    if (error == null && teamplay.Session.LocalPlayer.RegistrationState != TournamentRegistrationState.Unregistered)
+                    if (error == null && teamplay.Session.LocalPlayer.RegistrationState != LocalPlayerRegistrationState.NewPlayer)
                     {
                         teamplay.Session.TournamentFactory.Get(tournamentID, TeamPlaySession.NoTimeRequirement, null, (response, genericTournament) =>
                         {
@@ -194,7 +194,7 @@ public class AldedexLocalNotifications
 
     public static void ScheduleTournamentStartNotification(AldedexTournament tournament)
     {
-        if (tournament.State == TournamentState.Pending)
+        if (tournament.State == TournamentState.NotStarted)
         {            
             string noteID = TournamentStartNotificationIDBase + tournament.TournamentID;
             var scheduledNotes = LocalNotificationManager.ScheduledLocalNotifications;
@@ -223,7 +223,7 @@ public class AldedexLocalNotifications
 
     private static bool ScheduleTournamentEndNotifications(SaveGame saveGame)
     {
-        if (saveGame.TeamPlay.Session.LocalPlayer.RegistrationState == TournamentRegistrationState.Unregistered)
+        if (saveGame.TeamPlay.Session.LocalPlayer.RegistrationState == LocalPlayerRegistrationState.NewPlayer)
         {
             return false;
         }

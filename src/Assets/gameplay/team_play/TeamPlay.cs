@@ -22,7 +22,7 @@ public class TeamPlay
 
 	bool loggingIn = false;
 
-	Action<Error> runWhenLoginFinishes;
+	Action<Rebar.Sauron.TeamPlay.Error> runWhenLoginFinishes;
 
 	List<Tournament> EndedTournaments;
 
@@ -112,7 +112,7 @@ public class TeamPlay
 		}
 	}
 
-	public void Login(Action<Error> callback)
+	public void Login(Action<Rebar.Sauron.TeamPlay.Error> callback)
 	{
 		if (session != null && LocalPlayerRegistrationState.Unknown != session.LocalPlayer.RegistrationState) {
 			if (callback != null) {
@@ -138,7 +138,7 @@ public class TeamPlay
 
 		var teamPlay = SaveGame.GameData.TeamPlay;
 		Session.Login(PlayerKey, teamPlay.PlayerID, teamPlay.NotificationKey, delegate(Response<LocalPlayer> response, LocalPlayer localPlayer) {
-			Error error = null;
+			Rebar.Sauron.TeamPlay.Error error = null;
 			if (response != null && response.Error != null) {
 				if (response.Error.Type != ErrorType.PlayerNotFound || 0 != teamPlay.PlayerID) {
 					error = response.Error;
@@ -259,7 +259,7 @@ public class TeamPlay
 		});
 
 		object receipt = null;
-		Login(delegate(Error error) {
+		Login(delegate(Rebar.Sauron.TeamPlay.Error error) {
 			NotificationCenter.DefaultCenter.RemoveObserver(receipt);
 
 			if (dismissed) {

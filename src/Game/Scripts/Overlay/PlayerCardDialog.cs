@@ -31,7 +31,7 @@ public class PlayerCardDialog : Dialog
 	private bool IsLocalPlayer;
 	private bool HasLoadedAvatar = false;
 
-	public void Initialize(Player player, bool editable = false)
+	public void Initialize(Rebar.Sauron.TeamPlay.Player player, bool editable = false)
 	{
 		int level = AldedexPlayer.GetLevel(player);
 		float levelProgress = RaputationCalculator.CurrentLevelProgressForExperience(AldedexPlayer.GetExperience(player));

@@ -5,6 +5,10 @@ namespace Rebar.Sauron.TeamPlay
     public interface IPlayerFactory
     {
         LocalPlayer GetCachedOrCreateNewLocalPlayer(ulong localPlayerID);
+        Player GetCachedOrCreateNew(ulong playerID);
+        void Retain(ulong playerID, Player player);
+        void Get(ulong playerID, DateTime timeRequirement, PlayerFetchContext context, TeamPlayCallback<Player> callback);
+        void GetFromGameServices(string gameServicesID, TeamPlayCallback<Player> callback);
     }
 
     public struct PlayerFetchContext

@@ -7,6 +7,11 @@ namespace Rebar.Sauron.TeamPlay
     public interface ITournamentFactory
     {
         IEnumerable<Tournament> CachedTournaments { get;  }
+        Tournament GetCached(long tournamentID);
+        Tournament GetCachedOrCreateNew(long tournamentID);
+        void Get(long tournamentID, DateTime timeRequirement, object fetchHint, TeamPlayCallback<Tournament> callback);
+        void Retain(long tournamentID, Tournament tournament);
+        bool Release(long tournamentID);
     }
 
     public class TournamentFactory : 

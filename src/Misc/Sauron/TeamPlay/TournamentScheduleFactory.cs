@@ -8,6 +8,9 @@ namespace Rebar.Sauron.TeamPlay
     public interface ITournamentScheduleFactory
     {
         IEnumerable<TournamentSchedule> AllTournamentSchedules { get; }
+        TournamentSchedule GetCached(long scheduleID);
+        TournamentSchedule GetCachedOrCreateNew(long scheduleID);
+        void Get(long scheduleID, DateTime timeRequirement, object fetchHint, TeamPlayCallback<TournamentSchedule> callback);
     }
 
     public class TournamentScheduleFactory : 

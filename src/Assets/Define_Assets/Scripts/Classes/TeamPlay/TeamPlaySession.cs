@@ -350,7 +350,7 @@ namespace Rebar.Sauron.TeamPlay {
 						break;
 					}
 				}
-				if(response.Error == null && submittedProfile == this.LocalPlayer.ProfileData) {
+				if(data != null && response.Error == null && submittedProfile == this.LocalPlayer.ProfileData) {
 					this.LocalPlayer.ProfileDataDirty = false;
 				}
 				return response;
@@ -414,11 +414,11 @@ namespace Rebar.Sauron.TeamPlay {
 					stream.WriteByte((byte)socialNetwork.Value);
 					stream.WriteUTF(socialNetworkID);
 				} else {
-					stream.Write(playerID);
+					stream.WriteUnsignedLong(playerID);
 					stream.WriteByte(0);
 				}
-				stream.Write(scheduleID);
-				stream.Write(tournamentID);
+				stream.WriteLong(scheduleID);
+				stream.WriteLong(tournamentID);
 			}, data => {
 				Response<Player> response = new Response<Player>();
 				this.HandleStandardObjects(response, data);

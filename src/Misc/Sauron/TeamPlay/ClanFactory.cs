@@ -1,0 +1,7 @@
+namespace Rebar.Sauron.TeamPlay
+{
+    public interface IClanFactory
+    {
+        Clan GetCached(ulong clanID);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rebar.Sauron.TeamPlay
+{
+    public enum LocalPlayerRegistrationState
+    {
+        Unknown,
+        NewPlayer,
+        ExistingPlayer,
+        Banned,
+    }
+}

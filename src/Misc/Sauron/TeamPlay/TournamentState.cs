@@ -1,0 +1,10 @@
+namespace Rebar.Sauron.TeamPlay
+{
+    public enum TournamentState
+    {
+        NotStarted,
+        Active,
+        Completing,
+        Completed,
+    }
+}

@@ -1,0 +1,6 @@
+namespace Rebar.Sauron.TeamPlay
+{
+    public enum TrophyType : byte
+    {
+    }
+}
