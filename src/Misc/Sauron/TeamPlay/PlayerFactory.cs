@@ -1,4 +1,5 @@
 using System;
+using Rebar.Util;
 
 namespace Rebar.Sauron.TeamPlay
 {
