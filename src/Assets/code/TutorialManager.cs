@@ -2,15 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 
-using Rebar.Simulation.Horizon;
 using Rebar.Util;
-using Rebar.RebarDebug;
 
 using UnityEngine;
 using UnityEngine.Analytics;
 using Rebar.Saving;
 using Rebar.Config;
-using Rebar.Theming;
 using UnityEngine.EventSystems;
 
 public class TutorialManager

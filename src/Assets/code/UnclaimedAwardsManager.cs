@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Rebar.Simulation.Horizon;
 using Rebar.Util;
-using Rebar.RebarDebug;
 
 using UnityEngine;
 using Rebar.Saving;

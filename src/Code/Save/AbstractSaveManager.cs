@@ -1,7 +1,5 @@
 using System;
 using Rebar.Config;
-using Rebar.Debug;
-using Rebar.Encryption;
 using Rebar.Util;
 using Rebar.Analytics;
 

@@ -5,7 +5,6 @@ using Rebar.Util;
 using Rebar.Sauron;
 using Rebar.Saving;
 using Rebar.Analytics;
-using Rebar.Saving.Records;
 
 namespace Rebar.Saving {
 	/*

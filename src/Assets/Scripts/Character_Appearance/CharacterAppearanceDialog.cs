@@ -1,4 +1,3 @@
-using RC;
 using Rebar;
 using Rebar.Saving;
 using Rebar.Util;

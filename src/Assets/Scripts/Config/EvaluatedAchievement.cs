@@ -1,5 +1,4 @@
 using Rebar;
-using Rebar.Common;
 using Rebar.Config;
 using Rebar.Util;
 using Rebar.Saving;

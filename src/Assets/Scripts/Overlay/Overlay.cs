@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rebar.Sauron;
 using Rebar.Config;
 using Rebar.Util;
-using Rebar.Sound;
 
 public class Overlay : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections;
 
 using Rebar.Util;
-using Rebar.NativeScripting;
 namespace Rebar.Sauron
 {
     public class PushManager

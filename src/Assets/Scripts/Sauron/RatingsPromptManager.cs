@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using MiscUtil;
-using Rebar.NativeScripting;
 using Rebar.Util;
 
 namespace Rebar.Sauron

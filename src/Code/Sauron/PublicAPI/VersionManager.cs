@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using Rebar.Util;
 using Rebar;
-using Rebar.Encryption;
 using Rebar.Sauron;
 using Rebar.Config;
-using Rebar.Debug;
 
 namespace Rebar.Sauron
 {

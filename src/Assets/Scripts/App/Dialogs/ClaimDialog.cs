@@ -7,7 +7,6 @@ using Rebar.Config;
 using Rebar.AldedexFish;
 using Rebar.Saving;
 using Rebar.Util;
-using Rebar.Util.XMLBuilder;
 using ICSharpCode.SharpZipLib.Zip;
 using Prime31;
 

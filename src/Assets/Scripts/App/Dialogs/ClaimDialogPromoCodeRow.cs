@@ -3,7 +3,6 @@ using Rebar.AldedexFish.Modules.Tournament;
 using Rebar.Util;
 using Rebar.Config;
 using Rebar.Saving;
-using Rebar.Util.XMLBuilder;
 using Rebar;
 using UI = UnityEngine.UI;
 

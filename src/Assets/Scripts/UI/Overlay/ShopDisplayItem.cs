@@ -7,7 +7,6 @@ using Rebar.Util;
 
 using UnityEngine;
 using UnityEngine.UI;
-using UnityTypeExtensions;
 
 public partial class ShopDisplayItem : MonoBehaviour
 {

@@ -2,11 +2,9 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using Rebar.Config;
-using Rebar.IAP;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using Rebar.Ui;
-using Rebar.Os;
 using UnityEngine.UI;
 
 public class LakeMapController : SceneController

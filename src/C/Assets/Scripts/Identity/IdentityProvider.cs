@@ -1,13 +1,10 @@
 using System;
 using System.Diagnostics;
 using Rebar.Identity;
-using Rebar.Unity.Editor;
 using Rebar.Util;
-using P31.Json;
 
 using UnityEngine;
 
-using Rebar.RebarDebug;
 
 namespace Rebar.Identity
 {

@@ -1,4 +1,3 @@
-using Rebar.Unity.Persistence.XML;
 using Rebar.Util;
 
 namespace Rebar.Saving

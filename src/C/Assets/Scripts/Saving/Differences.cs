@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
-using Rebar.Unity.Editor;
 using Rebar.Util;
 using UnityEngine;
 

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Rebar.Unity.Persistence.XML;
-using Rebar.Unity.Persistence.XML.Helpers;
-using Rebar.Unity.Persistence.XML.XMLUnity;
 using ICSharpCode.SharpZipLib.GZip;
 
 using Rebar.Util;

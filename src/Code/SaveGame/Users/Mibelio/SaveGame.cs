@@ -3,7 +3,6 @@ using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
 using TackleBox = Rebar.Config.TackleBox;
-using DBG = Rebar.RebarDebug;
 
 #pragma warning disable 612
 #pragma warning disable 618

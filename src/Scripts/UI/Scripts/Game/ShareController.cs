@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Rebar.Common.IO;
 using Facebook.Unity;
 using Facebook.MiniJSON;
-using Rebar.Common;
 
 public class ShareController: MonoBehaviour
 {

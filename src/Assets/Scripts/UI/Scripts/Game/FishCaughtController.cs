@@ -1,7 +1,6 @@
 using UnityEngine;
 using Rebar;
 using Rebar.Ui;
-using Rebar.Common;
 using Rebar.Util;
 using UnityEngine.UI;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using Rebar;
-using Rebar.Common;
 using Rebar.Sauron;
 using Rebar.Saving;
 using UnityEngine;
