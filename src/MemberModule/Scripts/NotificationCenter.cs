@@ -26,6 +26,10 @@ namespace Rebar.Util {
             }
         }
 
+        public object AddObserver(NotificationHandler observerMethod, string notificationName) {
+            return AddObserver(observerMethod, notificationName, null);
+        }
+
         public object AddObserver(NotificationHandler observerMethod, string notificationName, object notificationSender, bool rethrowInvocationExceptions = false) {
             if (observerMethod == null) {
                 throw new System.ArgumentNullException();
@@ -155,6 +159,10 @@ namespace Rebar.Util {
 
         public void RemoveObserver(object notificationObserver) {
             RemoveObserver(notificationObserver, null, null);
+        }
+
+        public void RemoveObserver(object notificationObserver, string notificationName) {
+            RemoveObserver(notificationObserver, notificationName, null);
         }
 
         public void RemoveObserver(object notificationObserver, string notificationName, object notificationSender) {

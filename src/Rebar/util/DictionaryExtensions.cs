@@ -31,6 +31,35 @@ namespace Rebar.Util
             return defaultValue;
         }
 
+        public static R Get<R>(
+            this IDictionary<string, object> dict,
+            string key,
+            R defaultValue = default(R))
+        {
+            return dict.Get<R, string, object>(key, defaultValue);
+        }
+
+        public static R Get<R, K>(
+            this IDictionary<K, object> dict,
+            K key,
+            R defaultValue = default(R))
+        {
+            return dict.Get<R, K, object>(key, defaultValue);
+        }
+
+        public static V Get<K, V>(
+            this IDictionary<K, V> dict,
+            K key,
+            object defaultValue = null)
+        {
+            V v;
+            if (dict != null && dict.TryGetValue(key, out v))
+            {
+                return v;
+            }
+            return defaultValue is V ? (V)defaultValue : default(V);
+        }
+
         public static R GetValueType<R>(
             this Dictionary<string, object> dict,
             string key,
