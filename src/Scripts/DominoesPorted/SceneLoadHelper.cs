@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
-using Rebar.Util.NotificationCenter;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
