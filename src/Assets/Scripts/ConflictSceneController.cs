@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Rebar;
 using Rebar.Util;
-using Rebar.UI;
 using Rebar.Saving;
 using UnityEngine.UI;
 

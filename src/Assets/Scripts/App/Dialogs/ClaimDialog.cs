@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Rebar;
 using Rebar.Config;
-using Rebar.AldedexFish;
 using Rebar.Saving;
 using Rebar.Util;
 using ICSharpCode.SharpZipLib.Zip;

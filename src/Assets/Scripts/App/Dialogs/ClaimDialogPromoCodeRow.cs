@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rebar.AldedexFish.Modules.Tournament;
 using Rebar.Util;
 using Rebar.Config;
 using Rebar.Saving;
