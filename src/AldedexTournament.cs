@@ -73,7 +73,7 @@ public class AldedexTournament : Tournament {
 	
 	public CurrencyType EntryFeeCurrency {
 		get {
-			return TournamentInfo.GetValueType<bool>("premium", false) ? CurrencyType.Cash : CurrencyType.Coin;
+			return TournamentInfo.GetValueType<bool>("premium", false) ? CurrencyType.Premium : CurrencyType.Basic;
 		}
 	}
 	

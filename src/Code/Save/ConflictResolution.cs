@@ -1,6 +1,4 @@
 using System;
-using Rebar.Debug;
-using Rebar.Debug.Watchdog;
 
 namespace Rebar.Saving
 {

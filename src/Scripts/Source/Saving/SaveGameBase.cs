@@ -11,6 +11,8 @@ namespace Rebar.Saving {
         InventoryManager Inventory { get; }
         void BecomeCurrentGameBase();
         void ResignCurrentGameBase();
+        IdentityData Identity { get; }
+        void AddToContext(EvaluatorVariables context);
     }
 
     /// <summary>

@@ -21,6 +21,7 @@ namespace Rebar.Identity
 			RestoringSession,
 			SigningIn,
 			SigningOut,
+			UnableToAuthenticate,
 		}
 		
 		public delegate void ResultListener(IdentityProvider provider, IdentityProviderError? error);

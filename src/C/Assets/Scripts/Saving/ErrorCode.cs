@@ -1,0 +1,16 @@
+namespace Rebar.Saving
+{
+	public enum ErrorCode
+	{
+		NoError,
+		None = NoError,
+		NoData,
+		IncomprehensibleData,
+		BadChecksum,
+		DeserializationError,
+		ValidationError,
+		IncompatibleData,
+		ForbiddenData,
+		InvalidUser,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Rebar.Saving
+{
+	public enum ConflictResolutionType
+	{
+		Cancel,
+		Local,
+		Remote,
+		NewData,
+	}
+}

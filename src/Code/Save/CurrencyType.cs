@@ -1,0 +1,8 @@
+namespace Rebar.Saving
+{
+	public enum CurrencyType
+	{
+		Basic,
+		Premium,
+	}
+}
