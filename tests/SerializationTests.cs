@@ -28,7 +28,7 @@ public class SerializationTests
 
 	public class BaseData : ReflectionSerializable
 	{
-		private string baseSecret = "base";
+		private string baseSecret;
 
 		public string BaseSecret { get { return baseSecret; } }
 
