@@ -49,7 +49,7 @@ public static class Program {
 		JsonObject serverFile = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "server.json"))).AsObject();
 		Configurations configurations = new Configurations(settings.DataFolder, settings.RepositoryRoot == null ? null : Path.Combine(settings.RepositoryRoot, "src", "Resources"));
 		SauronService sauron = new SauronService(state, serverFile, configurations, settings);
-		ContentService content = new ContentService(Path.Combine(settings.DataFolder, "bundles"), Path.Combine(AppContext.BaseDirectory, "bundles"));
+		ContentService content = new ContentService(Path.Combine(settings.DataFolder, "bundles"));
 		TeamPlayBridge teamPlay = new TeamPlayBridge(settings.GameAssembly);
 
 		WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(args);

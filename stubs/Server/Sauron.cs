@@ -32,7 +32,6 @@ public sealed class SauronService {
 	}
 
 	private sealed class Caller {
-		public string DeviceKey;
 		public DeviceRecord Device;
 		public ulong AppInstanceID;
 	}
@@ -106,7 +105,7 @@ public sealed class SauronService {
 			appInstanceID = state.NextAppInstanceID++;
 			device.AppInstances[appID] = appInstanceID;
 		}
-		return new Caller { DeviceKey = deviceKey, Device = device, AppInstanceID = appInstanceID };
+		return new Caller { Device = device, AppInstanceID = appInstanceID };
 	}
 
 	private static string UpdatePushToken(DeviceRecord device, Dictionary<string, string> parameters) {
