@@ -1,0 +1,175 @@
+// Stand-in for the Unity engine: MonoBehaviour, with coroutines and Invoke run by the frame loop.
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+	public partial class MonoBehaviour : Behaviour
+	{
+		public bool useGUILayout { get; set; } = true;
+
+		public static void print(object message)
+		{
+			Debug.Log(message);
+		}
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (routine == null) {
+				throw new NullReferenceException("routine is null");
+			}
+			return Engine.StartCoroutine(this, routine, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName)
+		{
+			return StartCoroutine(methodName, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			IEnumerator routine = Engine.CallForEnumerator(this, methodName, value);
+			if (routine == null) {
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			return Engine.StartCoroutine(this, routine, methodName);
+		}
+
+		public void StopCoroutine(IEnumerator routine)
+		{
+			Engine.StopCoroutines(this, c => c.routine == routine);
+		}
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			Engine.StopCoroutines(this, c => c == routine);
+		}
+
+		public void StopCoroutine(string methodName)
+		{
+			Engine.StopCoroutines(this, c => c.methodName == methodName);
+		}
+
+		public void StopAllCoroutines()
+		{
+			Engine.StopCoroutines(this, c => true);
+		}
+
+		public void Invoke(string methodName, float time)
+		{
+			Engine.AddInvoke(this, methodName, time, 0f);
+		}
+
+		public void InvokeRepeating(string methodName, float time, float repeatRate)
+		{
+			Engine.AddInvoke(this, methodName, time, repeatRate);
+		}
+
+		public void CancelInvoke()
+		{
+			Engine.CancelInvokes(this, null);
+		}
+
+		public void CancelInvoke(string methodName)
+		{
+			Engine.CancelInvokes(this, methodName);
+		}
+
+		public bool IsInvoking()
+		{
+			return Engine.IsInvoking(this, null);
+		}
+
+		public bool IsInvoking(string methodName)
+		{
+			return Engine.IsInvoking(this, methodName);
+		}
+	}
+
+	public class YieldInstruction
+	{
+	}
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal MonoBehaviour owner;
+		internal IEnumerator routine;
+		internal string methodName;
+		internal readonly System.Collections.Generic.Stack<IEnumerator> stack = new System.Collections.Generic.Stack<IEnumerator>();
+		internal bool finished;
+		internal Engine.WaitKind wait;
+		internal int yieldFrame;
+		internal double resumeTime;
+		internal Coroutine awaited;
+		internal AsyncOperation awaitedOperation;
+		internal readonly System.Collections.Generic.List<Coroutine> waiters = new System.Collections.Generic.List<Coroutine>();
+
+		internal Coroutine() { }
+	}
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal float m_Seconds;
+
+		public WaitForSeconds(float seconds)
+		{
+			m_Seconds = seconds;
+		}
+	}
+
+	public sealed class WaitForEndOfFrame : YieldInstruction
+	{
+	}
+
+	public sealed class WaitForFixedUpdate : YieldInstruction
+	{
+	}
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+
+		public object Current { get { return null; } }
+
+		public bool MoveNext() { return keepWaiting; }
+
+		public virtual void Reset() { }
+	}
+
+	public class WaitForSecondsRealtime : CustomYieldInstruction
+	{
+		float waitUntilTime;
+
+		public WaitForSecondsRealtime(float time)
+		{
+			waitUntilTime = Time.realtimeSinceStartup + time;
+		}
+
+		public override bool keepWaiting { get { return Time.realtimeSinceStartup < waitUntilTime; } }
+	}
+
+	public sealed class WaitUntil : CustomYieldInstruction
+	{
+		readonly Func<bool> predicate;
+
+		public WaitUntil(Func<bool> predicate)
+		{
+			this.predicate = predicate;
+		}
+
+		public override bool keepWaiting { get { return !predicate(); } }
+	}
+
+	public sealed class WaitWhile : CustomYieldInstruction
+	{
+		readonly Func<bool> predicate;
+
+		public WaitWhile(Func<bool> predicate)
+		{
+			this.predicate = predicate;
+		}
+
+		public override bool keepWaiting { get { return predicate(); } }
+	}
+}

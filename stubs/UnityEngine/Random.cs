@@ -1,0 +1,37 @@
+// Stand-in for the Unity engine: Random.
+using System;
+
+namespace UnityEngine
+{
+	public static class Random
+	{
+		static int currentSeed = Environment.TickCount;
+		static System.Random generator = new System.Random(currentSeed);
+
+		public static int seed
+		{
+			get { return currentSeed; }
+			set {
+				currentSeed = value;
+				generator = new System.Random(value);
+			}
+		}
+
+		public static void InitState(int seed) { Random.seed = seed; }
+
+		public static float value { get { return (float)generator.NextDouble(); } }
+
+		public static float Range(float min, float max)
+		{
+			return min + (float)generator.NextDouble() * (max - min);
+		}
+
+		public static int Range(int min, int max)
+		{
+			if (max <= min) {
+				return min;
+			}
+			return generator.Next(min, max);
+		}
+	}
+}
