@@ -6,6 +6,8 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
+#pragma warning disable SYSLIB0050
+
 namespace UnityEngine
 {
 	public static partial class Engine
@@ -169,7 +171,7 @@ namespace UnityEngine
 
 		static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) {
+			if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || f.IsLiteral) {
 				return false;
 			}
 			if (!f.IsPublic) {
@@ -201,7 +203,7 @@ namespace UnityEngine
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) {
 				return IsSerializableType(type.GetGenericArguments()[0]);
 			}
-			return type.IsSerializable && !type.IsInterface && !type.IsAbstract && !type.IsGenericType && type.Assembly != typeof(object).Assembly;
+			return (type.Attributes & TypeAttributes.Serializable) != 0 && !type.IsInterface && !type.IsAbstract && !type.IsGenericType && type.Assembly != typeof(object).Assembly;
 		}
 
 		static object CopyValue(object value, Dictionary<object, object> map)

@@ -146,6 +146,13 @@ namespace UnityEngine
 			return loaded;
 		}
 
+		internal static Object Blank(Type type, string name)
+		{
+			lock (sync) {
+				return Placeholder("blank:" + name + "|" + type.AssemblyQualifiedName, type, name);
+			}
+		}
+
 		static Object Placeholder(string key, Type type, string name)
 		{
 			if (!placeholders.TryGetValue(key, out Object placeholder) || !placeholder) {

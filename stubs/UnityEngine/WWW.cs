@@ -39,7 +39,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class WWW : CustomYieldInstruction, IDisposable
+	public partial class WWW : CustomYieldInstruction, IDisposable
 	{
 		static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { Timeout = TimeSpan.FromSeconds(30) };
 
