@@ -1,0 +1,18 @@
+// Temporary stand-in for members of the engine core that the rest of the engine stand-in uses (removed when the core is merged).
+using System;
+
+namespace UnityEngine
+{
+	public partial class AsyncOperation { }
+	public partial struct RaycastHit { }
+
+	public partial struct Vector3
+	{
+		public Vector3(float x, float y, float z) { throw new NotImplementedException(); }
+	}
+
+	public partial class Application
+	{
+		public static string persistentDataPath { get { throw new NotImplementedException(); } }
+	}
+}

@@ -1,0 +1,50 @@
+// Stand-in for Unity's UnityEngine.EventSystems: the event system, event data and the pointer and drag handler interfaces.
+using UnityEngine;
+
+namespace UnityEngine.EventSystems
+{
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+	}
+
+	public interface IEventSystemHandler { }
+	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+
+	public abstract class AbstractEventData
+	{
+	}
+
+	public class BaseEventData : AbstractEventData
+	{
+		public BaseEventData(EventSystem eventSystem) { }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+	}
+
+	public class EventSystem : UIBehaviour
+	{
+		public static EventSystem current { get; set; }
+
+		void OnEnable()
+		{
+			current = this;
+		}
+
+		void OnDisable()
+		{
+			if (current == this) {
+				current = null;
+			}
+		}
+	}
+}
