@@ -35,6 +35,19 @@ namespace UnityEngine.EventSystems
 	{
 		public static EventSystem current { get; set; }
 
+		public int pixelDragThreshold { get; set; } = 10;
+		public GameObject currentSelectedGameObject { get; private set; }
+
+		public void SetSelectedGameObject(GameObject selected)
+		{
+			currentSelectedGameObject = selected;
+		}
+
+		public bool IsPointerOverGameObject()
+		{
+			return false;
+		}
+
 		void OnEnable()
 		{
 			current = this;

@@ -8,6 +8,37 @@ namespace UnityEngine
 {
 	public partial class RectTransform : Transform
 	{
+		public enum Axis
+		{
+			Horizontal = 0,
+			Vertical = 1
+		}
+
+		public Vector2 anchoredPosition { get; set; }
+		public Vector2 sizeDelta { get; set; }
+		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+		public Rect rect
+		{
+			get
+			{
+				Vector2 size = sizeDelta;
+				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+			}
+		}
+
+		public void SetSizeWithCurrentAnchors(Axis axis, float size)
+		{
+			Vector2 delta = sizeDelta;
+			if (axis == Axis.Horizontal) {
+				delta.x = size;
+			} else {
+				delta.y = size;
+			}
+			sizeDelta = delta;
+		}
 	}
 
 	public enum RenderMode
@@ -19,14 +50,29 @@ namespace UnityEngine
 
 	public sealed class Canvas : Behaviour
 	{
+		public RenderMode renderMode { get; set; }
+		public Camera worldCamera { get; set; }
+		public float planeDistance { get; set; } = 100f;
 	}
 
 	public sealed class CanvasGroup : Component
 	{
+		public float alpha { get; set; } = 1f;
 	}
 
 	public sealed class CanvasRenderer : Component
 	{
+		private float alpha = 1f;
+
+		public float GetAlpha()
+		{
+			return alpha;
+		}
+
+		public void SetAlpha(float alpha)
+		{
+			this.alpha = alpha;
+		}
 	}
 
 	public enum TextAnchor
@@ -75,6 +121,17 @@ namespace UnityEngine
 
 	public sealed class TextGenerator
 	{
+		public Rect rectExtents { get; set; }
+
+		public UILineInfo[] GetLinesArray()
+		{
+			return new UILineInfo[0];
+		}
+
+		public UICharInfo[] GetCharactersArray()
+		{
+			return new UICharInfo[0];
+		}
 	}
 }
 
@@ -82,6 +139,23 @@ namespace UnityEngine.UI
 {
 	public class VertexHelper : IDisposable
 	{
+		private readonly List<UIVertex> vertices = new List<UIVertex>();
+
+		public int currentVertCount
+		{
+			get { return vertices.Count; }
+		}
+
+		public void PopulateUIVertex(ref UIVertex vertex, int i)
+		{
+			vertex = vertices[i];
+		}
+
+		public void SetUIVertex(UIVertex vertex, int i)
+		{
+			vertices[i] = vertex;
+		}
+
 		public void Dispose() { }
 	}
 
@@ -93,6 +167,26 @@ namespace UnityEngine.UI
 
 	public abstract class Graphic : UIBehaviour
 	{
+		public virtual Color color { get; set; } = Color.white;
+
+		public virtual void SetLayoutDirty() { }
+
+		public virtual void SetVerticesDirty() { }
+
+		protected virtual void OnPopulateMesh(VertexHelper vh) { }
+
+		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+		{
+			Color c = color;
+			c.a = alpha;
+			color = c;
+		}
+
+		public Rect GetPixelAdjustedRect()
+		{
+			RectTransform rt = transform as RectTransform;
+			return rt != null ? rt.rect : new Rect(0f, 0f, 0f, 0f);
+		}
 	}
 
 	public abstract class MaskableGraphic : Graphic
@@ -101,14 +195,43 @@ namespace UnityEngine.UI
 
 	public class Text : MaskableGraphic
 	{
+		private string m_Text = string.Empty;
+		private readonly TextGenerator generator = new TextGenerator();
+
+		public virtual string text
+		{
+			get { return m_Text; }
+			set { m_Text = value ?? string.Empty; }
+		}
+
+		public Font font { get; set; }
+		public int fontSize { get; set; } = 14;
+		public FontStyle fontStyle { get; set; }
+		public TextAnchor alignment { get; set; }
+
+		public TextGenerator cachedTextGenerator
+		{
+			get { return generator; }
+		}
+
+		public virtual float preferredWidth
+		{
+			get { return m_Text.Length * fontSize * 0.5f; }
+		}
+
+		protected virtual void OnValidate() { }
 	}
 
 	public class Image : MaskableGraphic
 	{
+		public Sprite sprite { get; set; }
+		public Sprite overrideSprite { get; set; }
+		public float fillAmount { get; set; } = 1f;
 	}
 
 	public class RawImage : MaskableGraphic
 	{
+		public Texture texture { get; set; }
 	}
 
 	public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
@@ -124,6 +247,24 @@ namespace UnityEngine.UI
 
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
 	{
+		public enum Transition
+		{
+			None = 0,
+			ColorTint = 1,
+			SpriteSwap = 2,
+			Animation = 3
+		}
+
+		public bool interactable { get; set; } = true;
+		public Transition transition { get; set; } = Transition.ColorTint;
+
+		public virtual void Select()
+		{
+			if (EventSystem.current != null) {
+				EventSystem.current.SetSelectedGameObject(gameObject);
+			}
+		}
+
 		public virtual void OnPointerDown(PointerEventData eventData) { }
 		public virtual void OnPointerUp(PointerEventData eventData) { }
 		public virtual void OnPointerEnter(PointerEventData eventData) { }
@@ -143,28 +284,114 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Toggle : Selectable
+	public class Toggle : Selectable, IPointerClickHandler
 	{
+		public enum ToggleTransition
+		{
+			None = 0,
+			Fade = 1
+		}
+
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool> { }
+
+		private bool m_IsOn;
+
+		public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
+		public ToggleGroup group { get; set; }
+		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set
+			{
+				if (m_IsOn == value) {
+					return;
+				}
+				m_IsOn = value;
+				onValueChanged.Invoke(value);
+			}
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (interactable) {
+				isOn = !isOn;
+			}
+		}
 	}
 
 	public class ToggleGroup : UIBehaviour
 	{
+		public bool allowSwitchOff { get; set; }
 	}
 
 	public class Slider : Selectable
 	{
+		[Serializable]
+		public class SliderEvent : UnityEvent<float> { }
+
+		private float m_Value;
+
+		public float minValue { get; set; }
+		public float maxValue { get; set; } = 1f;
+		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+		public float value
+		{
+			get { return m_Value; }
+			set
+			{
+				float v = Math.Clamp(value, Math.Min(minValue, maxValue), Math.Max(minValue, maxValue));
+				if (m_Value == v) {
+					return;
+				}
+				m_Value = v;
+				onValueChanged.Invoke(v);
+			}
+		}
 	}
 
 	public class Scrollbar : Selectable
 	{
+		public float size { get; set; } = 0.2f;
 	}
 
 	public class InputField : Selectable
 	{
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string> { }
+
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> { }
+
+		private string m_Text = string.Empty;
+
+		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+
+		public string text
+		{
+			get { return m_Text; }
+			set
+			{
+				string v = value ?? string.Empty;
+				if (m_Text == v) {
+					return;
+				}
+				m_Text = v;
+				onValueChanged.Invoke(v);
+			}
+		}
 	}
 
 	public class ScrollRect : UIBehaviour
 	{
+		public RectTransform content { get; set; }
+		public Vector2 velocity { get; set; }
+		public float horizontalNormalizedPosition { get; set; }
+		public float verticalNormalizedPosition { get; set; }
 	}
 
 	public abstract class LayoutGroup : UIBehaviour
@@ -173,6 +400,8 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
+		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+		public int constraintCount { get; set; } = 2;
 	}
 
 	public class GraphicRaycaster : UIBehaviour
