@@ -6,6 +6,37 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
+		private Material material_;
+		private MaterialPropertyBlock propertyBlock;
+
+		public bool enabled { get; set; } = true;
+
+		public bool isVisible
+		{
+			get { return false; }
+		}
+
+		public Material material
+		{
+			get
+			{
+				if (material_ == null) {
+					material_ = new Material((Shader)null);
+				}
+				return material_;
+			}
+			set { material_ = value; }
+		}
+
+		public Bounds bounds
+		{
+			get { return new Bounds(transform.position, new Vector3(0f, 0f, 0f)); }
+		}
+
+		public void SetPropertyBlock(MaterialPropertyBlock properties)
+		{
+			propertyBlock = properties;
+		}
 	}
 
 	public class MeshRenderer : Renderer
@@ -14,22 +45,92 @@ namespace UnityEngine
 
 	public class SkinnedMeshRenderer : Renderer
 	{
+		private readonly Dictionary<int, float> blendShapeWeights = new Dictionary<int, float>();
+
+		public bool useLightProbes { get; set; }
+
+		public float GetBlendShapeWeight(int index)
+		{
+			float weight;
+			return blendShapeWeights.TryGetValue(index, out weight) ? weight : 0f;
+		}
+
+		public void SetBlendShapeWeight(int index, float value)
+		{
+			blendShapeWeights[index] = value;
+		}
 	}
 
 	public sealed class SpriteRenderer : Renderer
 	{
+		public Sprite sprite { get; set; }
+		public Color color { get; set; } = Color.white;
 	}
 
 	public sealed class TrailRenderer : Renderer
 	{
+		public float time { get; set; } = 5f;
+		public bool autodestruct { get; set; }
 	}
 
 	public class Material : Object
 	{
+		private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+		private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+
+		public Shader shader { get; set; }
+		public Texture mainTexture { get; set; }
+
+		public Material(Shader shader)
+		{
+			this.shader = shader;
+		}
+
+		public Material(Material source)
+		{
+			shader = source.shader;
+			mainTexture = source.mainTexture;
+			floats = new Dictionary<string, float>(source.floats);
+			colors = new Dictionary<string, Color>(source.colors);
+		}
+
+		public Color color
+		{
+			get { return GetColor("_Color"); }
+			set { SetColor("_Color", value); }
+		}
+
+		public void SetFloat(string name, float value)
+		{
+			floats[name] = value;
+		}
+
+		public float GetFloat(string name)
+		{
+			float value;
+			return floats.TryGetValue(name, out value) ? value : 0f;
+		}
+
+		public void SetColor(string name, Color value)
+		{
+			colors[name] = value;
+		}
+
+		public Color GetColor(string name)
+		{
+			Color value;
+			return colors.TryGetValue(name, out value) ? value : Color.white;
+		}
 	}
 
 	public sealed class MaterialPropertyBlock
 	{
+		private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+
+		public void AddTexture(string name, Texture value)
+		{
+			textures[name] = value;
+		}
 	}
 
 	public class Shader : Object
@@ -38,14 +139,75 @@ namespace UnityEngine
 
 	public class Texture : Object
 	{
+		public virtual int width { get; set; }
+		public virtual int height { get; set; }
 	}
 
 	public sealed class Texture2D : Texture
 	{
+		public Texture2D(int width, int height)
+		{
+			this.width = width;
+			this.height = height;
+		}
+
+		public bool LoadImage(byte[] data)
+		{
+			if (data == null) {
+				return false;
+			}
+			if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G') {
+				width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+				height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+				return true;
+			}
+			if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8) {
+				int i = 2;
+				while (i + 9 < data.Length && data[i] == 0xFF) {
+					byte marker = data[i + 1];
+					int length = (data[i + 2] << 8) | data[i + 3];
+					if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC) {
+						height = (data[i + 5] << 8) | data[i + 6];
+						width = (data[i + 7] << 8) | data[i + 8];
+						return true;
+					}
+					i += 2 + length;
+				}
+			}
+			width = 8;
+			height = 8;
+			return false;
+		}
 	}
 
 	public class RenderTexture : Texture
 	{
+		private bool created;
+
+		public TextureWrapMode wrapMode { get; set; }
+		public bool generateMips { get; set; } = true;
+
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+		{
+			this.width = width;
+			this.height = height;
+		}
+
+		public bool Create()
+		{
+			created = true;
+			return true;
+		}
+
+		public bool IsCreated()
+		{
+			return created;
+		}
+
+		public void Release()
+		{
+			created = false;
+		}
 	}
 
 	public enum TextureWrapMode
@@ -63,14 +225,31 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
+		public Texture2D texture { get; private set; }
+		public Rect rect { get; private set; }
+		public Vector2 pivot { get; private set; }
+
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+		{
+			return new Sprite { texture = texture, rect = rect, pivot = pivot };
+		}
 	}
 
 	public sealed class Mesh : Object
 	{
 	}
 
+	public struct CharacterInfo
+	{
+		public int index;
+		public int size;
+	}
+
 	public sealed class Font : Object
 	{
+		public static event Action<Font> textureRebuilt;
+
+		public CharacterInfo[] characterInfo { get; set; } = new CharacterInfo[0];
 	}
 
 	public enum CameraClearFlags
@@ -83,21 +262,229 @@ namespace UnityEngine
 
 	public sealed class Camera : Behaviour
 	{
+		private float aspect_ = -1f;
+
+		public float fieldOfView { get; set; } = 60f;
+		public float nearClipPlane { get; set; } = 0.3f;
+		public float farClipPlane { get; set; } = 1000f;
+		public bool orthographic { get; set; }
+		public float orthographicSize { get; set; } = 5f;
+		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+		public int cullingMask { get; set; } = -1;
+		public float depth { get; set; }
+		public RenderTexture targetTexture { get; set; }
+
+		public static Camera main
+		{
+			get
+			{
+				Camera first = null;
+				foreach (Camera camera in FindObjectsOfType<Camera>()) {
+					if (camera.CompareTag("MainCamera")) {
+						return camera;
+					}
+					if (first == null) {
+						first = camera;
+					}
+				}
+				return first;
+			}
+		}
+
+		public int pixelWidth
+		{
+			get { return targetTexture != null ? targetTexture.width : Screen.width; }
+		}
+
+		public int pixelHeight
+		{
+			get { return targetTexture != null ? targetTexture.height : Screen.height; }
+		}
+
+		public float aspect
+		{
+			get { return aspect_ > 0f ? aspect_ : (pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight); }
+			set { aspect_ = value; }
+		}
+
+		public void Render() { }
+
+		public Vector3 WorldToViewportPoint(Vector3 position)
+		{
+			Vector3 p = Rotate(Conjugate(transform.rotation), Sub(position, transform.position));
+			float halfHeight = HalfHeightAt(p.z);
+			float halfWidth = halfHeight * aspect;
+			return new Vector3(0.5f + p.x / halfWidth * 0.5f, 0.5f + p.y / halfHeight * 0.5f, p.z);
+		}
+
+		public Vector3 ViewportToWorldPoint(Vector3 position)
+		{
+			float halfHeight = HalfHeightAt(position.z);
+			float halfWidth = halfHeight * aspect;
+			Vector3 p = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
+			return Add(transform.position, Rotate(transform.rotation, p));
+		}
+
+		public Vector3 ScreenToViewportPoint(Vector3 position)
+		{
+			return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+		}
+
+		public Vector3 ViewportToScreenPoint(Vector3 position)
+		{
+			return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+		}
+
+		public Vector3 ScreenToWorldPoint(Vector3 position)
+		{
+			return ViewportToWorldPoint(ScreenToViewportPoint(position));
+		}
+
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			return ViewportToScreenPoint(WorldToViewportPoint(position));
+		}
+
+		public Ray ViewportPointToRay(Vector3 position)
+		{
+			Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+			Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
+			return new Ray(near, Sub(far, near));
+		}
+
+		public Ray ScreenPointToRay(Vector3 position)
+		{
+			return ViewportPointToRay(ScreenToViewportPoint(position));
+		}
+
+		private float HalfHeightAt(float distance)
+		{
+			if (orthographic) {
+				return orthographicSize;
+			}
+			return (float)Math.Tan(fieldOfView * Math.PI / 360.0) * distance;
+		}
+
+		private static Vector3 Add(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+		}
+
+		private static Vector3 Sub(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+		}
+
+		private static Quaternion Conjugate(Quaternion q)
+		{
+			Quaternion r = q;
+			r.x = -q.x;
+			r.y = -q.y;
+			r.z = -q.z;
+			return r;
+		}
+
+		private static Vector3 Rotate(Quaternion q, Vector3 v)
+		{
+			float tx = 2f * (q.y * v.z - q.z * v.y);
+			float ty = 2f * (q.z * v.x - q.x * v.z);
+			float tz = 2f * (q.x * v.y - q.y * v.x);
+			return new Vector3(
+				v.x + q.w * tx + (q.y * tz - q.z * ty),
+				v.y + q.w * ty + (q.z * tx - q.x * tz),
+				v.z + q.w * tz + (q.x * ty - q.y * tx));
+		}
 	}
 
-	public sealed class Light : Behaviour
+	public struct GradientColorKey
 	{
+		public Color color;
+		public float time;
+
+		public GradientColorKey(Color col, float time)
+		{
+			color = col;
+			this.time = time;
+		}
+	}
+
+	public struct GradientAlphaKey
+	{
+		public float alpha;
+		public float time;
+
+		public GradientAlphaKey(float alpha, float time)
+		{
+			this.alpha = alpha;
+			this.time = time;
+		}
 	}
 
 	public sealed class Gradient
 	{
+		public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+		public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+
+		public Color Evaluate(float time)
+		{
+			Color c = colorKeys[0].color;
+			for (int i = 0; i < colorKeys.Length; i++) {
+				if (time <= colorKeys[i].time) {
+					if (i == 0) {
+						c = colorKeys[0].color;
+					} else {
+						GradientColorKey a = colorKeys[i - 1], b = colorKeys[i];
+						float t = b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f;
+						c = new Color(a.color.r + (b.color.r - a.color.r) * t, a.color.g + (b.color.g - a.color.g) * t, a.color.b + (b.color.b - a.color.b) * t, 1f);
+					}
+					break;
+				}
+				c = colorKeys[i].color;
+			}
+			float alpha = alphaKeys[0].alpha;
+			for (int i = 0; i < alphaKeys.Length; i++) {
+				if (time <= alphaKeys[i].time) {
+					if (i > 0) {
+						GradientAlphaKey a = alphaKeys[i - 1], b = alphaKeys[i];
+						float t = b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f;
+						alpha = a.alpha + (b.alpha - a.alpha) * t;
+					}
+					break;
+				}
+				alpha = alphaKeys[i].alpha;
+			}
+			c.a = alpha;
+			return c;
+		}
 	}
 
 	public static class Gizmos
 	{
+		public static Color color { get; set; } = Color.white;
+
+		public static void DrawSphere(Vector3 center, float radius) { }
+
+		public static void DrawWireSphere(Vector3 center, float radius) { }
 	}
 
 	public static class GeometryUtility
 	{
+		public static Plane[] CalculateFrustumPlanes(Matrix4x4 m)
+		{
+			return new Plane[] {
+				MakePlane(m.m30 + m.m00, m.m31 + m.m01, m.m32 + m.m02, m.m33 + m.m03),
+				MakePlane(m.m30 - m.m00, m.m31 - m.m01, m.m32 - m.m02, m.m33 - m.m03),
+				MakePlane(m.m30 + m.m10, m.m31 + m.m11, m.m32 + m.m12, m.m33 + m.m13),
+				MakePlane(m.m30 - m.m10, m.m31 - m.m11, m.m32 - m.m12, m.m33 - m.m13),
+				MakePlane(m.m30 + m.m20, m.m31 + m.m21, m.m32 + m.m22, m.m33 + m.m23),
+				MakePlane(m.m30 - m.m20, m.m31 - m.m21, m.m32 - m.m22, m.m33 - m.m23)
+			};
+		}
+
+		private static Plane MakePlane(float a, float b, float c, float d)
+		{
+			float length = (float)Math.Sqrt(a * a + b * b + c * c);
+			return new Plane(new Vector3(a / length, b / length, c / length), d / length);
+		}
 	}
 }
