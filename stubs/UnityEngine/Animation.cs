@@ -1,34 +1,180 @@
 // Stand-in for Unity's animation (Animator, AnimatorStateInfo, StateMachineBehaviour, AnimationCurve): plain holders of the values that the code sets and reads, and curves evaluated from their keys.
 using System;
 using System.Collections.Generic;
+using System.Text;
 
 namespace UnityEngine
 {
-	public struct AnimatorStateInfo
-	{
-	}
-
-	public class AnimatorControllerParameter
-	{
-	}
-
-	public class Animator : Behaviour
-	{
-	}
-
 	public class ScriptableObject : Object
 	{
 	}
 
+	public struct AnimatorStateInfo
+	{
+		public int shortNameHash { get; internal set; }
+		public float normalizedTime { get; internal set; }
+	}
+
+	public class AnimatorControllerParameter
+	{
+		public string name { get; set; }
+
+		public int nameHash
+		{
+			get { return Animator.StringToHash(name); }
+		}
+	}
+
+	public class Animator : Behaviour
+	{
+		private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
+		private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
+		private readonly HashSet<int> triggers = new HashSet<int>();
+		private AnimatorStateInfo state;
+
+		public float speed { get; set; } = 1f;
+		public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
+		public List<StateMachineBehaviour> behaviours { get; } = new List<StateMachineBehaviour>();
+
+		public static int StringToHash(string name)
+		{
+			uint crc = 0xFFFFFFFFu;
+			foreach (byte b in Encoding.UTF8.GetBytes(name ?? string.Empty)) {
+				crc ^= b;
+				for (int k = 0; k < 8; k++) {
+					crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+				}
+			}
+			return (int)~crc;
+		}
+
+		public void SetBool(string name, bool value)
+		{
+			bools[StringToHash(name)] = value;
+		}
+
+		public bool GetBool(string name)
+		{
+			bool value;
+			return bools.TryGetValue(StringToHash(name), out value) && value;
+		}
+
+		public void SetFloat(string name, float value)
+		{
+			SetFloat(StringToHash(name), value);
+		}
+
+		public void SetFloat(int id, float value)
+		{
+			floats[id] = value;
+		}
+
+		public float GetFloat(string name)
+		{
+			return GetFloat(StringToHash(name));
+		}
+
+		public float GetFloat(int id)
+		{
+			float value;
+			return floats.TryGetValue(id, out value) ? value : 0f;
+		}
+
+		public void SetTrigger(string name)
+		{
+			triggers.Add(StringToHash(name));
+		}
+
+		public void Play(int stateNameHash, int layer, float normalizedTime)
+		{
+			state.shortNameHash = stateNameHash;
+			state.normalizedTime = normalizedTime;
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			return state;
+		}
+
+		public T[] GetBehaviours<T>() where T : StateMachineBehaviour
+		{
+			List<T> result = new List<T>();
+			foreach (StateMachineBehaviour behaviour in behaviours) {
+				if (behaviour is T) {
+					result.Add((T)behaviour);
+				}
+			}
+			return result.ToArray();
+		}
+	}
+
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
+		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 
 	public struct Keyframe
 	{
+		public float time { get; set; }
+		public float value { get; set; }
+		public float inTangent { get; set; }
+		public float outTangent { get; set; }
+
+		public Keyframe(float time, float value)
+		{
+			this.time = time;
+			this.value = value;
+			inTangent = 0f;
+			outTangent = 0f;
+		}
+
+		public Keyframe(float time, float value, float inTangent, float outTangent)
+		{
+			this.time = time;
+			this.value = value;
+			this.inTangent = inTangent;
+			this.outTangent = outTangent;
+		}
 	}
 
 	public class AnimationCurve
 	{
+		public Keyframe[] keys { get; set; }
+
+		public AnimationCurve(params Keyframe[] keys)
+		{
+			this.keys = keys ?? new Keyframe[0];
+		}
+
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			float tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
+			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
+		}
+
+		public float Evaluate(float time)
+		{
+			if (keys.Length == 0) {
+				return 0f;
+			}
+			if (time <= keys[0].time) {
+				return keys[0].value;
+			}
+			for (int i = 1; i < keys.Length; i++) {
+				if (time <= keys[i].time) {
+					Keyframe a = keys[i - 1], b = keys[i];
+					float dt = b.time - a.time;
+					if (dt <= 0f) {
+						return b.value;
+					}
+					float t = (time - a.time) / dt;
+					float t2 = t * t, t3 = t2 * t;
+					return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * dt * a.outTangent
+						+ (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+				}
+			}
+			return keys[keys.Length - 1].value;
+		}
 	}
 }

@@ -40,6 +40,7 @@ namespace UnityEngine
 	public partial class Object
 	{
 		public static T[] FindObjectsOfType<T>() where T : Object { throw new NotImplementedException(); }
+		public string name { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
 	}
 
 	public partial class Component
