@@ -85,6 +85,8 @@ namespace UnityEngine
 			triggers.Add(StringToHash(name));
 		}
 
+		public void Update(float deltaTime) { }
+
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
 			state.shortNameHash = stateNameHash;

@@ -123,6 +123,11 @@ namespace UnityEngine
 			this.u32_3 = u32_3;
 		}
 
+		public bool isValid
+		{
+			get { return u32_0 != 0 || u32_1 != 0 || u32_2 != 0 || u32_3 != 0; }
+		}
+
 		public override string ToString()
 		{
 			return string.Format("{0:x8}{1:x8}{2:x8}{3:x8}", u32_0, u32_1, u32_2, u32_3);

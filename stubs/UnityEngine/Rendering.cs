@@ -10,6 +10,9 @@ namespace UnityEngine
 		private MaterialPropertyBlock propertyBlock;
 
 		public bool enabled { get; set; } = true;
+		public bool useLightProbes { get; set; }
+		public string sortingLayerName { get; set; } = "Default";
+		public int sortingOrder { get; set; }
 
 		public bool isVisible
 		{
@@ -46,8 +49,6 @@ namespace UnityEngine
 	public class SkinnedMeshRenderer : Renderer
 	{
 		private readonly Dictionary<int, float> blendShapeWeights = new Dictionary<int, float>();
-
-		public bool useLightProbes { get; set; }
 
 		public float GetBlendShapeWeight(int index)
 		{
@@ -250,6 +251,21 @@ namespace UnityEngine
 		public static event Action<Font> textureRebuilt;
 
 		public CharacterInfo[] characterInfo { get; set; } = new CharacterInfo[0];
+
+		public void RequestCharactersInTexture(string characters, int size)
+		{
+			List<CharacterInfo> infos = new List<CharacterInfo>(characterInfo);
+			int before = infos.Count;
+			foreach (char c in characters) {
+				if (!infos.Exists(i => i.index == c && i.size == size)) {
+					infos.Add(new CharacterInfo { index = c, size = size });
+				}
+			}
+			characterInfo = infos.ToArray();
+			if (infos.Count != before && textureRebuilt != null) {
+				textureRebuilt(this);
+			}
+		}
 	}
 
 	public enum CameraClearFlags
@@ -273,6 +289,7 @@ namespace UnityEngine
 		public int cullingMask { get; set; } = -1;
 		public float depth { get; set; }
 		public RenderTexture targetTexture { get; set; }
+		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
 		public static Camera main
 		{

@@ -173,6 +173,8 @@ namespace UnityEngine.UI
 
 		public virtual void SetVerticesDirty() { }
 
+		public virtual void SetMaterialDirty() { }
+
 		protected virtual void OnPopulateMesh(VertexHelper vh) { }
 
 		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
@@ -218,8 +220,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_Text.Length * fontSize * 0.5f; }
 		}
-
-		protected virtual void OnValidate() { }
 	}
 
 	public class Image : MaskableGraphic
@@ -242,6 +242,9 @@ namespace UnityEngine.UI
 
 	public class Shadow : BaseMeshEffect
 	{
+		public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+		public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
+
 		public override void ModifyMesh(VertexHelper vh) { }
 	}
 
@@ -257,6 +260,12 @@ namespace UnityEngine.UI
 
 		public bool interactable { get; set; } = true;
 		public Transition transition { get; set; } = Transition.ColorTint;
+		public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+
+		public bool IsInteractable()
+		{
+			return interactable;
+		}
 
 		public virtual void Select()
 		{
@@ -269,6 +278,27 @@ namespace UnityEngine.UI
 		public virtual void OnPointerUp(PointerEventData eventData) { }
 		public virtual void OnPointerEnter(PointerEventData eventData) { }
 		public virtual void OnPointerExit(PointerEventData eventData) { }
+	}
+
+	public struct ColorBlock
+	{
+		public Color normalColor { get; set; }
+		public Color highlightedColor { get; set; }
+		public Color pressedColor { get; set; }
+		public Color disabledColor { get; set; }
+
+		public static ColorBlock defaultColorBlock
+		{
+			get
+			{
+				ColorBlock block = new ColorBlock();
+				block.normalColor = Color.white;
+				block.highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f);
+				block.pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f);
+				block.disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f);
+				return block;
+			}
+		}
 	}
 
 	public class Button : Selectable, IPointerClickHandler
