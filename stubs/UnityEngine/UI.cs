@@ -165,6 +165,11 @@ namespace UnityEngine.UI
 		void ModifyMesh(VertexHelper verts);
 	}
 
+	public interface IMaterialModifier
+	{
+		Material GetModifiedMaterial(Material baseMaterial);
+	}
+
 	public abstract class Graphic : UIBehaviour
 	{
 		public virtual Color color { get; set; } = Color.white;
