@@ -199,3 +199,14 @@ namespace UnityEngine
 		}
 	}
 }
+
+namespace UnityEngine
+{
+	public partial class WWW
+	{
+		public Texture2D texture { get { return (Texture2D)Resources.Blank(typeof(Texture2D), url); } }
+		public AssetBundle assetBundle { get { return null; } }
+		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return new WWW(url); }
+		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url); }
+	}
+}
