@@ -1,0 +1,28 @@
+// Stand-in for Prime31's Play Game Services quest types.
+namespace Prime31 {
+	public enum GPGQuestState {
+		accepted,
+		completed,
+		claimed,
+		COMPLETED = completed,
+		CLAIMED = claimed
+	}
+
+	public enum GPGQuestMilestoneState {
+		notStarted,
+		completed
+	}
+
+	public class GPGQuestMilestone {
+		public GPGQuestMilestoneState stateEnum;
+	}
+
+	public class GPGQuest {
+		public string questId;
+		public string name;
+		public string questDescription;
+		public long acceptedTimestamp;
+		public GPGQuestState stateEnum;
+		public GPGQuestMilestone currentMilestone = new GPGQuestMilestone();
+	}
+}

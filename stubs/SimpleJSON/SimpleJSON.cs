@@ -1,0 +1,3 @@
+// Stand-in for the SimpleJSON library: the callers only name its namespace.
+namespace SimpleJSON {
+}
