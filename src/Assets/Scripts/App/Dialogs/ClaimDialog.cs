@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Rebar;
 using Rebar.Config;
-using Rebar.AldedexFish;
 using Rebar.Saving;
 using Rebar.Util;
-using Rebar.Util.XMLBuilder;
 using ICSharpCode.SharpZipLib.Zip;
 using Prime31;
 
