@@ -70,6 +70,17 @@ namespace UnityEngine
 
 		public static void EndHorizontal() { }
 
+		public static void BeginArea(Rect screenRect) { }
+
+		public static void EndArea() { }
+
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options)
+		{
+			return scrollPosition;
+		}
+
+		public static void EndScrollView() { }
+
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
 
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
@@ -80,6 +91,26 @@ namespace UnityEngine
 		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options)
 		{
 			return value;
+		}
+
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
+		{
+			return value;
+		}
+
+		public static string TextField(string text, params GUILayoutOption[] options)
+		{
+			return text;
+		}
+
+		public static string TextArea(string text, params GUILayoutOption[] options)
+		{
+			return text;
+		}
+
+		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options)
+		{
+			return selected;
 		}
 	}
 }

@@ -15,7 +15,8 @@ namespace UnityEngine
 	public enum KeyCode
 	{
 		None = 0,
-		Escape = 27
+		Escape = 27,
+		BackQuote = 96
 	}
 
 	public struct Touch
