@@ -8,10 +8,9 @@ public class DesignConsoleFishCaughtDataScreen : DesignConsoleScreen
     /// <summary>
     /// Default constructor
     /// </summary>
-    public DesignConsoleFishCaughtDataScreen()
+    public DesignConsoleFishCaughtDataScreen(SaveGame saveGame)
         : base("Lake List")
     {
-        SaveGame saveGame = AldedexSaveManager.Instance.CurrentSaveGame;
         
         AddButton("Set Lake 'Yesterday'", () => saveGame.GameData.Fish.RecentCatches.ForEach(e => e.DateCaught = DateTime.Now.AddDays(-1).Date));
         AddButton("Set Lake 'Two Days Ago'", () => saveGame.GameData.Fish.RecentCatches.ForEach(e => e.DateCaught = DateTime.Now.AddDays(-2).Date));

@@ -49,7 +49,7 @@ public class DesignConsoleBrowseChallengesDataScreen : DesignConsoleScreen
                     SaveGame.Challenges.SetActiveChallenge(location, challenge);
                     challengeParameters.Displayer.PopScreen(); 
                 }, null);
-            challengesScreen.AddText(challenge.GetGoalText(), false);
+            challengesScreen.AddText(challenge.GetGoalText(null, SaveGame), false);
         }
         parameters.Displayer.PushScreen(challengesScreen);
     }
