@@ -268,6 +268,11 @@ namespace UnityEngine
 		}
 	}
 
+	public sealed class TextMesh : Component
+	{
+		public Font font { get; set; }
+	}
+
 	public enum CameraClearFlags
 	{
 		Skybox = 1,

@@ -33,11 +33,11 @@ namespace Rebar.Util.DesignConsole
 			{
 				field = info;
 			}
-			public override Type Type { get { return field.FieldType; } }
+			public override Type Type { get { return this.field.FieldType; } }
 			public override object Value 
 			{ 
-				get { return field.GetValue (Component); } 
-				set { field.SetValue (Component, value); }
+				get { return this.field.GetValue (Component); } 
+				set { this.field.SetValue (Component, value); }
 			}
 			public override bool Settable {get {return true;}}
 		}
