@@ -125,7 +125,7 @@ namespace Rebar.Util.DesignConsole
 
         public void AddEnumSelectionGrid<T>(string labelOrNull, T selected, System.Action<T> changed, int width = -1)
         {
-            controls.Add(new DesignConsoleSelectionGridControl(labelOrNull, (int)(object)selected, Enum.GetNames(typeof(T)), (int i) => changed((T)(object)i), width));
+            controls.Add(new DesignConsoleSelectionGridControl(labelOrNull, Array.IndexOf(Enum.GetValues(typeof(T)), selected), Enum.GetNames(typeof(T)), (int i) => changed((T)Enum.GetValues(typeof(T)).GetValue(i)), width));
         }
 
         public void AddEnumSelectionGrid<T>(string labelOrNull, System.Nullable<T> selected, System.Action<T> changed, System.Action changedToNull, int width = -1) where T : struct
@@ -135,7 +135,7 @@ namespace Rebar.Util.DesignConsole
             Array.Copy(names, 0, names, 1, names.Length - 1);
             names[0] = "[Unset]";
 
-            int selectedIndex = selected.HasValue ? (int)(object)selected.Value + 1 : 0;
+            int selectedIndex = selected.HasValue ? Array.IndexOf(Enum.GetValues(typeof(T)), selected.Value) + 1 : 0;
 
             DesignConsoleSelectionGridControl.OnChanged onChanged = (int i) =>
             {
@@ -145,7 +145,7 @@ namespace Rebar.Util.DesignConsole
                 }
                 else
                 {
-                    changed((T)(object)(i - 1));
+                    changed((T)Enum.GetValues(typeof(T)).GetValue(i - 1));
                 }
             };
             controls.Add(new DesignConsoleSelectionGridControl(labelOrNull, selectedIndex, names, onChanged, width));

@@ -13,11 +13,6 @@ namespace Rebar.Util.DesignConsole
 
         private DesignConsoleDisplayer displayer;
 
-        public DesignConsoleDisplayer Displayer
-        {
-            get { return displayer; }
-        }
-
         private void Update()
         {
             if (Input.GetKeyUp(toggleKey) || ToggleGestureBegan())
