@@ -61,7 +61,7 @@ public class ConflictSceneController : SceneController {
 			MessageQueue.SystemMessages.Remove( waitMessage, DialogResult.Dismissed );
 			
 			// Once it is resolved, either reload to use new data or show the result
-			if( syncResult == AbstractSaveManager.SyncResult.Synced ) {
+			if( syncResult == AbstractSaveManager.SyncResult.Success ) {
 				Application.LoadLevel( "MainMenu" );
 				Overlay.ActiveOverlay.gameObject.SetActive( true );
 				MessageQueue.DialogRoot = Overlay.ActiveOverlay.gameObject;

@@ -10,6 +10,9 @@ public class AldedexSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
 	private const int AldedexMinAppVersion = 10000;
 	private const string PoolID = "YOUR_IDENTITY_POOL_ID";
 
+	public AldedexSaveManager() : base(new CognitoUnitySaveBacking(PoolID), AldedexCurrentAppVersion, AldedexMinAppVersion) {
+	}
+
 	public static AldedexSaveManager Instance {
 		get { return (AldedexSaveManager) SaveManager<MainData, SaveGame, GameData, MergedTransactionDataBase, AldedexPromoCodeRedeemer>.Instance; }
 	}
@@ -77,7 +80,7 @@ public class AldedexSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
 
 	protected override void PresentConflictToUser(MainData local, MainData remote, string resolutionKey) {
 		if(string.IsNullOrEmpty(local.GameData.Player.PlayerName)) {
-			Resolve(true, resolutionKey);
+			Resolve(true, resolutionKey, null);
 		} else {
 			NotificationCenter.DefaultCenter.PostNotification(ConflictSceneWillDisplayNotification, this);
 			SceneLoadHelper.RunOnLoad("conflictSceneLoaded", (SaveGame)null, ConflictSceneController.Settings(local, remote, resolutionKey));

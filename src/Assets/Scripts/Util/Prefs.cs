@@ -29,7 +29,7 @@ public class Prefs {
 
 	public void GotoFirstScene() {
 		if(!Game.Tutorials.TutorialLakeFinished()) {
-			if(AldedexSaveManager.Instance.IdentityProvider.AuthenticationState == AuthenticationState.Unauthenticated)
+			if(AldedexSaveManager.Instance.IdentityProvider.AuthenticationState == IdentityProvider.State.NotAuthenticated)
 				FacebookSigninDialogManager.DisplayFacebookDialog(Game, FacebookSigninFlowType.BeforeTutorial, MessageQueue.GameMessages);
 			else 
 				GotoTutorial();
@@ -45,7 +45,7 @@ public class Prefs {
 			if(sceneType != PreferencesData.SceneType.None) {
 				preferences.LastLocationType = PreferencesData.SceneType.None;
 				preferences.LastLocation = null;
-				AldedexSaveManager.Instance.SaveData();
+				AldedexSaveManager.Instance.SaveData(false);
 			}
 
 			switch(sceneType) {

@@ -78,7 +78,7 @@ namespace Rebar.Saving {
                             });
                             return;
                         }
-                        if (error2.Code == Rebar.Saving.ErrorCode.InvalidUser) {
+                        if (error2.Code == Rebar.Saving.ErrorCode.ForbiddenData) {
                             MessageQueue.SystemMessages.QueueAlert("This data is associated with the account for " + error2.UserInfo.Get("requiredUser", "<invalid account>") + ". You must sign into this account before you can load this recovery data. " + RecoveryManager.SavedMessage, "Sign in to restore");
                             return;
                         }

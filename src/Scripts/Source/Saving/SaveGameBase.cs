@@ -109,6 +109,7 @@ namespace Rebar.Saving {
                 this.Identity.IdentityName = other.IdentityData.IdentityName;
                 this.Identity.Provider = other.IdentityData.Provider;
             }
+            this.Transactions.Merge(other.TransactionData);
         }
 
         public virtual void Merge(SaveGameBase<TMainData, TGameData, TMergedTransactionData, TPromoCodeRedeemer> other) {

@@ -166,8 +166,6 @@ namespace Rebar.Saving
             foreach (var inventoryItem in txData.GetInventoryEntries()) {
                 if (KnownBalances.ContainsKey(inventoryItem.Key)) {
                     KnownBalances[inventoryItem.Key] += inventoryItem.Value;
-                } else {
-                    KnownBalances[inventoryItem.Key] = inventoryItem.Value;
                 }
             }
 
@@ -193,8 +191,6 @@ namespace Rebar.Saving
             if (amount > 0) {
                 if (KnownBalances.ContainsKey(key)) {
                     KnownBalances[key] += amount;
-                } else {
-                    KnownBalances[key] = amount;
                 }
             }
 

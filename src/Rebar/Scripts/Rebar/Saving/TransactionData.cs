@@ -41,6 +41,7 @@ namespace Rebar.Saving
             return true;
         }
 
+        [DoNotSerializeAttribute]
         public AwardData Contents {
             set {
                 contents = new TransactionAwardData(SaveGame, value);
