@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
-using TackleBox = Rebar.Config.TackleBox;
 
 #pragma warning disable 612
 #pragma warning disable 618
