@@ -103,12 +103,12 @@ public class FishingSoundManager : MonoBehaviour
 	{
 		var castResult = Controller.LakeController.Game.LastCastResult;
 		var badCast = castResult.Hotspot == HotspotType.Normal || castResult.Hotspot == HotspotType.Secret;
-		PlayManagedSound(ManagedSoundCasting, badCast ? SoundEffect.CastCrooked : SoundEffect.CastStraight);
+		PlayManagedSound(ManagedSoundCasting, badCast ? SoundEffect.PerfectCast : SoundEffect.Casting);
 	}
 	
 	private void Splash()
 	{
-		SoundEffect something = SoundEffect.Splash1 +  Random.Range(0, 3);
+		SoundEffect something = SoundEffect.LureSplash1 +  Random.Range(0, 3);
 		SoundManager.PlaySound(something);
 	}
 	

@@ -35,8 +35,8 @@ namespace Rebar.Util
         /// <summary>
         /// Checks whether a Transform exists within another Transform's frustum (if it is within view).
         /// </summary>
-        public static bool IsInFrustum(this Transform t, Transform frustumTransform, float fov, float aspectRatio,
-            float nearPlane, float farPlane)
+        public static bool IsInFrustum(this Transform t, Transform frustumTransform, float fov = 60f, float aspectRatio = 1f,
+            float nearPlane = 0.3f, float farPlane = 1000f)
         {
             return IsInFrustum(t, frustumTransform.position, frustumTransform.rotation, frustumTransform.localScale,
                 fov, aspectRatio, nearPlane, farPlane);

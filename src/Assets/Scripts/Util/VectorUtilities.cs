@@ -125,7 +125,7 @@ namespace Rebar.Util
         /// <summary>
         /// Checks whether a Point exists within a given Camera's view frustum:
         /// </summary>
-        public static bool IsInCameraFrustum(Vector3 point, Camera camera)
+        public static bool IsInCameraFrustum(this Vector3 point, Camera camera)
         {
             Vector3 screenPoint = camera.WorldToViewportPoint(point);
 

@@ -135,7 +135,7 @@ public class ScheduleManager
 		// If we caught the hotspot species, then reset the counter back to -1, because
 		// it gets incremented again when the game completes
 		
-		if( cast.Hotspot != HotspotBonus.None )
+		if( cast.Hotspot != HotspotType.None )
 			Schedule.GamesWithoutHotspot = -1;
 	}
 	

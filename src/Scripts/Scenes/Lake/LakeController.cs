@@ -242,6 +242,7 @@ public class LakeController : SceneController
 		Tutorials.Lake = this;
 		
 		Tutorials.GetComponent<Canvas>().worldCamera = Camera2D;
+		FinishedLoadingAssets();
 		
 		// Start loading the 3d scene
 		if (GameplayContent == null) {
@@ -353,7 +354,7 @@ public class LakeController : SceneController
 		}
 		
 		MessageQueue.MessageCallback callback = delegate(MessageQueue.MessageResult result) {
-			if (result.Result == MessageQueue.Result.Positive) {
+			if (result.Result == DialogResult.Yes) {
 				new IncentivizedVideoLoader("keepSecretHotspot", delegate(IncentivizedAdResult videoResult) {
 					if (videoResult == IncentivizedAdResult.Completed) {
 						SaveGame.Lakes.ResolveSecretHotspot(Game, true);
@@ -392,7 +393,7 @@ public class LakeController : SceneController
 	public void Leave() {
 		// Prompt, and then leave if yes
 		MessageQueue.GameMessages.QueueMessage("Return to the Map?", "Confirm", delegate(MessageQueue.MessageResult result) {
-			if (result.Result == MessageQueue.Result.Positive) {
+			if (result.Result == DialogResult.Yes) {
 				FinishFishing(false);
 			}
 		}, "Yes", "No", null);

@@ -73,7 +73,7 @@ public class GlobeMapController : SceneController {
 				TournamentStandingsDialog.Show(TournamentToShow, true, delegate(MessageQueue.MessageResult result) {				
 					DialogClosing();	
 					DialogClosed();
-					if(result.Result == DialogResult.Accepted) {
+					if(result.Result == DialogResult.Yes) {
 						JoinTournament(DefaultLake, TournamentToShow, false);
 					}
 					else {
@@ -116,7 +116,7 @@ public class GlobeMapController : SceneController {
 
 		if(PoorHouse.GivingHandouts(PoorHouse.WorkReason.License)) {
             MessageQueue.GameMessages.QueueMessage("Your grandmother noticed you were down on your luck and has offered to buy you a license to fish on " + CheapestLake.Name + ". Would you like to go?", "Accept Granny's Cash?", delegate(MessageQueue.MessageResult r) {
-				if(r.Result == DialogResult.Accepted) {
+				if(r.Result == DialogResult.Yes) {
 					PoorHouse.IncrementHandoutCount(PoorHouse.WorkReason.License);
 					AwardFreeLicenseToThePoor();
                 }
@@ -125,7 +125,7 @@ public class GlobeMapController : SceneController {
 		else {
 
             MessageQueue.GameMessages.QueueMessage("A reputable businesswoman noticed you were down on your luck and has offered to buy you a license to fish on " + CheapestLake.Name + " if you watch a short video ad.", "Handouts!", delegate (MessageQueue.MessageResult r) {
-				if(r.Result == DialogResult.Accepted) {
+				if(r.Result == DialogResult.Yes) {
 					PoorHouse.PoorHouseWorkFinished += AwardFreeLicenseToThePoor;
 					PoorHouse.PutThePoorToWork(PoorHouse.WorkReason.License, SaveGame);
 				}
@@ -175,7 +175,7 @@ public class GlobeMapController : SceneController {
 				}
 				else {
 					MessageQueue.GameMessages.QueueMessage("Do you want to purchase a " + ((StoreItemBundle)licenseStore).Contents[0].QuantityDisplay + " license for " + lake.Name + " for " + licenseStore.DisplayPrice + "?", "Purchase License?", delegate(MessageQueue.MessageResult result) {
-						if(result.Result == DialogResult.Accepted) {
+						if(result.Result == DialogResult.Yes) {
 							licenseStore.Purchase(SaveGame, "worldMap", 1).HandlePurchaseResult(SaveGame, delegate {
                                 BoughtLakeLicense(lake.ID);
                             });

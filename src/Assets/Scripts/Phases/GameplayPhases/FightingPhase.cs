@@ -535,7 +535,7 @@ public class FightingPhase : InputPhase
                 lineTension = Lake.FishingLine.ReferenceLine.MaxTension;
             }
 
-            SoundManager.PlaySound(success ? SoundEffect.SprintSuccess : SoundEffect.SprintFail);
+            SoundManager.PlaySound(success ? SoundEffect.QTESuccess : SoundEffect.QTEFailure);
         }
         
     }

@@ -81,7 +81,7 @@ public class CastLinePhase: InputPhase
 		DepopulateLake();
 		Populator = new FishPopulator(Lake.Game);
 
-		CameraController.Orbit = Lake.Fisherman.CameraPivot;
+		((StaticCameraController)CameraController).Orbit = Lake.Fisherman.CameraPivot;
 
         Lake.SaveGame.Tutorials.Step(TutorialStep.StartCastPhase);
     }
@@ -281,7 +281,7 @@ public class CastLinePhase: InputPhase
 				StartPanAngle = 0;
 			}
 
-			CameraController.Pan = Pan;
+			((StaticCameraController)CameraController).Pan = Pan;
 			if (move)
 			{
 				cameraRay = Lake.Camera3D.ViewportPointToRay(viewportPosition);
@@ -378,7 +378,7 @@ public class CastLinePhase: InputPhase
 		lure.transform.position = lineAttachPoint;
 		lure.transform.LookAt(reticlePosition);
 		
-		var findicatorPosition = castResult.Hotspot == HotspotType.Miss ? Lake.LakeCastArea.CastTarget : reticlePosition;
+		var findicatorPosition = castResult.Hotspot == HotspotType.None ? Lake.LakeCastArea.CastTarget : reticlePosition;
 		var boatDistance = Lake.Boat.transform.position - findicatorPosition;
 		boatDistance.y = 0;
 		Lake.Findicator.SetReticlePosition(boatDistance.magnitude, Lake.LakeCastArea.MaxDistance);

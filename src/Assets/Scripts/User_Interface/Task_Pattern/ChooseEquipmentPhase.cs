@@ -41,7 +41,7 @@ public class ChooseEquipmentPhase: GenericPhase
 
 	public void SelectedEquipment()
 	{
-		if (Lake.ValidateEquipment())
+		if (Lake.ValidateEquipment(false))
 		{
 			if (enabled)
 			{

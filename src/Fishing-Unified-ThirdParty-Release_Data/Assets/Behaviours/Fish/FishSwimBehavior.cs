@@ -292,7 +292,7 @@ public class FishSwimBehavior : MonoBehaviour
 
         FishPopulationArea.OutsideFishPopulationAreaImportance areaState = this.BoundingArea.IsPointInArea(this.transform.position);
 
-		if (boredTimeElapsed < boredDuration || this.lure == null || (this.CurrentAttraction != LureBehavior.AttractionType.Strike && areaState != FishPopulationArea.OutsideFishPopulationAreaImportance.Accessible))
+		if (boredTimeElapsed < boredDuration || this.lure == null || (this.CurrentAttraction != LureBehavior.AttractionType.Strike && areaState != FishPopulationArea.OutsideFishPopulationAreaImportance.Inside))
         {
 			ChangeAttractionState(LureBehavior.AttractionType.None);
         }
@@ -315,7 +315,7 @@ public class FishSwimBehavior : MonoBehaviour
 		if (outsideFishPopulationArea && CurrentAttraction != LureBehavior.AttractionType.Strike)
 		{	
 			startPosition = transform.position;
-			if(BoundingArea.IsPointInArea(attractionIdleTarget) != FishPopulationArea.OutsideFishPopulationAreaImportance.Accessible)
+			if(BoundingArea.IsPointInArea(attractionIdleTarget) != FishPopulationArea.OutsideFishPopulationAreaImportance.Inside)
 			{
 				const int MaximumTries = 10;
 				for(int i = 0; i < MaximumTries; i++)

@@ -324,7 +324,7 @@ public class JiggingPhase : InputPhase
 		if (matchCount > 0) {
 			int localCount = Mathf.Clamp(matchCount, 1, MaximumSwipePatternLength) - 1;
 
-			SoundEffect step1 = SoundEffect.LurePatternStep1_1 + (MaximumSwipePatternLength - requiredCount);
+			SoundEffect step1 = SoundEffect.CorrectJig1 + (MaximumSwipePatternLength - requiredCount);
 			SoundEffect step = step1 + localCount;
 
 			SoundManager.PlaySound(step);

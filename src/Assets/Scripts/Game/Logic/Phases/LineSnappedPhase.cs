@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rebar.Ui;
 
 // A lap around the exiting phases.
 public class LineSnappedPhase : GenericPhase
@@ -20,7 +21,7 @@ public class LineSnappedPhase : GenericPhase
 				"That's a monster fish that got away! Watch a video for a second chance! (Number of retries left for this fish: " + mulligansAvailable + ")",
 				"Line Snapped!", (MessageQueue.MessageResult result) => {
 					switch (result.Result) {
-						case MessageQueue.Result.First:
+						case DialogResult.Yes:
 							// Watch an ad
 							new IncentivizedVideoLoader("mulliganCatch", (bool success) => {
 								if (success) {
@@ -49,7 +50,7 @@ public class LineSnappedPhase : GenericPhase
 	
 	private bool CanMulliganBeforeSnap(out int mulligansAvailable)
 	{
-		bool mulliganLevel = Fish.FishEntry.Size.FishLevel >= FishSizeLevel.Big;
+		bool mulliganLevel = Fish.FishEntry.Size.FishLevel >= FishSize.Level.Monster;
 		
 		if (mulliganLevel) {
 			int mulliganMax = TackleBox.Instance.GetIntValue("MulligansAllowed", null, 3);

@@ -139,7 +139,7 @@ public class FishCaughtController: MonoBehaviour
 			bool counts = game.LastFishCaughtCountsTowardChallenge;
 			
 			ChallengeText.text = counts ? game.CurrentChallenge.GetRemainingText(game.SaveGame) :
-                                        game.CurrentChallenge.Challenge.GetGoalText(game.DidCatchFish, game.SaveGame);
+                                        game.CurrentChallenge.Challenge.GetGoalText(game.CurrentChallenge, game.SaveGame);
 			
 			SetTimer(game.CurrentChallenge.ElapsedTime, game.CurrentChallenge.Challenge.TimeAllowed);
 			
@@ -218,7 +218,7 @@ public class FishCaughtController: MonoBehaviour
 			MessageQueue.GameMessages.QueueMessage(message,
 			                                       string.Empty,
 			                                       result => {
-				if(result.Result == DialogManager.Result.NEGATIVE)
+				if(result.Result == DialogResult.Yes)
 					ClaimDialog.Show(Lake);}, "Rewards", "Continue", null);
 		}
 		

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class RodBehavior : MonoBehaviour
+{
+	public Transform Nub;
+	public Animator RodAnimator;
+}

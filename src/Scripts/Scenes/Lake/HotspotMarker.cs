@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HotspotMarker : MonoBehaviour
+{
+	public LakeController Lake;
+	public bool IsSecret;
+}
