@@ -128,10 +128,15 @@ public class DesignConsoleJobTests
 		var displayer = OpenConsole();
 		displayer.Click("Cognito");
 		Assert.Contains(displayer.ControlTitles(), title => title.Contains("DOES NOT SUPPORT syncing") || title.Contains("NOT SUPPORTED"));
-		var path = Path.Combine(ApplicationUtils.PersistentDataPath, "main");
-		displayer.Click("Save If Necessary");
+		var path = Path.Combine(ApplicationUtils.PersistentDataPath, "FakeCognito", "Main", "Main");
+		File.Delete(path);
 		displayer.Click("Force Save Now");
-		Engine.Step();
-		Assert.True(AldedexSaveManager.Instance.CurrentSaveGame != null);
+		Engine.StepUntil(() => File.Exists(path));
+		Assert.True(File.Exists(path));
+		var forced = File.GetLastWriteTimeUtc(path);
+		AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.PlayerName = "Saved Again";
+		displayer.Click("Save If Necessary");
+		Engine.StepUntil(() => File.ReadAllText(path).Length > 0 && File.GetLastWriteTimeUtc(path) > forced);
+		Assert.True(File.GetLastWriteTimeUtc(path) > forced);
 	}
 }
