@@ -343,7 +343,7 @@ namespace Rebar.Util.DesignConsole
 															true,
 															(error) =>
 															{
-																if (error.ErrorType == GameDataTransfer.ErrorType.None)
+																if (error.ErrorType == GameDataTransfer.Error.Type.NoError)
 																{
 																	uploadStatus.Text = "Upload Completed.";
 																}
