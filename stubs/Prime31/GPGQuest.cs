@@ -1,6 +1,7 @@
 // Stand-in for Prime31's Play Game Services quest types.
 namespace Prime31 {
 	public enum GPGQuestState {
+		open,
 		accepted,
 		completed,
 		claimed,
@@ -10,10 +11,16 @@ namespace Prime31 {
 
 	public enum GPGQuestMilestoneState {
 		notStarted,
-		completed
+		notCompleted,
+		completed,
+		claimed
 	}
 
 	public class GPGQuestMilestone {
+		public string eventId;
+		public int currentCount;
+		public int targetCount;
+		public string rewardData;
 		public GPGQuestMilestoneState stateEnum;
 	}
 

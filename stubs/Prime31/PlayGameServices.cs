@@ -1,4 +1,4 @@
-// Stand-in for Prime31's Play Game Services plugin: a local player signs in when asked; unlocked and incremented achievements, submitted scores and incremented events are kept in memory.
+// Stand-in for Prime31's Play Game Services plugin: a local player signs in when asked; the app's achievements, unlocked and incremented achievements, submitted scores, incremented events and the quests they advance are kept in memory; the quests view accepts open quests and claims completed ones.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,6 +54,10 @@ namespace Prime31 {
 		public static event Action<string, string> loadScoresFailedEvent;
 		public static event Action<string, Dictionary<string, object>> submitScoreSucceededEvent;
 		public static event Action<string, string> submitScoreFailedEvent;
+		public static event Action<List<GPGQuest>> allQuestsLoadedEvent;
+		public static event Action<GPGQuest> questAcceptedEvent;
+		public static event Action<GPGQuest> questCompletedEvent;
+		public static event Action<GPGQuest> questMilestoneClaimedEvent;
 
 		internal static void OnAuthenticationSucceeded(string playerName) {
 			if (authenticationSucceededEvent != null) {
@@ -90,9 +94,24 @@ namespace Prime31 {
 				submitScoreFailedEvent(leaderboardId, error);
 			}
 		}
+
+		internal static void OnAllQuestsLoaded(List<GPGQuest> quests) {
+			if (allQuestsLoadedEvent != null) {
+				allQuestsLoadedEvent(quests);
+			}
+		}
+
+		internal static void OnQuestChanged(GPGQuest quest) {
+			var handler = quest.stateEnum == GPGQuestState.accepted ? questAcceptedEvent
+				: quest.stateEnum == GPGQuestState.completed ? questCompletedEvent
+				: questMilestoneClaimedEvent;
+			if (handler != null) {
+				handler(quest);
+			}
+		}
 	}
 
-	public static class PlayGameServices {
+	public static partial class PlayGameServices {
 		private const int AchievementStateUnlocked = 0;
 		private const int AchievementStateRevealed = 1;
 		private const string LocalPlayerId = "g00000000000000000001";
@@ -108,6 +127,13 @@ namespace Prime31 {
 		private static readonly Dictionary<string, GPGAchievementMetadata> achievements = new Dictionary<string, GPGAchievementMetadata>();
 		private static readonly Dictionary<string, List<SubmittedScore>> scores = new Dictionary<string, List<SubmittedScore>>();
 		private static readonly Dictionary<string, int> events = new Dictionary<string, int>();
+		private static readonly List<GPGQuest> quests = new List<GPGQuest>();
+
+		static partial void AddAppAchievements();
+
+		public static void AddQuest(GPGQuest quest) {
+			quests.Add(quest);
+		}
 
 		public static void authenticate() {
 			signedIn = true;
@@ -133,6 +159,7 @@ namespace Prime31 {
 		}
 
 		public static List<GPGAchievementMetadata> getAllAchievementMetadata() {
+			AddAppAchievements();
 			return achievements.Values.ToList();
 		}
 
@@ -219,6 +246,45 @@ namespace Prime31 {
 			int count;
 			events.TryGetValue(eventId, out count);
 			events[eventId] = count + steps;
+			if (!signedIn) {
+				return;
+			}
+			foreach (var quest in quests.ToList()) {
+				var milestone = quest.currentMilestone;
+				if (quest.stateEnum != GPGQuestState.accepted || milestone.eventId != eventId || milestone.stateEnum == GPGQuestMilestoneState.completed || milestone.stateEnum == GPGQuestMilestoneState.claimed) {
+					continue;
+				}
+				milestone.currentCount = Math.Min(milestone.currentCount + steps, milestone.targetCount);
+				milestone.stateEnum = GPGQuestMilestoneState.notCompleted;
+				if (milestone.currentCount >= milestone.targetCount) {
+					milestone.stateEnum = GPGQuestMilestoneState.completed;
+					quest.stateEnum = GPGQuestState.completed;
+					GPGManager.OnQuestChanged(quest);
+				}
+			}
+		}
+
+		public static void loadAllQuests() {
+			if (signedIn) {
+				GPGManager.OnAllQuestsLoaded(quests.ToList());
+			}
+		}
+
+		public static void showQuests() {
+			if (!signedIn) {
+				return;
+			}
+			foreach (var quest in quests.ToList()) {
+				if (quest.stateEnum == GPGQuestState.open) {
+					quest.stateEnum = GPGQuestState.accepted;
+					quest.acceptedTimestamp = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
+					GPGManager.OnQuestChanged(quest);
+				} else if (quest.stateEnum == GPGQuestState.completed && quest.currentMilestone.stateEnum == GPGQuestMilestoneState.completed) {
+					quest.currentMilestone.stateEnum = GPGQuestMilestoneState.claimed;
+					quest.stateEnum = GPGQuestState.claimed;
+					GPGManager.OnQuestChanged(quest);
+				}
+			}
 		}
 
 		private static GPGAchievementMetadata Achievement(string achievementId) {

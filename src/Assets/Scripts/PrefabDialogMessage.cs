@@ -8,7 +8,7 @@ public class PrefabDialogMessage : IQueueableMessage
     private string PrefabName;
     private Action<GameObject> ConfigureCallback;
 
-    public PrefabDialogMessage(string prefabName, Action<GameObject> configureCallback)
+    public PrefabDialogMessage(string prefabName, Action<GameObject> configureCallback = null)
     {
         PrefabName = prefabName;
         ConfigureCallback = configureCallback;

@@ -1,6 +1,7 @@
 using Rebar.Saving;
 using Rebar;
 using Rebar.Sauron;
+using Rebar.Identity;
 
 namespace Cognito {
 	public class IdentityProviderShell : IdentityProvider {
@@ -28,11 +29,11 @@ namespace Cognito {
 		
 		protected override void RestorePreviousSession() {
 			// There is no previous session to recover in Shell so call the very last method 
-			RestorePreviousSessionFinished();
+			RestorePreviousSessionFinished(null);
 		}
 		
 		protected override void Logout() {
-			LogoutFinished();
+			LogoutFinished(null);
 		}
 				
 		public override string Identity {

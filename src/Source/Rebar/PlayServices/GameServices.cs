@@ -244,7 +244,7 @@ namespace Rebar
 		{
 			MessageQueue.SystemMessages.QueueMessage(new DialogMessage(GetGameServicesLoginPrompt(reason), "LOG IN", "Log In", "Cancel", null, null), result =>
 			{
-				if (result.Result == DialogResult.Primary)
+				if (result.Result == DialogResult.Yes)
 				{
 					RunWhenLoggedIn(onLoginComplete, true);
 					PlayGameServices.authenticate(); //Prompt login

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Analytics;
 using Rebar;
+using Rebar.Identity;
 using Rebar.Saving;
 using Rebar.Ui;
 using Rebar.Util;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Analytics;
 using Rebar;
+using Rebar.Identity;
 using Rebar.Saving;
 using Rebar.Ui;
 using Rebar.Util;

@@ -1,5 +1,6 @@
 using System;
 using Rebar;
+using Rebar.Identity;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;

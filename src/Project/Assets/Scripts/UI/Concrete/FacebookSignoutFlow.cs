@@ -58,7 +58,7 @@ public class FacebookSignoutFlow
 			component.Message = "Saving game...";
 		});
 		Queue.QueueMessage(waitMessage, CancelSignOut);
-		switch (AldedexSaveManager.Instance.SaveData(forceUpload: true, throttled: false, interactive: false, delegate(AbstractSaveManager.SyncResult syncResult)
+		switch (AldedexSaveManager.Instance.SaveData(true, true, false, delegate(AbstractSaveManager.SyncResult syncResult)
 		{
 			if (waitMessage != null)
 			{

@@ -1,0 +1,9 @@
+namespace Rebar
+{
+	public enum LeaderboardScope
+	{
+		Daily,
+		Weekly,
+		Overall,
+	}
+}
