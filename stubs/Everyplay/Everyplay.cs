@@ -1,4 +1,4 @@
-// Stand-in for the Everyplay gameplay-recording SDK: recording is supported and its state is held; nothing is recorded or played.
+// Stand-in for the Everyplay gameplay-recording SDK: recording is supported and its state and metadata are held; nothing is recorded or played.
 public static class Everyplay {
 	public delegate void WasClosedDelegate();
 	public delegate void ReadyForRecordingDelegate(bool enabled);
@@ -15,6 +15,8 @@ public static class Everyplay {
 	public static event UploadDidStartDelegate UploadDidStart;
 	public static event UploadDidProgressDelegate UploadDidProgress;
 	public static event UploadDidCompleteDelegate UploadDidComplete;
+
+	public static readonly System.Collections.Generic.Dictionary<string, object> Metadata = new System.Collections.Generic.Dictionary<string, object>();
 
 	private static bool recording;
 	private static bool paused;
@@ -39,6 +41,7 @@ public static class Everyplay {
 	}
 
 	public static void SetMetadata(string key, object value) {
+		Metadata[key] = value;
 	}
 
 	public static void StartRecording() {

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook Unity SDK: a local test identity logs in when the player asks for it; the Graph API answers that identity and blank pictures; requests and shares succeed; app events go nowhere.
+// Stand-in for the Facebook Unity SDK: a local test identity logs in when the player asks for it; the Graph API answers that identity and blank pictures; requests succeed; shares succeed and are kept; app events go nowhere.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,6 +86,8 @@ namespace Facebook.Unity {
 
 		private static int requestCount;
 
+		public static readonly List<Dictionary<string, object>> SharedLinks = new List<Dictionary<string, object>>();
+
 		public static bool IsInitialized { get; private set; }
 
 		public static bool IsLoggedIn {
@@ -157,6 +159,12 @@ namespace Facebook.Unity {
 
 		public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null) {
 			var postId = TestUserId + "_" + (++requestCount);
+			SharedLinks.Add(new Dictionary<string, object> {
+				{ "link", contentURL },
+				{ "name", contentTitle },
+				{ "description", contentDescription },
+				{ "picture", photoURL }
+			});
 			if (callback != null) {
 				callback(new FacebookResult { PostId = postId, RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "postId", postId } }) });
 			}

@@ -1,0 +1,124 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Facebook.Unity;
+using Prime31;
+using Rebar;
+using Rebar.Identity;
+using Rebar.Saving;
+using Rebar.Util;
+using UnityEngine;
+using Xunit;
+
+public class IdentityTests
+{
+	static AldedexSaveManager NewManager()
+	{
+		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		var manager = new AldedexSaveManager();
+		manager.IdentityProvider = IdentityProviderFacebook.Instance;
+		return manager;
+	}
+
+	static void Answer(MessageQueue queue, DialogResult result)
+	{
+		var messages = (IList)typeof(MessageQueue).GetField("messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(queue);
+		var queued = messages[messages.Count - 1];
+		var message = (IQueueableMessage)queued.GetType().GetProperty("Message").GetValue(queued);
+		queue.Remove(message, result);
+	}
+
+	static void SignIn(SaveGame game)
+	{
+		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
+		Assert.True(Engine.StepUntil(() => game.Identity.ID != null && game.GameData.Player.PlayerName != null));
+	}
+
+	[Fact]
+	public void Job1_FacebookSigninLinksTheSaveAndFillsTheProfile_AnotherAccountStartsTheErrorFlow()
+	{
+		var game = NewManager().CurrentSaveGame;
+		SignIn(game);
+		Assert.Equal("graph.facebook.com", game.Identity.Provider);
+		Assert.Equal(IdentityProviderFacebook.Instance.Identity, game.Identity.ID);
+		Assert.Equal("Test Angler", game.GameData.Player.PlayerName);
+		Assert.Equal(PlayerData.PlayerCharacterType.HumanMale, game.GameData.Player.Character);
+		Assert.Equal("graph.facebook.com:" + game.Identity.ID, game.TeamPlay.PlayerKey);
+
+		game.Identity.ID = "another-account";
+		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Full, MessageQueue.GameMessages);
+		Assert.True(MessageQueue.GameMessages.HasQueuedMessages);
+		Assert.Equal(IdentityProvider.State.Authenticated, IdentityProviderFacebook.Instance.AuthenticationState);
+	}
+
+	[Fact]
+	public void Job2_SignoutResetsTheSaveAndClearsTheIdentity_ThePreviousSessionIsRestoredOnTheNextStart()
+	{
+		var manager = NewManager();
+		SignIn(manager.CurrentSaveGame);
+		var restarted = (IdentityProviderFacebook)System.Activator.CreateInstance(typeof(IdentityProviderFacebook), true);
+		Assert.Equal(IdentityProvider.State.PreviouslyAuthenticated, restarted.AuthenticationState);
+		IdentityProviderError? restoreError = IdentityProviderError.InternalError;
+		restarted.RestorePreviousSession((provider, error) => restoreError = error);
+		Engine.Step();
+		Assert.Null(restoreError);
+		Assert.True(restarted.Authenticated);
+
+		FacebookSigninDialogManager.DisplayFacebookDialog(manager.CurrentSaveGame, FacebookSigninFlowType.Full, MessageQueue.GameMessages);
+		Answer(MessageQueue.GameMessages, DialogResult.No);
+		Assert.True(Engine.StepUntil(() => !IdentityProviderFacebook.Instance.Authenticated));
+		Assert.Null(AldedexSaveManager.Instance.CurrentSaveGame.Identity.ID);
+		Assert.Null(AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.PlayerName);
+		Assert.False(FB.IsLoggedIn);
+	}
+
+	[Fact]
+	public void Job3_GooglePlayUnlocksAchievementsPostsLeaderboardRanksAndOffersQuestAwards()
+	{
+		var game = NewManager().CurrentSaveGame;
+		string unlocked = null;
+		AchievementsManager.AchievementUnlocked += id => unlocked = id;
+		GameServices.Authenticate();
+		Assert.True(GameServices.IsLoggedIn());
+
+		var achievement = TackleBox.Instance.AllActions.GetUnorderedItems<EvaluatedAchievement>().First(a => a.Enabled && a.IncrementStep == null);
+		achievement.ForceUnlockAchievement(game);
+		Assert.Equal(achievement.AchievementID, unlocked);
+		Assert.True(AchievementsManager.GetMetadata(achievement.AchievementID).Completed);
+		Assert.True(game.Achievements.IsAchievementUnlocked(achievement));
+
+		int rank = 0;
+		NotificationCenter.DefaultCenter.AddObserver(note => rank = (int)note.UserInfo[EvaluatedLeaderboard.RankKey], EvaluatedLeaderboard.HighScorePostedNotification);
+		var leaderboard = new EvaluatedLeaderboard(new Dictionary<string, object> { { "leaderboardID", "lb_fish_caught" }, { "leaderboardType", "fishCaught" }, { "expression", "1" }, { "score", "Test.Score" } }, 0);
+		var context = new EvaluatorVariables();
+		context.SetVariable("Test.Score", 42.0);
+		Assert.True(leaderboard.EvaluateAction(game, context));
+		Assert.Equal(1, rank);
+		List<LeaderboardScore> scores = null;
+		LeaderboardsManager.LoadScores("lb_fish_caught", LeaderboardScope.Overall, false, scoresLoaded => scores = scoresLoaded);
+		Assert.Equal(42, scores.Single().Value);
+
+		PlayGameServices.AddQuest(new GPGQuest { questId = "q1", name = "Catch 2", stateEnum = GPGQuestState.accepted, currentMilestone = new GPGQuestMilestone { eventId = "ev_catch", targetCount = 2, rewardData = "{\"awd\":{}}" } });
+		QuestsManager.RefreshQuests();
+		object offered = null;
+		NotificationCenter.DefaultCenter.AddObserver(note => offered = note.UserInfo[GameQuests.AwardKey], GameQuests.QuestCompletedNotification);
+		game.Quests.IncrementEvent("ev_catch", 2);
+		Assert.Equal(GPGQuestState.completed, QuestsManager.AllQuests["q1"].stateEnum);
+		Assert.NotNull(offered);
+	}
+
+	[Fact]
+	public void Job4_ACaughtFishIsSharedOnFacebookWithItsText()
+	{
+		var game = NewManager().CurrentSaveGame;
+		var lake = TackleBox.Instance.Lakes.Get("lakeTutorial");
+		var fishing = new SoloGame(game, lake, lake.GetLocations().First(), GameTime.Now);
+		var fish = new FishEntry(TackleBox.Instance.Fish.First(), new FishSize(FishSize.Level.Large, 1f));
+		var share = new GameObject().AddComponent<ShareController>();
+		share.SetFish(fishing, fish, null);
+		Assert.EndsWith(fish.ReferenceFish.Name, (string)Everyplay.Metadata["Fish"]);
+		share.PressedShareFacebook();
+		Assert.Equal("I just caught " + fish, FB.SharedLinks.Last()["description"]);
+	}
+}
