@@ -57,6 +57,7 @@ public class IdentityTests
 	{
 		var manager = NewManager();
 		SignIn(manager.CurrentSaveGame);
+		Engine.Step();
 		var restarted = (IdentityProviderFacebook)System.Activator.CreateInstance(typeof(IdentityProviderFacebook), true);
 		Assert.Equal(IdentityProvider.State.PreviouslyAuthenticated, restarted.AuthenticationState);
 		IdentityProviderError? restoreError = IdentityProviderError.InternalError;
