@@ -24,7 +24,7 @@ public class SauronClient {
 	public const string ErrorNoConnection = "No Connection";
 	public const string ErrorClient = "Client Error: ";
 
-	private const string hostName = "session.example";
+	private static string hostName { get { return new Uri(Engine.ServerUrl).Host; } }
 	private const string serverURL = "https://session.example/sessionControl";
 	private const long dnsTestMillis = 2000;
 

@@ -247,6 +247,11 @@ namespace Rebar.Sauron
 			return cachedConfig;
 		}
 		
+		public Dictionary<string, object> GetConfig()
+		{
+			return GetConfig(false);
+		}
+
 		public Dictionary<string, object> GetAppDictionary()
 		{
 			return GetConfig( false ).Get<Dictionary<string, object>, string, object>( "app", null );

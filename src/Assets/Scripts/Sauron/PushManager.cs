@@ -37,7 +37,7 @@ namespace Rebar.Sauron
         private void RegisterForPushNotifications(string googleRegistrationID)
         {
             needsToRegisterFromSessionController = NeedsAndroidRegistration();
-            needsToUnregisterFromSessionController = ArePushesEnabled();
+            needsToUnregisterFromSessionController = !ArePushesEnabled();
             AndroidJavaClass bridge = new AndroidJavaClass("com.valdarel.unityjavabridge.GcmBridge");
             AndroidJavaObject gcmBridge = bridge.CallStatic<AndroidJavaObject>("getInstance");
             gcmBridge.Call("register", needsToRegisterFromSessionController, googleRegistrationID);

@@ -156,7 +156,7 @@ public class AppInstance {
 
     public long Check(object checkInfo) {
         return (Version == 0 ? 0 : Version/2) 
-            + (DeviceType == null ? 0 : DeviceType.GetHashCode())
+            + (DeviceType == null ? 0 : BitConverter.ToInt32(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(DeviceType)), 0))
             + (OsVersion == 0 ? 0 : OsVersion % 17)
             + (ScreenWidth == 0 ? 0 : ScreenWidth/7)
             + (ScreenHeight == 0 ? 0 : ScreenHeight/5)

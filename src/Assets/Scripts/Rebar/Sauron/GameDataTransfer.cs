@@ -176,6 +176,7 @@ namespace Rebar.Sauron
 						break;
 					}
 				}
+				if (callback != null) callback(null, new Error(Error.Type.ServerError, "No game data in the server's response"));
 			}
 		}
 	}

@@ -1,0 +1,10 @@
+namespace Rebar.Sauron
+{
+	public enum InboxMessageState
+	{
+		Unread,
+		Read,
+		Deleted,
+		Unavailable,
+	}
+}

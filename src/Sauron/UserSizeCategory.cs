@@ -1,0 +1,10 @@
+namespace Rebar.Sauron {
+
+public enum UserSizeCategory {
+	None,
+	Small,
+	Medium,
+	Large,
+}
+
+}
