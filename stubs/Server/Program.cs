@@ -15,7 +15,7 @@ namespace AldedexServer {
 public sealed class Settings {
 	public string Url = Environment.GetEnvironmentVariable("ALDEDEX_SERVER") ?? "http://127.0.0.1:8642";
 	public string DataFolder = Environment.GetEnvironmentVariable("ALDEDEX_SERVER_DATA") ?? Path.Combine(Path.GetTempPath(), "aldedex-server");
-	public string EncryptionKey = Environment.GetEnvironmentVariable("ALDEDEX_SERVER_KEY") ?? "aldedex-standin";
+	public string EncryptionKey = SharedSettings.EncryptionKey;
 	public string Expired = NullIfEmpty(Environment.GetEnvironmentVariable("ALDEDEX_SERVER_EXPIRED"));
 	public string RepositoryRoot = FindRepositoryRoot();
 	public string GameAssembly = Environment.GetEnvironmentVariable("ALDEDEX_GAME_ASSEMBLY");
