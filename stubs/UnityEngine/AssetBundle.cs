@@ -31,6 +31,14 @@ namespace UnityEngine
 		public void Unload(bool unloadAllLoadedObjects) { }
 	}
 
+	public class AssetBundleManifest : Object
+	{
+		public Hash128 GetAssetBundleHash(string assetBundleName)
+		{
+			return new Hash128();
+		}
+	}
+
 	public class AssetBundleRequest : AsyncOperation
 	{
 		public Object asset

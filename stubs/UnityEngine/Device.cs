@@ -1,5 +1,6 @@
 // Stand-in for Unity's device and settings classes (Screen, SystemInfo, QualitySettings, Caching): plain values that the code reads and sets.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -136,6 +137,15 @@ namespace UnityEngine
 
 	public static class Caching
 	{
+		static readonly HashSet<string> cachedVersions = new HashSet<string>();
+
+		internal static void Remember(string url, int version)
+		{
+			lock (cachedVersions) {
+				cachedVersions.Add(url + "#" + version);
+			}
+		}
+
 		public static long maximumAvailableDiskSpace { get; set; } = 4L * 1024 * 1024 * 1024;
 		public static long spaceOccupied { get; set; }
 
@@ -146,13 +156,18 @@ namespace UnityEngine
 
 		public static bool CleanCache()
 		{
+			lock (cachedVersions) {
+				cachedVersions.Clear();
+			}
 			spaceOccupied = 0;
 			return true;
 		}
 
 		public static bool IsVersionCached(string url, int version)
 		{
-			return false;
+			lock (cachedVersions) {
+				return cachedVersions.Contains(url + "#" + version);
+			}
 		}
 
 		public static bool IsVersionCached(string url, Hash128 hash)

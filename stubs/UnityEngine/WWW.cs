@@ -53,6 +53,8 @@ namespace UnityEngine
 		string m_Error;
 		Dictionary<string, string> m_Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		bool m_IsDone;
+		int cacheVersion = -1;
+		AssetBundle m_AssetBundle;
 
 		public WWW(string url) : this(url, null, null) { }
 		public WWW(string url, byte[] postData) : this(url, postData, null) { }
@@ -130,6 +132,9 @@ namespace UnityEngine
 				m_Headers = resultHeaders;
 			}
 			m_IsDone = true;
+			if (cacheVersion >= 0 && string.IsNullOrEmpty(m_Error)) {
+				Caching.Remember(m_Url, cacheVersion);
+			}
 		}
 
 		public override bool keepWaiting { get { return !m_IsDone; } }
@@ -158,8 +163,8 @@ namespace UnityEngine
 			Engine.RemoveRequest(this);
 		}
 
-		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
+		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url) { cacheVersion = version }; }
+		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url) { cacheVersion = version }; }
 
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
 		public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
@@ -205,7 +210,15 @@ namespace UnityEngine
 	public partial class WWW
 	{
 		public Texture2D texture { get { return (Texture2D)Resources.Blank(typeof(Texture2D), url); } }
-		public AssetBundle assetBundle { get { return null; } }
+		public AssetBundle assetBundle
+		{
+			get {
+				if (m_AssetBundle == null && isDone && string.IsNullOrEmpty(error) && bytes.Length > 0) {
+					m_AssetBundle = new AssetBundle();
+				}
+				return m_AssetBundle;
+			}
+		}
 		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return new WWW(url); }
 		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url); }
 	}
