@@ -13,6 +13,7 @@ using Xunit;
 public class SauronClientTests : IDisposable
 {
 	readonly ServerStandIn server;
+	readonly List<NotificationCenter.NotificationHandler> handlers = new List<NotificationCenter.NotificationHandler>();
 
 	public SauronClientTests()
 	{
@@ -25,8 +26,21 @@ public class SauronClientTests : IDisposable
 
 	public void Dispose()
 	{
+		if (Sauron.Instance != null) {
+			Sauron.Instance.Shutdown();
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
+		}
 		Sauron.TearDownUnitTestingSauron();
 		server.Dispose();
+	}
+
+	void Observe(string notificationName, NotificationCenter.NotificationHandler handler)
+	{
+		handlers.Add(handler);
+		NotificationCenter.DefaultCenter.AddObserver(handler, notificationName);
 	}
 
 	static SauronBehaviour StartSauron()
@@ -63,7 +77,7 @@ public class SauronClientTests : IDisposable
 		Assert.NotEqual(0UL, userID);
 		Assert.NotEqual(0UL, (ulong)response[Sauron.AppInstanceIDKey]);
 		Assert.Equal(userID, RequestParameters.Instance.UserID);
-		Assert.True(TimeManager.Instance.HasServerTime);
+		Assert.True(TimeManager.Instance.HasServerTime());
 
 		Activator.CreateInstance(typeof(RequestParameters), true);
 		Assert.Equal(userID, RequestParameters.Instance.UserID);
@@ -79,7 +93,7 @@ public class SauronClientTests : IDisposable
 	public void ANewConfigFromTheServerIsPostedAndAnswersGetAppDictionary()
 	{
 		bool loaded = false;
-		NotificationCenter.DefaultCenter.AddObserver(note => loaded = true, Sauron.ConfigurationLoadedNotification);
+		Observe(Sauron.ConfigurationLoadedNotification, note => loaded = true);
 		StartSauron();
 		NextSessionResponse();
 		Assert.True(loaded);
@@ -93,7 +107,7 @@ public class SauronClientTests : IDisposable
 		using (ServerStandIn expiring = new ServerStandIn("critical")) {
 			Engine.ServerUrl = expiring.Url;
 			Dictionary<string, object> expired = null;
-			NotificationCenter.DefaultCenter.AddObserver(note => expired = new Dictionary<string, object>(note.UserInfo), VersionManager.VersionExpiredNotification);
+			Observe(VersionManager.VersionExpiredNotification, note => expired = new Dictionary<string, object>(note.UserInfo));
 			StartSauron();
 			Assert.True(Engine.StepUntil(() => expired != null, 3000));
 			Assert.True((bool)expired[VersionManager.CriticalExpirationKey]);
@@ -109,7 +123,7 @@ public class SauronClientTests : IDisposable
 		StartSauron();
 		NextSessionResponse();
 		bool reloaded = false;
-		NotificationCenter.DefaultCenter.AddObserver(note => reloaded = true, InboxManager.InboxMessagesLoadedNotification);
+		Observe(InboxManager.InboxMessagesLoadedNotification, note => reloaded = true);
 		InboxManager.Instance.CheckForMailNow();
 		Assert.True(Engine.StepUntil(() => reloaded, 3000));
 		List<InboxMessage> messages = InboxManager.Instance.GetAvailableMessages();
@@ -118,9 +132,14 @@ public class SauronClientTests : IDisposable
 		messages[0].IsRead = true;
 		Assert.Equal(0, InboxManager.Instance.CountUnreadMessages());
 		string action = null;
-		AdvertisingEvents.Instance.AppAction += (sender, args) => action = args.ToString();
+		EventHandler<AdvertisingEvents.AdvertisingAppEventArgs> onAction = (sender, args) => {
+			action = args.ActionType;
+			args.Handled = true;
+		};
+		AdvertisingEvents.Instance.AppAction += onAction;
 		Assert.True(AdvertisingEvents.Instance.ActivateAdvertisingAction(messages[0], messages[0].AppAction));
-		Assert.NotNull(action);
+		AdvertisingEvents.Instance.AppAction -= onAction;
+		Assert.Equal("ViewShop", action);
 		messages[0].Delete();
 		Assert.Empty(InboxManager.Instance.GetAvailableMessages());
 		InboxManager.Instance.SaveContentList();
@@ -156,7 +175,7 @@ public class SauronClientTests : IDisposable
 		Assert.Equal(GameDataTransfer.Error.Type.NoError, uploaded.ErrorType);
 
 		bool reloaded = false;
-		NotificationCenter.DefaultCenter.AddObserver(note => reloaded = true, InboxManager.InboxMessagesLoadedNotification);
+		Observe(InboxManager.InboxMessagesLoadedNotification, note => reloaded = true);
 		InboxManager.Instance.CheckForMailNow();
 		Assert.True(Engine.StepUntil(() => reloaded, 3000));
 		string recoveryURL = InboxManager.Instance.GetAvailableMessages().Find(m => m.AppAction != null && m.AppAction.StartsWith("OpenURL:")).AppAction;
