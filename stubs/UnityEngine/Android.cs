@@ -1,5 +1,7 @@
-// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy, AndroidJNI): no device is here, so calls answer plain values.
+// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy, AndroidJNI): no device is here, so calls answer plain values, or a C# stand-in of the Java class does.
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -18,24 +20,47 @@ namespace UnityEngine
 		public IntPtr l;
 	}
 
+	// A Java class answers through a C# class of the same full name (a stand-in the game ships) where there is one, else with plain values.
 	public class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
+		static readonly Dictionary<string, Type> standIns = new Dictionary<string, Type>();
+
+		Type m_Class;
+		object m_Target;
+
+		public AndroidJavaObject(string className, params object[] args)
+		{
+			m_Class = StandIn(className);
+			if (m_Class != null && !m_Class.IsAbstract) {
+				m_Target = Activator.CreateInstance(m_Class, args);
+			}
+		}
 
 		protected AndroidJavaObject() { }
 
-		public void Call(string methodName, params object[] args) { }
+		protected AndroidJavaObject(string className, bool classOnly)
+		{
+			m_Class = StandIn(className);
+		}
+
+		public void Call(string methodName, params object[] args)
+		{
+			Invoke(m_Target, methodName, args);
+		}
 
 		public ReturnType Call<ReturnType>(string methodName, params object[] args)
 		{
-			return Answer<ReturnType>();
+			return Convert<ReturnType>(Invoke(m_Target, methodName, args));
 		}
 
-		public void CallStatic(string methodName, params object[] args) { }
+		public void CallStatic(string methodName, params object[] args)
+		{
+			Invoke(null, methodName, args);
+		}
 
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
 		{
-			return Answer<ReturnType>();
+			return Convert<ReturnType>(Invoke(null, methodName, args));
 		}
 
 		public FieldType Get<FieldType>(string fieldName)
@@ -49,6 +74,48 @@ namespace UnityEngine
 		}
 
 		public void Dispose() { }
+
+		object Invoke(object target, string methodName, object[] args)
+		{
+			if (m_Class == null) {
+				return null;
+			}
+			BindingFlags flags = BindingFlags.Public | (target == null ? BindingFlags.Static : BindingFlags.Instance);
+			foreach (MethodInfo method in m_Class.GetMethods(flags)) {
+				if (method.Name == methodName && method.GetParameters().Length == (args == null ? 0 : args.Length)) {
+					return method.Invoke(target, args);
+				}
+			}
+			return null;
+		}
+
+		static ReturnType Convert<ReturnType>(object result)
+		{
+			if (result == null) {
+				return Answer<ReturnType>();
+			}
+			if (typeof(ReturnType) == typeof(AndroidJavaObject) && !(result is AndroidJavaObject)) {
+				return (ReturnType)(object)new AndroidJavaObject { m_Class = result.GetType(), m_Target = result };
+			}
+			return (ReturnType)result;
+		}
+
+		static Type StandIn(string className)
+		{
+			lock (standIns) {
+				Type type;
+				if (!standIns.TryGetValue(className, out type)) {
+					foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
+						type = assembly.GetType(className.Replace('$', '+'), false);
+						if (type != null) {
+							break;
+						}
+					}
+					standIns[className] = type;
+				}
+				return type;
+			}
+		}
 
 		internal static T Answer<T>()
 		{
@@ -67,7 +134,7 @@ namespace UnityEngine
 
 	public class AndroidJavaClass : AndroidJavaObject
 	{
-		public AndroidJavaClass(string className) { }
+		public AndroidJavaClass(string className) : base(className, true) { }
 	}
 
 	public class AndroidJavaProxy

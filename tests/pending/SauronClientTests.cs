@@ -43,7 +43,7 @@ public class SauronClientTests : IDisposable
 		NotificationCenter.DefaultCenter.AddObserver(handler, notificationName);
 	}
 
-	static SauronBehaviour StartSauron()
+	static SauronBehaviour StartSauron(string pushRegistrationID = null)
 	{
 		GameObject host = new GameObject("Sauron");
 		SauronBehaviour behaviour = host.AddComponent<SauronBehaviour>();
@@ -52,6 +52,7 @@ public class SauronClientTests : IDisposable
 		behaviour.AppID = "aldedex";
 		behaviour.BuildType = "DEV";
 		behaviour.EnableAndroidAnalytics = false;
+		behaviour.GooglePushRegistrationID = pushRegistrationID;
 		host.SendMessage("DoInitialization");
 		return behaviour;
 	}
@@ -144,6 +145,34 @@ public class SauronClientTests : IDisposable
 		Assert.Empty(InboxManager.Instance.GetAvailableMessages());
 		InboxManager.Instance.SaveContentList();
 		Assert.Contains("Deleted", File.ReadAllText(Path.Combine(Application.persistentDataPath, "inbox.json")));
+	}
+
+	string SendUntilPushResult()
+	{
+		for (int send = 0; send < 3; send++) {
+			string result = NextSessionResponse().Get<string, string, object>(Sauron.SNSResultKey, null);
+			if (result != null) {
+				return result;
+			}
+			Sauron.Instance.SendSessionRequestNow();
+		}
+		return null;
+	}
+
+	[Fact]
+	public void EnablingPushesRegistersTheTokenWithTheServerAndDisablingUnregistersIt()
+	{
+		StartSauron("aldedex-sender");
+		Assert.True(PushManager.Instance.ArePushesEnabled());
+		Assert.Equal("success", SendUntilPushResult());
+		string state = Path.Combine(server.DataFolder, "state.json");
+		Assert.Contains("gcm:aldedex-sender", File.ReadAllText(state));
+
+		PushManager.Instance.SetPushesEnabled(false);
+		Engine.Step();
+		Sauron.Instance.SendSessionRequestNow();
+		Assert.Equal("success", SendUntilPushResult());
+		Assert.DoesNotContain("gcm:", File.ReadAllText(state));
 	}
 
 	[Fact]
