@@ -1,8 +1,33 @@
-// Stand-in for Unity's asset bundles (AssetBundle, AssetBundleRequest): a bundle holds nothing, so every load answers null.
+// Stand-in for Unity's asset bundles (AssetBundle, AssetBundleRequest): a bundle holds no assets, so every load answers null; a downloaded bundle in the plain form {"scenes": [paths]} holds those scenes.
+using System.Collections.Generic;
+using System.Text.Json;
+
 namespace UnityEngine
 {
 	public class AssetBundle : Object
 	{
+		string[] scenePaths = new string[0];
+
+		public AssetBundle() { }
+
+		internal AssetBundle(byte[] bytes)
+		{
+			try {
+				using (JsonDocument document = JsonDocument.Parse(bytes)) {
+					JsonElement scenes;
+					if (document.RootElement.ValueKind == JsonValueKind.Object && document.RootElement.TryGetProperty("scenes", out scenes)) {
+						List<string> paths = new List<string>();
+						foreach (JsonElement scene in scenes.EnumerateArray()) {
+							paths.Add(scene.GetString());
+						}
+						scenePaths = paths.ToArray();
+					}
+				}
+			}
+			catch (System.Exception e) when (e is JsonException || e is System.InvalidOperationException) {
+			}
+		}
+
 		public Object mainAsset
 		{
 			get { return null; }
@@ -15,7 +40,7 @@ namespace UnityEngine
 
 		public string[] GetAllScenePaths()
 		{
-			return new string[0];
+			return (string[])scenePaths.Clone();
 		}
 
 		public T LoadAsset<T>(string name) where T : Object

@@ -214,7 +214,7 @@ namespace UnityEngine
 		{
 			get {
 				if (m_AssetBundle == null && isDone && string.IsNullOrEmpty(error) && bytes.Length > 0) {
-					m_AssetBundle = new AssetBundle();
+					m_AssetBundle = new AssetBundle(bytes);
 				}
 				return m_AssetBundle;
 			}

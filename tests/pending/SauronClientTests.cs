@@ -178,13 +178,14 @@ public class SauronClientTests : IDisposable
 	[Fact]
 	public void RemoteBundleIsFetchedCachedAndAFailedTokenReachesTheListeners()
 	{
-		server.AddBundle("aldedex", "lakes/v5/lake1", Encoding.UTF8.GetBytes("bundle"));
+		server.AddBundle("aldedex", "lakes/v5/lake1", Encoding.UTF8.GetBytes("{\"scenes\": [\"Assets/Scenes/Lake1Location1.unity\"]}"));
 		RemoteBundleManager.Instance.DefaultBucket = "aldedex";
 		RemoteContentIdentifier lake = new RemoteContentIdentifier(null, "lakes/v5/lake1", "lakes/lake1");
 		GetContentSimpleDelegate download = new GetContentSimpleDelegate();
 		RemoteBundleManager.Instance.GetContentAsync(lake, download);
 		Assert.True(Engine.StepUntil(() => download.DownloadedBundle != null || download.Error != null, 3000));
 		Assert.Null(download.Error);
+		Assert.Equal(new[] { "Assets/Scenes/Lake1Location1.unity" }, download.DownloadedBundle.GetAllScenePaths());
 		Assert.True(RemoteBundleManager.Instance.IsCached(lake));
 
 		GetContentSimpleDelegate missing = new GetContentSimpleDelegate();
