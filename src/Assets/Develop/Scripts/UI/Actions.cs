@@ -31,6 +31,10 @@ namespace Rebar.Ui
             {
                 return elapsed;
             }
+            protected set
+            {
+                elapsed = value;
+            }
         }
 
         private float duration;
@@ -39,6 +43,10 @@ namespace Rebar.Ui
             get
             {
                 return duration;
+            }
+            protected set
+            {
+                duration = value;
             }
         }
 
@@ -81,6 +89,16 @@ namespace Rebar.Ui
         public virtual void Rewind()
         {
             elapsed = 0f;
+        }
+
+        public static SequenceAction operator +(DurationAction first, DurationAction then)
+        {
+            return new SequenceAction(first, then);
+        }
+
+        public static CompositeAction operator &(DurationAction first, DurationAction with)
+        {
+            return new CompositeAction(first, with);
         }
     }
 
