@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Rebar.Util;
 
 namespace Rebar.Sauron.TeamPlay
 {
     public interface ITournamentFactory
     {
         IEnumerable<Tournament> CachedTournaments { get;  }
+        Tournament GetCached(long tournamentID);
+        Tournament GetCachedOrCreateNew(long tournamentID);
+        void Get(long tournamentID, DateTime timeRequirement, object fetchHint, TeamPlayCallback<Tournament> callback);
+        void Retain(long tournamentID, Tournament tournament);
+        bool Release(long tournamentID);
     }
 
     public class TournamentFactory : 

@@ -1,9 +1,7 @@
 using UnityEngine;
-using Rebar.AldedexFish.Modules.Tournament;
 using Rebar.Util;
 using Rebar.Config;
 using Rebar.Saving;
-using Rebar.Util.XMLBuilder;
 using Rebar;
 using UI = UnityEngine.UI;
 
