@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
