@@ -21,6 +21,16 @@ namespace UnityEngine.Analytics
 		{
 			return AnalyticsResult.Ok;
 		}
+
+		public static AnalyticsResult CustomEvent(string customEventName, System.Collections.Generic.IDictionary<string, object> eventData)
+		{
+			return AnalyticsResult.Ok;
+		}
+
+		public static AnalyticsResult Transaction(string productId, decimal amount, string currency)
+		{
+			return AnalyticsResult.Ok;
+		}
 	}
 }
 

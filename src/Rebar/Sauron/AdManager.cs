@@ -33,8 +33,8 @@ namespace Rebar.Sauron
 			
 			zerothInterstitialDisplayedTime = UnityEngine.Time.time;
 
-			Aragog.Instance.OnResume += () => HandleOnApplicationPauseEvent(true);
-			Aragog.Instance.OnPause += () => HandleOnApplicationPauseEvent(false);
+			Aragog.Instance.OnResume += () => HandleOnApplicationPauseEvent(false);
+			Aragog.Instance.OnPause += () => HandleOnApplicationPauseEvent(true);
 			
 			NotificationCenter.DefaultCenter.AddObserver(AppConfigRefreshed, 
 			                                             "ConfigurationLoadedNotification", null, false);

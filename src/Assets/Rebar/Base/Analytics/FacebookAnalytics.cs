@@ -5,7 +5,7 @@ namespace Rebar.Analytics
 {
 	public class FacebookAnalytics : IAnalytics
 	{
-		static List<EventParameters> queuedEvents = new List<EventParameters>();
+		static Queue<EventParameters> queuedEvents = new Queue<EventParameters>();
 		private static bool sessionStarted;
 		private static object lockObject = new object();
 

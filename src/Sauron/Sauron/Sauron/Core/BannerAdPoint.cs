@@ -36,7 +36,7 @@ namespace Rebar.Sauron
 				object refreshObj;
 				if (settings!=null && settings != null && settings.TryGetValue("refreshInterval", out refreshObj))
 				{
-					interval = (float)refreshObj;
+					interval = Convert.ToSingle(refreshObj);
 				}
 			}
 			else

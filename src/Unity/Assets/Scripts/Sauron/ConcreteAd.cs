@@ -27,7 +27,7 @@ namespace Rebar.Sauron
             RequestTimeout = Mathf.Infinity;
 			
 			LoadContentListFromDisk();
-			if (ContentList == null || shouldRefreshAutomatically)
+			if (ContentList.Count == 0 || shouldRefreshAutomatically)
 			{
 				RefreshContentList();
 			}
@@ -131,7 +131,7 @@ namespace Rebar.Sauron
 				return;
 			}
 			
-			if (ContentList == null || shouldRefreshAutomatically)
+			if (ContentList.Count == 0 || shouldRefreshAutomatically)
 			{
 				RefreshContentList();
 			}

@@ -1,0 +1,7 @@
+namespace Rebar.Sauron {
+	public enum AdLoadFailureType {
+		NotFilled,
+		AdditionalFail,
+		MiscFail,
+	}
+}

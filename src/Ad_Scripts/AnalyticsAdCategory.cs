@@ -1,0 +1,8 @@
+namespace Rebar.Sauron {
+	public enum AnalyticsAdCategory {
+		Banner,
+		Interstitial,
+		Incentivized,
+		Promotional,
+	}
+}

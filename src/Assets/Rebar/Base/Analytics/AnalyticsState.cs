@@ -1,0 +1,9 @@
+namespace Rebar.Analytics
+{
+	public enum AnalyticsState
+	{
+		Uninitialized,
+		Running,
+		Stopped
+	}
+}

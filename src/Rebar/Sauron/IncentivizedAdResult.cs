@@ -1,0 +1,10 @@
+namespace Rebar.Sauron
+{
+	public enum IncentivizedAdResult
+	{
+		Completed,
+		NotCompleted,
+		ContentUnavailable,
+		Canceled
+	}
+}
