@@ -43,6 +43,10 @@ public class CSTapjoyCallbackHandler : MonoBehaviour
         {
             lastTapPoints = tapPoints;
             requeryReceipt = null;
+            if (AldedexSaveManager.Instance != null)
+            {
+                AldedexSaveManager.Instance.UpdateTapjoyCurrency(tapPoints);
+            }
         }
         else
         {
