@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Rebar.Saving;
+using UnityEngine;
+using Xunit;
+
+// Issue 6 job 4: points earned on the Tapjoy offerwall reach the save as premium currency through AldedexSaveManager.UpdateTapjoyCurrency.
+[Collection("Engine")]
+public class TapjoyTests
+{
+	[Fact]
+	public void PointsEarnedOnTheOfferwallReachTheSaveAsPremiumCurrencyOnce()
+	{
+		Engine.Reset();
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-tapjoy-test-" + Guid.NewGuid().ToString("N"));
+		AwardDataParser.Instance = new AldedexAwardDataParser();
+		CurrencyManager.Initialize();
+		InventoryManager.Initialize();
+		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		var premium = new AldedexSaveManager().CurrentSaveGame.Currency.Premium;
+
+		GameObject tapjoy = new GameObject("Tapjoy");
+		tapjoy.AddComponent<CSTapjoyInit>();
+		tapjoy.SendMessage("DoInitialization");
+		Engine.Step(2);
+		int before = premium.Balance;
+
+		TapjoyPlugin.AwardTapPoints(25);
+		TapjoyPlugin.ShowOffers();
+		Assert.True(Engine.StepUntil(() => premium.Balance == before + 25, 10));
+
+		TapjoyPlugin.ShowOffers();
+		Engine.Step(5);
+		Assert.Equal(before + 25, premium.Balance);
+	}
+}
