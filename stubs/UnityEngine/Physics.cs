@@ -51,6 +51,14 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 	}
 
+	public class CharacterController : Collider
+	{
+		public void Move(Vector3 motion)
+		{
+			transform.position = transform.position + motion;
+		}
+	}
+
 	public static class Physics
 	{
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)

@@ -68,6 +68,12 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 	}
 
+	public class TextMesh : Component
+	{
+		public string text { get; set; }
+		public int fontSize { get; set; }
+	}
+
 	public sealed class TrailRenderer : Renderer
 	{
 		public float time { get; set; } = 5f;
@@ -78,6 +84,7 @@ namespace UnityEngine
 	{
 		private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+		private readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
 
 		public Shader shader { get; set; }
 		public Texture mainTexture { get; set; }
@@ -93,6 +100,7 @@ namespace UnityEngine
 			mainTexture = source.mainTexture;
 			floats = new Dictionary<string, float>(source.floats);
 			colors = new Dictionary<string, Color>(source.colors);
+			vectors = new Dictionary<string, Vector4>(source.vectors);
 		}
 
 		public Color color
@@ -121,6 +129,17 @@ namespace UnityEngine
 		{
 			Color value;
 			return colors.TryGetValue(name, out value) ? value : Color.white;
+		}
+
+		public void SetVector(string name, Vector4 value)
+		{
+			vectors[name] = value;
+		}
+
+		public Vector4 GetVector(string name)
+		{
+			Vector4 value;
+			return vectors.TryGetValue(name, out value) ? value : new Vector4(0f, 0f, 0f, 0f);
 		}
 	}
 

@@ -111,7 +111,7 @@ public class FishPopulationArea : MonoBehaviour
         return AbsoluteCenterAtDepth(VectorForDepth(depth).x);
     }
 
-    public Vector3 AbsoluteCenter { get { return AbsoluteCenterAtDepth(0); } }
+    public Vector3 AbsoluteCenter { get { return AbsoluteCenterAtDepth(0f); } }
 
     public enum OutsideFishPopulationAreaImportance
     {

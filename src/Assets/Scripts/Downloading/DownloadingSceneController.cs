@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Rebar.Util;
 
 public class DownloadingSceneController : SceneController {
     // Public constants
@@ -45,7 +46,7 @@ public class DownloadingSceneController : SceneController {
         const string ErrorMsg = "Check your internet connection and try again.";
         Debug.LogWarning(downloader.Error);
         MessageQueue.SystemMessages.QueueMessage("The lake could not be downloaded. " + ErrorMsg, "Error", (MessageQueue.MessageResult result) => {
-            if (result.Result == DialogResult.DefaultButton) {
+            if (result.Result == DialogResult.Yes) {
                 StartGameAfterDownload(game, LakeDownloadAllowance.Always);
             }
         }, "Retry", "Cancel");

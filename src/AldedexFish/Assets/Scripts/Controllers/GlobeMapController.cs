@@ -273,7 +273,7 @@ public class GlobeMapController : SceneController {
 			if(!SaveGame.GameData.TeamPlay.PaidForTournament(tournament.TournamentID)) {
 
 				if(tournament.EntryFeeIsVideo) {
-					new IncentivizedVideoLoader("tournamentEntryFee", delegate {
+					new IncentivizedVideoLoader("tournamentEntryFee", delegate() {
 						TournamentEntered(lake, tournament);
 					});
 				}

@@ -50,13 +50,13 @@ public class WaterTransitionDetector : MonoBehaviour
 
 	private void ApplyState()
 	{
-		foreach (GameObject above in SupplementalAboveWater)
+		foreach (GameObject item in SupplementalAboveWater)
 		{
-			if (above) above.SetActive(centerAboveWater);
+			if (item) item.SetActive(centerAboveWater);
 		}
-		foreach (GameObject below in SupplementalBelowWater)
+		foreach (GameObject item in SupplementalBelowWater)
 		{
-			if (below) below.SetActive(!centerAboveWater);
+			if (item) item.SetActive(!centerAboveWater);
 		}
 
 		GameplayConfigurationConstants constants = GameplayConfigurationConstants.Instance;

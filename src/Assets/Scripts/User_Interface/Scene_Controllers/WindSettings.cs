@@ -8,10 +8,7 @@ public class WindSettings : MonoBehaviour
 	{
 		foreach (Renderer r in GetComponentsInChildren<Renderer>(true))
 		{
-			foreach (Material m in r.sharedMaterials)
-			{
-				if (m) m.SetVector("_Wind", Strength);
-			}
+			r.material.SetVector("_Wind", Strength);
 		}
 	}
 }

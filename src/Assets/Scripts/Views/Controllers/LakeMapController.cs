@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
+using Rebar;
 using Rebar.Config;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
