@@ -72,6 +72,7 @@ namespace UnityEngine
 	{
 		public string text { get; set; }
 		public int fontSize { get; set; }
+		public Font font { get; set; }
 	}
 
 	public sealed class TrailRenderer : Renderer
@@ -285,11 +286,6 @@ namespace UnityEngine
 				textureRebuilt(this);
 			}
 		}
-	}
-
-	public sealed class TextMesh : Component
-	{
-		public Font font { get; set; }
 	}
 
 	public enum CameraClearFlags
