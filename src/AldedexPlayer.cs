@@ -51,7 +51,7 @@ public static class AldedexPlayer {
 					var fishID = fishDictionary.Get<string>("id", null);
 					var fish = TackleBox.Instance.Fish.Get(fishID);
 					if (fish != null) {
-						var level = fishDictionary.Get("level", (int)FishSize.Level.Normal);
+						var level = fishDictionary.Get("level", (int)FishSize.Level.Medium);
 						var scale = fishDictionary.Get("scale", 0.0f);
 						result.Add(new FishEntry(fish, new FishSize((FishSize.Level)level, scale)));
 					}

@@ -1,4 +1,4 @@
-// Stand-in for Prime31's JSON helpers: prettyPrint indents with tabs through Newtonsoft.Json; P31.Json is only named by a using.
+// Stand-in for Prime31's JSON helpers: prettyPrint indents with tabs and toJson writes through Newtonsoft.Json; P31.Json is only named by a using.
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,6 +18,12 @@ namespace Prime31 {
 				}
 				return text.ToString();
 			}
+		}
+	}
+
+	public static class JsonExtensions {
+		public static string toJson(this System.Collections.IDictionary obj) {
+			return JsonConvert.SerializeObject(obj);
 		}
 	}
 }

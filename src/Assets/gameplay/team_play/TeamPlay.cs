@@ -94,7 +94,7 @@ public class TeamPlay
 	{
 		get {
 			if (session == null) {
-				session = new TeamPlaySession("aldedex", null);
+				session = new TeamPlaySession("aldedex", GameplayConfigurationConstants.Instance.UseTestTeamPlayServer ? new TestTeamPlayServer() : null);
 				session.ClanFactory = new AldedexClanFactory(session);
 				session.TournamentFactory = new AldedexTournamentFactory(session);
 
@@ -335,7 +335,7 @@ public class TeamPlay
 		return profile.toJson();
 	}
 
-	public void UpdateProfileIfNecessary(TeamPlayCallback<LocalPlayer> callback)
+	public void UpdateProfileIfNecessary(TeamPlayCallback<LocalPlayer> callback = null)
 	{
 		var player = Session.LocalPlayer;
 

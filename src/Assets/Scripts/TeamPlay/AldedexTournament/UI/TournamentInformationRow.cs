@@ -26,7 +26,7 @@ public class TournamentInformationRow : MonoBehaviour {
 		var expired = GameTime.Now > tournament.EndDate;
         var isCompletelyOver = GameTime.Now > tournament.BufferedEndDate;
         var state = tournament.DisplayState(GameTime.Now);
-        NotifyStart.gameObject.SetActive(state == AldedexTournament.UIState.Upcoming && 
+        NotifyStart.gameObject.SetActive(state == AldedexTournament.UIState.NotStarted && 
                                          false == AldedexLocalNotifications.IsTournamentStartNotificationScheduled(tournament));
 		var isActive = state == AldedexTournament.UIState.Active || state == AldedexTournament.UIState.ProcessingResults;
 		GetComponent<Button>().interactable = acceptingEntries && isActive && false == expired;

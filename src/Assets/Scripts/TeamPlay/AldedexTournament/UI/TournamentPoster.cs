@@ -136,7 +136,7 @@ public class TournamentPoster : MonoBehaviour
         {
             if (false == dismissed) {
                 MessageQueue.GameMessages.Remove(waitMessage, DialogResult.Dismissed);
-                TournamentStandingsDialog.Show(Tournament);
+                TournamentStandingsDialog.Show(Tournament, false);
             }
         });
     }
