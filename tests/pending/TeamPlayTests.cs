@@ -1,0 +1,326 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Rebar.Config;
+using Rebar.Identity;
+using Rebar.Saving;
+using Rebar.Sauron;
+using Rebar.Sauron.TeamPlay;
+using Rebar.Util;
+using UnityEngine;
+using Xunit;
+
+// One test per job of team play (issue 7), through TeamPlay and TeamPlaySession, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer).
+[Collection("Engine")]
+public class TeamPlayTests : IDisposable
+{
+	readonly ServerStandIn server;
+	readonly SaveGame game;
+
+	public TeamPlayTests()
+	{
+		server = new ServerStandIn();
+		Engine.Reset();
+		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
+		Engine.ServerUrl = server.Url;
+		Sauron.TearDownUnitTestingSauron();
+		StartSauron();
+		game = NewManager().CurrentSaveGame;
+		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
+		Assert.True(Engine.StepUntil(() => game.Identity.ID != null && game.GameData.Player.PlayerName != null));
+	}
+
+	public void Dispose()
+	{
+		if (Sauron.Instance != null) {
+			Sauron.Instance.Shutdown();
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+		}
+		Sauron.TearDownUnitTestingSauron();
+		server.Dispose();
+	}
+
+	static void StartSauron()
+	{
+		GameObject host = new GameObject("Sauron");
+		SauronBehaviour behaviour = host.AddComponent<SauronBehaviour>();
+		behaviour.encryptionKey = SharedSettings.EncryptionKey;
+		behaviour.defaultAndroidAppConfigFile = Resources.Load<TextAsset>("SauronDefaultConfig");
+		behaviour.AppID = "aldedex";
+		behaviour.BuildType = "DEV";
+		behaviour.EnableAndroidAnalytics = false;
+		host.SendMessage("DoInitialization");
+		Assert.True(Engine.StepUntil(() => RequestParameters.Instance != null && RequestParameters.Instance.UserID != 0, 3000));
+	}
+
+	static AldedexSaveManager NewManager()
+	{
+		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		var manager = new AldedexSaveManager();
+		manager.IdentityProvider = IdentityProviderFacebook.Instance;
+		return manager;
+	}
+
+	static void Done(Func<bool> done)
+	{
+		Assert.True(Engine.StepUntil(done, 3000));
+	}
+
+	LocalPlayer Register()
+	{
+		bool loggedIn = false;
+		game.TeamPlay.Login(error => { Assert.Null(error); loggedIn = true; });
+		Done(() => loggedIn);
+		LocalPlayer registered = null;
+		game.TeamPlay.UpdateProfileIfNecessary((response, player) => registered = player);
+		Done(() => registered != null);
+		game.GameData.TeamPlay.PlayerID = registered.PlayerID;
+		return registered;
+	}
+
+	AldedexTournament[] Tournaments(Lake lake, bool upcoming)
+	{
+		TournamentSchedule schedule = null;
+		game.TeamPlay.Session.TournamentScheduleFactory.Get(lake.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, (response, s) => schedule = s);
+		Done(() => schedule != null);
+		Tournament[] tournaments = null;
+		TeamPlayCallback<Tournament[]> got = (response, t) => tournaments = t;
+		if (upcoming) {
+			schedule.GetUpcomingTournaments(got);
+		} else {
+			schedule.GetCurrentTournaments(got);
+		}
+		Done(() => tournaments != null);
+		return tournaments.Cast<AldedexTournament>().ToArray();
+	}
+
+	AldedexTournament Joined(Lake lake)
+	{
+		var tournament = Tournaments(lake, false).Single();
+		Response<Tournament> joined = null;
+		tournament.Join(null, (response, t) => joined = response);
+		Done(() => joined != null);
+		Assert.Null(joined.Error);
+		game.TeamPlay.JoinTournament(tournament);
+		return tournament;
+	}
+
+	[Fact]
+	public void Job1_ANewPlayerRegistersWithTheSavedProfile_AKnownPlayerLogsIn()
+	{
+		Assert.Equal(0UL, game.GameData.TeamPlay.PlayerID);
+		var player = Register();
+		Assert.NotEqual(0UL, player.PlayerID);
+		Assert.Equal(LocalPlayerRegistrationState.ExistingPlayer, player.RegistrationState);
+		Assert.Equal(game.GameData.Player.PlayerName, player.Name);
+		Assert.Equal(game.TeamPlay.CreateProfileData(), player.ProfileData);
+
+		var again = new TeamPlay(game);
+		Rebar.Sauron.TeamPlay.Error loginError = null;
+		bool loggedIn = false;
+		again.Login(error => { loginError = error; loggedIn = true; });
+		Done(() => loggedIn);
+		Assert.Null(loginError);
+		Assert.Equal(LocalPlayerRegistrationState.ExistingPlayer, again.Session.LocalPlayer.RegistrationState);
+		Assert.Equal(player.PlayerID, again.Session.LocalPlayer.PlayerID);
+		Assert.Equal(player.Name, again.Session.LocalPlayer.Name);
+	}
+
+	[Fact]
+	public void Job2_AChangedNameAndLevelAreSentOnce_TheProfileDecodes()
+	{
+		var player = Register();
+		game.GameData.Player.PlayerName = "Renamed Angler";
+		game.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(4);
+		Response<LocalPlayer> sent = null;
+		game.TeamPlay.UpdateProfileIfNecessary((response, p) => sent = response);
+		Done(() => sent != null);
+		Assert.Null(sent.Error);
+		bool answered = false;
+		Response<LocalPlayer> second = sent;
+		game.TeamPlay.UpdateProfileIfNecessary((response, p) => { second = response; answered = true; });
+		Assert.True(answered);
+		Assert.Null(second);
+
+		Rebar.Sauron.TeamPlay.Player fetched = null;
+		new TeamPlay(game).Session.PlayerFactory.Get(player.PlayerID, DateTime.UtcNow, new PlayerFetchContext(), (response, p) => fetched = p);
+		Done(() => fetched != null);
+		Assert.Equal("Renamed Angler", fetched.Name);
+		Assert.NotEqual(0, game.GameData.Player.Level);
+		Assert.Equal(game.GameData.Player.Level, fetched.GetLevel());
+		Assert.StartsWith(RaputationCalculator.TitleForLevel(game.GameData.Player.Level), fetched.GetTitle());
+		Assert.Equal(game.GameData.Fish.InterestingFish.Count(), fetched.GetFish().Count);
+		Assert.Equal(TackleBox.Instance.Inventory.GetItems<Sponsorship>().Count(s => game.Inventory.OwnAny(s.ID)), fetched.GetSponsors().Count());
+	}
+
+	[Fact]
+	public void Job3_ALakeListsItsCurrentAndUpcomingTournamentsFromTheirJson()
+	{
+		Register();
+		var lake = TackleBox.Instance.Lakes.First();
+		var current = Tournaments(lake, false).Single();
+		var upcoming = Tournaments(lake, true).Single();
+		Assert.Equal(TournamentState.Active, current.State);
+		Assert.Equal(TournamentState.NotStarted, upcoming.State);
+		Assert.Equal(current.EndDate, upcoming.StartDate);
+		Assert.Same(lake, current.Lake);
+		foreach (var tournament in new[] { current, upcoming }) {
+			switch (tournament.Title) {
+			case "Fish Fryday":
+				Assert.Equal(100, tournament.EntryFee);
+				Assert.Equal(CurrencyType.Basic, tournament.EntryFeeCurrency);
+				Assert.Equal(1, tournament.MinimumLevel);
+				Assert.Equal(WeatherType.Sunny, tournament.Weather);
+				Assert.Equal(WaterConditionType.Clear, tournament.WaterCondition);
+				Assert.Equal(TimeSpan.FromMinutes(5), tournament.OutingDuration);
+				break;
+			case "Cash Classic":
+				Assert.Equal(5, tournament.EntryFee);
+				Assert.Equal(CurrencyType.Premium, tournament.EntryFeeCurrency);
+				Assert.Equal(3, tournament.MinimumLevel);
+				Assert.Equal(30, tournament.MaximumLevel);
+				Assert.Equal(WeatherType.LightRain, tournament.Weather);
+				Assert.Equal(WaterConditionType.Murky, tournament.WaterCondition);
+				Assert.Equal(TimeSpan.FromMinutes(10), tournament.OutingDuration);
+				break;
+			default:
+				Assert.Equal("Storm Chasers", tournament.Title);
+				Assert.True(tournament.EntryFeeIsVideo);
+				Assert.Equal(WeatherType.HeavyRain, tournament.Weather);
+				Assert.Equal(TimeSpan.FromMinutes(3), tournament.OutingDuration);
+				break;
+			}
+			Assert.Equal(6, tournament.Winnings.Length);
+		}
+	}
+
+	[Fact]
+	public void Job4_JoiningPaysTheFeeInItsCurrency_OrIsRefusedWhenThePlayerCannotPay()
+	{
+		Register();
+		var lake = TackleBox.Instance.Lakes.First();
+		var tournament = Tournaments(lake, false).Concat(Tournaments(lake, true)).First(t => !t.EntryFeeIsVideo);
+		var currency = game.Currency.GetCurrency(tournament.EntryFeeCurrency);
+		if (currency.Balance >= tournament.EntryFee) {
+			Assert.True(currency.Spend(currency.Balance - tournament.EntryFee + 1, "test"));
+		}
+		Assert.False(currency.Spend(tournament.EntryFee, "tournamentEntryFee"));
+		Assert.False(game.GameData.TeamPlay.PaidForTournament(tournament.TournamentID));
+
+		currency.AwardInGame(tournament.EntryFee, "test");
+		int balance = currency.Balance;
+		Response<Tournament> joined = null;
+		tournament.Join(null, (response, t) => joined = response);
+		Done(() => joined != null);
+		Assert.Null(joined.Error);
+		Assert.True(tournament.Registered);
+		Assert.True(currency.Spend(tournament.EntryFee, "tournamentEntryFee"));
+		game.TeamPlay.JoinTournament(tournament);
+		Assert.Equal(balance - tournament.EntryFee, currency.Balance);
+		Assert.True(game.GameData.TeamPlay.PaidForTournament(tournament.TournamentID));
+		Assert.True(game.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
+		Assert.Equal(1, game.GameData.Player.TournamentsEntered);
+	}
+
+	[Fact]
+	public void Job5_ATournamentGameSubmitsItsScoreWithThePasscode_TheStandingComesBack()
+	{
+		Register();
+		var lake = TackleBox.Instance.Lakes.First();
+		var tournament = Joined(lake);
+		game.GameData.TeamPlay.StartTournamentGame(tournament.TournamentID);
+		var outing = new TournamentGame(game, lake, lake.GetLocations()[0], GameTime.Now, tournament);
+		outing.TournamentScoreAvailable(42);
+		Response<Tournament> submitted = null;
+		outing.SubmitScore((response, t) => submitted = response);
+		Done(() => submitted != null);
+		Assert.Null(submitted.Error);
+		Assert.Equal(1, game.GameData.TeamPlay.GetScoreSubmissions(tournament.TournamentID));
+		Assert.Equal(42, tournament.PlayerScore.Value);
+		Assert.Equal(1, tournament.PlayerScore.OverallRank);
+	}
+
+	[Fact]
+	public void Job6_StandingsListTopPlayersAndTheLocalRank()
+	{
+		var player = Register();
+		var lake = TackleBox.Instance.Lakes.First();
+		var tournament = Joined(lake);
+		Response<Tournament> submitted = null;
+		tournament.SubmitScore(7, 1, (response, t) => submitted = response);
+		Done(() => submitted != null);
+
+		ScoreList<PlayerScore> top = null;
+		tournament.GetTopPlayersScores(DateTime.UtcNow, (response, t, scores) => top = scores);
+		Done(() => top != null);
+		Assert.Equal(player.PlayerID, top.Scores[0].PlayerID);
+		Assert.True(top.Scores[0].IsLocalPlayerScore);
+		Assert.Equal(7, top.Scores[0].Value);
+		ScoreList<ClanScore> clans = null;
+		tournament.GetClanScores(DateTime.UtcNow, (response, t, scores) => clans = scores);
+		Done(() => clans != null);
+		Assert.Empty(clans.Scores);
+		Assert.Equal(1, tournament.PlayerScore.OverallRank);
+		Assert.Equal(1, tournament.RegisteredPlayers);
+	}
+
+	[Fact]
+	public void Job7_AnEndedTournamentLeavesItsPrizeUnclaimed()
+	{
+		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
+		try {
+			Register();
+			var lake = TackleBox.Instance.Lakes.First();
+			var tournament = Joined(lake);
+			Response<Tournament> submitted = null;
+			tournament.SubmitScore(9, 1, (response, t) => submitted = response);
+			Done(() => submitted != null);
+
+			var testServer = (TestTeamPlayServer)typeof(TeamPlaySession).GetField("testServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.TeamPlay.Session);
+			testServer.ClockOffset = TimeSpan.FromDays(1);
+			Tournament ended = null;
+			game.TeamPlay.Session.TournamentFactory.Get(tournament.TournamentID, DateTime.UtcNow.AddDays(1), null, (response, t) => ended = t);
+			Done(() => ended != null);
+			Assert.Equal(TournamentState.Completed, tournament.State);
+
+			Assert.False(game.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
+			var award = game.GameData.UnclaimedAwards.Single(a => a.AwardType == UnclaimedAwardData.UnclaimedAwardType.Tournament);
+			Assert.Equal("1st Place", tournament.CurrentPlayerPrize().Display);
+			Assert.Equal(1, game.GameData.Player.TournamentsPlaced);
+			Assert.Equal(1, game.GameData.Player.TournamentsWon);
+			Assert.NotNull(game.UnclaimedAwards.GetAward(award, tournament));
+		} finally {
+			GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
+		}
+	}
+
+	[Fact]
+	public void Job8_TheDailyStreakReachesABonusDayThatDoublesPayoutsForThatDayOnly()
+	{
+		var schedule = game.GameData.Schedule;
+		game.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
+		schedule.LastLaunch = GameTime.Now.Date.AddDays(-1);
+		schedule.ConsecutiveDays = 6;
+		game.Schedule.BecomeCurrentGame();
+		Assert.Equal(7, schedule.ConsecutiveDays);
+		Assert.True(game.Schedule.IsBonusDay());
+		Assert.False(game.Schedule.PayoutsDoubledToday());
+		game.Schedule.ActivateDoublePayouts();
+		Assert.True(game.Schedule.PayoutsDoubledToday());
+		game.Schedule.ResignCurrentGame();
+
+		schedule.LastLaunch = GameTime.Now.Date.AddDays(-1);
+		schedule.DoublePayoutDate = GameTime.Now.Date.AddDays(-1);
+		game.Schedule.BecomeCurrentGame();
+		Assert.Equal(8, schedule.ConsecutiveDays);
+		Assert.False(game.Schedule.IsBonusDay());
+		game.Schedule.ActivateDoublePayouts();
+		Assert.False(game.Schedule.PayoutsDoubledToday());
+		game.Schedule.ResignCurrentGame();
+
+		schedule.LastLaunch = GameTime.Now.Date.AddDays(-3);
+		game.Schedule.BecomeCurrentGame();
+		Assert.Equal(1, schedule.ConsecutiveDays);
+		game.Schedule.ResignCurrentGame();
+	}
+}
