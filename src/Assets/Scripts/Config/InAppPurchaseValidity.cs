@@ -1,0 +1,8 @@
+namespace Rebar
+{
+	public enum InAppPurchaseValidity
+	{
+		Valid,
+		Unvalidated,
+	}
+}

@@ -1,0 +1,13 @@
+namespace Rebar.Saving
+{
+    public enum PromoCodeResult
+    {
+        Success,
+        AlreadyRedeemedLocally,
+        AlreadyRedeemedRemote,
+        Unavailable,
+        InvalidCode,
+        Inactive,
+        Expired,
+    }
+}
