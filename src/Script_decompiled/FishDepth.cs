@@ -3,5 +3,7 @@ public enum FishDepth
 	Undefined,
 	High,
 	Medium,
-	Low
+	Low,
+	Middle = Medium,
+	Over = Low
 }
