@@ -1,0 +1,171 @@
+// Stand-in for the Facebook Unity SDK: a local test identity logs in when the player asks for it; the Graph API answers that identity and blank pictures; requests and shares succeed; app events go nowhere.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Facebook.Unity {
+	public delegate void InitDelegate();
+	public delegate void HideUnityDelegate(bool isUnityShown);
+	public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+	public enum HttpMethod {
+		GET,
+		POST,
+		DELETE
+	}
+
+	public interface IResult {
+		string Error { get; }
+		IDictionary<string, object> ResultDictionary { get; }
+		string RawResult { get; }
+		bool Cancelled { get; }
+	}
+
+	public interface ILoginResult : IResult {
+		AccessToken AccessToken { get; }
+	}
+
+	public interface IGraphResult : IResult {
+		Texture2D Texture { get; }
+	}
+
+	public interface IAppRequestResult : IResult {
+		string RequestID { get; }
+		IEnumerable<string> To { get; }
+	}
+
+	public interface IShareResult : IResult {
+		string PostId { get; }
+	}
+
+	public class AccessToken {
+		public static AccessToken CurrentAccessToken { get; internal set; }
+
+		public string TokenString { get; private set; }
+		public DateTime ExpirationTime { get; private set; }
+		public IEnumerable<string> Permissions { get; private set; }
+		public string UserId { get; private set; }
+
+		internal AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions) {
+			TokenString = tokenString;
+			UserId = userId;
+			ExpirationTime = expirationTime;
+			Permissions = permissions;
+		}
+	}
+
+	internal class FacebookResult : ILoginResult, IGraphResult, IAppRequestResult, IShareResult {
+		public string Error { get; set; }
+		public string RawResult { get; set; }
+		public bool Cancelled { get; set; }
+		public AccessToken AccessToken { get; set; }
+		public Texture2D Texture { get; set; }
+		public string RequestID { get; set; }
+		public IEnumerable<string> To { get; set; }
+		public string PostId { get; set; }
+
+		public IDictionary<string, object> ResultDictionary {
+			get { return MiniJSON.Json.Deserialize(RawResult) as Dictionary<string, object>; }
+		}
+
+		public override string ToString() {
+			return Error ?? RawResult;
+		}
+	}
+
+	public static class FB {
+		private const string TestUserId = "100000000000001";
+		private const string TestFriendId = "100000000000002";
+		private static readonly Dictionary<string, object> TestUser = new Dictionary<string, object> {
+			{ "id", TestUserId },
+			{ "name", "Test Angler" },
+			{ "first_name", "Test" },
+			{ "last_name", "Angler" }
+		};
+
+		private static int requestCount;
+
+		public static bool IsInitialized { get; private set; }
+
+		public static bool IsLoggedIn {
+			get { return AccessToken.CurrentAccessToken != null; }
+		}
+
+		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null) {
+			IsInitialized = true;
+			if (onInitComplete != null) {
+				onInitComplete();
+			}
+		}
+
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) {
+			var token = new AccessToken("local-test-token", TestUserId, DateTime.UtcNow.AddDays(60), (permissions ?? Enumerable.Empty<string>()).ToList());
+			AccessToken.CurrentAccessToken = token;
+			if (callback != null) {
+				callback(new FacebookResult {
+					AccessToken = token,
+					RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> {
+						{ "user_id", token.UserId },
+						{ "access_token", token.TokenString },
+						{ "permissions", string.Join(",", token.Permissions) }
+					})
+				});
+			}
+		}
+
+		public static void LogOut() {
+			AccessToken.CurrentAccessToken = null;
+		}
+
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null) {
+			var result = new FacebookResult();
+			if (!IsLoggedIn) {
+				result.Error = "An active access token must be used to query information about the current user.";
+			} else {
+				var parts = query.Split(new[] { '?' }, 2);
+				var path = parts[0].Trim('/').Split('/');
+				var arguments = parts.Length > 1 ? parts[1] : string.Empty;
+				if (path.Length == 1 && (path[0] == "me" || path[0] == TestUserId)) {
+					result.RawResult = MiniJSON.Json.Serialize(TestUser);
+				} else if (path.Length == 2 && path[1] == "picture") {
+					result.RawResult = arguments.Contains("redirect=false")
+						? "{\"data\":{\"is_silhouette\":true,\"url\":\"\"}}"
+						: string.Empty;
+				} else {
+					result.Error = "Unsupported Graph path: " + query;
+				}
+			}
+			if (callback != null) {
+				callback(result);
+			}
+		}
+
+		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null) {
+			var result = new FacebookResult();
+			if (!IsLoggedIn) {
+				result.Error = "Not logged in";
+			} else {
+				result.RequestID = (++requestCount).ToString();
+				result.To = to != null ? to.ToList() : new List<string> { TestFriendId };
+				result.RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "request", result.RequestID }, { "to", result.To } });
+			}
+			if (callback != null) {
+				callback(result);
+			}
+		}
+
+		public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null) {
+			var postId = TestUserId + "_" + (++requestCount);
+			if (callback != null) {
+				callback(new FacebookResult { PostId = postId, RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "postId", postId } }) });
+			}
+		}
+
+		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null) {
+		}
+
+		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null) {
+		}
+	}
+}
