@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rebar;
+using Rebar.Config;
 using Rebar.Util;
 
 public class WeeklyLakeBonus : Item

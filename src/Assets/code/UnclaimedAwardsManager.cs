@@ -58,7 +58,7 @@ public class UnclaimedAwardsManager
                     TeamPlayPrizeGroup prize = relevantTournament.CurrentPlayerPrize();
                     if (prize != null)
                     {
-                        var prizeData = prize.Prizes;
+                        var prizeData = AwardDataParser.Instance.ConstructFromDictionary(prize.Prizes.ToDictionary());
                         UpdateTournamentAward(prizeData, relevantTournament);
                         result = prizeData;
                     }

@@ -48,7 +48,7 @@ public class StoreItemBundle : StoreItem {
 		} else {
 			string message = string.Format(ConfirmationMessage, DisplayPrice);
 			MessageQueue.GameMessages.QueueMessage(message, string.Empty, delegate(MessageQueue.MessageResult result) {
-				if (result.Result == MessageQueue.DialogResult.Accept) {
+				if (result.Result == DialogResult.Yes) {
 					doPurchase();
 				} else {
 					deferred.Finish(PurchaseResultDeferredState.Cancel, null);

@@ -320,13 +320,12 @@ namespace Rebar.Saving
             var trust = new Dictionary<string, object>
             {
                 { "typ", Currency.GetConfiguration().Abbreviation },
-                { "amt", Amount },
-                { "pay", AmountPerDay }
+                { "amt", (int)Amount },
+                { "pay", (int)AmountPerDay }
             };
             if (list == null)
-                dict["tf"] = trust;
-            else
-                list.Add(trust);
+                dict["tf"] = list = new List<object>();
+            list.Add(trust);
         }
 
         public override AwardEntry Combine(AwardEntry other)
@@ -393,8 +392,8 @@ namespace Rebar.Saving
 
         public override string GetDisplayString()
         {
-            var item = ConfigurationFile.Instance.Inventory.Get(ExpirableItemID);
-            var display = item.AwardString;
+            var item = ConfigurationFile.Instance.Expirables.Get(ExpirableItemID);
+            var display = item.Name;
             if (string.IsNullOrEmpty(display)) return null;
             return display + " x" + Amount;
         }

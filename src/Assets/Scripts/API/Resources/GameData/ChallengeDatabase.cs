@@ -86,6 +86,7 @@ public class ChallengeDatabase : ItemDatabase<Challenge>
 				"Using default challenge because no challenges are valid for " +
 				location
 			);
+			items[Challenge.DefaultChallenge.ID] = Challenge.DefaultChallenge;
 			result.Add(Challenge.DefaultChallenge);
 		}
 

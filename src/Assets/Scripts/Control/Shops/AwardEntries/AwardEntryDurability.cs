@@ -36,7 +36,7 @@ public class AwardEntryDurability : AwardEntryInventory
             list.Add(new Dictionary<string, object>
             {
                 { "id", ItemID },
-                { "amt", Amount }
+                { "amt", (int)Amount }
             });
         }
     }
