@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Rebar.Util;
 
 namespace Rebar.Config
 {

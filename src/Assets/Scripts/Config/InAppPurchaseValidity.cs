@@ -1,4 +1,4 @@
-namespace Rebar
+namespace Rebar.Config
 {
 	public enum InAppPurchaseValidity
 	{

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Rebar.Util;
 
 public class ChallengeManager
 {

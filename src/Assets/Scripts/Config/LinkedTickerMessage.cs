@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class LinkedTickerMessage : SimpleTickerMessage {
+    public readonly string Link;
+
+    public LinkedTickerMessage(string text, string link) : base(text) {
+        Link = link;
+    }
+
+    public override void OnClicked() {
+        Application.OpenURL(Link);
+    }
+}
