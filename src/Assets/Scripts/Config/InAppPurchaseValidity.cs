@@ -1,0 +1,8 @@
+namespace Rebar.Config
+{
+	public enum InAppPurchaseValidity
+	{
+		Valid,
+		Unvalidated,
+	}
+}
