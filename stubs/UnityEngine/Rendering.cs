@@ -68,12 +68,6 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 	}
 
-	public class TextMesh : Component
-	{
-		public string text { get; set; }
-		public int fontSize { get; set; }
-	}
-
 	public sealed class TrailRenderer : Renderer
 	{
 		public float time { get; set; } = 5f;
@@ -285,6 +279,13 @@ namespace UnityEngine
 				textureRebuilt(this);
 			}
 		}
+	}
+
+	public sealed class TextMesh : Component
+	{
+		public Font font { get; set; }
+		public string text { get; set; }
+		public int fontSize { get; set; }
 	}
 
 	public enum CameraClearFlags
