@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
+using Rebar.Saving;
 
 /// <summary>
 /// This script is a component on the GameTypeSelector Map panel.
