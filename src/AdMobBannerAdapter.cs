@@ -18,7 +18,7 @@ namespace Rebar.Sauron {
 		}
 
 		void ConfigureAdMob(Dictionary<string, object> config) {
-			var unitId = Util.DictionaryExtensions.Get<string, string, System.Object>(config, "key", null);
+			var unitId = Rebar.Util.DictionaryExtensions.Get<string, string, System.Object>(config, "key", null);
 			if (AdManager.Instance.ShouldLoadSampleAds()) {
 				unitId = "YOUR_ADMOB_SAMPLE_PUBLISHER_ID";
 			}

@@ -12,7 +12,7 @@ namespace Rebar.Sauron {
 		/// </summary>
 		/// <param name="config">Configuration.</param>
 		public ConcreteBannerAdapter (Dictionary<string, System.Object> config, AdPoint adPoint) : base(config) {
-			string inputAdPoint = Util.DictionaryExtensions.Get<string, string, System.Object>(config, "adPoint", string.Empty);
+			string inputAdPoint = Rebar.Util.DictionaryExtensions.Get<string, string, System.Object>(config, "adPoint", string.Empty);
 			if (string.IsNullOrEmpty(inputAdPoint)) {
 				inputAdPoint = adPoint.AdPointName;
 			}

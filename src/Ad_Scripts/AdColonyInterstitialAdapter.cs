@@ -24,11 +24,11 @@ namespace Rebar.Sauron {
 			}
 			adColonyConfigured = true;
 
-			var appId = Util.DictionaryExtensions.Get<string, string, System.Object> (config, "appID", null);
+			var appId = Rebar.Util.DictionaryExtensions.Get<string, string, System.Object> (config, "appID", null);
 			if (appId == null || appId.Length == 0) {
 				return; // no app id? No configuration for you! :(
 			}
-			var zoneId = Util.DictionaryExtensions.Get<string, string, System.Object> (config, "zoneID", null);
+			var zoneId = Rebar.Util.DictionaryExtensions.Get<string, string, System.Object> (config, "zoneID", null);
 			if (zoneId == null || zoneId.Length == 0) {
 				return; // no zone id? No configuration for you! :(
 			}
@@ -52,7 +52,7 @@ namespace Rebar.Sauron {
 			string storeExtra = string.Empty;
 			storeExtra = ",store:google";
 
-			Util.ThreadingUtil.Instance.RunOnUnityMainThread(() => {
+			Rebar.Util.ThreadingUtil.Instance.RunOnUnityMainThread(() => {
 				adColonyClassReference.GetMethod ("Configure").Invoke (null, new object[] { 
 					"version:1.0.1" + storeExtra, 
 					appId, 
@@ -66,7 +66,7 @@ namespace Rebar.Sauron {
 				FailedToLoadAd ("AdColony class was not found.", true, AdLoadFailureType.AdditionalFail);
 				return;
 			}
-			Util.ThreadingUtil.Instance.RunOnUnityMainThread(() => {
+			Rebar.Util.ThreadingUtil.Instance.RunOnUnityMainThread(() => {
 				// even thought the events are the way you're supposed to listen for ad loads and failures,
 				// check right away because it might already be loaded from previous calls.
 				if ((bool)adColonyClassReference.GetMethod ("IsVideoAvailable", new Type[] {}).Invoke (null, null)) {

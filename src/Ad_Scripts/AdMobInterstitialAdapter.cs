@@ -16,7 +16,7 @@ namespace Rebar.Sauron {
 		}
 
 		void ConfigureAdMobInterstitialAdapter(Dictionary<string, object> config) {
-			adUnitID = Util.DictionaryExtensions.Get<string, String, System.Object>(config, "key", null);
+			adUnitID = Rebar.Util.DictionaryExtensions.Get<string, String, System.Object>(config, "key", null);
 			if (AdManager.Instance.ShouldLoadSampleAds()) {
 				adUnitID = "YOUR_ADMOB_SAMPLE_AD_UNIT_ID";
 			}

@@ -25,7 +25,7 @@ namespace Rebar.Sauron {
 		}
 
 		void ConfigureAmazonInterstitialAdapter(Dictionary<string, object> config) {
-			var appId = Util.DictionaryExtensions.Get<string, string, System.Object>(config, "appID", null);
+			var appId = Rebar.Util.DictionaryExtensions.Get<string, string, System.Object>(config, "appID", null);
 			amazonManagerClassReference.GetMethod("Init").Invoke(null, new string[] { appId });
 			amazonManagerClassReference.GetMethod("AddListeners").Invoke(null, new object[] { this });
 		}

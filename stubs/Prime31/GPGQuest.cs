@@ -28,7 +28,7 @@ namespace Prime31 {
 		public string questId;
 		public string name;
 		public string questDescription;
-		public long acceptedTimestamp;
+		public System.DateTime acceptedTimestamp;
 		public GPGQuestState stateEnum;
 		public GPGQuestMilestone currentMilestone = new GPGQuestMilestone();
 	}

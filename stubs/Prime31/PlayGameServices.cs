@@ -277,7 +277,7 @@ namespace Prime31 {
 			foreach (var quest in quests.ToList()) {
 				if (quest.stateEnum == GPGQuestState.open) {
 					quest.stateEnum = GPGQuestState.accepted;
-					quest.acceptedTimestamp = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
+					quest.acceptedTimestamp = DateTime.UtcNow;
 					GPGManager.OnQuestChanged(quest);
 				} else if (quest.stateEnum == GPGQuestState.completed && quest.currentMilestone.stateEnum == GPGQuestMilestoneState.completed) {
 					quest.currentMilestone.stateEnum = GPGQuestMilestoneState.claimed;

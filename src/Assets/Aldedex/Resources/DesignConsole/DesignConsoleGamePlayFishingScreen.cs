@@ -30,6 +30,6 @@ public class DesignConsoleGamePlayFishingScreen : DesignConsoleScreen
     void DisplayName(DesignConsoleButtonControl.ButtonClickParameters parameters)
     {
         var kind = (LegendaryFish.LegendKind)parameters.Context;
-        AddText(Fish.RandomLegendaryName(kind));
+        AddText(Fish.RandomLegendaryName((int)kind));
     }
 }

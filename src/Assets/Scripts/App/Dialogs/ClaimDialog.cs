@@ -467,7 +467,7 @@ public class ClaimDialog : StaticDialog
 
     public void ViewTournamentResults(ClaimDialogTournamentRow tournamentRow)
     {
-        IQueueableMessage dialog = TournamentStandingsDialog.CreateDialog(false, tournamentRow.Tournament, viewRewards: false);
+        IQueueableMessage dialog = TournamentStandingsDialog.CreateDialog(false, tournamentRow.Tournament, forGameOver: false);
         MessageQueue.GameMessages.QueueMessage(dialog);
     }
 

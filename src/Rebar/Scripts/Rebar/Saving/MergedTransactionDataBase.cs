@@ -100,7 +100,7 @@ namespace Rebar.Saving
             return currencyBalance;
         }
 
-        public int CountTransactionsWithWithdrawableCurrency(DateTime now, CurrencyType? type)
+        public int CountTransactionsWithWithdrawableCurrency(DateTime now, CurrencyType? type = null)
         {
             return Transactions.Count(tx => tx.GetWithdrawableCurrency(now, type) > 0);
         }
@@ -242,7 +242,7 @@ namespace Rebar.Saving
             }
         }
 
-        public List<TransactionData> GetTransactionsWithWithdrawableCurrency(DateTime now, CurrencyType? currency)
+        public List<TransactionData> GetTransactionsWithWithdrawableCurrency(DateTime now, CurrencyType? currency = null)
         {
             return (from tx in Transactions
                     where tx.GetWithdrawableCurrency(now, currency) > 0

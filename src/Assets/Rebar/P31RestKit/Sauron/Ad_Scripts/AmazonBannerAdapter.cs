@@ -18,7 +18,7 @@ namespace Rebar.Sauron {
 		}
 		
 		void ConfigureAmazonBannerAdapter(Dictionary<string, object> config) {
-			var appId = Util.DictionaryExtensions.Get<string, string, object>(config, "appID", null);
+			var appId = Rebar.Util.DictionaryExtensions.Get<string, string, object>(config, "appID", null);
 			if (AdManager.Instance.ShouldLoadSampleAds()) {
 				appId = "YOUR_AMAZON_SAMPLE_APP_ID";
 			}

@@ -68,7 +68,7 @@ public class SavableFishEntry : IComparable, IComparable<SavableFishEntry>, IEqu
 		return a.CompareTo(b) < 0;
 	}
 
-	public static explicit operator FishEntry(SavableFishEntry entry)
+	public static implicit operator FishEntry(SavableFishEntry entry)
 	{
 		return new FishEntry(TackleBox.Instance.Fish.Get(entry.FishID) ?? Fish.DefaultFish, new FishSize(entry.Level, entry.Scale));
 	}

@@ -1,0 +1,11 @@
+public static class LegendaryFish
+{
+    public enum LegendKind
+    {
+        Demon,
+        Dragon,
+        Aztec,
+        Fantasy,
+        Pirate
+    }
+}
