@@ -192,6 +192,7 @@ namespace UnityEngine
 			Application.ResetLevel();
 			QuitRequested = false;
 			InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			ResetLocalNotifications();
 			PlayerPrefs.Reload();
 		}
 

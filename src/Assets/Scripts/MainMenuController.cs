@@ -166,7 +166,7 @@ public class MainMenuController : SceneController {
     }
 
     public void PressedPlay() {
-        GotoScene("GlobeMap", "GlobeMapSceneLoaded", GlobeMapController.Settings(includeLakeTourneys: false));
+        GotoScene("GlobeMap", "GlobeMapSceneLoaded", GlobeMapController.Settings());
     }
 
     public void PressedSettings() {
@@ -234,8 +234,8 @@ public class MainMenuController : SceneController {
     }
 
     public override void EscapePressed() {
-        MessageQueue.SystemMessages.InsertMessage(0, new DialogMessage("Do you really want to leave?", "Leave Game?", "Yes", "No"), (MessageQueue.MessageResult result) => {
-            if (result.Result == DialogResult.DefaultButton) {
+        MessageQueue.SystemMessages.InsertMessage(0, new DialogMessage("Do you really want to leave?", "Leave Game?", "Yes", "No", null), (MessageQueue.MessageResult result) => {
+            if (result.Result == DialogResult.Yes) {
                 // Quit it!
                 Application.Quit();
             }

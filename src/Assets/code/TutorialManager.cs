@@ -403,7 +403,7 @@ public class TutorialManager
         {
             return Dialog.ShowAlert(MessageQueue.DialogRoot, Message, Title, OptionA, OptionB, null, (ignored, result) =>
             {
-                if (result == DialogResult.Left)
+                if (result == DialogResult.Yes)
                 {
                     onComplete(null, AdvanceA);
                 }

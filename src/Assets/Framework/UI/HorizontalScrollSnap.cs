@@ -89,7 +89,7 @@ public class HorizontalScrollSnap : UIBehaviour , IEventSystemHandler , IBeginDr
         float stepSize = Mathf.RoundToInt(contentRect.width / ((RectTransform)scrollRect.transform).rect.width);
 
         float startNormal, endNormal;
-        if (this.direction == SnapDirection.HORIZONTAL)
+        if (this.direction == SnapDirection.Horizontal)
         {
             startNormal = this.scrollRect.horizontalNormalizedPosition;
         }
@@ -126,7 +126,7 @@ public class HorizontalScrollSnap : UIBehaviour , IEventSystemHandler , IBeginDr
             timer = Mathf.Min(1, timer + Time.deltaTime / duration);
             float value = startNormal + (endNormal - startNormal) * curve.Evaluate(timer);
 
-            if (this.direction == SnapDirection.HORIZONTAL)
+            if (this.direction == SnapDirection.Horizontal)
             {
                 this.scrollRect.horizontalNormalizedPosition = value;
             }

@@ -102,7 +102,7 @@ public class AldedexLocalNotifications
                                 bool overMaxLevel = aldedexTournament.MaximumLevel >= 0 && saveGame.GameData.Player.Level > aldedexTournament.MaximumLevel;
                                 if (aldedexTournament != null && aldedexTournament.State == TournamentState.Active && !underMinLevel && !overMaxLevel)
                                 {
-                                    SceneLoadHelper.LoadWithBusyIndicator(SceneController.GlobeMap, SceneController.GlobeMapSceneLoaded, saveGame, GlobeMapController.Settings(tournament: aldedexTournament));
+                                    SceneLoadHelper.LoadWithBusyIndicator(SceneController.GlobeMap, SceneController.GlobeMapSceneLoaded, saveGame, GlobeMapController.Settings(tournamentToShow: aldedexTournament));
                                     return;
                                 }
                             }

@@ -6,6 +6,9 @@ using Rebar.Util.DesignConsole;
 
 public abstract class SceneController : MonoBehaviour
 {
+    public const string GlobeMap = "GlobeMap";
+    public const string GlobeMapSceneLoaded = GlobeMapController.LoadedNotification;
+
     private SaveGame saveGame = null;
     public SaveGame SaveGame
     {

@@ -148,7 +148,7 @@ public class Overlay : MonoBehaviour
 		DisplayShop("ShopButton", null);
 	}
 
-	public void DisplayShop(string source, StoreItem toDisplay)
+	public void DisplayShop(string source, StoreItem toDisplay = null)
 	{
 		if (ActiveShop == null)
 		{

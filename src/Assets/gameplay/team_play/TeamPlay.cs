@@ -335,7 +335,7 @@ public class TeamPlay
 		return profile.toJson();
 	}
 
-	public void UpdateProfileIfNecessary(TeamPlayCallback<LocalPlayer> callback)
+	public void UpdateProfileIfNecessary(TeamPlayCallback<LocalPlayer> callback = null)
 	{
 		var player = Session.LocalPlayer;
 

@@ -40,7 +40,7 @@ public class LeaderboardsDialog : StaticDialog
 
 	private bool Initialized;
 
-	public void Initialize(SaveGame saveGame, Lake lake)
+	public void Initialize(SaveGame saveGame, Lake lake = null)
 	{
 		Initialized = true;
 		SaveGame = saveGame;

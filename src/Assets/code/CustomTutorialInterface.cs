@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CustomTutorialInterface : StateMachineBehaviour
+{
+    protected TutorialManager Manager { get; private set; }
+
+    public void Initialize(TutorialManager manager)
+    {
+        Manager = manager;
+    }
+}
