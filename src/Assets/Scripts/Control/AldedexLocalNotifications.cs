@@ -238,7 +238,7 @@ public class AldedexLocalNotifications
                 }
             }
         }
-        long[] tournamentIDs = saveGame.GameData.TeamPlay.Tournaments;
+        long[] tournamentIDs = saveGame.GameData.TeamPlay.Tournaments.ToArray();
         foreach (long id in tournamentIDs)
         {
             AldedexTournament tournament = (AldedexTournament)saveGame.TeamPlay.Session.TournamentFactory.GetCached(id);

@@ -25,7 +25,7 @@ namespace Rebar.Identity
 		
 		protected IdentityProvider(string theProviderName, string humanReadableProviderName, string providerKey)
 		{
-			RecoveryManager.AddIdentityProvider(this);
+			Rebar.Saving.RecoveryManager.AddIdentityProvider(this);
 			
 			providerName = theProviderName;
 			localizedProviderName = humanReadableProviderName;

@@ -55,7 +55,7 @@ public class LeaderboardsDialogRow : MonoBehaviour
 		case GameLeaderboards.LeaderboardType.FishWeight:
 		{
 			uint weightDecimals = GameLeaderboards.GetWeightDecimals();
-			WeightScore.text = Units.GetWeightString(GameLeaderboards.GetScoreAsWeightInPounds(score), weightDecimals, weightDecimals, withUnitLabel: false);
+			WeightScore.text = Units.GetWeightString(GameLeaderboards.GetScoreAsWeightInPounds(score), weightDecimals, weightDecimals, includeUnit: false);
 			ShowMetadata(score);
 			WeightUnit.text = ((!Units.Imperial) ? "kg" : "lbs");
 			break;
