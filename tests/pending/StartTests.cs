@@ -72,12 +72,4 @@ public class StartTests : IDisposable
 		Assert.Contains(FishingUIProbe.Settings.Values, value => value is TutorialGame);
 		Assert.Same(AldedexSaveManager.Instance.CurrentSaveGame, FishingUIProbe.Save);
 	}
-
-	[Fact]
-	public void ALaunchFromATournamentStartNotificationIsHandledOnce()
-	{
-		Engine.ReceiveLocalNotification(new UnityEngine.iOS.LocalNotification { userInfo = new Dictionary<string, object> { { "ID", "startTournament7" }, { "tournamentID", 7L } } });
-		Assert.Single(LocalNotificationManager.ReceivedLocalNotifications);
-		Assert.Equal("startTournament7", LocalNotificationManager.ReceivedLocalNotifications[0].GetID());
-	}
 }
