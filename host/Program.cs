@@ -17,7 +17,7 @@ public static class Program
 		Engine.LogToConsole = false;
 		Application.logMessageReceived += (condition, stackTrace, type) => {
 			if (type != LogType.Log) {
-				Console.WriteLine(type.ToString().ToLower() + ": " + condition);
+				Console.WriteLine(type.ToString().ToLower() + ": " + condition + (type == LogType.Exception ? "\n" + stackTrace : ""));
 			}
 		};
 		Application.LevelLoaded += (name, additive) => {
