@@ -15,7 +15,7 @@ public class StartTests : IDisposable
 		public static Dictionary<string, object> Settings;
 		public static SaveGame Save;
 
-		public override MusicSituation MusicSituation { get { return MusicSituation.Gameplay; } }
+		public override MusicSituation MusicSituation { get { return MusicSituation.Fishing; } }
 		protected override string NotificationName { get { return "GameSceneLoaded"; } }
 
 		public override void LoadScene(SaveGame game, Dictionary<string, object> userInfo)
@@ -57,7 +57,7 @@ public class StartTests : IDisposable
 	static Dialog ShownDialog(string name)
 	{
 		Dialog shown = null;
-		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.name == name)) != null, 3000), name + " was not shown");
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.name.StartsWith(name))) != null, 3000), name + " was not shown");
 		return shown;
 	}
 
