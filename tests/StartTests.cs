@@ -2,13 +2,25 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
+public sealed class StartServer : IDisposable
+{
+	public readonly ServerStandIn Server = new ServerStandIn();
+
+	public void Dispose()
+	{
+		Server.Dispose();
+	}
+}
+
 // The start as host/ joins it: GameSplashScene's objects, the frame loop, the server stand-in and a fresh data folder.
 [Collection("Engine")]
-public class StartTests : IDisposable
+public class StartTests : IClassFixture<StartServer>, IDisposable
 {
 	class FishingUIProbe : SceneController
 	{
@@ -26,15 +38,28 @@ public class StartTests : IDisposable
 		}
 	}
 
-	readonly ServerStandIn server = new ServerStandIn();
+	readonly string server;
 	readonly List<string> levels = new List<string>();
 
-	public StartTests()
+	public StartTests(StartServer fixture)
 	{
-		Engine.Reset();
-		Engine.ServerUrl = server.Url;
-		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-start-" + Guid.NewGuid().ToString("N"));
+		server = fixture.Server.Url;
+		NewProcess(Path.Combine(Path.GetTempPath(), "aldedex-start-" + Guid.NewGuid().ToString("N")));
 		Application.LevelLoaded += LevelLoaded;
+	}
+
+	void NewProcess(string dataPath)
+	{
+		MessageQueue.GameMessages.Clear();
+		MessageQueue.SystemMessages.Clear();
+		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		Engine.Reset();
+		Engine.ServerUrl = server;
+		Engine.DataPath = dataPath;
+		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		FishingUIProbe.Settings = null;
+		levels.Clear();
 	}
 
 	void LevelLoaded(string name, bool additive)
@@ -51,18 +76,40 @@ public class StartTests : IDisposable
 	public void Dispose()
 	{
 		Application.LevelLoaded -= LevelLoaded;
-		server.Dispose();
+	}
+
+	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
+	{
+		Dialog shown = null;
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 3000), what + " was not shown");
+		return shown;
 	}
 
 	static Dialog ShownDialog(string name)
 	{
-		Dialog shown = null;
-		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.name.StartsWith(name))) != null, 3000), name + " was not shown");
-		return shown;
+		return ShownDialog(d => d.name.StartsWith(name), name);
+	}
+
+	static SaveGame Save
+	{
+		get { return AldedexSaveManager.Instance.CurrentSaveGame; }
+	}
+
+	void StartAndWaitForTheSignInOffer()
+	{
+		Application.LoadLevel(GameSplashScene.Name);
+		ShownDialog("TutorialOrLogin");
+	}
+
+	void ReloadTo(string level)
+	{
+		levels.Clear();
+		Application.LoadLevel(GameSplashScene.Name);
+		Assert.True(Engine.StepUntil(() => levels.Contains(level), 3000), level + " not loaded: " + string.Join(", ", levels));
 	}
 
 	[Fact]
-	public void AFreshStartOffersSignInBeforeTheTutorialAndNoGoesToTheTutorialLake()
+	public void Job1_AFreshStartOffersSignInBeforeTheTutorialAndNoGoesToTheTutorialLake()
 	{
 		Application.LoadLevel(GameSplashScene.Name);
 		ShownDialog("TutorialOrLogin").No();
@@ -70,6 +117,68 @@ public class StartTests : IDisposable
 		Assert.True(Engine.StepUntil(() => FishingUIProbe.Settings != null, 3000));
 		Assert.Contains("FishingUI", levels);
 		Assert.Contains(FishingUIProbe.Settings.Values, value => value is TutorialGame);
-		Assert.Same(AldedexSaveManager.Instance.CurrentSaveGame, FishingUIProbe.Save);
+		Assert.Same(Save, FishingUIProbe.Save);
+	}
+
+	[Fact]
+	public void Job1_ASecondStartReadsTheSaveAndOnceTheTutorialIsDoneGoesToMainMenu()
+	{
+		StartAndWaitForTheSignInOffer();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.GameData.Player.PlayerName = "Second Start";
+		AldedexSaveManager.Instance.SaveData(false);
+
+		NewProcess(Engine.DataPath);
+		ReloadTo("MainMenu");
+		Assert.Equal("Second Start", Save.GameData.Player.PlayerName);
+	}
+
+	[Fact]
+	public void Job1_ALastLakeWithAnActiveLicenceResumesAtItsMap()
+	{
+		StartAndWaitForTheSignInOffer();
+		Lake lake = TackleBox.Instance.Lakes.Get("lakeMinnetonka");
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.Expirables.PurchaseInGame(lake.License);
+		Save.PreferencesData.LastLocationType = PreferencesData.SceneType.LakeMap;
+		Save.PreferencesData.LastLocation = lake.ID;
+
+		ReloadTo(lake.MapScene);
+		Assert.Equal(PreferencesData.SceneType.None, Save.PreferencesData.LastLocationType);
+	}
+
+	[Fact]
+	public void Job2_RunOnLoadHandsTheNextControllerItsSaveAndSettings()
+	{
+		StartAndWaitForTheSignInOffer();
+		Dictionary<string, object> settings = new Dictionary<string, object> { { "lake", "lakeTahoe" } };
+
+		SceneLoadHelper.RunOnLoad("GameSceneLoaded", Save, settings);
+		Application.LoadLevel("FishingUI");
+
+		Assert.True(Engine.StepUntil(() => FishingUIProbe.Settings != null, 300));
+		Assert.Same(settings, FishingUIProbe.Settings);
+		Assert.Same(Save, FishingUIProbe.Save);
+	}
+
+	[Fact]
+	public void Job3_MessagesShowOneAtATimeByPriorityAndTheGameQueueIsClearedOnADataReload()
+	{
+		StartAndWaitForTheSignInOffer();
+		List<MessageQueue.MessageResult> results = new List<MessageQueue.MessageResult>();
+		MessageQueue.GameMessages.QueueMessage("Keep fishing?", "Game", results.Add);
+		MessageQueue.SystemMessages.QueueAlert("The server is down.", "System", results.Add);
+
+		Dialog system = ShownDialog(d => d.Message == "The server is down.", "the system alert");
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => d.Message == "Keep fishing?");
+		system.Yes();
+		Assert.Equal(DialogResult.Yes, results.Single().Result);
+
+		Save.GameData.Player.PlayerName = "Signing Out";
+		AldedexSaveManager.Instance.SaveData(false);
+		AldedexSaveManager.Instance.SignOutAndResetGame();
+		Assert.Equal(DialogResult.Destroyed, results.Last().Result);
+		Assert.Equal("Keep fishing?", ((DialogMessage)results.Last().Message).Message);
+		Assert.False(MessageQueue.GameMessages.HasQueuedMessages);
 	}
 }

@@ -1,4 +1,4 @@
-using UnityEngine;
+using Rebar.Sauron;
 
 public class LinkedTickerMessage : SimpleTickerMessage {
     public readonly string Link;
@@ -8,6 +8,6 @@ public class LinkedTickerMessage : SimpleTickerMessage {
     }
 
     public override void OnClicked() {
-        Application.OpenURL(Link);
+        AdvertisingEvents.Instance.ActivateAdvertisingAction(this, Link);
     }
 }
