@@ -181,4 +181,27 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Assert.Equal("Keep fishing?", ((DialogMessage)results.Last().Message).Message);
 		Assert.False(MessageQueue.GameMessages.HasQueuedMessages);
 	}
+
+	[Fact]
+	public void Job4_TheTickerDrawsTheHintsForTheLevelAndALinkedHintRunsItsAction()
+	{
+		StartAndWaitForTheSignInOffer();
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
+		HintTickerMessageSource hints = new HintTickerMessageSource(TackleBox.Instance.Lakes.Get("lakeMinnetonka"));
+		Assert.Equal("Buy a license to fish a new lake.", hints.NextMessage(Save).Text);
+		ITickerMessage linked = hints.NextMessage(Save);
+		Assert.Equal("New lures are in the shop.", linked.Text);
+
+		List<string> actions = new List<string>();
+		EventHandler<Rebar.Sauron.AdvertisingEvents.AdvertisingAppEventArgs> handler = (sender, e) => actions.Add(e.ActionType + ":" + e.ActionInfo);
+		Rebar.Sauron.AdvertisingEvents.Instance.AppAction += handler;
+		try {
+			linked.OnClicked();
+		}
+		finally {
+			Rebar.Sauron.AdvertisingEvents.Instance.AppAction -= handler;
+		}
+		Assert.Equal(new[] { "ViewShop:bundle_lure_spoon" }, actions);
+		Assert.Empty(Engine.OpenedUrls);
+	}
 }
