@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Rebar.Util;
 using Xunit;
 
+[Collection("Engine")]
 public class EvaluatorTests
 {
 	static EvaluatorTests()
@@ -112,6 +113,7 @@ public class EvaluatorTests
 	}
 }
 
+[Collection("Engine")]
 public class NotificationCenterTests
 {
 	class Observer
