@@ -39,14 +39,14 @@ public class CSTapjoyCallbackHandler : MonoBehaviour
     void GetTapPointsSucceeded(int tapPoints)
     {
         retryCooldown = 1;
+        if (AldedexSaveManager.Instance != null)
+        {
+            AldedexSaveManager.Instance.UpdateTapjoyCurrency(tapPoints);
+        }
         if (tapPoints != lastTapPoints)
         {
             lastTapPoints = tapPoints;
             requeryReceipt = null;
-            if (AldedexSaveManager.Instance != null)
-            {
-                AldedexSaveManager.Instance.UpdateTapjoyCurrency(tapPoints);
-            }
         }
         else
         {
