@@ -2,52 +2,90 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Rebar;
+using Facebook.Unity;
 using Rebar.Analytics;
+using Rebar.Saving;
+using Rebar.Sauron;
 using UnityEngine;
 using Xunit;
 
-// Issue 6 job 5: events logged before the analytics are set wait in the FastStart queue, then reach every sink of the
-// Compound analytics; the user funnel logs each of its steps once and nothing after the user leaves it.
+// Issue 6 job 5: events logged before SauronBehaviour sets the analytics wait in the FastStart queue, then reach the
+// Compound analytics' sinks (Facebook's kept here); the user funnel logs each of its steps once and nothing after the user leaves it.
 [Collection("Engine")]
-public class AnalyticsTests
+public class AnalyticsTests : IDisposable
 {
-	class Recorder : IAnalytics
-	{
-		public readonly List<string> Events = new List<string>();
-		public readonly List<string> Purchases = new List<string>();
-		public void LogEvent(EventParameters parameters) { Events.Add(parameters.EventName); }
-		public void LogTransaction(IAPPurchase purchase, IAPProduct product) { Purchases.Add(purchase.ProductID); }
-		public AnalyticsState GetState() { return AnalyticsState.Running; }
-	}
-
-	[Fact]
-	public void EventsQueuedBeforeStartReachTheCompoundSinksAndTheFunnelLogsEachStepOnce()
+	public AnalyticsTests()
 	{
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-analytics-test-" + Guid.NewGuid().ToString("N"));
-		PlayerPrefs.DeleteAll();
+		Engine.ServerUrl = "http://127.0.0.1:1";
+		Sauron.TearDownUnitTestingSauron();
+		typeof(AnalyticsManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		FB.LoggedAppEvents.Clear();
+	}
 
+	public void Dispose()
+	{
+		Sauron.TearDownUnitTestingSauron();
+	}
+
+	static SaveGame NewSaveGame()
+	{
+		AwardDataParser.Instance = new AldedexAwardDataParser();
+		CurrencyManager.Initialize();
+		InventoryManager.Initialize();
+		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		return new AldedexSaveManager().CurrentSaveGame;
+	}
+
+	static void StartSauronBehaviour()
+	{
+		GameObject host = new GameObject("Sauron");
+		SauronBehaviour sauron = host.AddComponent<SauronBehaviour>();
+		sauron.encryptionKey = AldedexServer.SharedSettings.EncryptionKey;
+		sauron.defaultAndroidAppConfigFile = Resources.Load<TextAsset>("SauronDefaultConfig");
+		sauron.AppID = "aldedex";
+		sauron.BuildType = "DEV";
+		sauron.EnableGoogleAnalyticsAndroid = true;
+		sauron.EnableFacebookAnalyticsAndroid = true;
+		sauron.EnableUnityAnalytics = true;
+		host.SendMessage("DoInitialization");
+		AppConfigFile.Post(new Dictionary<string, object> {
+			{ "adPoints", new Dictionary<string, object> {
+				{ "exitFishing", new Dictionary<string, object> {
+					{ "configs", new Dictionary<string, object> { { "1", new Dictionary<string, object> { { "type", "TapjoyInterstitial" }, { "placement", "exit_fishing" } } } } },
+				} },
+			} },
+		});
+	}
+
+	[Fact]
+	public void EventsQueuedBeforeStartReachTheSinksAndTheFunnelLogsEachStepOnce()
+	{
+		FB.Init();
 		UserFunnel.Initialize();
 		UserFunnel.LoadingScreenShown();
 		UserFunnel.LoadingScreenShown();
-		RebarAnalyticsEvents.AdFilled("TapjoyInterstitial");
-		AnalyticsManager.LogTransaction(new IAPPurchase("coins_100", "GPA.1", "receipt", null), new IAPProduct("coins_100", "100 Coins", "", "$0.99", "USD"));
-		Assert.Equal(AnalyticsState.Running, AnalyticsManager.AnalyticsInstance.GetState());
+		SaveGame game = NewSaveGame();
+		Assert.IsType<PurchaseResult>(TackleBox.Instance.Store.Get("bundle_line_promix4").Purchase(game, "store"));
+		Engine.Step();
+		Assert.Empty(FB.LoggedAppEvents);
 
-		var compound = new CompoundAnalytics(true, true, true);
-		var recorder = new Recorder();
-		var sinks = (List<IAnalytics>)typeof(CompoundAnalytics).GetField("analytices", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(compound);
-		sinks.Add(recorder);
-		AnalyticsManager.AnalyticsInstance = compound;
-
-		Assert.Equal(new[] { "Loading Screen Shown", "Ad Filled" }, recorder.Events);
-		Assert.Equal(new[] { "coins_100" }, recorder.Purchases);
+		StartSauronBehaviour();
+		AdManager.Instance.EnsureInterstitialLoading("exitFishing");
+		Assert.True(Engine.StepUntil(() => AdManager.Instance.IsInterstitialReady("exitFishing"), 20));
+		bool done = false;
+		AdManager.Instance.ShowInterstitial("exitFishing", () => done = true, true, true);
+		Assert.True(Engine.StepUntil(() => done, 5));
+		Engine.Step();
+		Assert.Equal(new[] { "Loading Screen Shown", "Store Item Purchased", "Ad Displayed" }, FB.LoggedAppEvents.FindAll(e => !e.StartsWith("Currency")));
 
 		UserFunnel.CreateCharacter();
 		UserFunnel.CreateCharacter();
 		UserFunnel.ExitFunnel();
 		UserFunnel.TutorialFinished(false);
-		Assert.Equal(new[] { "Loading Screen Shown", "Ad Filled", "Tutorial Message Shown" }, recorder.Events);
+		Engine.Step();
+		Assert.Equal("Tutorial Message Shown", FB.LoggedAppEvents[FB.LoggedAppEvents.Count - 1]);
+		Assert.Single(FB.LoggedAppEvents.FindAll(e => e == "Tutorial Message Shown"));
 	}
 }

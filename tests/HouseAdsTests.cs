@@ -34,7 +34,7 @@ public class HouseAdsTests : IDisposable
 	{
 		server.AddBundle("aldedex", "ads/tournaments", Encoding.UTF8.GetBytes(
 			"{ \"name\": \"TournamentAd\", \"components\": [ { \"type\": \"Rebar.Sauron.ConcreteAdDisplayer\" } ], \"children\": [" +
-			" { \"name\": \"Go\", \"components\": [ { \"type\": \"UnityEngine.UI.Button\", \"fields\": { \"onClick\": [ { \"target\": \"..\", \"method\": \"PerformCustomAction\", \"argument\": \"OpenURL:https://aldedex.example/tournaments\" } ] } } ] } ] }"));
+			" { \"name\": \"Go\", \"components\": [ { \"type\": \"UnityEngine.UI.Button\", \"fields\": { \"onClick\": [ { \"method\": \"PerformCustomAction\", \"argument\": \"OpenURL:https://aldedex.example/tournaments\" } ] } } ] } ] }"));
 		RemoteBundleManager.Instance.DefaultBucket = "aldedex";
 		Sauron.Initialize(AldedexServer.SharedSettings.EncryptionKey, Resources.Load<TextAsset>("SauronDefaultConfig"), null, null, "aldedex", "DEV", AppStore.Google, 0);
 

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook Unity SDK: a local test identity logs in when the player asks for it; the Graph API answers that identity and blank pictures; requests succeed; shares succeed and are kept; app events go nowhere.
+// Stand-in for the Facebook Unity SDK: a local test identity logs in when the player asks for it; the Graph API answers that identity and blank pictures; requests succeed; shares succeed and are kept; app events are kept by name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,6 +88,8 @@ namespace Facebook.Unity {
 
 		public static readonly List<Dictionary<string, object>> SharedLinks = new List<Dictionary<string, object>>();
 
+		public static readonly List<string> LoggedAppEvents = new List<string>();
+
 		public static bool IsInitialized { get; private set; }
 
 		public static bool IsLoggedIn {
@@ -171,6 +173,7 @@ namespace Facebook.Unity {
 		}
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null) {
+			LoggedAppEvents.Add(logEvent);
 		}
 
 		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null) {

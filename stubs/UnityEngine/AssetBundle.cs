@@ -1,4 +1,4 @@
-// Stand-in for Unity's asset bundles (AssetBundle, AssetBundleRequest): a bundle holds no assets, so every load answers null; a downloaded bundle in the plain form {"scenes": [paths]} holds those scenes.
+// Stand-in for Unity's asset bundles (AssetBundle, AssetBundleRequest): a bundle holds no assets, so every load answers null; a downloaded bundle in the plain form {"scenes": [paths]} holds those scenes, and one that is a prefab in the JSON form of Resources holds it as its main asset.
 using System.Collections.Generic;
 using System.Text.Json;
 
@@ -7,6 +7,8 @@ namespace UnityEngine
 	public class AssetBundle : Object
 	{
 		string[] scenePaths = new string[0];
+		string prefabText;
+		GameObject prefab;
 
 		public AssetBundle() { }
 
@@ -22,6 +24,9 @@ namespace UnityEngine
 						}
 						scenePaths = paths.ToArray();
 					}
+					else if (document.RootElement.ValueKind == JsonValueKind.Object && document.RootElement.TryGetProperty("components", out _)) {
+						prefabText = System.Text.Encoding.UTF8.GetString(bytes);
+					}
 				}
 			}
 			catch (System.Exception e) when (e is JsonException || e is System.InvalidOperationException) {
@@ -30,7 +35,12 @@ namespace UnityEngine
 
 		public Object mainAsset
 		{
-			get { return null; }
+			get {
+				if (prefabText != null && !prefab) {
+					prefab = Prefab.Build(prefabText, "AssetBundle", "mainAsset");
+				}
+				return prefab;
+			}
 		}
 
 		public bool Contains(string name)

@@ -16,13 +16,14 @@ namespace UnityEngine
 		{
 			public Object target;
 			public MethodInfo method;
+			public object argument;
 		}
 
 		static readonly ConditionalWeakTable<Delegate, PersistentCall> persistentCalls = new ConditionalWeakTable<Delegate, PersistentCall>();
 		static readonly object dropped = new object();
 		static readonly Assembly engineAssembly = typeof(Object).Assembly;
 
-		public static void AddPersistentListener(object unityEvent, Object target, string methodName)
+		public static void AddPersistentListener(object unityEvent, Object target, string methodName, object argument = null)
 		{
 			MethodInfo addListener = null;
 			foreach (MethodInfo m in unityEvent.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
@@ -39,7 +40,13 @@ namespace UnityEngine
 			MethodInfo method = null;
 			foreach (MethodInfo m in MethodsNamed(target.GetType(), methodName)) {
 				int count = m.GetParameters().Length;
-				if (count == arity || count == 0) {
+				if (argument != null) {
+					if (count == 1) {
+						method = m;
+						break;
+					}
+				}
+				else if (count == arity || count == 0) {
 					method = m;
 					if (count == arity) {
 						break;
@@ -49,14 +56,14 @@ namespace UnityEngine
 			if (method == null) {
 				throw new ArgumentException(target.GetType().Name + " has no method " + methodName + " for " + unityEvent.GetType().Name);
 			}
-			addListener.Invoke(unityEvent, new object[] { MakePersistentDelegate(delegateType, target, method) });
+			addListener.Invoke(unityEvent, new object[] { MakePersistentDelegate(delegateType, target, method, argument) });
 		}
 
-		static Delegate MakePersistentDelegate(Type delegateType, Object target, MethodInfo method)
+		static Delegate MakePersistentDelegate(Type delegateType, Object target, MethodInfo method, object argument)
 		{
 			ParameterInfo[] eventParameters = delegateType.GetMethod("Invoke").GetParameters();
 			Delegate d;
-			if (method.GetParameters().Length == eventParameters.Length) {
+			if (argument == null && method.GetParameters().Length == eventParameters.Length) {
 				d = Delegate.CreateDelegate(delegateType, target, method);
 			}
 			else {
@@ -64,9 +71,10 @@ namespace UnityEngine
 				for (int i = 0; i < parameters.Length; i++) {
 					parameters[i] = Expression.Parameter(eventParameters[i].ParameterType);
 				}
-				d = Expression.Lambda(delegateType, Expression.Call(Expression.Constant(target), method), parameters).Compile();
+				Expression[] arguments = argument == null ? new Expression[0] : new Expression[] { Expression.Constant(argument, method.GetParameters()[0].ParameterType) };
+				d = Expression.Lambda(delegateType, Expression.Call(Expression.Constant(target), method, arguments), parameters).Compile();
 			}
-			persistentCalls.AddOrUpdate(d, new PersistentCall { target = target, method = method });
+			persistentCalls.AddOrUpdate(d, new PersistentCall { target = target, method = method, argument = argument });
 			return d;
 		}
 
@@ -310,7 +318,7 @@ namespace UnityEngine
 					continue;
 				}
 				Object target = map.TryGetValue(call.target, out object mapped) ? (Object)mapped : call.target;
-				result = Delegate.Combine(result, MakePersistentDelegate(single.GetType(), target, call.method));
+				result = Delegate.Combine(result, MakePersistentDelegate(single.GetType(), target, call.method, call.argument));
 			}
 			return (object)result ?? dropped;
 		}

@@ -30,8 +30,13 @@ namespace UnityEngine
 
 		internal static GameObject Build(string file, string defaultName)
 		{
+			return Build(File.ReadAllText(file), file, defaultName);
+		}
+
+		internal static GameObject Build(string text, string file, string defaultName)
+		{
 			Context context = new Context { file = file };
-			using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })) {
+			using (JsonDocument document = JsonDocument.Parse(text, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })) {
 				Engine.buildingAsset++;
 				try {
 					context.root = BuildObject(document.RootElement, null, defaultName, context);
@@ -224,7 +229,7 @@ namespace UnityEngine
 				if (receiver == null) {
 					throw new MissingMethodException("no component on " + go.name + " has a method " + method);
 				}
-				Engine.AddPersistentListener(unityEvent, receiver, method);
+				Engine.AddPersistentListener(unityEvent, receiver, method, call.TryGetProperty("argument", out JsonElement argument) ? argument.GetString() : null);
 			}
 		}
 
