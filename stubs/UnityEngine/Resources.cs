@@ -49,6 +49,8 @@ namespace UnityEngine
 	{
 		const string PrefabExtension = ".prefab";
 
+		static readonly HashSet<string> AssetExtensions = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { PrefabExtension, ".txt", ".bytes", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
+
 		static readonly object sync = new object();
 		static Dictionary<string, List<string>> index;
 		static readonly Dictionary<string, Object> loadedFiles = new Dictionary<string, Object>();
@@ -76,7 +78,8 @@ namespace UnityEngine
 				if (Directory.Exists(root)) {
 					foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories)) {
 						string relative = Path.GetRelativePath(root, file).Replace('\\', '/');
-						string key = Key(relative.Substring(0, relative.Length - Path.GetExtension(relative).Length));
+						string extension = Path.GetExtension(relative);
+						string key = Key(AssetExtensions.Contains(extension) ? relative.Substring(0, relative.Length - extension.Length) : relative);
 						if (!index.TryGetValue(key, out List<string> files)) {
 							files = new List<string>();
 							index[key] = files;

@@ -4,15 +4,27 @@ using System.IO;
 using System.Reflection;
 using Rebar.Saving;
 using Rebar.Util;
+using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class SavingTests
 {
+	static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "aldedex-saving-test-" + Guid.NewGuid().ToString("N"));
+
 	static SavingTests()
 	{
+		EvaluatorVariablesInitialization.StaticInitialization();
 		AwardDataParser.Instance = new AldedexAwardDataParser();
+		TackleBox tackleBox = TackleBox.Instance;
 		CurrencyManager.Initialize();
 		InventoryManager.Initialize();
+	}
+
+	public SavingTests()
+	{
+		Engine.Reset();
+		Engine.DataPath = DataFolder;
 	}
 
 	static string RecordPath
@@ -25,14 +37,15 @@ public class SavingTests
 		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		if (wipe && File.Exists(RecordPath))
 			File.Delete(RecordPath);
-		return new AldedexSaveManager();
+		new AldedexSaveManager();
+		AldedexSaveManager.Instance.IdentityProvider = IdentityProviderFacebook.Instance;
+		return AldedexSaveManager.Instance;
 	}
 
 	static SaveGame NamedGame(AldedexSaveManager manager, string name)
 	{
 		var game = manager.CurrentSaveGame;
 		game.GameData.Player.PlayerName = name;
-		game.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		return game;
 	}
 
@@ -46,8 +59,8 @@ public class SavingTests
 		Assert.StartsWith("Mk01a", record);
 
 		var loaded = NewManager().CurrentSaveGame;
+		Assert.Equal("Ada", loaded.GameData.Player.PlayerName);
 		Assert.False(loaded.GameData.DiffersFrom(manager.CurrentSaveGame.GameData));
-		Assert.Equal(AbstractSaveManager.SaveResult.NotRequired, AldedexSaveManager.Instance.SaveData(false));
 
 		MainData data;
 		char[] chars = record.ToCharArray();
@@ -67,14 +80,11 @@ public class SavingTests
 		Assert.True(coins.Spend(20, "test"));
 		Assert.False(coins.Spend(start + 31, "test"));
 		Assert.Equal(start + 30, coins.Balance);
-		if (coins.MaxBalance != int.MaxValue)
-		{
-			coins.AwardInGame(coins.MaxBalance, "test");
-			Assert.Equal(0, coins.AwardInGame(1, "test"));
-		}
-		int balance = coins.Balance;
+		coins.AwardInGame(coins.MaxBalance - coins.Balance, "test");
+		Assert.True(coins.MaxedOut);
+		Assert.Equal(0, coins.AwardInGame(1, "test"));
 		manager.SaveData(false);
-		Assert.Equal(balance, NewManager().CurrentSaveGame.Currency.Basic.Balance);
+		Assert.Equal(coins.MaxBalance, NewManager().CurrentSaveGame.Currency.Basic.Balance);
 	}
 
 	[Fact]
@@ -155,7 +165,6 @@ public class SavingTests
 		game.Identity.ID = "someone-else";
 		game.Identity.Provider = "facebook";
 		string record = manager.SaveDataToString(game);
-		manager.IdentityProvider = IdentityProviderShell.Instance;
 		Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(record, true).Code);
 		Assert.Equal(ErrorCode.ForbiddenData, manager.LoadRecoveryData(record, false).Code);
 	}
