@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Rebar.Config;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
@@ -101,43 +102,72 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job4_LakeLicenceIsActiveUntilItsDateAndExtendedByBuyingAgain()
+	public void Job4_LakeLicenceBoughtIsActiveUntilItsDate_BuyingAgainExtendsIt()
 	{
 		var game = NewManager(true).CurrentSaveGame;
-		var licence = TackleBox.Instance.Lakes.Get("lakeTutorial").License;
-		game.Expirables.PurchaseInGame(licence, GameTime.Now.AddYears(-1));
+		var licence = TackleBox.Instance.Lakes.Get("lakeMinnetonka").License;
+		var store = licence.GetStoreItem();
+		int coins = game.Currency.Basic.Balance;
 		Assert.True(licence.IsExpired(game));
 
-		game.Expirables.PurchaseInGame(licence);
+		store.Purchase(game, "map");
+		Assert.Equal(coins - store.Price, game.Currency.Basic.Balance);
 		DateTime first = game.Expirables.GetExpirationDate(licence);
 		Assert.True(licence.IsActive(game));
-		game.Expirables.PurchaseInGame(licence);
-		Assert.True(game.Expirables.GetExpirationDate(licence) > first);
+		store.Purchase(game, "map");
+		Assert.Equal(licence.CalculateExpirationDate(first), game.Expirables.GetExpirationDate(licence));
+
+		TimeSpan offset = TimeUtil.TimeOffset;
+		try
+		{
+			TimeUtil.TimeOffset = offset + (game.Expirables.GetExpirationDate(licence) - GameTime.Now) + TimeSpan.FromMinutes(1);
+			Assert.True(licence.IsExpired(game));
+			Assert.True(game.Validate());
+			Assert.False(game.GameData.Expirables.HasNontrivialData());
+		}
+		finally
+		{
+			TimeUtil.TimeOffset = offset;
+		}
 	}
 
 	[Fact]
-	public void Job5_TransactionIsClaimedOnceMergedWithoutDoublingAndTrustFundPaysDaily()
+	public void Job5_PromoIsClaimedOnce_MergedWithoutDoubling_TrustFundPaysDaily()
 	{
-		var game = NewManager(true).CurrentSaveGame;
-		int before = game.Currency.Premium.Balance;
-		var tx = new TransactionData(game, "promo-1", DateTime.UtcNow) { Contents = new AwardData().AddCurrency(CurrencyType.Premium, 25) };
-		game.Transactions.AddTransaction(tx);
-		game.Transactions.AddTransaction(tx);
-		Assert.Equal(before + 25, game.Currency.Premium.Balance);
+		var manager = NewManager(true);
+		var game = NamedGame(manager, "Ada");
+		int coins = game.Currency.Basic.Balance;
+		var promo = new TransactionData(game, "freelure", GameTime.Now) { Source = "promo", Contents = ConfigurationFile.Instance.UniversalCodes.Get("freelure").Award };
+		game.Transactions.AddUnclaimedTransaction(promo);
+		Assert.Equal(coins, game.Currency.Basic.Balance);
+		game.Transactions.ClaimTransaction(promo);
+		game.Transactions.ClaimTransaction(promo);
+		Assert.Equal(coins + 25, game.Currency.Basic.Balance);
+		Assert.True(game.Inventory.OwnAny("lure_spoon"));
 
-		var other = new MergedTransactionDataBase();
-		other.Merge(game.Transactions);
-		game.Transactions.Merge(other);
-		Assert.Equal(before + 25, game.Currency.Premium.Balance);
+		MainData data;
+		manager.LoadMainRecord(manager.SaveDataToString(game), out data);
+		var otherDevice = new SaveGame(data);
+		otherDevice.Transactions.AddTransaction(new TransactionData(otherDevice, "iap-1", GameTime.Now) { Contents = new AwardData().AddCurrency(CurrencyType.Premium, 10) });
+		int premium = game.Currency.Premium.Balance;
+		game.Merge(otherDevice);
+		Assert.Equal(coins + 25, game.Currency.Basic.Balance);
+		Assert.Equal(premium + 10, game.Currency.Premium.Balance);
 
-		var fund = new TransactionData(game, "fund-1", DateTime.UtcNow.AddDays(-2)) { Contents = new AwardData().AddTrustFund(CurrencyType.Basic, 30, 10) };
+		var fund = new TransactionData(game, "fund-1", GameTime.Now) { Contents = new AwardData().AddTrustFund(CurrencyType.Basic, 25, 10) };
 		game.Transactions.AddTransaction(fund);
-		Assert.True(game.Transactions.WithdrawAll(DateTime.UtcNow));
-		Assert.False(game.Transactions.WithdrawAll(DateTime.UtcNow));
+		Assert.Equal(coins + 25, game.Currency.Basic.Balance);
+		Assert.True(game.Transactions.WithdrawAll(GameTime.Now));
+		Assert.False(game.Transactions.WithdrawAll(GameTime.Now));
+		Assert.Equal(coins + 35, game.Currency.Basic.Balance);
+		Assert.True(game.Transactions.WithdrawAll(GameTime.Now.AddDays(1)));
+		Assert.True(game.Transactions.WithdrawAll(GameTime.Now.AddDays(2)));
+		Assert.False(game.Transactions.WithdrawAll(GameTime.Now.AddDays(3)));
+		Assert.Equal(coins + 50, game.Currency.Basic.Balance);
 	}
 
 	[Fact]
-	public void Job6_TrivialSideLosesAutomatically_OtherwiseThePlayerResolves()
+	public void Job6_TrivialSideLosesAutomatically_OtherwiseThePlayerResolvesAndNoPurchaseIsLost()
 	{
 		var manager = NewManager(true);
 		string trivial = manager.SaveDataToString(manager.CurrentSaveGame);
@@ -145,28 +175,51 @@ public class SavingTests
 		string local = manager.SaveDataToString(manager.CurrentSaveGame);
 		Assert.Equal(local, manager.Backing.ConflictHandler(local, trivial, "k0").NewData);
 
-		var other = manager.CurrentSaveGame;
+		MainData data;
+		manager.LoadMainRecord(local, out data);
+		var other = new SaveGame(data);
 		other.GameData.Player.PlayerName = "Remote";
-		other.Currency.Basic.AwardInGame(7, "test");
+		other.Transactions.AddTransaction(new TransactionData(other, "iap-remote", GameTime.Now) { Contents = new AwardData().AddCurrency(CurrencyType.Premium, 10) });
 		string remote = manager.SaveDataToString(other);
 		Assert.Equal(ConflictResolutionType.Cancel, manager.Backing.ConflictHandler(local, remote, "k1").Type);
-		manager.Resolve(true, "k1", null);
-		var resolved = manager.Backing.ConflictHandler(local, remote, "k1");
+		Engine.Step(2);
+		Assert.Equal("ConflictScene", Application.loadedLevelName);
+
+		manager.Resolve(false, "k1", null);
 		MainData chosen;
-		manager.LoadMainRecord(resolved.NewData, out chosen);
-		Assert.Equal("Remote", chosen.GameData.Player.PlayerName);
+		manager.LoadMainRecord(manager.Backing.ConflictHandler(local, remote, "k1").NewData, out chosen);
+		var kept = new SaveGame(chosen);
+		Assert.Equal("Local", kept.GameData.Player.PlayerName);
+		Assert.True(kept.Transactions.TransactionExists("iap-remote"));
 	}
 
 	[Fact]
-	public void Job7_RecoveryForSupportIsTaken_AnotherPlayersRecordIsForbidden()
+	public void Job7_RecoveryOfTheSamePlayersRecordAndForSupport_AnotherPlayersRecordIsForbidden()
 	{
 		var manager = NewManager(true);
-		var game = NamedGame(manager, "Support");
-		game.Identity.ID = "someone-else";
-		game.Identity.Provider = "facebook";
-		string record = manager.SaveDataToString(game);
-		Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(record, true).Code);
-		Assert.Equal(ErrorCode.ForbiddenData, manager.LoadRecoveryData(record, false).Code);
+		var facebook = IdentityProviderFacebook.Instance;
+		facebook.Login(null);
+		try
+		{
+			Assert.True(Engine.StepUntil(() => manager.CurrentSaveGame.Identity.ID == facebook.Identity, 20));
+			var game = NamedGame(manager, "Mine");
+			string mine = manager.SaveDataToString(game);
+			game.GameData.Player.PlayerName = "Support";
+			game.Identity.ID = "someone-else";
+			string theirs = manager.SaveDataToString(game);
+			game.Identity.ID = facebook.Identity;
+			game.GameData.Player.PlayerName = "Mine";
+
+			Assert.Equal(ErrorCode.ForbiddenData, manager.LoadRecoveryData(theirs, false).Code);
+			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(mine, false).Code);
+			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(theirs, true).Code);
+			Assert.Equal("Support", manager.CurrentSaveGame.GameData.Player.PlayerName);
+		}
+		finally
+		{
+			facebook.Logout(null);
+			Engine.Step(2);
+		}
 	}
 
 	[Fact]
