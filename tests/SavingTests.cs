@@ -238,4 +238,19 @@ public class SavingTests
 		Assert.Contains(differences, d => d.ToString().Contains("PlayerName"));
 		Assert.Contains(differences, d => d.ToString().Contains("ImperialUnits"));
 	}
+	[Fact]
+	public void PurchasesLoadedFromTheRecordCountWithPurchasesAddedAfterLoading()
+	{
+		var manager = NewManager(true);
+		var game = manager.CurrentSaveGame;
+		int premium = game.Currency.Premium.Balance;
+		int lines = game.Inventory["line_promix8"];
+		game.Transactions.AddTransaction(new TransactionData(game, "iap-1", GameTime.Now) { Contents = new AwardData().AddCurrency(CurrencyType.Premium, 10).AddInventory("line_promix8", 5) });
+		manager.SaveData(false);
+
+		var loaded = NewManager().CurrentSaveGame;
+		loaded.Transactions.AddTransaction(new TransactionData(loaded, "iap-2", GameTime.Now) { Contents = new AwardData().AddCurrency(CurrencyType.Premium, 10).AddInventory("line_promix8", 5) });
+		Assert.Equal(premium + 20, loaded.Currency.Premium.Balance);
+		Assert.Equal(lines + 10, loaded.Inventory["line_promix8"]);
+	}
 }
