@@ -62,6 +62,10 @@ public class SavingTests
 		var loaded = NewManager().CurrentSaveGame;
 		Assert.Equal("Ada", loaded.GameData.Player.PlayerName);
 		Assert.False(loaded.GameData.DiffersFrom(manager.CurrentSaveGame.GameData));
+		loaded.PreferencesData.ImperialUnits = true;
+		Assert.Equal(AbstractSaveManager.SaveResult.Success, AldedexSaveManager.Instance.SaveData(false));
+		Assert.True(NewManager().CurrentSaveGame.PreferencesData.ImperialUnits);
+		record = File.ReadAllText(RecordPath);
 
 		MainData data;
 		char[] chars = record.ToCharArray();
