@@ -58,6 +58,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Engine.DataPath = dataPath;
 		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(AldedexLocalNotifications).GetField("LaunchNotificationHandled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		FishingUIProbe.Settings = null;
 		levels.Clear();
 	}
@@ -76,6 +77,9 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	public void Dispose()
 	{
 		Application.LevelLoaded -= LevelLoaded;
+		if (IdentityProviderFacebook.Instance.Authenticated) {
+			IdentityProviderFacebook.Instance.Logout(null);
+		}
 	}
 
 	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
@@ -203,5 +207,84 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		}
 		Assert.Equal(new[] { "ViewShop:bundle_lure_spoon" }, actions);
 		Assert.Empty(Engine.OpenedUrls);
+	}
+
+	[Fact]
+	public void Job5_ATutorialStepIsShownOnceAndItsSeenBitIsSaved()
+	{
+		StartAndWaitForTheSignInOffer();
+		Save.Tutorials.Step(TutorialStep.LiveWellViewed);
+		ShownDialog(d => d.Message == "See your top fish.", "the live well tip").Yes();
+		Save.Tutorials.Step(TutorialStep.LiveWellViewed);
+		Engine.Step(10);
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => !d.Dismissed && d.Message == "See your top fish.");
+		AldedexSaveManager.Instance.SaveData(false);
+
+		NewProcess(Engine.DataPath);
+		StartAndWaitForTheSignInOffer();
+		Assert.True(Save.Tutorials.HasSeenTutorial(Tutorial.LiveWell));
+	}
+
+	static LocalNotification Scheduled(string id)
+	{
+		return LocalNotificationManager.ScheduledLocalNotifications.SingleOrDefault(note => note.GetID() == id);
+	}
+
+	long SignInAndRegisterForTeamPlay()
+	{
+		Application.LoadLevel(GameSplashScene.Name);
+		ShownDialog("TutorialOrLogin").Yes();
+		Assert.True(Engine.StepUntil(() => Save.Identity.ID != null && Save.GameData.Player.PlayerName != null, 3000));
+		bool loggedIn = false;
+		Rebar.Sauron.TeamPlay.Error failed = null;
+		Save.TeamPlay.Login(error => { failed = error; loggedIn = true; });
+		Assert.True(Engine.StepUntil(() => loggedIn, 3000));
+		Assert.Null(failed);
+		Rebar.Sauron.TeamPlay.LocalPlayer registered = null;
+		Save.TeamPlay.UpdateProfileIfNecessary((response, player) => registered = player);
+		Assert.True(Engine.StepUntil(() => registered != null, 3000));
+		Save.GameData.TeamPlay.PlayerID = registered.PlayerID;
+		return 100000 + (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalDays;
+	}
+
+	void Join(long tournamentID)
+	{
+		AldedexTournament tournament = null;
+		Save.TeamPlay.Session.TournamentFactory.Get(tournamentID, Rebar.Sauron.TeamPlay.TeamPlaySession.NoTimeRequirement, null, (response, found) => tournament = (AldedexTournament)found);
+		Assert.True(Engine.StepUntil(() => tournament != null, 3000));
+		Rebar.Sauron.TeamPlay.Response<Rebar.Sauron.TeamPlay.Tournament> joined = null;
+		tournament.Join(null, (response, entered) => joined = response);
+		Assert.True(Engine.StepUntil(() => joined != null, 3000));
+		Save.TeamPlay.JoinTournament(tournament);
+	}
+
+	[Fact]
+	public void Job6_OnPauseTheDailyCatchTipSheetAndTournamentEndAreScheduled()
+	{
+		long tournamentID = SignInAndRegisterForTeamPlay();
+		Save.GameData.Fish.RecentCatches.Add(new FishCaughtData.FishCaughtEntry { DateCaught = GameTime.Now });
+		Save.Expirables.PurchaseInGame(TackleBox.Instance.Expirables.Get("tipSheet90"));
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(10);
+		Join(tournamentID);
+
+		Engine.Pause(true);
+
+		Assert.Equal(GameTime.Now.Date.AddDays(1) + new TimeSpan(18, 57, 0), Scheduled("claim").FireDate);
+		Assert.Equal(DayOfWeek.Thursday, Scheduled("tipSheet").FireDate.DayOfWeek);
+		Assert.NotNull(Scheduled("tournament" + tournamentID));
+	}
+
+	[Fact]
+	public void Job6_ALaunchFromATournamentStartNotificationGoesToThatTournament()
+	{
+		long tournamentID = SignInAndRegisterForTeamPlay();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(10);
+		AldedexSaveManager.Instance.SaveData(false);
+
+		NewProcess(Engine.DataPath);
+		Engine.ReceiveLocalNotification(new UnityEngine.iOS.LocalNotification { userInfo = new Dictionary<string, object> { { "ID", "startTournament" + tournamentID }, { "tournamentID", tournamentID } } });
+		ReloadTo("GlobeMap");
+		Assert.DoesNotContain("MainMenu", levels);
 	}
 }

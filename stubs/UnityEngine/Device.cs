@@ -33,6 +33,11 @@ namespace UnityEngine
 			get { return "PC"; }
 		}
 
+		public static string deviceName
+		{
+			get { return Environment.MachineName; }
+		}
+
 		public static string operatingSystem
 		{
 			get { return Environment.OSVersion.ToString(); }

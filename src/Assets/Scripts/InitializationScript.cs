@@ -26,6 +26,7 @@ namespace Rebar.Util
 				return;
 			}
 			initialized = true;
+			Metadata.DeviceNameAtLaunch = SystemInfo.deviceName;
 
 			ThreadingUtil threading = ThreadingUtil.Instance;
 			Aragog aragog = Aragog.Instance;

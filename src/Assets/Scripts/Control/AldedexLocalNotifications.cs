@@ -112,6 +112,7 @@ public class AldedexLocalNotifications
                             }
                             normalStart();
                         });
+                        return;
                     }
                 }
                 catch (Exception ex)
