@@ -40,6 +40,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 
 	readonly string server;
 	readonly List<string> levels = new List<string>();
+	UnityEngine.Audio.AudioMixer mixer;
 
 	public StartTests(StartServer fixture)
 	{
@@ -67,7 +68,13 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	{
 		levels.Add(name);
 		if (name == GameSplashScene.Name) {
-			GameSplashScene.Build();
+			mixer = GameSplashScene.Build().InitializationScript.GetComponent<InitializeSounds>().Mixer;
+		}
+		else if (name == "MainMenu") {
+			StartScenes.MainMenu();
+		}
+		else if (name == "ShopHome") {
+			StartScenes.ShopHome();
 		}
 		else if (name == "FishingUI") {
 			new GameObject("FishingUI").AddComponent<FishingUIProbe>();
@@ -87,6 +94,11 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Dialog shown = null;
 		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 3000), what + " was not shown");
 		return shown;
+	}
+
+	static Dialog ShownDialog(string message, string what)
+	{
+		return ShownDialog(d => d.MessageBox != null && d.Message.StartsWith(message), what);
 	}
 
 	static Dialog ShownDialog(string name)
@@ -135,6 +147,8 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		NewProcess(Engine.DataPath);
 		ReloadTo("MainMenu");
 		Assert.Equal("Second Start", Save.GameData.Player.PlayerName);
+		object lastSaved = Save.GetType().BaseType.GetField("LastSaveData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Save);
+		Assert.Equal(SystemInfo.deviceName, ((MainData)lastSaved).Metadata.SavingDeviceName);
 	}
 
 	[Fact]
@@ -286,5 +300,131 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Engine.ReceiveLocalNotification(new UnityEngine.iOS.LocalNotification { userInfo = new Dictionary<string, object> { { "ID", "startTournament" + tournamentID }, { "tournamentID", tournamentID } } });
 		ReloadTo("GlobeMap");
 		Assert.DoesNotContain("MainMenu", levels);
+	}
+
+	MainMenuController GoToMainMenu()
+	{
+		StartAndWaitForTheSignInOffer();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		AldedexSaveManager.Instance.SaveData(false);
+		NewProcess(Engine.DataPath);
+		ReloadTo("MainMenu");
+		MainMenuController menu = null;
+		Assert.True(Engine.StepUntil(() => (menu = UnityEngine.Object.FindObjectOfType<MainMenuController>()) != null, 100));
+		Engine.Step(2);
+		return menu;
+	}
+
+	static T Shown<T>() where T : Component
+	{
+		T shown = null;
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectOfType<T>()) != null, 300), typeof(T).Name + " was not shown");
+		Engine.Step(2);
+		return shown;
+	}
+
+	static void Click(Component view, string path)
+	{
+		view.transform.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+	}
+
+	[Fact]
+	public void Job7_SettingsKeepVolumesUnitsAndVibrationInThePreferences()
+	{
+		GoToMainMenu().PressedSettings();
+		SettingsDialog settings = Shown<SettingsDialog>();
+		bool imperial = !Save.PreferencesData.ImperialUnits;
+		bool vibration = !Save.PreferencesData.VibrationEnabled;
+
+		settings.MusicVolume.value = -20f;
+		settings.SoundVolume.value = settings.SoundVolume.minValue;
+		settings.MetricImperialUnits.isOn = imperial;
+		settings.Vibration.isOn = vibration;
+		Click(settings, "Box/Close");
+
+		Assert.Equal(-20f, Save.PreferencesData.MusicVolume);
+		Assert.Equal(-80f, Save.PreferencesData.SoundVolume);
+		Assert.Equal(imperial, Save.PreferencesData.ImperialUnits);
+		Assert.Equal(vibration, Save.PreferencesData.VibrationEnabled);
+		Assert.Equal(vibration, TouchSense.instance.hapticsEnabled);
+	}
+
+	[Fact]
+	public void Job7_ARenameCostsWhatTheConfigSaysAndASwearWordIsRefused()
+	{
+		GoToMainMenu();
+		Save.GameData.Player.PlayerName = "Angler";
+		Currency premium = Save.Currency.GetCurrency(CurrencyType.Premium);
+		premium.AwardInGame(10, "test");
+		int balance = premium.Balance;
+		new GameObject("PlayerCard").AddComponent<PlayerCardDialog>().EditPlayer();
+		CharacterAppearanceDialog dialog = Shown<CharacterAppearanceDialog>();
+
+		Click(dialog, "Box/EditName");
+		Dialog price = ShownDialog("Do you want to change your name for ", "the rename price");
+		Assert.Equal("Do you want to change your name for " + CurrencyType.Premium.ToString(5) + "?", price.Message);
+		price.Yes();
+		Engine.Step(2);
+		Assert.True(dialog.PlayerName.interactable);
+		dialog.PlayerName.text = "Big Shit";
+		dialog.PlayerName.onEndEdit.Invoke(dialog.PlayerName.text);
+		Assert.Equal("Angler", dialog.PlayerName.text);
+		ShownDialog("Please try again", "the refusal").Yes();
+
+		dialog.PlayerName.text = "Big Bass";
+		dialog.PlayerName.onEndEdit.Invoke(dialog.PlayerName.text);
+		Click(dialog, "Box/OK");
+		Assert.Equal("Big Bass", Save.GameData.Player.PlayerName);
+		Assert.Equal(balance - 5, premium.Balance);
+		Assert.Equal("Big Bass", Overlay.ActiveOverlay.HUD.PlayerName.text);
+	}
+
+	[Fact]
+	public void Job8_TheLevelUpDialogShowsWhatEachLevelNotYetShownUnlocks()
+	{
+		GoToMainMenu();
+		Save.GameData.Player.LastLevelUpDisplayed = 1;
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(3);
+		LevelUpDialog.DisplayIfNecessary(Save);
+		LevelUpDialog shown = Shown<LevelUpDialog>();
+
+		Assert.Equal("Level 3", shown.Level.text);
+		Assert.Equal(new[] { "Silver Spoon", "Spinning Rod II" }, shown.UnlockedShopContainer.GetComponentsInChildren<UnityEngine.UI.Text>().Skip(1).Select(t => t.text).OrderBy(t => t));
+		Click(shown, "Box/OK");
+		LevelUpDialog.DisplayIfNecessary(Save);
+		Assert.False(MessageQueue.GameMessages.HasQueuedMessages);
+	}
+
+	[Fact]
+	public void Job9_TheMainMenuPlaysItsThemeOnTheMusicGroupAndItsVolumeReachesTheMixer()
+	{
+		MainMenuController menu = GoToMainMenu();
+		AudioSource music = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(source => source.isPlaying && source.clip != null && source.clip.name == "MUS_Menu_Theme");
+		Assert.Equal("Music", music.outputAudioMixerGroup.name);
+		Assert.True(music.loop);
+
+		menu.PressedSettings();
+		Shown<SettingsDialog>().MusicVolume.value = -20f;
+		float volume;
+		Assert.True(mixer.GetFloat("MusicVolume", out volume));
+		Assert.Equal(-20f, volume);
+	}
+
+	[Fact]
+	public void Job10_TheShopOpensOverTheMainMenuAndBackReturnsToIt()
+	{
+		MainMenuController menu = GoToMainMenu();
+		menu.PressedShop();
+		ShopController shop = Shown<ShopController>();
+		Assert.Contains("ShopHome", levels);
+		Assert.False(menu.gameObject.activeSelf);
+		Assert.Same(shop, Overlay.ActiveOverlay.Owner);
+		ShownDialog("The shop is where", "the shop tip").Yes();
+
+		Overlay.ActiveOverlay.PressedBack();
+		Engine.Step(2);
+		Assert.True(menu.gameObject.activeSelf);
+		Assert.Same(menu, Overlay.ActiveOverlay.Owner);
+		Assert.True(shop == null);
 	}
 }
