@@ -427,4 +427,21 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Assert.Same(menu, Overlay.ActiveOverlay.Owner);
 		Assert.True(shop == null);
 	}
+
+	[Fact]
+	public void MainMenu_EscapeAsksToLeaveWithYesAndNoAndYesQuits()
+	{
+		GoToMainMenu();
+		Input.ReleasedKeys.Add(KeyCode.Escape);
+		try {
+			Engine.Step();
+		}
+		finally {
+			Input.ReleasedKeys.Remove(KeyCode.Escape);
+		}
+		Dialog leave = ShownDialog("Do you really want to leave?", "the quit question");
+		Assert.Equal(new[] { true, true, false }, leave.Buttons.Select(button => button.gameObject.activeSelf));
+		leave.Yes();
+		Assert.True(Engine.QuitRequested);
+	}
 }
