@@ -18,6 +18,7 @@ public class GameplayTests
 			new GameObject("Init").AddComponent<InitializationScript>().Initialize();
 		}
 		AldedexSaveManager.ResetInstanceForTest(null);
+		Rebar.Sauron.Sauron.Initialize("gameplay", null, null, null, "aldedex", "DEV", Rebar.Sauron.AppStore.Google, 0);
 	}
 
 	static SaveGame Save
@@ -94,5 +95,24 @@ public class GameplayTests
 		Assert.Equal(10, hotspot.Count);
 		Assert.All(hotspot, spawn => Assert.Equal(FishSize.Level.Monster, spawn.Fish.Size.FishLevel));
 		Assert.Single(hotspot, spawn => spawn.AwardedLure != null);
+	}
+
+	static FishingScene StartOuting(Game game)
+	{
+		FishingScene scene = new FishingScene(game);
+		scene.Until(() => scene.Phase is WelcomePhase, "the welcome phase");
+		return scene;
+	}
+
+	[Fact]
+	public void Job3_AnOuting_FromCastToCatch()
+	{
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		using (FishingScene scene = StartOuting(game)) {
+			Assert.Equal(new[] { "FishingUI", "MinnetonkaLocation1" }, scene.Levels);
+			scene.Until(() => scene.Phase is CastLinePhase || scene.Phase is ChooseEquipmentPhase, "the hand-over from the welcome");
+			Assert.True(scene.Lake.ValidateEquipment(false));
+		}
 	}
 }

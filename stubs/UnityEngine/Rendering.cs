@@ -24,7 +24,7 @@ namespace UnityEngine
 			get
 			{
 				if (material_ == null) {
-					material_ = new Material((Shader)null);
+					material_ = new Material((Shader)null) { mainTexture = (Texture)Resources.Blank(typeof(Texture2D), "mainTexture") };
 				}
 				return material_;
 			}

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+// The objects that the FishingUI scene and a location scene hold, as far as the code reads them: the game's controllers
+// linked as in the scenes, and for each engine-typed field they leave empty a plain child object of that type.
+public sealed class FishingScene : IDisposable
+{
+	public LakeController Lake;
+	public GamePhaseController Phases;
+	public LocationContentController Content;
+	public readonly List<string> Levels = new List<string>();
+	public readonly List<string> Errors = new List<string>();
+
+	public FishingScene(Game game)
+	{
+		Application.LevelLoaded += LevelLoaded;
+		Application.logMessageReceived += Logged;
+		SceneLoadHelper.RunOnLoad(LakeController.LoadedNotification, game.SaveGame, LakeController.Settings(game));
+		Application.LoadLevel("FishingUI");
+	}
+
+	public void Dispose()
+	{
+		Application.LevelLoaded -= LevelLoaded;
+		Application.logMessageReceived -= Logged;
+	}
+
+	void Logged(string condition, string stackTrace, LogType type)
+	{
+		if (type == LogType.Error || type == LogType.Exception) {
+			Errors.Add(condition + "\n" + stackTrace);
+		}
+	}
+
+	public GenericPhase Phase
+	{
+		get { return Phases ? Phases.CurrentPhase : null; }
+	}
+
+	public void Until(Func<bool> condition, string what, int frames = 1200)
+	{
+		if (!Engine.StepUntil(condition, frames)) {
+			throw new Xunit.Sdk.XunitException(what + " did not happen; phase " + Phase + "; errors:\n" + string.Join("\n", Errors));
+		}
+	}
+
+	void LevelLoaded(string name, bool additive)
+	{
+		Levels.Add(name);
+		if (name == "FishingUI") {
+			BuildFishingUI();
+		}
+		else if (additive && Lake && Content == null) {
+			BuildLocation();
+		}
+	}
+
+	static T Add<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		if (parent) {
+			go.transform.SetParent(parent.transform, false);
+		}
+		return typeof(T) == typeof(Transform) ? (T)(Component)go.transform : go.AddComponent<T>();
+	}
+
+	static void Fill(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
+			Type type = field.FieldType;
+			if (type.Namespace == null || !type.Namespace.StartsWith("UnityEngine") || field.GetValue(component) as UnityEngine.Object) {
+				continue;
+			}
+			if (type == typeof(Graphic)) {
+				type = typeof(Image);
+			}
+			if (type == typeof(GameObject)) {
+				field.SetValue(component, new GameObject(field.Name).Also(go => go.transform.SetParent(component.transform, false)));
+			}
+			else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) {
+				GameObject go = new GameObject(field.Name);
+				go.transform.SetParent(component.transform, false);
+				field.SetValue(component, type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type));
+			}
+		}
+	}
+
+	static T Filled<T>(GameObject parent, string name) where T : Component
+	{
+		T component = Add<T>(parent, name);
+		Fill(component);
+		return component;
+	}
+
+	void BuildFishingUI()
+	{
+		GameObject overlayRoot = new GameObject("Overlay");
+		overlayRoot.SetActive(false);
+		Overlay overlay = overlayRoot.AddComponent<Overlay>();
+		overlay.HUD = Add<HUDController>(overlayRoot, "HUD");
+		overlayRoot.SetActive(true);
+		overlay.enabled = false;
+
+		GameObject root = new GameObject("FishingUI");
+		root.SetActive(false);
+		Lake = root.AddComponent<LakeController>();
+		Lake.UI = Add<Canvas>(root, "UI");
+		Lake.Camera2D = Add<Camera>(root, "Camera2D");
+		Lake.Camera2D.orthographic = true;
+		Lake.Loadout = Filled<LoadoutController>(root, "Loadout");
+		Lake.FishCaught = Filled<FishCaughtController>(root, "FishCaught");
+		Lake.Findicator = Filled<FindicatorController>(root, "Findicator");
+		Lake.Findicator.Fish.transform.SetParent(Add<RectTransform>(Lake.Findicator.gameObject, "Bar").transform, false);
+		Lake.Findicator.Line.transform.SetParent(Add<RectTransform>(Lake.Findicator.gameObject, "LineBar").transform, false);
+		Lake.Status = Filled<PersistentStatusController>(root, "Status");
+		Lake.Status.Lake = Lake;
+		Lake.PauseController = Filled<PauseController>(root, "Pause");
+		Lake.TournamentProgress = Filled<TournamentProgressController>(root, "TournamentProgress");
+		Lake.Ring = Filled<FightingRing>(root, "Ring");
+		Lake.Status.WelcomeBar.AddComponent<Animator>();
+		Lake.Status.Timer = Add<GameTimeDisplayer>(Lake.Status.gameObject, "Timer");
+		Fill(Lake.Status.Timer);
+		GameObject templates = new GameObject("Templates");
+		templates.SetActive(false);
+		Lake.TargetingReticle = Filled<TargetingReticle>(templates, "TargetingReticle").gameObject;
+		Lake.SwipeTrailRenderer = Add<TrailRenderer>(templates, "SwipeTrail").gameObject;
+		Lake.HotspotPrefabs = new[] { Add<HotspotMarker>(templates, "HotspotMarker") };
+		Lake.SecretHotspotPrefab = Add<HotspotMarker>(templates, "SecretHotspotMarker");
+
+		GameObject input = new GameObject("Input");
+		input.transform.SetParent(root.transform, false);
+		Phases = input.AddComponent<GamePhaseController>();
+		Phases.LakeController = Lake;
+		Phases.MessagePrefab = Add<TextMesh>(templates, "Message").gameObject;
+		Phases.MessagePrefab.AddComponent<Animator>();
+		input.AddComponent<FishingSoundManager>();
+		input.AddComponent<ReelSoundManager>();
+		Lake.Input = Phases;
+		foreach (Type phase in new[] { typeof(WelcomePhase), typeof(ChooseEquipmentPhase), typeof(CastLinePhase), typeof(BeforeJiggingPhase), typeof(JiggingPhase), typeof(HookPhase), typeof(FightingPhase), typeof(NetPhase), typeof(FishCaughtPhase), typeof(LineSnappedPhase), typeof(TournamentProgressPhase), typeof(PausedPhase) }) {
+			GenericPhase added = (GenericPhase)input.AddComponent(phase);
+			added.enabled = false;
+		}
+		input.GetComponent<CastLinePhase>().CameraController = Add<StaticCameraController>(input, "CastCamera");
+		input.GetComponent<CastLinePhase>().ViewportReticleTouchArea = new Rect(-0.05f, -0.05f, 0.1f, 0.1f);
+		FollowLureOnCastCameraController follow = Add<FollowLureOnCastCameraController>(input, "FollowLureCamera");
+		follow.TimeController = Add<TimeScaleController>(input, "TimeScale");
+		input.GetComponent<BeforeJiggingPhase>().CameraController = follow;
+		foreach (CameraController camera in input.GetComponentsInChildren<CameraController>()) {
+			camera.enabled = false;
+		}
+
+		root.SetActive(true);
+	}
+
+	void BuildLocation()
+	{
+		GameObject root = new GameObject("Location");
+		root.SetActive(false);
+		Content = root.AddComponent<LocationContentController>();
+		Content.GameplayContent = Add<Transform>(root, "GameplayContent").gameObject;
+		Content.AboveWater = Add<Transform>(Content.GameplayContent, "AboveWater").gameObject;
+		Content.UnderWater = Add<Transform>(Content.GameplayContent, "UnderWater").gameObject;
+		Content.Camera3D = Add<Camera>(Content.GameplayContent, "Camera3D");
+		Content.Camera3D.transform.position = new Vector3(0, 3, -6);
+		Content.WaterTransition = Content.Camera3D.gameObject.AddComponent<WaterTransitionDetector>();
+		Content.Boat = Add<Transform>(Content.GameplayContent, "Boat").gameObject;
+		Content.FishermanPlaceholder = Add<Transform>(Content.Boat, "FishermanPlaceholder");
+		Content.FishingLine = Add<FishingLineBehavior>(Content.GameplayContent, "FishingLine");
+		Content.FishingLine.Glow = Add<MeshRenderer>(Content.FishingLine.gameObject, "Glow");
+		Content.FishingLine.Boat = Content.Boat.transform;
+		Content.Splasher = Add<rippleSharp>(Content.AboveWater, "Splasher");
+		Content.LakeCastArea = Add<LakeCastArea>(Content.GameplayContent, "LakeCastArea");
+		Content.LakeCastArea.CastAreas = new[] {
+			new LakeCastArea.CastingArea { Width = 1f, Distance = 20f, HotSpotWidth = 0.5f },
+			new LakeCastArea.CastingArea { Width = 1f, Distance = 20f, HotSpotWidth = 0.5f },
+			new LakeCastArea.CastingArea { Width = 1f, Distance = 20f, HotSpotWidth = 0.5f }
+		};
+		Content.LakeCastArea.AngleSpread = 60f;
+		Content.LakeCastArea.MaxAngleSpread = 120f;
+		Content.LakeCastArea.MaxDistance = 40f;
+		Content.LakeCastArea.PopulationArea = Add<FishPopulationArea>(Content.UnderWater, "PopulationArea");
+		Content.LakeCastArea.PopulationArea.Size = new Vector3(10, 4, 10);
+		root.SetActive(true);
+	}
+}
+
+static class FishingSceneExtensions
+{
+	public static T Also<T>(this T value, Action<T> action)
+	{
+		action(value);
+		return value;
+	}
+}
