@@ -35,6 +35,24 @@ public sealed class FishingScene : IDisposable
 		}
 	}
 
+	public void Flick(Vector2 fromViewport, Vector2 toViewport, int frames = 5)
+	{
+		Input.mousePosition = new Vector3(fromViewport.x * Screen.width, fromViewport.y * Screen.height, 0);
+		Input.PressedMouseButtons.Add(0);
+		Input.HeldMouseButtons.Add(0);
+		Engine.Step();
+		Input.PressedMouseButtons.Clear();
+		for (int i = 1; i <= frames; i++) {
+			Vector2 at = Vector2.Lerp(fromViewport, toViewport, (float)i / frames);
+			Input.mousePosition = new Vector3(at.x * Screen.width, at.y * Screen.height, 0);
+			Engine.Step();
+		}
+		Input.HeldMouseButtons.Clear();
+		Input.ReleasedMouseButtons.Add(0);
+		Engine.Step();
+		Input.ReleasedMouseButtons.Clear();
+	}
+
 	public GenericPhase Phase
 	{
 		get { return Phases ? Phases.CurrentPhase : null; }
@@ -97,6 +115,7 @@ public sealed class FishingScene : IDisposable
 
 	void BuildFishingUI()
 	{
+		new GameObject("DialogRoot", typeof(RectTransform), typeof(DialogRoot));
 		GameObject overlayRoot = new GameObject("Overlay");
 		overlayRoot.SetActive(false);
 		Overlay overlay = overlayRoot.AddComponent<Overlay>();
@@ -111,6 +130,9 @@ public sealed class FishingScene : IDisposable
 		Lake.Camera2D = Add<Camera>(root, "Camera2D");
 		Lake.Camera2D.orthographic = true;
 		Lake.Loadout = Filled<LoadoutController>(root, "Loadout");
+		Lake.Loadout.Lake = Lake;
+		Lake.Loadout.ChallengeDisplayer = Filled<ChallengeDisplayer>(Lake.Loadout.gameObject, "Challenge");
+		Lake.Loadout.ChallengeDisplayer.Controller = Lake;
 		Lake.FishCaught = Filled<FishCaughtController>(root, "FishCaught");
 		Lake.Findicator = Filled<FindicatorController>(root, "Findicator");
 		Lake.Findicator.Fish.transform.SetParent(Add<RectTransform>(Lake.Findicator.gameObject, "Bar").transform, false);
@@ -122,6 +144,7 @@ public sealed class FishingScene : IDisposable
 		Lake.Ring = Filled<FightingRing>(root, "Ring");
 		Lake.Status.WelcomeBar.AddComponent<Animator>();
 		Lake.Status.Timer = Add<GameTimeDisplayer>(Lake.Status.gameObject, "Timer");
+		Lake.Status.Timer.Owner = Lake.Status;
 		Fill(Lake.Status.Timer);
 		GameObject templates = new GameObject("Templates");
 		templates.SetActive(false);
@@ -148,7 +171,7 @@ public sealed class FishingScene : IDisposable
 		FollowLureOnCastCameraController follow = Add<FollowLureOnCastCameraController>(input, "FollowLureCamera");
 		follow.TimeController = Add<TimeScaleController>(input, "TimeScale");
 		input.GetComponent<BeforeJiggingPhase>().CameraController = follow;
-		foreach (CameraController camera in input.GetComponentsInChildren<CameraController>()) {
+		foreach (CameraController camera in input.GetComponentsInChildren<CameraController>(true)) {
 			camera.enabled = false;
 		}
 

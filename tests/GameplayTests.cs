@@ -105,14 +105,24 @@ public class GameplayTests
 	}
 
 	[Fact]
-	public void Job3_AnOuting_FromCastToCatch()
+	public void Job3_AnOuting_WelcomeLoadoutFlickCastAndTheLureSinksToJigging()
 	{
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		SoloGame game = NewSoloGame("minnetonkaDock");
 		using (FishingScene scene = StartOuting(game)) {
 			Assert.Equal(new[] { "FishingUI", "MinnetonkaLocation1" }, scene.Levels);
-			scene.Until(() => scene.Phase is CastLinePhase || scene.Phase is ChooseEquipmentPhase, "the hand-over from the welcome");
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
 			Assert.True(scene.Lake.ValidateEquipment(false));
+			scene.Lake.Loadout.EquipmentSelectionFinished();
+			scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
+
+			scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
+			Assert.False(scene.Phase.enabled);
+			scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
+			Assert.IsType<BeforeJiggingPhase>(scene.Phase);
+			Assert.NotNull(game.LastCastResult);
+			Assert.True(scene.Lake.LakeCastArea.PopulationArea.GetComponentsInChildren<FishSwimBehavior>(true).Length > 0, string.Join("\n", scene.Errors));
+			scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
 		}
 	}
 }
