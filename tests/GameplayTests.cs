@@ -12,6 +12,8 @@ public class GameplayTests
 
 	public GameplayTests()
 	{
+		MessageQueue.SystemMessages.Clear();
+		NotificationCenter.DefaultCenter.PostNotification("SaveManagerDataWillReload", null);
 		Engine.Reset();
 		if (AldedexSaveManager.Instance == null) {
 			Engine.DataPath = DataFolder;
