@@ -83,6 +83,7 @@ public class GameplayTests
 	[Fact]
 	public void Job2_Population_ANormalCastGetsTheDefaultCountOfMediumFish_AHotspotCastTenMonstersAndOneLure()
 	{
+		UnityEngine.Random.seed = 8;
 		FishPopulator populator = new FishPopulator(NewSoloGame("minnetonkaDock"));
 		string[] locationFish = { "bass", "perch" };
 
