@@ -1,6 +1,7 @@
 // Stands in for the game's servers (Sauron session, inbox, house ads, content tokens and bundles, game-data transfer, config download, team play) on 127.0.0.1.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -45,6 +46,7 @@ public sealed class Settings {
 public static class Program {
 	public static void Main(string[] args) {
 		Settings settings = new Settings();
+		ExitWithParent();
 		ServerState state = ServerState.Load(settings.DataFolder);
 		JsonObject serverFile = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "server.json"))).AsObject();
 		Configurations configurations = new Configurations(settings.DataFolder, settings.RepositoryRoot == null ? null : Path.Combine(settings.RepositoryRoot, "src", "Resources"));
@@ -59,6 +61,20 @@ public static class Program {
 		app.Run(context => Handle(context, sauron, content, configurations, teamPlay));
 		app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("Aldedex server stand-in listening on " + settings.Url + " (state in " + settings.DataFolder + ")"));
 		app.Run();
+	}
+
+	// A test run that starts the stand-in names itself in ALDEDEX_SERVER_PARENT, so the stand-in never outlives it.
+	private static void ExitWithParent() {
+		int parentID;
+		if (int.TryParse(Environment.GetEnvironmentVariable("ALDEDEX_SERVER_PARENT"), out parentID)) {
+			try {
+				Process parent = Process.GetProcessById(parentID);
+				parent.EnableRaisingEvents = true;
+				parent.Exited += (sender, e) => Environment.Exit(0);
+			} catch (ArgumentException) {
+				Environment.Exit(0);
+			}
+		}
 	}
 
 	private static async Task Handle(HttpContext context, SauronService sauron, ContentService content, Configurations configurations, TeamPlayBridge teamPlay) {

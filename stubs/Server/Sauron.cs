@@ -59,7 +59,7 @@ public sealed class SauronService {
 				records.Add(CodeAppInstanceID, w => w.WriteUnsignedLong(caller.AppInstanceID));
 				long configID = 0;
 				if (parameters.GetValueOrDefault("needAppConfig") == "true") {
-					byte[] plist = BinaryPlist.Write(AppConfig());
+					byte[] plist = BinaryPlist.Write(AppConfig(parameters.GetValueOrDefault("version")));
 					configID = (Crc32.Compute(plist) & 0x7FFFFFFF) | 1;
 					byte[] encrypted = Encrypt(Gzip.CompressToBlockMultiple(plist, 16), settings.EncryptionKey);
 					records.Add(CodeAppConfig, w => {
@@ -124,8 +124,8 @@ public sealed class SauronService {
 		return null;
 	}
 
-	// The app config: the shipped one, its configuration revision from the configuration files, and `expired` when the setting asks for it.
-	private List<KeyValuePair<string, object>> AppConfig() {
+	// The app config: the shipped one, its configuration revision from the configuration files, and `expired` when the setting or the server file's expiredVersions asks for it.
+	private List<KeyValuePair<string, object>> AppConfig(string version) {
 		List<KeyValuePair<string, object>> root = (List<KeyValuePair<string, object>>)ToPlist(serverFile["appConfig"]);
 		List<KeyValuePair<string, object>> app = Child(root, "app");
 		int revision = configurations.LatestRevision("tacklebox");
@@ -135,9 +135,10 @@ public sealed class SauronService {
 				new KeyValuePair<string, object>("url", "https://config.example/configuration/" + Configurations.FileName("tacklebox", revision)),
 			});
 		}
-		if (settings.Expired != null) {
+		string expiry = settings.Expired ?? (string)serverFile["expiredVersions"]?[version ?? ""];
+		if (expiry != null) {
 			List<KeyValuePair<string, object>> expired = Child(root, "expired");
-			Set(expired, "critical", settings.Expired == "critical");
+			Set(expired, "critical", expiry == "critical");
 		}
 		return root;
 	}

@@ -162,3 +162,18 @@ namespace UnityEngine
 		public static string CallStaticStringMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { return string.Empty; }
 	}
 }
+
+namespace com.unity3d.player
+{
+	// Unity's Android player as the Java side reaches back into the game: a message to a named GameObject.
+	public static class UnityPlayer
+	{
+		public static void UnitySendMessage(string gameObjectName, string methodName, string message)
+		{
+			UnityEngine.GameObject target = UnityEngine.GameObject.Find(gameObjectName);
+			if (target != null) {
+				target.SendMessage(methodName, message, UnityEngine.SendMessageOptions.DontRequireReceiver);
+			}
+		}
+	}
+}

@@ -1,4 +1,7 @@
-// Stand-in for the game's Android Java bridge (com.valdarel.unityjavabridge), reached through AndroidJavaClass: the push registration that Google's service would give this device.
+// Stand-in for the game's Android Java bridge (com.valdarel.unityjavabridge), reached through AndroidJavaClass: the push registration that Google's service would give this device; the ratings prompt and the native dialog answer as the player set here does, back through UnitySendMessage to Aragog's one-shot callbacks.
+using System.Collections.Generic;
+using System.Text.Json;
+using com.unity3d.player;
 using UnityEngine;
 
 namespace com.valdarel.unityjavabridge
@@ -27,6 +30,40 @@ namespace com.valdarel.unityjavabridge
 		public string getRegistrationID()
 		{
 			return registrationID;
+		}
+	}
+
+	public class RatingsPrompt
+	{
+		public static string Thoughts = "Like it";
+		public static string Rate = "Later";
+		public static int Shown;
+
+		public static void showRatingsPrompt(bool firstTime, string callbackID)
+		{
+			Shown++;
+			NativeCallback.Answer(callbackID, new Dictionary<string, object> { { "thoughts", firstTime ? Thoughts : "skipped" }, { "rate", Rate } });
+		}
+	}
+
+	public class NativeDialog
+	{
+		public static int Button;
+		public static string LastTitle;
+
+		public static void show(string title, string message, string[] buttons, string callbackID)
+		{
+			LastTitle = title;
+			NativeCallback.Answer(callbackID, new Dictionary<string, object> { { "button", Button } });
+		}
+	}
+
+	static class NativeCallback
+	{
+		public static void Answer(string callbackID, Dictionary<string, object> result)
+		{
+			result["callbackID"] = callbackID;
+			UnityPlayer.UnitySendMessage("Aragog", "OneShotCallbackFromNative", JsonSerializer.Serialize(result));
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Rebar.Sauron
         private RatingsPromptManager()
         {
             Instance = this;
-			lastSessionMillis = PlayerPrefs.GetInt(lastPromptedTimeKey);
+			long.TryParse(PlayerPrefs.GetString(lastPromptedTimeKey), out lastSessionMillis);
 			popupCanBeShown = this.CanShowPopupForThisVersion();
         }
 
@@ -52,7 +52,7 @@ namespace Rebar.Sauron
 
         private void DoShowRatingsPrompt() {
 			this.lastSessionMillis = TimeUtil.AppTotalSessionTime;
-			PlayerPrefs.SetInt (lastPromptedTimeKey, (int)this.lastSessionMillis);
+			PlayerPrefs.SetString (lastPromptedTimeKey, this.lastSessionMillis.ToString());
 			bool firstTime = this.ShouldShowFirstPrompt ();
 			using (AndroidJavaClass bridge = new AndroidJavaClass ("com.valdarel.unityjavabridge.RatingsPrompt")) {
                 bridge.CallStatic("showRatingsPrompt", firstTime, Aragog.Instance.RegisterOneShotCallback(this.NativeCodeComplete));

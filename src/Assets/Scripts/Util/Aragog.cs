@@ -66,6 +66,20 @@ namespace Rebar.Util
 			}
 		}
 
+		private void OneShotCallbackFromNative(string message)
+		{
+			Dictionary<string, object> result = JSONObject.Parse(message).ToDictionary();
+			string id = result.Get<string>("callbackID", null);
+			Action<Dictionary<string, object>> callback;
+			lock (oneShotCallbacks) {
+				if (id == null || !oneShotCallbacks.TryGetValue(id, out callback)) {
+					return;
+				}
+				oneShotCallbacks.Remove(id);
+			}
+			callback(result);
+		}
+
 		public void SimulateHandleURL(string url)
 		{
 			LastHandledURL = url;

@@ -1,23 +1,25 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using AldedexServer;
+using com.valdarel.unityjavabridge;
 using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-// One test per job of the Sauron client, through the game's classes, against the server stand-in.
+// The Sauron client's jobs, through the game's classes, against the server stand-in.
 [Collection("Engine")]
 public class SauronClientTests : IDisposable
 {
-	readonly ServerStandIn server;
-	readonly List<NotificationCenter.NotificationHandler> handlers = new List<NotificationCenter.NotificationHandler>();
+	readonly ServerStandIn server = ServerStandIn.Shared;
+	readonly List<object> observers = new List<object>();
 
 	public SauronClientTests()
 	{
-		server = new ServerStandIn();
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-sauron-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = server.Url;
@@ -26,6 +28,9 @@ public class SauronClientTests : IDisposable
 
 	public void Dispose()
 	{
+		foreach (object observer in observers) {
+			NotificationCenter.DefaultCenter.RemoveObserver(observer);
+		}
 		if (Sauron.Instance != null) {
 			Sauron.Instance.Shutdown();
 			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
@@ -34,13 +39,12 @@ public class SauronClientTests : IDisposable
 			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
 		}
 		Sauron.TearDownUnitTestingSauron();
-		server.Dispose();
+		Engine.ServerUrl = null;
 	}
 
 	void Observe(string notificationName, NotificationCenter.NotificationHandler handler)
 	{
-		handlers.Add(handler);
-		NotificationCenter.DefaultCenter.AddObserver(handler, notificationName);
+		observers.Add(NotificationCenter.DefaultCenter.AddObserver(handler, notificationName));
 	}
 
 	static SauronBehaviour StartSauron(string pushRegistrationID = null)
@@ -71,7 +75,6 @@ public class SauronClientTests : IDisposable
 	public void SessionSyncSavesIdsThatSurviveARestartAndGoesOnWithoutTheServer()
 	{
 		StartSauron();
-		Assert.Equal("false", Sauron.Instance.GetAppDictionary()["ratingsPromptEnabled"]);
 		Dictionary<string, object> response = NextSessionResponse();
 		Assert.False(response.ContainsKey(Sauron.ErrorKey), response.Get<string, string, object>(Sauron.ErrorKey, null));
 		ulong userID = (ulong)response[Sauron.UserIDKey];
@@ -83,11 +86,12 @@ public class SauronClientTests : IDisposable
 		Activator.CreateInstance(typeof(RequestParameters), true);
 		Assert.Equal(userID, RequestParameters.Instance.UserID);
 
-		server.Dispose();
+		Engine.ServerUrl = ServerStandIn.UnreachableUrl();
 		Sauron.Instance.SendSessionRequestNow();
 		Assert.StartsWith(SauronClient.ErrorNoConnection, NextSessionResponse().Get<string, string, object>(Sauron.ErrorKey, null));
 		Engine.Step(10);
-		Assert.NotNull(Sauron.Instance.GetAppDictionary());
+		Assert.Equal(userID, RequestParameters.Instance.UserID);
+		Assert.Equal("true", Sauron.Instance.GetAppDictionary()["ratingsPromptEnabled"]);
 	}
 
 	[Fact]
@@ -96,6 +100,7 @@ public class SauronClientTests : IDisposable
 		bool loaded = false;
 		Observe(Sauron.ConfigurationLoadedNotification, note => loaded = true);
 		StartSauron();
+		Assert.Equal("false", Sauron.Instance.GetAppDictionary()["ratingsPromptEnabled"]);
 		NextSessionResponse();
 		Assert.True(loaded);
 		Assert.Equal("true", Sauron.Instance.GetAppDictionary()["ratingsPromptEnabled"]);
@@ -103,19 +108,17 @@ public class SauronClientTests : IDisposable
 	}
 
 	[Fact]
-	public void ACriticalExpiredConfigPostsVersionExpiredOpensTheStoreAndQuits()
+	public void ACriticalExpiredConfigPostsVersionExpiredShowsItsDialogOpensTheStoreAndQuits()
 	{
-		using (ServerStandIn expiring = new ServerStandIn("critical")) {
-			Engine.ServerUrl = expiring.Url;
-			Dictionary<string, object> expired = null;
-			Observe(VersionManager.VersionExpiredNotification, note => expired = new Dictionary<string, object>(note.UserInfo));
-			StartSauron();
-			Assert.True(Engine.StepUntil(() => expired != null, 3000));
-			Assert.True((bool)expired[VersionManager.CriticalExpirationKey]);
-			((Action<int>)expired[VersionManager.DialogResultKey])(0);
-			Assert.True(Engine.StepUntil(() => Engine.QuitRequested, 10));
-			Assert.NotEmpty(Engine.OpenedUrls);
-		}
+		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideVersionPreference, "true");
+		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideVersionValue, "0.9");
+		bool? critical = null;
+		Observe(VersionManager.VersionExpiredNotification, note => critical = (bool)note.UserInfo[VersionManager.CriticalExpirationKey]);
+		StartSauron();
+		Assert.True(Engine.StepUntil(() => Engine.QuitRequested, 3000));
+		Assert.True(critical);
+		Assert.Equal("Update Required", com.valdarel.unityjavabridge.NativeDialog.LastTitle);
+		Assert.NotEmpty(Engine.OpenedUrls);
 	}
 
 	[Fact]
@@ -127,22 +130,22 @@ public class SauronClientTests : IDisposable
 		Observe(InboxManager.InboxMessagesLoadedNotification, note => reloaded = true);
 		InboxManager.Instance.CheckForMailNow();
 		Assert.True(Engine.StepUntil(() => reloaded, 3000));
-		List<InboxMessage> messages = InboxManager.Instance.GetAvailableMessages();
-		Assert.Equal("Welcome to Aldedex", Assert.Single(messages).Title);
-		Assert.Equal(1, InboxManager.Instance.CountUnreadMessages());
-		messages[0].IsRead = true;
-		Assert.Equal(0, InboxManager.Instance.CountUnreadMessages());
+		InboxMessage welcome = InboxManager.Instance.GetAvailableMessages().Single(m => m.Title == "Welcome to Aldedex");
+		int unread = InboxManager.Instance.CountUnreadMessages();
+		Assert.True(unread >= 1);
+		welcome.IsRead = true;
+		Assert.Equal(unread - 1, InboxManager.Instance.CountUnreadMessages());
 		string action = null;
 		EventHandler<AdvertisingEvents.AdvertisingAppEventArgs> onAction = (sender, args) => {
 			action = args.ActionType;
 			args.Handled = true;
 		};
 		AdvertisingEvents.Instance.AppAction += onAction;
-		Assert.True(AdvertisingEvents.Instance.ActivateAdvertisingAction(messages[0], messages[0].AppAction));
+		Assert.True(AdvertisingEvents.Instance.ActivateAdvertisingAction(welcome, welcome.AppAction));
 		AdvertisingEvents.Instance.AppAction -= onAction;
 		Assert.Equal("ViewShop", action);
-		messages[0].Delete();
-		Assert.Empty(InboxManager.Instance.GetAvailableMessages());
+		welcome.Delete();
+		Assert.DoesNotContain(welcome, InboxManager.Instance.GetAvailableMessages());
 		InboxManager.Instance.SaveContentList();
 		Assert.Contains("Deleted", File.ReadAllText(Path.Combine(Application.persistentDataPath, "inbox.json")));
 	}
@@ -175,23 +178,84 @@ public class SauronClientTests : IDisposable
 		Assert.DoesNotContain("gcm:", File.ReadAllText(state));
 	}
 
-	[Fact]
-	public void RemoteBundleIsFetchedCachedAndAFailedTokenReachesTheListeners()
+	// A relaunch after this much play: TimeUtil holds the play time of the earlier sessions, as it reads it at launch.
+	static void RelaunchAfterPlaying(TimeSpan play)
 	{
-		server.AddBundle("aldedex", "lakes/v5/lake1", Encoding.UTF8.GetBytes("{\"scenes\": [\"Assets/Scenes/Lake1Location1.unity\"]}"));
-		RemoteBundleManager.Instance.DefaultBucket = "aldedex";
-		RemoteContentIdentifier lake = new RemoteContentIdentifier(null, "lakes/v5/lake1", "lakes/lake1");
-		GetContentSimpleDelegate download = new GetContentSimpleDelegate();
-		RemoteBundleManager.Instance.GetContentAsync(lake, download);
-		Assert.True(Engine.StepUntil(() => download.DownloadedBundle != null || download.Error != null, 3000));
-		Assert.Null(download.Error);
-		Assert.Equal(new[] { "Assets/Scenes/Lake1Location1.unity" }, download.DownloadedBundle.GetAllScenePaths());
-		Assert.True(RemoteBundleManager.Instance.IsCached(lake));
+		typeof(TimeUtil).GetField("totalPastSessionTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, (long)play.TotalMilliseconds);
+		Activator.CreateInstance(typeof(RatingsPromptManager), true);
+	}
 
-		GetContentSimpleDelegate missing = new GetContentSimpleDelegate();
-		RemoteBundleManager.Instance.GetContentAsync(new RemoteContentIdentifier(null, "lakes/v5/nowhere"), missing);
-		Assert.True(Engine.StepUntil(() => missing.Error != null, 3000));
-		Assert.Contains("nowhere", missing.Error);
+	static void PlayTwoMinutes()
+	{
+		float frame = Engine.FrameDeltaTime;
+		Engine.FrameDeltaTime = 1f;
+		Engine.Step(121);
+		Engine.FrameDeltaTime = frame;
+	}
+
+	static int PromptsShownAfterAsking()
+	{
+		RatingsPromptManager.Instance.ShowRatingsPromptMessage();
+		Engine.Step(3);
+		return RatingsPrompt.Shown;
+	}
+
+	[Fact]
+	public void TheRatingsPromptShowsAfterTheConfiguredPlayTimeAndNeverAgainAfterNever()
+	{
+		RatingsPrompt.Shown = 0;
+		RatingsPrompt.Thoughts = "Hate it";
+		StartSauron();
+		NextSessionResponse();
+		PlayTwoMinutes();
+		RelaunchAfterPlaying(TimeSpan.FromMinutes(10));
+		Assert.Equal(0, PromptsShownAfterAsking());
+		RelaunchAfterPlaying(TimeSpan.FromMinutes(21));
+		Assert.Equal(1, PromptsShownAfterAsking());
+
+		RelaunchAfterPlaying(TimeSpan.FromHours(2));
+		Assert.Equal(1, PromptsShownAfterAsking());
+	}
+
+	[Fact]
+	public void AfterLaterTheRatingsPromptWaitsFifteenMinutesOfPlayAcrossARestart()
+	{
+		RatingsPrompt.Shown = 0;
+		RatingsPrompt.Thoughts = "Like it";
+		RatingsPrompt.Rate = "Later";
+		StartSauron();
+		NextSessionResponse();
+		PlayTwoMinutes();
+		TimeSpan played = TimeSpan.FromDays(30);
+		RelaunchAfterPlaying(played);
+		Assert.Equal(1, PromptsShownAfterAsking());
+		RelaunchAfterPlaying(played + TimeSpan.FromMinutes(10));
+		Assert.Equal(1, PromptsShownAfterAsking());
+		RelaunchAfterPlaying(played + TimeSpan.FromMinutes(16));
+		Assert.Equal(2, PromptsShownAfterAsking());
+	}
+
+	[Fact]
+	public void ALakeIsDownloadedCachedAndReadyAndAFailedTokenReachesItsListeners()
+	{
+		RemoteBundleManager.Instance.DefaultBucket = "aldedex";
+		LakeDownloadManager.Initialize();
+		Lake[] lakes = TackleBox.Instance.Lakes.Where(l => l.SortOrder != 0 && l.ID != "lakeTutorial").Take(2).ToArray();
+		Lake lake = lakes[0];
+		string scene = lake.GetLocations()[0].LocationScene;
+		server.AddBundle("aldedex", "lakes/v5/" + lake.ID.ToLower(), Encoding.UTF8.GetBytes("{\"scenes\": [\"Assets/Scenes/" + scene + ".unity\"]}"));
+		Assert.False(LakeDownloadManager.IsLakeReady(lake));
+
+		NotificationCenter.DefaultCenter.PostNotification(LakeStatusManager.LakeUnlockedNotification, this, new Dictionary<string, object> { { LakeStatusManager.LakeKey, lake } });
+		Assert.True(Engine.StepUntil(() => LakeDownloadManager.IsLakeReady(lake), 3000));
+		Assert.True(RemoteBundleManager.Instance.IsCached(new RemoteContentIdentifier(null, "lakes/v5/" + lake.ID.ToLower(), "lakes/" + lake.ID.ToLower())));
+
+		LakeDownloadManager.LakeDownloadDelegate missing = LakeDownloadManager.EnsureLakeReady(lakes[1], LakeDownloadAllowance.Always);
+		string heard = null;
+		missing.OnContentNotRetrieved += (sender, args) => heard = args.Downloader.Error;
+		Assert.True(Engine.StepUntil(() => heard != null, 3000));
+		Assert.Equal(LakeDownloadStatus.Failed, missing.Status);
+		Assert.Contains(lakes[1].ID.ToLower(), heard);
 	}
 
 	[Fact]
@@ -208,7 +272,7 @@ public class SauronClientTests : IDisposable
 		Observe(InboxManager.InboxMessagesLoadedNotification, note => reloaded = true);
 		InboxManager.Instance.CheckForMailNow();
 		Assert.True(Engine.StepUntil(() => reloaded, 3000));
-		string recoveryURL = InboxManager.Instance.GetAvailableMessages().Find(m => m.AppAction != null && m.AppAction.StartsWith("OpenURL:")).AppAction;
+		string recoveryURL = InboxManager.Instance.GetAvailableMessages().Last(m => m.AppAction != null && m.AppAction.StartsWith("OpenURL:")).AppAction;
 		byte[] downloaded = null;
 		GameDataTransfer.Instance.TransferFromServer(recoveryURL.Substring(recoveryURL.LastIndexOf('/') + 1), (data, error) => downloaded = data);
 		Assert.True(Engine.StepUntil(() => downloaded != null, 3000));
