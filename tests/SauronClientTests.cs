@@ -32,11 +32,7 @@ public class SauronClientTests : IDisposable
 			NotificationCenter.DefaultCenter.RemoveObserver(observer);
 		}
 		if (Sauron.Instance != null) {
-			Sauron.Instance.Shutdown();
-			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
-			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
-			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
-			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
+			StopSauron();
 		}
 		Sauron.TearDownUnitTestingSauron();
 		Engine.ServerUrl = null;
@@ -71,27 +67,49 @@ public class SauronClientTests : IDisposable
 		return response;
 	}
 
+	static void StopSauron()
+	{
+		Sauron.Instance.Shutdown();
+		NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+		NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+		NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+		NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
+		Sauron.TearDownUnitTestingSauron();
+	}
+
 	[Fact]
-	public void SessionSyncSavesIdsThatSurviveARestartAndGoesOnWithoutTheServer()
+	public void SessionSyncSavesIdsAndConfigThatSurviveARestartWithTheServerDown()
 	{
 		StartSauron();
 		Dictionary<string, object> response = NextSessionResponse();
 		Assert.False(response.ContainsKey(Sauron.ErrorKey), response.Get<string, string, object>(Sauron.ErrorKey, null));
 		ulong userID = (ulong)response[Sauron.UserIDKey];
+		ulong appInstanceID = (ulong)response[Sauron.AppInstanceIDKey];
 		Assert.NotEqual(0UL, userID);
-		Assert.NotEqual(0UL, (ulong)response[Sauron.AppInstanceIDKey]);
-		Assert.Equal(userID, RequestParameters.Instance.UserID);
+		Assert.NotEqual(0UL, appInstanceID);
 		Assert.True(TimeManager.Instance.HasServerTime());
 
-		Activator.CreateInstance(typeof(RequestParameters), true);
-		Assert.Equal(userID, RequestParameters.Instance.UserID);
-
+		StopSauron();
 		Engine.ServerUrl = ServerStandIn.UnreachableUrl();
-		Sauron.Instance.SendSessionRequestNow();
+		StartSauron();
+		Assert.Equal(userID, RequestParameters.Instance.UserID);
+		Assert.Equal(appInstanceID, Sauron.Instance.GetAppInstanceManager().GetCurrentAppInstanceID());
+		Assert.Equal("true", Sauron.Instance.GetAppDictionary()["ratingsPromptEnabled"]);
 		Assert.StartsWith(SauronClient.ErrorNoConnection, NextSessionResponse().Get<string, string, object>(Sauron.ErrorKey, null));
 		Engine.Step(10);
 		Assert.Equal(userID, RequestParameters.Instance.UserID);
-		Assert.Equal("true", Sauron.Instance.GetAppDictionary()["ratingsPromptEnabled"]);
+	}
+
+	[Fact]
+	public void AnAppInstanceSavedByAnEarlierRunOfTheGameIsKept()
+	{
+		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideOSPreference, "true");
+		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideOSValue, "4.4.2");
+		Directory.CreateDirectory(Application.persistentDataPath);
+		File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "appInstanceManager.csd"), Convert.FromBase64String("AAAAAQEAAQAAAlBDBAQCAAUAAtAFAALQAAAAAAAHoSH/////xSDfRg=="));
+		Engine.ServerUrl = ServerStandIn.UnreachableUrl();
+		StartSauron();
+		Assert.Equal(500001UL, Sauron.Instance.GetAppInstanceManager().GetCurrentAppInstanceID());
 	}
 
 	[Fact]

@@ -501,7 +501,6 @@ public sealed class RemoteContentToken {
 	public static RemoteContentToken GenerateToken(JSONObject obj, out string error) {
 		error = null;
 		if(obj == null) {
-			error = "Invalid content token response";
 			return null;
 		}
 		if(obj.ContainsKey("error")) {

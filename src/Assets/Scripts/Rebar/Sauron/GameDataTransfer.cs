@@ -176,7 +176,6 @@ namespace Rebar.Sauron
 						break;
 					}
 				}
-				if (callback != null) callback(null, new Error(Error.Type.ServerError, "No game data in the server's response"));
 			}
 		}
 	}
