@@ -89,8 +89,8 @@ public class SauronClientTests : IDisposable
 		Assert.NotEqual(0UL, appInstanceID);
 		Assert.True(TimeManager.Instance.HasServerTime());
 
-		StopSauron();
 		Engine.ServerUrl = ServerStandIn.UnreachableUrl();
+		StopSauron();
 		StartSauron();
 		Assert.Equal(userID, RequestParameters.Instance.UserID);
 		Assert.Equal(appInstanceID, Sauron.Instance.GetAppInstanceManager().GetCurrentAppInstanceID());
