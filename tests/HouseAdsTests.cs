@@ -16,7 +16,7 @@ public class HouseAdsTests : IDisposable
 
 	public HouseAdsTests()
 	{
-		server = new ServerStandIn();
+		server = ServerStandIn.Shared;
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-houseads-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = server.Url;
@@ -26,7 +26,6 @@ public class HouseAdsTests : IDisposable
 	public void Dispose()
 	{
 		Sauron.TearDownUnitTestingSauron();
-		server.Dispose();
 	}
 
 	[Fact]

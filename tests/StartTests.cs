@@ -8,14 +8,9 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-public sealed class StartServer : IDisposable
+public sealed class StartServer
 {
-	public readonly ServerStandIn Server = new ServerStandIn();
-
-	public void Dispose()
-	{
-		Server.Dispose();
-	}
+	public readonly ServerStandIn Server = ServerStandIn.Shared;
 }
 
 // The start as host/ joins it: GameSplashScene's objects, the frame loop, the server stand-in and a fresh data folder.
