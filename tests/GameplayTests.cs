@@ -6,21 +6,34 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class GameplayTests
+public class GameplayTests : IDisposable
 {
 	static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "aldedex-gameplay-" + Guid.NewGuid().ToString("N"));
 
 	public GameplayTests()
 	{
-		MessageQueue.SystemMessages.Clear();
-		NotificationCenter.DefaultCenter.PostNotification("SaveManagerDataWillReload", null);
+		ClearMessages();
 		Engine.Reset();
 		if (AldedexSaveManager.Instance == null) {
 			Engine.DataPath = DataFolder;
 			new GameObject("Init").AddComponent<InitializationScript>().Initialize();
 		}
 		AldedexSaveManager.ResetInstanceForTest(null);
+		Rebar.Sauron.Sauron.TearDownUnitTestingSauron();
 		Rebar.Sauron.Sauron.Initialize("gameplay", null, null, null, "aldedex", "DEV", Rebar.Sauron.AppStore.Google, 0);
+	}
+
+	public void Dispose()
+	{
+		ClearMessages();
+		Engine.Reset();
+		Rebar.Sauron.Sauron.TearDownUnitTestingSauron();
+	}
+
+	static void ClearMessages()
+	{
+		MessageQueue.SystemMessages.Clear();
+		NotificationCenter.DefaultCenter.PostNotification("SaveManagerDataWillReload", null);
 	}
 
 	static SaveGame Save
