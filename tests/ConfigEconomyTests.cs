@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using Rebar.Config;
+using Rebar.Saving;
+using Rebar.Util;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class ConfigEconomyTests
+{
+	static readonly Lazy<ServerStandIn> server = new Lazy<ServerStandIn>(() => new ServerStandIn());
+
+	public ConfigEconomyTests()
+	{
+		Engine.Reset();
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-config-" + Guid.NewGuid().ToString("N"));
+		EvaluatorVariablesInitialization.StaticInitialization();
+		AwardDataParser.Instance = new AldedexAwardDataParser();
+		TackleBox.TackleBoxLoader.ReloadBuiltinConfig();
+	}
+
+	static SaveGame FreshGame()
+	{
+		if (AldedexSaveManager.Instance == null) {
+			CurrencyManager.Initialize();
+			InventoryManager.Initialize();
+			new AldedexSaveManager();
+		}
+		else {
+			AldedexSaveManager.ResetInstanceForTest(null);
+			AldedexSaveManager.LoadDataForTest();
+		}
+		return AldedexSaveManager.Instance.CurrentSaveGame;
+	}
+
+	[Fact]
+	public void Job1_TheBuiltInTackleBoxHoldsTheShippedCatalogueAndAnswersItsValues()
+	{
+		TackleBox box = TackleBox.Instance;
+		Assert.Same(box, ConfigurationFile.Instance);
+		Assert.Equal(new[] { "minnetonkaDock", "minnetonkaBay" }, box.Lakes.Get("lakeMinnetonka").GetLocations().Select(l => l.ID));
+		Assert.Equal("pike", box.LakeLocations.Get("minnetonkaBay").Population[0].FishID);
+		Assert.NotNull(box.Fish.Get("bass"));
+		Assert.Equal("lure_originalfloater", box.Inventory.GetDefaultLure().ID);
+		Assert.Equal("licenseTahoe", box.Lakes.Get("lakeTahoe").License.ID);
+		Assert.Equal(2, box.GetIntValue("Population.Hotspot"));
+		var context = new EvaluatorVariables();
+		context.SetVariable("Player.Level", 3);
+		Assert.Equal(2500, box.GetValue("Currency.Basic.Max", context));
+		Assert.Equal(7, box.GetValue("No.Such.Value", null, 7));
+	}
+
+	[Fact]
+	public void Job2_ADownloadedRevisionThatFailsTheSignatureCheckIsRefusedAndTheBuiltInStays()
+	{
+		TackleBox builtIn = TackleBox.Instance;
+		Engine.ServerUrl = server.Value.Url;
+		MessageQueue.SystemMessages.Clear();
+		var log = new System.Collections.Generic.List<string>();
+		Application.LogCallback listen = (message, stack, type) => log.Add(message);
+		Application.logMessageReceived += listen;
+		TackleBox.TackleBoxLoader.DownloadTestData(1, false);
+		try {
+			Assert.True(Engine.StepUntil(() => MessageQueue.SystemMessages.HasQueuedMessages, 600));
+		}
+		finally {
+			Application.logMessageReceived -= listen;
+		}
+		Assert.Contains("Refused a downloaded tacklebox that is not valid", log);
+		Assert.Same(builtIn, TackleBox.Instance);
+		Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "tacklebox*"));
+	}
+
+	[Fact]
+	public void Job3_BuyingABundleWithCoinsSpendsThePriceGivesTheContentsAndSaves_TooFewCoinsChangeNothing()
+	{
+		SaveGame game = FreshGame();
+		var line = TackleBox.Instance.Store.Get("bundle_line_promix8");
+		int coins = game.Currency.Basic.Balance;
+
+		var bought = line.Purchase(game, "test", 1);
+		Assert.IsType<PurchaseResult>(bought);
+		Assert.Equal(coins - 25, game.Currency.Basic.Balance);
+		Assert.Equal(5, game.Inventory["line_promix8"]);
+		game = FreshGame();
+		Assert.Equal(coins - 25, game.Currency.Basic.Balance);
+		Assert.Equal(5, game.Inventory["line_promix8"]);
+
+		game.Currency.Basic.Spend(game.Currency.Basic.Balance - 10, "test");
+		var refused = Assert.IsType<PurchaseResultError>(line.Purchase(game, "test", 1));
+		Assert.Equal(15, refused.Shortage);
+		Assert.Equal(10, game.Currency.Basic.Balance);
+		Assert.Equal(5, game.Inventory["line_promix8"]);
+	}
+}
