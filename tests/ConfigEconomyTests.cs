@@ -94,4 +94,20 @@ public class ConfigEconomyTests
 		Assert.Equal(10, game.Currency.Basic.Balance);
 		Assert.Equal(5, game.Inventory["line_promix8"]);
 	}
+
+	[Fact]
+	public void Job4_AnInAppPurchaseTheBillingStandInLeavesUnpaidGivesNothingAndReportsFailure()
+	{
+		SaveGame game = FreshGame();
+		int bucks = game.Currency.Premium.Balance;
+		string outcome = null;
+
+		var result = TackleBox.Instance.Store.Get("bundle_premium_small").Purchase(game, "test", 1);
+		result.HandlePurchaseResult(game, () => outcome = "paid", () => outcome = "failed");
+
+		Assert.IsType<PurchaseResultDeferred>(result);
+		Assert.Equal("failed", outcome);
+		Assert.Equal(bucks, game.Currency.Premium.Balance);
+		Assert.Equal(0, game.Transactions.Count);
+	}
 }

@@ -126,6 +126,8 @@ public class PurchaseResultDeferred : PurchaseResult
 
     public override void HandlePurchaseResult(ISaveGameBase saveGame, Action onSuccess = null, Action onFailure = null, Func<bool> returnToPointOfPurchase = null)
     {
+        OnSuccess = onSuccess;
+        OnFailure = onFailure;
         if (Finished)
         {
             HandleResult(State);
@@ -133,8 +135,6 @@ public class PurchaseResultDeferred : PurchaseResult
         else
         {
             HandleCalled = true;
-            OnSuccess = onSuccess;
-            OnFailure = onFailure;
         }
     }
 
