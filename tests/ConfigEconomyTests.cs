@@ -110,4 +110,27 @@ public class ConfigEconomyTests
 		Assert.Equal(bucks, game.Currency.Premium.Balance);
 		Assert.Equal(0, game.Transactions.Count);
 	}
+
+	[Fact]
+	public void Job5_AnAwardFromConfigGivesCurrencyItemsReputationAndALicence_AnUnclaimedAwardIsClaimedOnce()
+	{
+		SaveGame game = FreshGame();
+		game.Raputation.SetLevel(3);
+		int coins = game.Currency.Basic.Balance;
+		var contents = JSONObject.Parse("{\"bas\": \"30\", \"inv\": [\"lure_spoon\", {\"id\": \"line_promix8\", \"amt\": 3}], \"rap\": 5, \"exp\": \"licenseTahoe\"}").ToDictionary();
+
+		AwardDataParser.Instance.ConstructFromDictionary(contents).ApplyAwards(game, "test");
+		Assert.Equal(coins + 30, game.Currency.Basic.Balance);
+		Assert.Equal(1, game.Inventory["lure_spoon"]);
+		Assert.Equal(3, game.Inventory["line_promix8"]);
+		Assert.Equal(65, (int)game.GameData.Player.Raputation);
+		Assert.InRange(game.Expirables.GetExpirationDate(TackleBox.Instance.Lakes.Get("lakeTahoe").License), DateTime.Now.AddHours(23), DateTime.Now.AddHours(25));
+
+		var unclaimed = new UnclaimedAwardData(TackleBox.Instance.Challenges.Get("catchThree"), DateTime.Now);
+		game.GameData.UnclaimedAwards.Add(unclaimed);
+		Assert.NotNull(game.UnclaimedAwards.Claim(unclaimed));
+		Assert.Null(game.UnclaimedAwards.Claim(unclaimed));
+		Assert.Equal(coins + 30 + 15, game.Currency.Basic.Balance);
+		Assert.Equal(85, (int)game.GameData.Player.Raputation);
+	}
 }
