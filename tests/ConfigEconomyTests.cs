@@ -133,4 +133,27 @@ public class ConfigEconomyTests
 		Assert.Equal(coins + 30 + 15, game.Currency.Basic.Balance);
 		Assert.Equal(85, (int)game.GameData.Player.Raputation);
 	}
+
+	static FishEntry Caught(string fishID)
+	{
+		return new FishEntry(TackleBox.Instance.Fish.Get(fishID), new FishSize(FishSize.Level.Large, 1f));
+	}
+
+	[Fact]
+	public void Job6_AChallengeChosenForALocationCountsMatchingFishAndLeavesAnUnclaimedAwardWhenDone()
+	{
+		SaveGame game = FreshGame();
+		var locations = TackleBox.Instance.LakeLocations;
+		Assert.Equal("catchThree", game.Challenges.SelectActiveChallenge(locations.Get("tahoeShore")).Challenge.ID);
+		Assert.Equal("tutorialChallenge", game.Challenges.SelectActiveChallenge(locations.Get("tutorialDock")).Challenge.ID);
+
+		var bass = game.Challenges.SetActiveChallenge(locations.Get("minnetonkaDock"), TackleBox.Instance.Challenges.Get("catchThreeBass"));
+		Assert.False(bass.CaughtFish(Caught("perch"), null));
+		Assert.True(bass.CaughtFish(Caught("bass"), null));
+		Assert.True(bass.CaughtFish(Caught("bass"), null));
+		Assert.False(game.Challenges.FinishChallenge(bass));
+		Assert.True(bass.CaughtFish(Caught("bass"), null));
+		Assert.True(game.Challenges.FinishChallenge(bass));
+		Assert.Equal("catchThreeBass", game.GameData.UnclaimedAwards.Single().ID);
+	}
 }
