@@ -156,4 +156,32 @@ public class ConfigEconomyTests
 		Assert.True(game.Challenges.FinishChallenge(bass));
 		Assert.Equal("catchThreeBass", game.GameData.UnclaimedAwards.Single().ID);
 	}
+
+	static PromoCodeResult? Redeem(SaveGame game, string code)
+	{
+		PromoCodeResult? result = null;
+		game.PromoCodes.HandleCode(code, r => result = r);
+		Engine.StepUntil(() => result != null, 10);
+		return result;
+	}
+
+	[Fact]
+	public void Job7_APromoCodeFromTheConfigIsRedeemedOnceWithinItsDates()
+	{
+		SaveGame game = FreshGame();
+		GameplayConfigurationConstants.Instance.UseLocalTime = true;
+		try {
+			Assert.Equal(PromoCodeResult.Success, Redeem(game, "FreeLure"));
+			var transaction = game.Transactions.GetUnclaimedTransactions().Single();
+			Assert.Equal("freelure", transaction.Identifier);
+			Assert.Equal(25, (int)transaction.Contents.GetBasicCurrency().Amount);
+			Assert.Equal(PromoCodeResult.AlreadyRedeemedLocally, Redeem(game, "freelure"));
+			Assert.Equal(PromoCodeResult.InvalidCode, Redeem(game, "nosuchcode"));
+			Assert.Equal(PromoCodeResult.Expired, Redeem(game, "oldcode"));
+			Assert.Single(game.Transactions.GetUnclaimedTransactions());
+		}
+		finally {
+			GameplayConfigurationConstants.Instance.ResetToDefaults();
+		}
+	}
 }

@@ -168,7 +168,7 @@ namespace Rebar.Saving
 
         private IEnumerator ProcessRemotePromoCode(string code, Action<PromoCodeResult> callback)
         {
-            callback(PromoCodeResult.Unavailable);
+            callback(PromoCodeResult.InvalidCode);
             yield break;
         }
     }
