@@ -184,4 +184,50 @@ public class ConfigEconomyTests
 			GameplayConfigurationConstants.Instance.ResetToDefaults();
 		}
 	}
+
+	[Fact]
+	public void Job8_ReputationRaisesTheLevelUnlocksItsLocationsAndGivesEachLevelUpAward()
+	{
+		SaveGame game = FreshGame();
+		int coins = game.Currency.Basic.Balance;
+		int bucks = game.Currency.Premium.Balance;
+
+		game.Raputation.AwardRaputation(RaputationCalculator.TotalRaputationForLevel(2) + 1);
+		Assert.Equal(2, game.GameData.Player.Level);
+		Assert.Equal(coins + 10 + 20, game.Currency.Basic.Balance);
+		Assert.Equal(bucks + 2, game.Currency.Premium.Balance);
+		var locations = TackleBox.Instance.LakeLocations;
+		Assert.Equal(LakeData.LocationStatus.New, game.Lakes.GetLocationStatus(locations.Get("tahoeShore")));
+		Assert.Equal(LakeData.LocationStatus.New, game.Lakes.GetLakeStatus(TackleBox.Instance.Lakes.Get("lakeTahoe")));
+		Assert.Equal(LakeData.LocationStatus.Locked, game.Lakes.GetLocationStatus(locations.Get("tahoeCove")));
+	}
+
+	[Fact]
+	public void Job9_ALakesLicenceItsLocationsAndTheDaysSecretHotspot()
+	{
+		SaveGame game = FreshGame();
+		Lake tahoe = TackleBox.Instance.Lakes.Get("lakeTahoe");
+		Assert.False(game.Lakes.HasLicenseForLake(tahoe));
+		Assert.IsType<PurchaseResult>(tahoe.License.GetStoreItem().Purchase(game, "test", 1));
+		Assert.True(game.Lakes.HasLicenseForLake(tahoe));
+
+		game.Raputation.SetLevel(2);
+		LakeLocation shore = TackleBox.Instance.LakeLocations.Get("tahoeShore");
+		DateTime day = new DateTime(2024, 6, 3);
+		var first = new SoloGame(game, tahoe, shore, day);
+		Assert.Equal(LakeData.LocationStatus.New, game.Lakes.GetLocationStatus(shore));
+		game.Lakes.FinishedFishing(first);
+		Assert.Equal(LakeData.LocationStatus.Available, game.Lakes.GetLocationStatus(shore));
+
+		game.Lakes.DiscoverSecretHotspot(first);
+		Assert.True(game.Lakes.HasDiscoveredSecretHotspot(first));
+		var next = new SoloGame(game, tahoe, shore, day.AddDays(1));
+		Assert.False(game.Lakes.HasDiscoveredSecretHotspot(next));
+		Assert.True(game.Lakes.SecretHotspotNeedsResolution(next));
+		game.Lakes.ResolveSecretHotspot(next, true);
+		Assert.True(game.Lakes.HasDiscoveredSecretHotspot(next));
+		Assert.Equal(day, game.Lakes.GetDateForSecretHotspot(next));
+		game.Lakes.ResolveSecretHotspot(new SoloGame(game, tahoe, shore, day.AddDays(3)), false);
+		Assert.False(game.Lakes.SecretHotspotNeedsResolution(next));
+	}
 }
