@@ -230,4 +230,37 @@ public class ConfigEconomyTests
 		game.Lakes.ResolveSecretHotspot(new SoloGame(game, tahoe, shore, day.AddDays(3)), false);
 		Assert.False(game.Lakes.SecretHotspotNeedsResolution(next));
 	}
+
+	[Fact]
+	public void Job10_TheWeeksLakeReportAHintsTickerMessageAndThePoorHouseForAPlayerWhoCannotAffordALicence()
+	{
+		SaveGame game = FreshGame();
+		var bonuses = TackleBox.Instance.WeeklyLakeBonuses;
+		DateTime evenWeek = new DateTime(2024, 1, 4);
+		Assert.Equal("Northern Pike are biting on the Silver Spoon this week.", bonuses.GetFromLake("lakeMinnetonka", evenWeek).ReportText);
+		Assert.Null(bonuses.GetFromLake("lakeMinnetonka", evenWeek.AddDays(7)));
+		Assert.Equal("Yellow Perch love the Original Floater this week.", bonuses.GetFromLake("lakeTahoe", evenWeek.AddDays(7)).ReportText);
+
+		ITickerMessage hint = TackleBox.Instance.Hints.Get("1").CreateMessage();
+		Assert.Equal("New lures are in the shop.", hint.Text);
+		Assert.False(hint.IsValid(game));
+		game.Raputation.SetLevel(2);
+		Assert.True(hint.IsValid(game));
+		hint.OnClicked();
+		Assert.Equal(new[] { "shop" }, Engine.OpenedUrls);
+
+		Assert.False(PoorHouse.HasNoAccessToLicenses(game));
+		game.Currency.Basic.Spend(game.Currency.Basic.Balance, "test");
+		Assert.True(PoorHouse.HasNoAccessToLicenses(game));
+		Assert.False(PoorHouse.GivingHandouts(PoorHouse.WorkReason.License));
+		ConfigurationFile.SetDesignConsoleOverride("PoorHouse.ShowAd.All", 0);
+		try {
+			Assert.True(PoorHouse.GivingHandouts(PoorHouse.WorkReason.License));
+		}
+		finally {
+			ConfigurationFile.RemoveDesignConsoleOverride("PoorHouse.ShowAd.All");
+		}
+		game.Expirables.PurchaseInGame(TackleBox.Instance.Lakes.Get("lakeTutorial").License);
+		Assert.False(PoorHouse.HasNoAccessToLicenses(game));
+	}
 }
