@@ -263,4 +263,33 @@ public class ConfigEconomyTests
 		game.Expirables.PurchaseInGame(TackleBox.Instance.Lakes.Get("lakeTutorial").License);
 		Assert.False(PoorHouse.HasNoAccessToLicenses(game));
 	}
+
+	[Fact]
+	public void ACachedTackleBoxThatFailsTheSignatureCheckIsDeletedAndTheBuiltInLoads()
+	{
+		string cached = Path.Combine(Application.persistentDataPath, "tacklebox.json.gz");
+		Directory.CreateDirectory(Application.persistentDataPath);
+		byte[] json = System.Text.Encoding.UTF8.GetBytes("{\"revision\": 2, \"values\": {}}");
+		byte[] signature = System.Security.Cryptography.RSA.Create(2048).SignData(json, System.Security.Cryptography.HashAlgorithmName.SHA512, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
+		File.WriteAllBytes(cached, GZipUtil.Compress(json.Concat(signature).ToArray()));
+		TackleBox.TackleBoxLoader.InitializeConfigurationFile();
+		Assert.False(File.Exists(cached));
+		Assert.Equal(1, TackleBox.Instance.Revision);
+		Assert.NotNull(TackleBox.Instance.Lakes.Get("lakeTahoe"));
+	}
+
+	[Fact]
+	public void AStoreItemWaitsForItsLevelAndACurrencyAtItsCapTakesNoMore()
+	{
+		SaveGame game = FreshGame();
+		var spoon = TackleBox.Instance.Store.Get("bundle_lure_spoon");
+		Assert.IsType<PurchaseResultInvalid>(spoon.Purchase(game, "test", 1));
+		game.Raputation.SetLevel(2);
+		Assert.IsType<PurchaseResult>(spoon.Purchase(game, "test", 1));
+
+		var premium = game.Currency.Premium;
+		Assert.Equal(100 - premium.Balance, premium.AwardInGame(100 - premium.Balance, "test"));
+		Assert.True(premium.MaxedOut);
+		Assert.Equal(0, premium.AwardInGame(5, "test"));
+	}
 }
