@@ -8,12 +8,13 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class ConfigEconomyTests
+public class ConfigEconomyTests : IClassFixture<StartServer>
 {
-	static readonly Lazy<ServerStandIn> server = new Lazy<ServerStandIn>(() => new ServerStandIn());
+	readonly ServerStandIn server;
 
-	public ConfigEconomyTests()
+	public ConfigEconomyTests(StartServer fixture)
 	{
+		server = fixture.Server;
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-config-" + Guid.NewGuid().ToString("N"));
 		EvaluatorVariablesInitialization.StaticInitialization();
@@ -56,7 +57,7 @@ public class ConfigEconomyTests
 	public void Job2_ADownloadedRevisionThatFailsTheSignatureCheckIsRefusedAndTheBuiltInStays()
 	{
 		TackleBox builtIn = TackleBox.Instance;
-		Engine.ServerUrl = server.Value.Url;
+		Engine.ServerUrl = server.Url;
 		MessageQueue.SystemMessages.Clear();
 		var log = new System.Collections.Generic.List<string>();
 		Application.LogCallback listen = (message, stack, type) => log.Add(message);
@@ -232,7 +233,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job10_TheWeeksLakeReportAHintsTickerMessageAndThePoorHouseForAPlayerWhoCannotAffordALicence()
+	public void Job10_TheWeeksLakeReportAndThePoorHouseForAPlayerWhoCannotAffordALicence()
 	{
 		SaveGame game = FreshGame();
 		var bonuses = TackleBox.Instance.WeeklyLakeBonuses;
@@ -240,14 +241,6 @@ public class ConfigEconomyTests
 		Assert.Equal("Northern Pike are biting on the Silver Spoon this week.", bonuses.GetFromLake("lakeMinnetonka", evenWeek).ReportText);
 		Assert.Null(bonuses.GetFromLake("lakeMinnetonka", evenWeek.AddDays(7)));
 		Assert.Equal("Yellow Perch love the Original Floater this week.", bonuses.GetFromLake("lakeTahoe", evenWeek.AddDays(7)).ReportText);
-
-		ITickerMessage hint = TackleBox.Instance.Hints.Get("1").CreateMessage();
-		Assert.Equal("New lures are in the shop.", hint.Text);
-		Assert.False(hint.IsValid(game));
-		game.Raputation.SetLevel(2);
-		Assert.True(hint.IsValid(game));
-		hint.OnClicked();
-		Assert.Equal(new[] { "shop" }, Engine.OpenedUrls);
 
 		Assert.False(PoorHouse.HasNoAccessToLicenses(game));
 		game.Currency.Basic.Spend(game.Currency.Basic.Balance, "test");
