@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Rebar.Config;
@@ -59,7 +60,7 @@ public class ConfigEconomyTests : IClassFixture<StartServer>
 		TackleBox builtIn = TackleBox.Instance;
 		Engine.ServerUrl = server.Url;
 		MessageQueue.SystemMessages.Clear();
-		var log = new System.Collections.Generic.List<string>();
+		var log = new List<string>();
 		Application.LogCallback listen = (message, stack, type) => log.Add(message);
 		Application.logMessageReceived += listen;
 		TackleBox.TackleBoxLoader.DownloadTestData(1, false);
