@@ -47,7 +47,7 @@ public class ConfigEconomyTests : IClassFixture<StartServer>
 		Assert.NotNull(box.Fish.Get("bass"));
 		Assert.Equal("lure_originalfloater", box.Inventory.GetDefaultLure().ID);
 		Assert.Equal("licenseTahoe", box.Lakes.Get("lakeTahoe").License.ID);
-		Assert.Equal(2, box.GetIntValue("Population.Hotspot"));
+		Assert.Equal(10, box.GetIntValue("Population.Hotspot.Total"));
 		var context = new EvaluatorVariables();
 		context.SetVariable("Player.Level", 3);
 		Assert.Equal(2500, box.GetValue("Currency.Basic.Max", context));
