@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using Rebar;
+using Rebar.Config;
+using Rebar.Saving;
 using Rebar.Util;
 using Rebar.Util.DesignConsole;
 using UnityEngine;
@@ -12,18 +14,17 @@ public class DesignConsoleJobTests
 {
 	static DesignConsoleDisplayer OpenConsole()
 	{
-		var toggler = new GameObject("Design Console").AddComponent<DesignConsoleToggler>();
+		GameStart.Run();
 		Input.touches = new Touch[] { new Touch { phase = TouchPhase.Began }, new Touch { phase = TouchPhase.Began }, new Touch { phase = TouchPhase.Began } };
 		Engine.Step();
 		Input.touches = new Touch[0];
 		Engine.Step();
-		return toggler.GetComponent<DesignConsoleDisplayer>();
+		return UnityEngine.Object.FindObjectOfType<DesignConsoleDisplayer>();
 	}
 
 	[Fact]
 	public void OpeningGivesTheAldedexScreenAButtonPushesBackPopsAndClosingLetsTapsThrough()
 	{
-		Engine.Reset();
 		var displayer = OpenConsole();
 		Assert.IsType<DesignConsoleAldedexScreen>(displayer.TopScreen);
 		Assert.True(DesignConsoleToggler.DesignConsoleDisplaying);
@@ -38,7 +39,6 @@ public class DesignConsoleJobTests
 	[Fact]
 	public void ATuningSliderChangesTheConstantsAndASavedSlotLoadsBack()
 	{
-		Engine.Reset();
 		var displayer = OpenConsole();
 		displayer.Click("Game Play");
 		displayer.Click("Camera Controls");
@@ -59,7 +59,6 @@ public class DesignConsoleJobTests
 	[Fact]
 	public void AConfigOverrideIsWhatGetValueAnswersUntilRemoved()
 	{
-		Engine.Reset();
 		var displayer = OpenConsole();
 		displayer.Click("TackleBox");
 		displayer.Click("Browse Values");
@@ -81,7 +80,6 @@ public class DesignConsoleJobTests
 	[Fact]
 	public void BrowsingTheSaveShowsItsValuesAndAnEditChangesIt()
 	{
-		Engine.Reset();
 		var saveGame = AldedexSaveManager.Instance.CurrentSaveGame;
 		var displayer = OpenConsole();
 		displayer.Click("User Data");
@@ -107,7 +105,6 @@ public class DesignConsoleJobTests
 	[Fact]
 	public void ASaveDownloadedByKeyIsEditedDiffedAndUploaded()
 	{
-		Engine.Reset();
 		var displayer = OpenConsole();
 		displayer.Click("Data Recovery");
 		displayer.SetValue("Key", "recovery-key");
@@ -124,7 +121,6 @@ public class DesignConsoleJobTests
 	[Fact]
 	public void TheCloudSaveScreenSavesAndForceSavesOnTheLocalBacking()
 	{
-		Engine.Reset();
 		var displayer = OpenConsole();
 		displayer.Click("Cognito");
 		Assert.Contains(displayer.ControlTitles(), title => title.Contains("DOES NOT SUPPORT syncing") || title.Contains("NOT SUPPORTED"));
