@@ -57,7 +57,7 @@ namespace Rebar.Util.DesignConsole
 
         private void Load()
         {
-            string messageExtra = GameplayConfigurationConstantsManager.LoadFile(slot) != null ? "Error loading." : "Loaded.";
+            string messageExtra = GameplayConfigurationConstantsManager.LoadFile(slot) == null ? "Error loading." : "Loaded.";
             UpdateMessage(messageExtra);
         }
 
