@@ -1,62 +1,186 @@
 using System;
+using System.IO;
+using System.Linq;
+using Rebar;
+using Rebar.Config;
+using Rebar.Saving;
+using Rebar.Sauron;
+using Rebar.Util;
 using Rebar.Util.DesignConsole;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
 public class DesignConsoleTests
 {
-	static DesignConsoleDisplayer OpenConsole(Type firstScreen)
+	static DesignConsoleDisplayer OpenConsole()
 	{
-		var toggler = new GameObject("Design Console").AddComponent<DesignConsoleToggler>();
-		toggler.rootScreen = firstScreen.FullName;
-		ThreeFingerTap();
-		return toggler.GetComponent<DesignConsoleDisplayer>();
-	}
-
-	static void ThreeFingerTap()
-	{
+		GameStart.Run();
 		Input.touches = new Touch[] { new Touch { phase = TouchPhase.Began }, new Touch { phase = TouchPhase.Began }, new Touch { phase = TouchPhase.Began } };
 		Engine.Step();
 		Input.touches = new Touch[0];
 		Engine.Step();
+		return UnityEngine.Object.FindObjectOfType<DesignConsoleDisplayer>();
 	}
 
 	[Fact]
-	public void TheGestureOpensTheConsoleAButtonPushesBackPopsAndClosingLetsTapsThrough()
+	public void OpeningGivesTheAldedexScreenAButtonPushesBackPopsAndClosingLetsTapsThrough()
 	{
-		Engine.Reset();
-		var font = Resources.GetBuiltinResource<Font>("Arial.ttf");
-		font.RequestCharactersInTexture("abc", 14);
-		new GameObject("Label").AddComponent<Text>().font = font;
-		var displayer = OpenConsole(typeof(DesignConsoleFontsScreen));
-
+		var displayer = OpenConsole();
+		Assert.IsType<DesignConsoleAldedexScreen>(displayer.TopScreen);
 		Assert.True(DesignConsoleToggler.DesignConsoleDisplaying);
-		Assert.IsType<DesignConsoleFontsScreen>(displayer.TopScreen);
-		displayer.Click("Font: Arial");
-		Assert.Contains("<b>size 14:</b> abc", displayer.ControlTitles());
+		displayer.Click("Game Play");
+		Assert.IsType<DesignConsoleGamePlayScreen>(displayer.TopScreen);
 		displayer.Click("Back");
-		Assert.IsType<DesignConsoleFontsScreen>(displayer.TopScreen);
-
+		Assert.IsType<DesignConsoleAldedexScreen>(displayer.TopScreen);
 		displayer.Click("Close");
 		Assert.False(DesignConsoleToggler.DesignConsoleDisplaying);
-		Assert.Throws<InvalidOperationException>(() => displayer.Click("Font: Arial"));
-		ThreeFingerTap();
-		Assert.True(DesignConsoleToggler.DesignConsoleDisplaying);
-		Assert.IsType<DesignConsoleFontsScreen>(displayer.TopScreen);
+		Assert.Throws<InvalidOperationException>(() => displayer.Click("Game Play"));
+	}
+
+	[Fact]
+	public void ATuningSliderChangesTheConstantsAndASavedSlotLoadsBack()
+	{
+		var displayer = OpenConsole();
+		var original = GameplayConfigurationConstants.Instance.CameraOnCastStartDistance;
+		try
+		{
+			TuneAndSaveToSlot(displayer);
+		}
+		finally
+		{
+			GameplayConfigurationConstants.Instance.CameraOnCastStartDistance = original;
+		}
+	}
+
+	static void TuneAndSaveToSlot(DesignConsoleDisplayer displayer)
+	{
+		displayer.Click("Game Play");
+		displayer.Click("Camera Controls");
+		displayer.SetValue("Start Distance", 5f);
+		Assert.Equal(5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
+		displayer.Click("Back");
+		displayer.Click("Back");
+		displayer.Click("Save: Not Saving Changes");
+		displayer.Click("Slot 3...");
+		displayer.Click("Save current configuration to slot");
+		Assert.StartsWith("Saved.", displayer.ControlTitles()[2]);
+		GameplayConfigurationConstants.Instance.CameraOnCastStartDistance = 1f;
+		displayer.Click("Load configuration from slot");
+		Assert.StartsWith("Loaded.", displayer.ControlTitles()[2]);
+		Assert.Equal(5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
+	}
+
+	[Fact]
+	public void AConfigOverrideIsWhatGetValueAnswersUntilRemoved()
+	{
+		var displayer = OpenConsole();
+		displayer.Click("TackleBox");
+		displayer.Click("Browse Values");
+		var config = ConfigurationFile.Instance;
+		var key = config.EnumerateSortedVariables.First(name => name.IndexOf('.') < 0);
+		var value = config.GetValue(key, null, 0.0);
+		displayer.Click(key + ": " + value);
+		displayer.Click("Override");
+		displayer.SetValue("Override", 0f);
+		Assert.Equal(0.0, ConfigurationFile.Instance.GetValue(key, null, 0.0));
+		displayer.Click("Remove Override");
+		Assert.Equal(value, ConfigurationFile.Instance.GetValue(key, null, 0.0));
+		displayer.Click("Back");
+		displayer.Click("Back");
+		displayer.Click("Revert to built in file");
+		Assert.NotSame(config, ConfigurationFile.Instance);
+	}
+
+	[Fact]
+	public void BrowsingTheSaveShowsItsValuesAndAnEditChangesIt()
+	{
+		var displayer = OpenConsole();
+		var saveGame = AldedexSaveManager.Instance.CurrentSaveGame;
+		saveGame.GameData.Player.PlayerName = "Angler";
+		displayer.Click("User Data");
+		displayer.Click("Browse Data");
+		displayer.Click("Game Data");
+		displayer.Click("Player Data");
+		Assert.Equal("Angler", displayer.GetValue("Player Name"));
+		displayer.SetValue("Player Name", "Tester");
+		Assert.Equal("Tester", saveGame.GameData.Player.PlayerName);
+		displayer.Click("Back");
+		displayer.Click("Currency Data");
+		var currency = ((CurrencyType[])Enum.GetValues(typeof(CurrencyType)))[0];
+		Assert.Equal(saveGame.GameData.Currency.GetEarned(currency).ToString(), displayer.GetValue(currency + " Earned"));
+		displayer.SetValue(currency + " Balance", saveGame.Currency.GetCurrency(currency).Balance + 25);
+		var balance = saveGame.Currency.GetCurrency(currency).Balance;
+		displayer.Click("Set Balances");
+		Assert.Equal(balance + 25, saveGame.Currency.GetCurrency(currency).Balance);
+		displayer.Click("Back");
+		displayer.Click("Inventory Data");
+		Assert.NotEmpty(displayer.ControlTitles());
+	}
+
+	static void UploadAndReopen(DesignConsoleDisplayer displayer)
+	{
+		displayer.Click("Upload Modified Data Now");
+		Assert.True(Engine.StepUntil(() => displayer.ControlTitles().Contains("Upload Completed.")));
+		displayer.Click("Back");
+		displayer.Click("Back");
+		displayer.Click("Data Recovery");
+	}
+
+	static void DownloadUploadedKey(DesignConsoleDisplayer displayer)
+	{
+		displayer.SetValue("Key", GameStart.UploadedGameDataKey());
+		displayer.Click("Download data for above key");
+		Assert.True(Engine.StepUntil(() => displayer.ControlTitles().Any(title => title.StartsWith("Downloaded "))));
+	}
+
+	[Fact]
+	public void ASaveDownloadedByKeyIsEditedDiffedAndUploaded()
+	{
+		var displayer = OpenConsole();
+		var identity = AldedexSaveManager.Instance.CurrentSaveGame.Identity;
+		identity.Provider = "graph.facebook.com";
+		identity.ID = "100000000000001";
+		displayer.Click("Data Recovery");
+		displayer.Click("Load data from local game");
+		displayer.Click("Upload...");
+		UploadAndReopen(displayer);
+
+		DownloadUploadedKey(displayer);
+		displayer.SetValue("Level", "12");
+		displayer.Click("Upload...");
+		Assert.Contains("CHANGED Game.Player.Raputation", displayer.ControlTitles());
+		UploadAndReopen(displayer);
+
+		DownloadUploadedKey(displayer);
+		Assert.Equal("12", displayer.GetValue("Level"));
+	}
+
+	[Fact]
+	public void TheCloudSaveScreenSavesAndForceSavesOnTheLocalBacking()
+	{
+		var displayer = OpenConsole();
+		displayer.Click("Cognito");
+		Assert.Contains(displayer.ControlTitles(), title => title.Contains("DOES NOT SUPPORT syncing") || title.Contains("NOT SUPPORTED"));
+		var path = Path.Combine(ApplicationUtils.PersistentDataPath, "FakeCognito", "Main", "Main");
+		Assert.False(File.Exists(path));
+		displayer.Click("Force Save Now");
+		Assert.True(Engine.StepUntil(() => File.Exists(path)));
+		var forced = File.ReadAllText(path);
+		AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.PlayerName = "Saved Again";
+		displayer.Click("Save If Necessary");
+		Assert.True(Engine.StepUntil(() => File.ReadAllText(path) != forced));
 	}
 
 	[Fact]
 	public void CustomGraphicsSettingsPickAnEnumByItsPlaceNotItsValue()
 	{
-		Engine.Reset();
-		var displayer = OpenConsole(typeof(DesignConsolePlayerSettingsScreen));
+		var displayer = OpenConsole();
 		int level = QualitySettings.GetQualityLevel();
 		try
 		{
 			QualitySettings.blendWeights = BlendWeights.TwoBones;
-			displayer.PushScreen(new DesignConsoleGraphicsScreen(displayer));
+			displayer.Click("Graphics");
 			displayer.SetValue("Quality Level", Array.IndexOf(QualitySettings.names, "Custom"));
 			Assert.Equal(1, displayer.GetValue("Blend Weights"));
 			displayer.SetValue("Blend Weights", 2);
