@@ -1,13 +1,16 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using Facebook.Unity;
 using Rebar.Sauron;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
+using Xunit;
 
-// The start as host/ joins it, on a fresh engine and data folder against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console.
+// The start as host/ joins it, against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console. Run starts a new install on a fresh data folder; Restart quits and starts again on the same one.
 public static class GameStart
 {
 	static readonly Lazy<ServerStandIn> server = new Lazy<ServerStandIn>(() => {
@@ -23,13 +26,35 @@ public static class GameStart
 
 	public static void Run()
 	{
+		FB.LogOut();
+		Start(Path.Combine(Path.GetTempPath(), "aldedex-test-" + Guid.NewGuid().ToString("N")));
+	}
+
+	public static void Restart()
+	{
+		Engine.Quit();
+		Start(Engine.DataPath);
+	}
+
+	static void Start(string dataPath)
+	{
+		MessageQueue.GameMessages.Clear();
+		MessageQueue.SystemMessages.Clear();
 		Engine.Reset();
 		Engine.ServerUrl = server.Value.Url;
-		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-test-" + Guid.NewGuid().ToString("N"));
+		Engine.DataPath = dataPath;
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
 		Application.LoadLevel(GameSplashScene.Name);
 		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
+	}
+
+	public static Dialog ShownDialog(string name)
+	{
+		Dialog shown = null;
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.name.StartsWith(name))) != null, 3000), name + " was not shown");
+		return shown;
 	}
 
 	public static string UploadedGameDataKey()

@@ -11,35 +11,29 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class IdentityTests
 {
 	static AldedexSaveManager NewManager()
 	{
-		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		var manager = new AldedexSaveManager();
-		manager.IdentityProvider = IdentityProviderFacebook.Instance;
-		return manager;
+		GameStart.Run();
+		return AldedexSaveManager.Instance;
 	}
 
-	static void Answer(MessageQueue queue, DialogResult result)
+	static SaveGame SignInFromTheOffer()
 	{
-		var messages = (IList)typeof(MessageQueue).GetField("messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(queue);
-		var queued = messages[messages.Count - 1];
-		var message = (IQueueableMessage)queued.GetType().GetProperty("Message").GetValue(queued);
-		queue.Remove(message, result);
-	}
-
-	static void SignIn(SaveGame game)
-	{
-		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
-		Assert.True(Engine.StepUntil(() => game.Identity.ID != null && game.GameData.Player.PlayerName != null));
+		GameStart.Run();
+		GameStart.ShownDialog("TutorialOrLogin").Yes();
+		Assert.True(Engine.StepUntil(() => AldedexSaveManager.Instance.CurrentSaveGame.Identity.ID != null));
+		GameStart.ShownDialog("Dialog").Yes();
+		Engine.Step();
+		return AldedexSaveManager.Instance.CurrentSaveGame;
 	}
 
 	[Fact]
 	public void Job1_FacebookSigninLinksTheSaveAndFillsTheProfile_AnotherAccountStartsTheErrorFlow()
 	{
-		var game = NewManager().CurrentSaveGame;
-		SignIn(game);
+		var game = SignInFromTheOffer();
 		Assert.Equal("graph.facebook.com", game.Identity.Provider);
 		Assert.Equal(IdentityProviderFacebook.Instance.Identity, game.Identity.ID);
 		Assert.Equal("Test Angler", game.GameData.Player.PlayerName);
@@ -48,27 +42,26 @@ public class IdentityTests
 
 		game.Identity.ID = "another-account";
 		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Full, MessageQueue.GameMessages);
-		Assert.True(MessageQueue.GameMessages.HasQueuedMessages);
-		Assert.Equal(IdentityProvider.State.Authenticated, IdentityProviderFacebook.Instance.AuthenticationState);
+		var signBackIn = (SignInErrorDialog)GameStart.ShownDialog("SignBackInDialog");
+		Assert.Equal("Switch Account", signBackIn.DontLoginOptionTitle);
 	}
 
 	[Fact]
-	public void Job2_SignoutResetsTheSaveAndClearsTheIdentity_ThePreviousSessionIsRestoredOnTheNextStart()
+	public void Job2_ThePreviousSessionIsRestoredOnTheNextStart_SwitchingAccountResetsTheGameAndClearsTheIdentity()
 	{
-		var manager = NewManager();
-		SignIn(manager.CurrentSaveGame);
-		Engine.Step();
-		var restarted = (IdentityProviderFacebook)System.Activator.CreateInstance(typeof(IdentityProviderFacebook), true);
-		Assert.Equal(IdentityProvider.State.PreviouslyAuthenticated, restarted.AuthenticationState);
-		IdentityProviderError? restoreError = IdentityProviderError.InternalError;
-		restarted.RestorePreviousSession((provider, error) => restoreError = error);
-		Engine.Step();
-		Assert.Null(restoreError);
-		Assert.True(restarted.Authenticated);
+		var linked = SignInFromTheOffer().Identity.ID;
+		GameStart.Restart();
+		Assert.True(Engine.StepUntil(() => IdentityProviderFacebook.Instance.Authenticated));
+		var game = AldedexSaveManager.Instance.CurrentSaveGame;
+		Assert.Equal(linked, game.Identity.ID);
+		Assert.Equal("Test Angler", game.GameData.Player.PlayerName);
 
-		FacebookSigninDialogManager.DisplayFacebookDialog(manager.CurrentSaveGame, FacebookSigninFlowType.Full, MessageQueue.GameMessages);
-		Answer(MessageQueue.GameMessages, DialogResult.No);
+		game.Identity.ID = "another-account";
+		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Full, MessageQueue.GameMessages);
+		GameStart.ShownDialog("SignBackInDialog").No();
+		GameStart.ShownDialog("ConfirmDialog").Yes();
 		Assert.True(Engine.StepUntil(() => !IdentityProviderFacebook.Instance.Authenticated));
+		Assert.NotSame(game, AldedexSaveManager.Instance.CurrentSaveGame);
 		Assert.Null(AldedexSaveManager.Instance.CurrentSaveGame.Identity.ID);
 		Assert.Null(AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.PlayerName);
 		Assert.False(FB.IsLoggedIn);
