@@ -11,8 +11,13 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class DesignConsoleTests
+public class DesignConsoleTests : IDisposable
 {
+	public void Dispose()
+	{
+		GameStart.End();
+	}
+
 	static DesignConsoleDisplayer OpenConsole()
 	{
 		GameStart.Run();

@@ -10,19 +10,18 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-// The start as host/ joins it, against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console. Run starts a new install on a fresh data folder; Restart quits and starts again on the same one.
+// The start as host/ joins it, against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console. Run starts a new install on a fresh data folder; Restart quits and starts again on the same one; End stops building the scenes when they load (GameSplashScene's objects, the other scenes' DialogRoot).
 public static class GameStart
 {
-	static readonly Lazy<ServerStandIn> server = new Lazy<ServerStandIn>(() => {
-		ServerStandIn started = new ServerStandIn();
-		AppDomain.CurrentDomain.ProcessExit += (sender, e) => started.Dispose();
-		Application.LevelLoaded += (name, additive) => {
-			if (name == GameSplashScene.Name) {
-				GameSplashScene.Build();
-			}
-		};
-		return started;
-	});
+	static void LevelLoaded(string name, bool additive)
+	{
+		if (name == GameSplashScene.Name) {
+			GameSplashScene.Build();
+		}
+		else if (!additive) {
+			new GameObject("DialogRoot", typeof(RectTransform), typeof(DialogRoot));
+		}
+	}
 
 	public static void Run()
 	{
@@ -36,16 +35,24 @@ public static class GameStart
 		Start(Engine.DataPath);
 	}
 
+	public static void End()
+	{
+		Application.LevelLoaded -= LevelLoaded;
+	}
+
 	static void Start(string dataPath)
 	{
+		End();
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
+		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 		Engine.Reset();
-		Engine.ServerUrl = server.Value.Url;
+		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Engine.DataPath = dataPath;
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
+		Application.LevelLoaded += LevelLoaded;
 		Application.LoadLevel(GameSplashScene.Name);
 		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
 	}
@@ -59,7 +66,7 @@ public static class GameStart
 
 	public static string UploadedGameDataKey()
 	{
-		JsonObject state = JsonNode.Parse(File.ReadAllText(Path.Combine(server.Value.DataFolder, "state.json"))).AsObject();
+		JsonObject state = JsonNode.Parse(File.ReadAllText(Path.Combine(ServerStandIn.Shared.DataFolder, "state.json"))).AsObject();
 		return (string)state["GameDataKeyByUser"][RequestParameters.Instance.UserID.ToString()];
 	}
 }

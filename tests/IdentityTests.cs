@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,8 +13,13 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class IdentityTests
+public class IdentityTests : IDisposable
 {
+	public void Dispose()
+	{
+		GameStart.End();
+	}
+
 	static AldedexSaveManager NewManager()
 	{
 		GameStart.Run();
