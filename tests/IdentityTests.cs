@@ -77,35 +77,30 @@ public class IdentityTests : IDisposable
 	public void Job3_GooglePlayUnlocksAchievementsPostsLeaderboardRanksAndOffersQuestAwards()
 	{
 		var game = NewManager().CurrentSaveGame;
-		string unlocked = null;
-		AchievementsManager.AchievementUnlocked += id => unlocked = id;
 		GameServices.Authenticate();
 		Assert.True(GameServices.IsLoggedIn());
-
-		var achievement = TackleBox.Instance.AllActions.GetUnorderedItems<EvaluatedAchievement>().First(a => a.Enabled && a.IncrementStep == null);
-		achievement.ForceUnlockAchievement(game);
-		Assert.Equal(achievement.AchievementID, unlocked);
-		Assert.True(AchievementsManager.GetMetadata(achievement.AchievementID).Completed);
-		Assert.True(game.Achievements.IsAchievementUnlocked(achievement));
-
+		PlayGameServices.AddQuest(new GPGQuest { questId = "questFirstCatch", name = "Catch a fish", stateEnum = GPGQuestState.accepted, currentMilestone = new GPGQuestMilestone { eventId = "fishCaught", targetCount = 1, rewardData = "{\"awd\":{\"bas\":5}}" } });
+		QuestsManager.RefreshQuests();
+		AwardData offered = null;
 		int rank = 0;
-		NotificationCenter.DefaultCenter.AddObserver(note => rank = (int)note.UserInfo[EvaluatedLeaderboard.RankKey], EvaluatedLeaderboard.HighScorePostedNotification);
-		var leaderboard = new EvaluatedLeaderboard(new Dictionary<string, object> { { "leaderboardID", "lb_fish_caught" }, { "leaderboardType", "fishCaught" }, { "expression", "1" }, { "score", "Test.Score" } }, 0);
-		var context = new EvaluatorVariables();
-		context.SetVariable("Test.Score", 42.0);
-		Assert.True(leaderboard.EvaluateAction(game, context));
+		NotificationCenter.NotificationHandler questCompleted = note => offered = (AwardData)note.UserInfo[GameQuests.AwardKey];
+		NotificationCenter.NotificationHandler highScorePosted = note => rank = (int)note.UserInfo[EvaluatedLeaderboard.RankKey];
+		NotificationCenter.DefaultCenter.AddObserver(questCompleted, GameQuests.QuestCompletedNotification);
+		NotificationCenter.DefaultCenter.AddObserver(highScorePosted, EvaluatedLeaderboard.HighScorePostedNotification);
+
+		var lake = TackleBox.Instance.Lakes.Get("lakeTutorial");
+		var fishing = new SoloGame(game, lake, lake.GetLocations().First(), GameTime.Now);
+		fishing.CaughtFish(new FishEntry(TackleBox.Instance.Fish.First(), new FishSize(FishSize.Level.Large, 1f)));
+		Assert.True(AchievementsManager.GetMetadata("firstCatch").Completed);
+		Assert.True(game.Achievements.IsAchievementUnlocked(TackleBox.Instance.AllActions.Get<EvaluatedAchievement>("achievementFirstCatch")));
+		Assert.Equal(GPGQuestState.completed, QuestsManager.AllQuests["questFirstCatch"].stateEnum);
+		Assert.Equal(5, (int)offered.GetCurrency(CurrencyType.Basic).Amount);
+
+		fishing.EndOuting();
 		Assert.Equal(1, rank);
 		List<LeaderboardScore> scores = null;
-		LeaderboardsManager.LoadScores("lb_fish_caught", LeaderboardScope.Overall, false, scoresLoaded => scores = scoresLoaded);
-		Assert.Equal(42, scores.Single().Value);
-
-		PlayGameServices.AddQuest(new GPGQuest { questId = "q1", name = "Catch 2", stateEnum = GPGQuestState.accepted, currentMilestone = new GPGQuestMilestone { eventId = "ev_catch", targetCount = 2, rewardData = "{\"awd\":{}}" } });
-		QuestsManager.RefreshQuests();
-		object offered = null;
-		NotificationCenter.DefaultCenter.AddObserver(note => offered = note.UserInfo[GameQuests.AwardKey], GameQuests.QuestCompletedNotification);
-		game.Quests.IncrementEvent("ev_catch", 2);
-		Assert.Equal(GPGQuestState.completed, QuestsManager.AllQuests["q1"].stateEnum);
-		Assert.NotNull(offered);
+		LeaderboardsManager.LoadScores("topAngler", LeaderboardScope.Overall, false, loaded => scores = loaded);
+		Assert.Equal((long)fishing.FishBucket.GetWeightOfFishInBucket(), scores.Single().Value);
 	}
 
 	[Fact]
