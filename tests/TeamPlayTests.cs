@@ -8,6 +8,7 @@ using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
+using AldedexServer;
 using Xunit;
 
 // One test per job of team play (issue 7), through TeamPlay and TeamPlaySession, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer).
