@@ -15,20 +15,29 @@ using Xunit;
 [Collection("Engine")]
 public class TeamPlayTests : IDisposable
 {
-	readonly ServerStandIn server;
+	static readonly Lazy<ServerStandIn> server = new Lazy<ServerStandIn>(() => {
+		var started = new ServerStandIn();
+		AppDomain.CurrentDomain.ProcessExit += (sender, e) => started.Dispose();
+		return started;
+	});
+
 	readonly SaveGame game;
 
 	public TeamPlayTests()
 	{
-		server = new ServerStandIn();
 		Engine.Reset();
 		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
-		Engine.ServerUrl = server.Url;
+		Engine.ServerUrl = server.Value.Url;
 		Sauron.TearDownUnitTestingSauron();
+		AwardDataParser.Instance = new AldedexAwardDataParser();
 		StartSauron();
+		if (IdentityProviderFacebook.Instance.Authenticated) {
+			IdentityProviderFacebook.Instance.Logout(null);
+		}
 		game = NewManager().CurrentSaveGame;
 		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
 		Assert.True(Engine.StepUntil(() => game.Identity.ID != null && game.GameData.Player.PlayerName != null));
+		game.Identity.ID += "-" + Guid.NewGuid().ToString("N");
 	}
 
 	public void Dispose()
@@ -38,7 +47,6 @@ public class TeamPlayTests : IDisposable
 			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
 		}
 		Sauron.TearDownUnitTestingSauron();
-		server.Dispose();
 	}
 
 	static void StartSauron()
@@ -227,7 +235,7 @@ public class TeamPlayTests : IDisposable
 	public void Job5_ATournamentGameSubmitsItsScoreWithThePasscode_TheStandingComesBack()
 	{
 		Register();
-		var lake = TackleBox.Instance.Lakes.First();
+		var lake = TackleBox.Instance.Lakes.ElementAt(1);
 		var tournament = Joined(lake);
 		game.GameData.TeamPlay.StartTournamentGame(tournament.TournamentID);
 		var outing = new TournamentGame(game, lake, lake.GetLocations()[0], GameTime.Now, tournament);
@@ -245,7 +253,7 @@ public class TeamPlayTests : IDisposable
 	public void Job6_StandingsListTopPlayersAndTheLocalRank()
 	{
 		var player = Register();
-		var lake = TackleBox.Instance.Lakes.First();
+		var lake = TackleBox.Instance.Lakes.ElementAt(2);
 		var tournament = Joined(lake);
 		Response<Tournament> submitted = null;
 		tournament.SubmitScore(7, 1, (response, t) => submitted = response);
