@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Rebar.Config;
@@ -73,6 +74,32 @@ public class TeamPlayTests : IDisposable
 	static void Done(Func<bool> done)
 	{
 		Assert.True(Engine.StepUntil(done, 3000));
+	}
+
+	static string Unreachable(Action action)
+	{
+		string url = Engine.ServerUrl;
+		Engine.ServerUrl = "http://127.0.0.1:1";
+		try {
+			action();
+		} finally {
+			Engine.ServerUrl = url;
+		}
+		return url;
+	}
+
+	static string[] QueuedMessages()
+	{
+		var messages = (IList)typeof(MessageQueue).GetField("messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessageQueue.GameMessages);
+		return messages.Cast<object>().Select(m => m.GetType().GetField("Message").GetValue(m)).OfType<DialogMessage>().Select(m => m.Message).ToArray();
+	}
+
+	Rebar.Sauron.TeamPlay.Player Fetched(ulong playerID)
+	{
+		Rebar.Sauron.TeamPlay.Player fetched = null;
+		new TeamPlay(game).Session.PlayerFactory.Get(playerID, DateTime.UtcNow, new PlayerFetchContext(), (response, p) => fetched = p);
+		Done(() => fetched != null);
+		return fetched;
 	}
 
 	LocalPlayer Register()
@@ -151,9 +178,7 @@ public class TeamPlayTests : IDisposable
 		Assert.True(answered);
 		Assert.Null(second);
 
-		Rebar.Sauron.TeamPlay.Player fetched = null;
-		new TeamPlay(game).Session.PlayerFactory.Get(player.PlayerID, DateTime.UtcNow, new PlayerFetchContext(), (response, p) => fetched = p);
-		Done(() => fetched != null);
+		var fetched = Fetched(player.PlayerID);
 		Assert.Equal("Renamed Angler", fetched.Name);
 		Assert.NotEqual(0, game.GameData.Player.Level);
 		Assert.Equal(game.GameData.Player.Level, fetched.GetLevel());
@@ -331,5 +356,61 @@ public class TeamPlayTests : IDisposable
 		game.Schedule.BecomeCurrentGame();
 		Assert.Equal(1, schedule.ConsecutiveDays);
 		game.Schedule.ResignCurrentGame();
+	}
+
+	[Fact]
+	public void LoggingInWithTheWaitDialogWhenTheServerCannotBeReachedAlertsAndCallsBack()
+	{
+		bool called = false;
+		Unreachable(() => {
+			game.TeamPlay.LoginWithWaitDialog(() => called = true);
+			Done(() => called);
+		});
+		Assert.DoesNotContain("Loading Tournaments...", QueuedMessages());
+		Assert.Contains("Please check your internet connection and try again.", QueuedMessages());
+		Assert.Equal(LocalPlayerRegistrationState.Unknown, game.TeamPlay.Session.LocalPlayer.RegistrationState);
+	}
+
+	[Fact]
+	public void LoggingInDropsASavedTournamentTheServerDoesNotKnow()
+	{
+		var player = Register();
+		var lake = TackleBox.Instance.Lakes.First();
+		long current = Tournaments(lake, false).Single().TournamentID;
+		long unknown = lake.TournamentScheduleID * 100000 + 1;
+		game.GameData.TeamPlay.PayEntryFee(current);
+		game.GameData.TeamPlay.PayEntryFee(unknown);
+
+		bool loggedIn = false;
+		new TeamPlay(game).Login(error => loggedIn = error == null);
+		Done(() => loggedIn && !game.GameData.TeamPlay.IsInTournament(unknown));
+		Assert.True(game.GameData.TeamPlay.IsInTournament(current));
+	}
+
+	[Fact]
+	public void AScoreThatCannotReachTheServerIsNotCounted_ItsProfileGoesWithTheNextScore()
+	{
+		var player = Register();
+		var lake = TackleBox.Instance.Lakes.ElementAt(1);
+		var tournament = Joined(lake);
+		game.GameData.TeamPlay.StartTournamentGame(tournament.TournamentID);
+		var outing = new TournamentGame(game, lake, lake.GetLocations()[0], GameTime.Now, tournament);
+		outing.TournamentScoreAvailable(12);
+		game.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(6);
+
+		Response<Tournament> failed = null;
+		Unreachable(() => {
+			outing.SubmitScore((response, t) => failed = response);
+			Done(() => failed != null);
+		});
+		Assert.Equal(ErrorType.NetworkError, failed.Error.Type);
+		Assert.Equal(0, game.GameData.TeamPlay.GetScoreSubmissions(tournament.TournamentID));
+
+		Response<Tournament> submitted = null;
+		outing.SubmitScore((response, t) => submitted = response);
+		Done(() => submitted != null);
+		Assert.Null(submitted.Error);
+		Assert.Equal(1, game.GameData.TeamPlay.GetScoreSubmissions(tournament.TournamentID));
+		Assert.Equal(6, Fetched(player.PlayerID).GetLevel());
 	}
 }

@@ -414,11 +414,11 @@ namespace Rebar.Sauron.TeamPlay {
 					stream.WriteByte((byte)socialNetwork.Value);
 					stream.WriteUTF(socialNetworkID);
 				} else {
-					stream.WriteUnsignedLong(playerID);
+					stream.Write(playerID);
 					stream.WriteByte(0);
 				}
-				stream.WriteLong(scheduleID);
-				stream.WriteLong(tournamentID);
+				stream.Write(scheduleID);
+				stream.Write(tournamentID);
 			}, data => {
 				Response<Player> response = new Response<Player>();
 				this.HandleStandardObjects(response, data);
