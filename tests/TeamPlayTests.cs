@@ -16,19 +16,13 @@ using Xunit;
 [Collection("Engine")]
 public class TeamPlayTests : IDisposable
 {
-	static readonly Lazy<ServerStandIn> server = new Lazy<ServerStandIn>(() => {
-		var started = new ServerStandIn();
-		AppDomain.CurrentDomain.ProcessExit += (sender, e) => started.Dispose();
-		return started;
-	});
-
 	readonly SaveGame game;
 
 	public TeamPlayTests()
 	{
 		Engine.Reset();
 		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
-		Engine.ServerUrl = server.Value.Url;
+		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Sauron.TearDownUnitTestingSauron();
 		AwardDataParser.Instance = new AldedexAwardDataParser();
 		StartSauron();
@@ -76,16 +70,15 @@ public class TeamPlayTests : IDisposable
 		Assert.True(Engine.StepUntil(done, 3000));
 	}
 
-	static string Unreachable(Action action)
+	static void Unreachable(Action action)
 	{
 		string url = Engine.ServerUrl;
-		Engine.ServerUrl = "http://127.0.0.1:1";
+		Engine.ServerUrl = ServerStandIn.UnreachableUrl();
 		try {
 			action();
 		} finally {
 			Engine.ServerUrl = url;
 		}
-		return url;
 	}
 
 	static string[] QueuedMessages()
