@@ -26,9 +26,6 @@ public class TeamPlayTests : IDisposable
 		Sauron.TearDownUnitTestingSauron();
 		AwardDataParser.Instance = new AldedexAwardDataParser();
 		StartSauron();
-		if (IdentityProviderFacebook.Instance.Authenticated) {
-			IdentityProviderFacebook.Instance.Logout(null);
-		}
 		game = NewManager().CurrentSaveGame;
 		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
 		Assert.True(Engine.StepUntil(() => game.Identity.ID != null && game.GameData.Player.PlayerName != null));
@@ -40,8 +37,15 @@ public class TeamPlayTests : IDisposable
 		if (Sauron.Instance != null) {
 			Sauron.Instance.Shutdown();
 			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
 		}
 		Sauron.TearDownUnitTestingSauron();
+		if (IdentityProviderFacebook.Instance.Authenticated) {
+			IdentityProviderFacebook.Instance.Logout(null);
+		}
+		MessageQueue.GameMessages.Clear();
 	}
 
 	static void StartSauron()
@@ -53,8 +57,11 @@ public class TeamPlayTests : IDisposable
 		behaviour.AppID = "aldedex";
 		behaviour.BuildType = "DEV";
 		behaviour.EnableAndroidAnalytics = false;
+		bool inboxLoaded = false;
+		object inbox = NotificationCenter.DefaultCenter.AddObserver(note => inboxLoaded = true, InboxManager.InboxMessagesLoadedNotification);
 		host.SendMessage("DoInitialization");
-		Assert.True(Engine.StepUntil(() => RequestParameters.Instance != null && RequestParameters.Instance.UserID != 0, 3000));
+		Assert.True(Engine.StepUntil(() => inboxLoaded && RequestParameters.Instance.UserID != 0, 3000));
+		NotificationCenter.DefaultCenter.RemoveObserver(inbox);
 	}
 
 	static AldedexSaveManager NewManager()
