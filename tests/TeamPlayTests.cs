@@ -12,7 +12,7 @@ using UnityEngine;
 using AldedexServer;
 using Xunit;
 
-// One test per job of team play (issue 7), through TeamPlay and TeamPlaySession, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer).
+// One test per job of team play (issue 7), then the rules they rest on: through TeamPlay, TeamPlaySession and TournamentGame, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer); each test plays as its own linked account.
 [Collection("Engine")]
 public class TeamPlayTests : IDisposable
 {
