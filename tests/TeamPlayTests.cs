@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Rebar.Config;
@@ -8,26 +9,27 @@ using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
+using AldedexServer;
 using Xunit;
 
-// One test per job of team play (issue 7), through TeamPlay and TeamPlaySession, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer).
+// One test per job of team play (issue 7), then the rules they rest on: through TeamPlay, TeamPlaySession and TournamentGame, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer); each test plays as its own linked account.
 [Collection("Engine")]
 public class TeamPlayTests : IDisposable
 {
-	readonly ServerStandIn server;
 	readonly SaveGame game;
 
 	public TeamPlayTests()
 	{
-		server = new ServerStandIn();
 		Engine.Reset();
 		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
-		Engine.ServerUrl = server.Url;
+		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Sauron.TearDownUnitTestingSauron();
+		AwardDataParser.Instance = new AldedexAwardDataParser();
 		StartSauron();
 		game = NewManager().CurrentSaveGame;
 		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
 		Assert.True(Engine.StepUntil(() => game.Identity.ID != null && game.GameData.Player.PlayerName != null));
+		game.Identity.ID += "-" + Guid.NewGuid().ToString("N");
 	}
 
 	public void Dispose()
@@ -35,9 +37,15 @@ public class TeamPlayTests : IDisposable
 		if (Sauron.Instance != null) {
 			Sauron.Instance.Shutdown();
 			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
 		}
 		Sauron.TearDownUnitTestingSauron();
-		server.Dispose();
+		if (IdentityProviderFacebook.Instance.Authenticated) {
+			IdentityProviderFacebook.Instance.Logout(null);
+		}
+		MessageQueue.GameMessages.Clear();
 	}
 
 	static void StartSauron()
@@ -49,8 +57,11 @@ public class TeamPlayTests : IDisposable
 		behaviour.AppID = "aldedex";
 		behaviour.BuildType = "DEV";
 		behaviour.EnableAndroidAnalytics = false;
+		bool inboxLoaded = false;
+		object inbox = NotificationCenter.DefaultCenter.AddObserver(note => inboxLoaded = true, InboxManager.InboxMessagesLoadedNotification);
 		host.SendMessage("DoInitialization");
-		Assert.True(Engine.StepUntil(() => RequestParameters.Instance != null && RequestParameters.Instance.UserID != 0, 3000));
+		Assert.True(Engine.StepUntil(() => inboxLoaded && RequestParameters.Instance.UserID != 0, 3000));
+		NotificationCenter.DefaultCenter.RemoveObserver(inbox);
 	}
 
 	static AldedexSaveManager NewManager()
@@ -64,6 +75,31 @@ public class TeamPlayTests : IDisposable
 	static void Done(Func<bool> done)
 	{
 		Assert.True(Engine.StepUntil(done, 3000));
+	}
+
+	static void Unreachable(Action action)
+	{
+		string url = Engine.ServerUrl;
+		Engine.ServerUrl = ServerStandIn.UnreachableUrl();
+		try {
+			action();
+		} finally {
+			Engine.ServerUrl = url;
+		}
+	}
+
+	static string[] QueuedMessages()
+	{
+		var messages = (IList)typeof(MessageQueue).GetField("messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessageQueue.GameMessages);
+		return messages.Cast<object>().Select(m => m.GetType().GetField("Message").GetValue(m)).OfType<DialogMessage>().Select(m => m.Message).ToArray();
+	}
+
+	Rebar.Sauron.TeamPlay.Player Fetched(ulong playerID)
+	{
+		Rebar.Sauron.TeamPlay.Player fetched = null;
+		new TeamPlay(game).Session.PlayerFactory.Get(playerID, DateTime.UtcNow, new PlayerFetchContext(), (response, p) => fetched = p);
+		Done(() => fetched != null);
+		return fetched;
 	}
 
 	LocalPlayer Register()
@@ -142,9 +178,7 @@ public class TeamPlayTests : IDisposable
 		Assert.True(answered);
 		Assert.Null(second);
 
-		Rebar.Sauron.TeamPlay.Player fetched = null;
-		new TeamPlay(game).Session.PlayerFactory.Get(player.PlayerID, DateTime.UtcNow, new PlayerFetchContext(), (response, p) => fetched = p);
-		Done(() => fetched != null);
+		var fetched = Fetched(player.PlayerID);
 		Assert.Equal("Renamed Angler", fetched.Name);
 		Assert.NotEqual(0, game.GameData.Player.Level);
 		Assert.Equal(game.GameData.Player.Level, fetched.GetLevel());
@@ -226,7 +260,7 @@ public class TeamPlayTests : IDisposable
 	public void Job5_ATournamentGameSubmitsItsScoreWithThePasscode_TheStandingComesBack()
 	{
 		Register();
-		var lake = TackleBox.Instance.Lakes.First();
+		var lake = TackleBox.Instance.Lakes.ElementAt(1);
 		var tournament = Joined(lake);
 		game.GameData.TeamPlay.StartTournamentGame(tournament.TournamentID);
 		var outing = new TournamentGame(game, lake, lake.GetLocations()[0], GameTime.Now, tournament);
@@ -244,7 +278,7 @@ public class TeamPlayTests : IDisposable
 	public void Job6_StandingsListTopPlayersAndTheLocalRank()
 	{
 		var player = Register();
-		var lake = TackleBox.Instance.Lakes.First();
+		var lake = TackleBox.Instance.Lakes.ElementAt(2);
 		var tournament = Joined(lake);
 		Response<Tournament> submitted = null;
 		tournament.SubmitScore(7, 1, (response, t) => submitted = response);
@@ -322,5 +356,61 @@ public class TeamPlayTests : IDisposable
 		game.Schedule.BecomeCurrentGame();
 		Assert.Equal(1, schedule.ConsecutiveDays);
 		game.Schedule.ResignCurrentGame();
+	}
+
+	[Fact]
+	public void LoggingInWithTheWaitDialogWhenTheServerCannotBeReachedAlertsAndCallsBack()
+	{
+		bool called = false;
+		Unreachable(() => {
+			game.TeamPlay.LoginWithWaitDialog(() => called = true);
+			Done(() => called);
+		});
+		Assert.DoesNotContain("Loading Tournaments...", QueuedMessages());
+		Assert.Contains("Please check your internet connection and try again.", QueuedMessages());
+		Assert.Equal(LocalPlayerRegistrationState.Unknown, game.TeamPlay.Session.LocalPlayer.RegistrationState);
+	}
+
+	[Fact]
+	public void LoggingInDropsASavedTournamentTheServerDoesNotKnow()
+	{
+		var player = Register();
+		var lake = TackleBox.Instance.Lakes.First();
+		long current = Tournaments(lake, false).Single().TournamentID;
+		long unknown = lake.TournamentScheduleID * 100000 + 1;
+		game.GameData.TeamPlay.PayEntryFee(current);
+		game.GameData.TeamPlay.PayEntryFee(unknown);
+
+		bool loggedIn = false;
+		new TeamPlay(game).Login(error => loggedIn = error == null);
+		Done(() => loggedIn && !game.GameData.TeamPlay.IsInTournament(unknown));
+		Assert.True(game.GameData.TeamPlay.IsInTournament(current));
+	}
+
+	[Fact]
+	public void AScoreThatCannotReachTheServerIsNotCounted_ItsProfileGoesWithTheNextScore()
+	{
+		var player = Register();
+		var lake = TackleBox.Instance.Lakes.ElementAt(1);
+		var tournament = Joined(lake);
+		game.GameData.TeamPlay.StartTournamentGame(tournament.TournamentID);
+		var outing = new TournamentGame(game, lake, lake.GetLocations()[0], GameTime.Now, tournament);
+		outing.TournamentScoreAvailable(12);
+		game.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(6);
+
+		Response<Tournament> failed = null;
+		Unreachable(() => {
+			outing.SubmitScore((response, t) => failed = response);
+			Done(() => failed != null);
+		});
+		Assert.Equal(ErrorType.NetworkError, failed.Error.Type);
+		Assert.Equal(0, game.GameData.TeamPlay.GetScoreSubmissions(tournament.TournamentID));
+
+		Response<Tournament> submitted = null;
+		outing.SubmitScore((response, t) => submitted = response);
+		Done(() => submitted != null);
+		Assert.Null(submitted.Error);
+		Assert.Equal(1, game.GameData.TeamPlay.GetScoreSubmissions(tournament.TournamentID));
+		Assert.Equal(6, Fetched(player.PlayerID).GetLevel());
 	}
 }
