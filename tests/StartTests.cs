@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Rebar.Saving;
+using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
@@ -44,8 +45,21 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Application.LevelLoaded += LevelLoaded;
 	}
 
+	static void StopSauron()
+	{
+		if (Sauron.Instance != null) {
+			Sauron.Instance.Shutdown();
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
+		}
+		Sauron.TearDownUnitTestingSauron();
+	}
+
 	void NewProcess(string dataPath)
 	{
+		StopSauron();
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -76,9 +90,16 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		}
 	}
 
+	static bool CheckingForMail
+	{
+		get { return (bool)typeof(Rebar.Sauron.InboxManager).GetField("checkingForMail", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Rebar.Sauron.InboxManager.Instance); }
+	}
+
 	public void Dispose()
 	{
+		Engine.StepUntil(() => !CheckingForMail, 3000);
 		Application.LevelLoaded -= LevelLoaded;
+		StopSauron();
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
@@ -306,7 +327,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		ReloadTo("MainMenu");
 		MainMenuController menu = null;
 		Assert.True(Engine.StepUntil(() => (menu = UnityEngine.Object.FindObjectOfType<MainMenuController>()) != null, 100));
-		Engine.Step(2);
+		Assert.True(Engine.StepUntil(() => !CheckingForMail, 3000), "the main menu's mail check did not finish");
 		return menu;
 	}
 
