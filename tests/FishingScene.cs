@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,6 +14,7 @@ public sealed class FishingScene : IDisposable
 	public LocationContentController Content;
 	public readonly List<string> Levels = new List<string>();
 	public readonly List<string> Errors = new List<string>();
+	public readonly List<string> Exceptions = new List<string>();
 
 	public FishingScene(Game game)
 	{
@@ -28,10 +30,22 @@ public sealed class FishingScene : IDisposable
 		Application.logMessageReceived -= Logged;
 	}
 
+	public static UnityEngine.Audio.AudioMixer Mixer()
+	{
+		UnityEngine.Audio.AudioMixer mixer = new UnityEngine.Audio.AudioMixer();
+		foreach (SoundCategory category in Enum.GetValues(typeof(SoundCategory))) {
+			mixer.groups.Add(new UnityEngine.Audio.AudioMixerGroup { name = category.ToString(), audioMixer = mixer });
+		}
+		return mixer;
+	}
+
 	void Logged(string condition, string stackTrace, LogType type)
 	{
 		if (type == LogType.Error || type == LogType.Exception) {
 			Errors.Add(condition + "\n" + stackTrace);
+		}
+		if (type == LogType.Exception) {
+			Exceptions.Add(condition + "\n" + stackTrace);
 		}
 	}
 
@@ -51,6 +65,59 @@ public sealed class FishingScene : IDisposable
 		Input.ReleasedMouseButtons.Add(0);
 		Engine.Step();
 		Input.ReleasedMouseButtons.Clear();
+	}
+
+	public void Swipe(LureSwipeDirection direction)
+	{
+		Vector2 from = new Vector2(0.5f, 0.5f);
+		Vector2 step = direction == LureSwipeDirection.Left ? Vector2.left : direction == LureSwipeDirection.Right ? Vector2.right : direction == LureSwipeDirection.Up ? Vector2.up : Vector2.down;
+		Flick(from, from + step * 0.3f);
+	}
+
+	public FishSwimBehavior JigUntilBite(int swipes = 60)
+	{
+		LureBehavior lure = Phase.Lure;
+		for (int i = 0; i < swipes && Phase is JiggingPhase; i++) {
+			if (lure.StrikingFish) {
+				Engine.StepUntil(() => !(Phase is JiggingPhase), 120);
+			}
+			else {
+				Swipe(lure.ReferenceLure.Pattern[i % lure.ReferenceLure.Pattern.Length]);
+				Engine.Step(40);
+			}
+		}
+		if (!(Phase is HookPhase)) {
+			throw new Xunit.Sdk.XunitException("no fish bit; phase " + Phase + "; errors:\n" + string.Join("\n", Errors));
+		}
+		return Phases.GetComponent<HookPhase>().AttackingFish;
+	}
+
+	// Reels while the rule says so (the fighting ring held and dragged down), until the fight ends.
+	public void Fight(Func<FishFightBehavior, float, bool> reel, int frames = 60 * 120)
+	{
+		FightingPhase fight = Phases.GetComponent<FightingPhase>();
+		bool holding = false;
+		for (int i = 0; i < frames && Phase is FightingPhase; i++) {
+			bool hold = reel(fight.HookedFish, Lake.FishingLine.TensionPercent);
+			if (hold && !holding) {
+				Input.mousePosition = new Vector3(0.5f * Screen.width, 0.5f * Screen.height, 0);
+				Input.PressedMouseButtons.Add(0);
+				Input.HeldMouseButtons.Add(0);
+				Lake.Ring.Input.OnPointerDown(null);
+			}
+			else if (!hold && holding) {
+				Input.HeldMouseButtons.Clear();
+				Input.ReleasedMouseButtons.Add(0);
+			}
+			else if (holding) {
+				Input.mousePosition = new Vector3(0.5f * Screen.width, 0.2f * Screen.height, 0);
+			}
+			holding = hold;
+			Engine.Step();
+			Input.PressedMouseButtons.Clear();
+			Input.ReleasedMouseButtons.Clear();
+		}
+		Input.HeldMouseButtons.Clear();
 	}
 
 	public GenericPhase Phase
@@ -92,16 +159,20 @@ public sealed class FishingScene : IDisposable
 			if (type.Namespace == null || !type.Namespace.StartsWith("UnityEngine") || field.GetValue(component) as UnityEngine.Object) {
 				continue;
 			}
+			if (type.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null && field.GetValue(component) == null) {
+				field.SetValue(component, Activator.CreateInstance(type));
+				continue;
+			}
 			if (type == typeof(Graphic)) {
 				type = typeof(Image);
 			}
 			if (type == typeof(GameObject)) {
-				field.SetValue(component, new GameObject(field.Name).Also(go => go.transform.SetParent(component.transform, false)));
+				field.SetValue(component, new GameObject(field.Name, typeof(RectTransform)).Also(go => go.transform.SetParent(component.transform, false)));
 			}
 			else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) {
-				GameObject go = new GameObject(field.Name);
+				GameObject go = new GameObject(field.Name, typeof(RectTransform));
 				go.transform.SetParent(component.transform, false);
-				field.SetValue(component, type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type));
+				field.SetValue(component, typeof(Transform).IsAssignableFrom(type) ? go.transform : go.GetComponent(type) ?? go.AddComponent(type));
 			}
 		}
 	}
@@ -134,6 +205,11 @@ public sealed class FishingScene : IDisposable
 		Lake.Loadout.ChallengeDisplayer = Filled<ChallengeDisplayer>(Lake.Loadout.gameObject, "Challenge");
 		Lake.Loadout.ChallengeDisplayer.Controller = Lake;
 		Lake.FishCaught = Filled<FishCaughtController>(root, "FishCaught");
+		Lake.FishCaught.Lake = Lake;
+		Lake.FishCaught.gameObject.AddComponent<Animator>();
+		Fill(Lake.FishCaught.gameObject.AddComponent<ShareController>());
+		Lake.FishCaught.Measurement = Filled<MeasurementBar>(Lake.FishCaught.gameObject, "Measurement");
+		Lake.FishCaught.Measurement.Sizes = new[] { 0, 1, 2, 3 }.Select(i => Add<RectTransform>(Lake.FishCaught.Measurement.gameObject, "Size" + i)).ToArray();
 		Lake.Findicator = Filled<FindicatorController>(root, "Findicator");
 		Lake.Findicator.Fish.transform.SetParent(Add<RectTransform>(Lake.Findicator.gameObject, "Bar").transform, false);
 		Lake.Findicator.Line.transform.SetParent(Add<RectTransform>(Lake.Findicator.gameObject, "LineBar").transform, false);
@@ -142,6 +218,7 @@ public sealed class FishingScene : IDisposable
 		Lake.PauseController = Filled<PauseController>(root, "Pause");
 		Lake.TournamentProgress = Filled<TournamentProgressController>(root, "TournamentProgress");
 		Lake.Ring = Filled<FightingRing>(root, "Ring");
+		Lake.Ring.Input = Add<FightingRingButton>(Lake.Ring.gameObject, "Input");
 		Lake.Status.WelcomeBar.AddComponent<Animator>();
 		Lake.Status.Timer = Add<GameTimeDisplayer>(Lake.Status.gameObject, "Timer");
 		Lake.Status.Timer.Owner = Lake.Status;
@@ -171,6 +248,12 @@ public sealed class FishingScene : IDisposable
 		FollowLureOnCastCameraController follow = Add<FollowLureOnCastCameraController>(input, "FollowLureCamera");
 		follow.TimeController = Add<TimeScaleController>(input, "TimeScale");
 		input.GetComponent<BeforeJiggingPhase>().CameraController = follow;
+		input.GetComponent<JiggingPhase>().CameraController = follow;
+		input.GetComponent<HookPhase>().CameraController = follow;
+		FishFightCameraController fightCamera = Add<FishFightCameraController>(input, "FightCamera");
+		input.GetComponent<FightingPhase>().CameraController = fightCamera;
+		input.GetComponent<NetPhase>().CameraController = fightCamera;
+		input.GetComponent<FishCaughtPhase>().CameraController = Add<FishCaughtCameraController>(input, "CaughtCamera");
 		foreach (CameraController camera in input.GetComponentsInChildren<CameraController>(true)) {
 			camera.enabled = false;
 		}
@@ -204,8 +287,9 @@ public sealed class FishingScene : IDisposable
 		Content.LakeCastArea.AngleSpread = 60f;
 		Content.LakeCastArea.MaxAngleSpread = 120f;
 		Content.LakeCastArea.MaxDistance = 40f;
-		Content.LakeCastArea.PopulationArea = Add<FishPopulationArea>(Content.UnderWater, "PopulationArea");
-		Content.LakeCastArea.PopulationArea.Size = new Vector3(10, 4, 10);
+		Content.LakeCastArea.PopulationArea = Add<FishPopulationArea>(Content.LakeCastArea.gameObject, "PopulationArea");
+		Content.LakeCastArea.PopulationArea.Size = new Vector3(6, 4, 6);
+		Content.LakeCastArea.PopulationArea.transform.position = new Vector3(0, -4, 0);
 		root.SetActive(true);
 	}
 }

@@ -10,6 +10,11 @@ public class GameplayTests : IDisposable
 {
 	static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "aldedex-gameplay-" + Guid.NewGuid().ToString("N"));
 
+	static GameplayTests()
+	{
+		SoundManager.Initialize(FishingScene.Mixer());
+	}
+
 	public GameplayTests()
 	{
 		ClearMessages();
@@ -120,25 +125,57 @@ public class GameplayTests : IDisposable
 		return scene;
 	}
 
-	[Fact]
-	public void Job3_AnOuting_WelcomeLoadoutFlickCastAndTheLureSinksToJigging()
+	static FishingScene CastAtMinnetonka(SoloGame game)
 	{
+		UnityEngine.Random.seed = 3;
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
-		SoloGame game = NewSoloGame("minnetonkaDock");
-		using (FishingScene scene = StartOuting(game)) {
-			Assert.Equal(new[] { "FishingUI", "MinnetonkaLocation1" }, scene.Levels);
-			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
-			Assert.True(scene.Lake.ValidateEquipment(false));
-			scene.Lake.Loadout.EquipmentSelectionFinished();
-			scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
+		FishingScene scene = StartOuting(game);
+		scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
+		Assert.True(scene.Lake.ValidateEquipment(false));
+		scene.Lake.Loadout.EquipmentSelectionFinished();
+		scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
+		scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
+		scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
+		scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+		return scene;
+	}
 
-			scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
-			Assert.False(scene.Phase.enabled);
-			scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
-			Assert.IsType<BeforeJiggingPhase>(scene.Phase);
+	static FishFightBehavior JigAndHook(FishingScene scene)
+	{
+		FishSwimBehavior biter = scene.JigUntilBite();
+		scene.Flick(new Vector2(0.5f, 0.3f), new Vector2(0.5f, 0.7f));
+		Assert.IsType<FightingPhase>(scene.Phase);
+		FishFightBehavior hooked = scene.Phases.GetComponent<FightingPhase>().HookedFish;
+		Assert.Same(biter.gameObject, hooked.gameObject);
+		Assert.True(hooked.enabled);
+		Assert.False(biter.enabled);
+		return hooked;
+	}
+
+	[Fact]
+	public void Job3_AnOuting_CastJigBiteHookFightNetAndCatch_TheRecordBucketAndChallengeShowIt()
+	{
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		using (FishingScene scene = CastAtMinnetonka(game)) {
+			Assert.Equal(new[] { "FishingUI", "MinnetonkaLocation1" }, scene.Levels);
 			Assert.NotNull(game.LastCastResult);
-			Assert.True(scene.Lake.LakeCastArea.PopulationArea.GetComponentsInChildren<FishSwimBehavior>(true).Length > 0, string.Join("\n", scene.Errors));
-			scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+			JigAndHook(scene);
+			int caughtAtLake = Save.GameData.Fish.GetFishCountAtLake(game.Lake.ID);
+
+			scene.Fight((fighting, tension) => tension < 0.5f);
+			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
+
+			FishEntry fish = scene.Phases.GetComponent<FightingPhase>().HookedFish.FishEntry;
+			Assert.Equal(caughtAtLake + 1, Save.GameData.Fish.GetFishCountAtLake(game.Lake.ID));
+			Assert.Same(fish, scene.Phases.GetComponent<FishCaughtPhase>().LastCaughtFish);
+			Assert.Same(fish, game.FishBucket.LastFish);
+			Assert.Equal(1, game.FishBucket.GetNumberOfFishInBucket());
+			Assert.Same(fish.ReferenceFish, Save.GameData.Fish.GetRecordsForLake(game.Lake, fish.ReferenceFish).ReferenceFish);
+			Assert.True(game.LastFishCaughtCountsTowardChallenge);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+
+			scene.Lake.FishCaught.PressedNext();
+			Assert.IsType<CastLinePhase>(scene.Phase);
 		}
 	}
 }

@@ -42,7 +42,14 @@ public class FishingLineBehavior : MonoBehaviour
 
 	public Vector3 EndOfLine
 	{
-		get { return AttatchedTo ? AttatchedTo.position : transform.position; }
+		get
+		{
+			if (PercentMoving < 1f)
+			{
+				return Vector3.Lerp(jigStart, jigEnd, PercentMoving);
+			}
+			return AttatchedTo ? AttatchedTo.position : transform.position;
+		}
 	}
 
 	private void Awake()
@@ -95,10 +102,6 @@ public class FishingLineBehavior : MonoBehaviour
 		{
 			jigElapsed += Time.deltaTime;
 			PercentMoving = JigDuration > 0f ? Mathf.Clamp01(jigElapsed / JigDuration) : 1f;
-			if (AttatchedTo)
-			{
-				AttatchedTo.position = Vector3.Lerp(jigStart, jigEnd, PercentMoving);
-			}
 		}
 	}
 }

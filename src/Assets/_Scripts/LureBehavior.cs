@@ -11,14 +11,7 @@ public class LureBehavior : MonoBehaviour
 		Strike
 	}
 
-	[Tooltip("Part of the attraction radius inside which a fish strikes")]
-	[Range(0f, 1f)]
-	public float StrikeRadiusPercent = 0.35f;
-
-	[Tooltip("Jig power from which a fish in range strikes")]
-	public float StrikeJigPower = 0.5f;
-
-	[Tooltip("Jig power lost per second")]
+	[Tooltip("Jig power lost per second once the lure stops glowing")]
 	public float JigPowerDecay = 0.5f;
 
 	public Transform Center;
@@ -71,7 +64,10 @@ public class LureBehavior : MonoBehaviour
 
 	public void UpdateAttractionRadius()
 	{
-		jigPower = Mathf.Max(0f, jigPower - JigPowerDecay * Time.deltaTime);
+		if (!Powerful)
+		{
+			jigPower = Mathf.Max(0f, jigPower - JigPowerDecay * Time.deltaTime);
+		}
 	}
 
 	public void Jigged(float power)
@@ -96,10 +92,15 @@ public class LureBehavior : MonoBehaviour
 	private float GetAttractionRadius(FishSwimBehavior fish, float basePerceptionRadius)
 	{
 		float lineVisibility = (AttachedLine != null && AttachedLine.ReferenceLine != null) ? AttachedLine.ReferenceLine.Visibility : 0f;
-		float radius = basePerceptionRadius * ReferenceLure.AttractionForFishAtLake(fish.FishEntry.ReferenceFish, CurrentGame.Lake, ReferenceLakeStatusTime) * (1f - lineVisibility);
+		float radius = (GameplayConfigurationConstants.Instance.LureBaseAttractionRadius + basePerceptionRadius) * ReferenceLure.AttractionForFishAtLake(fish.FishEntry.ReferenceFish, CurrentGame.Lake, ReferenceLakeStatusTime) * (1f - lineVisibility);
 		radius = CurrentGame.AdjustAttraction(radius, this, fish);
 		attractionRadii[fish] = radius;
 		return radius;
+	}
+
+	private float GetStrikeRadius(float attractionRadius)
+	{
+		return Mathf.Lerp(Mathf.Min(GameplayConfigurationConstants.Instance.LureStrikeRadius, attractionRadius), attractionRadius, jigPower);
 	}
 
 	public AttractionType GetAttraction(FishSwimBehavior fish, float basePerceptionRadius)
@@ -110,12 +111,15 @@ public class LureBehavior : MonoBehaviour
 		}
 
 		float radius = GetAttractionRadius(fish, basePerceptionRadius);
-		if ((fish.transform.position - CenterOfLure).sqrMagnitude > radius * radius)
+		float sqrDistance = (fish.transform.position - CenterOfLure).sqrMagnitude;
+		if (sqrDistance > radius * radius)
 		{
 			return AttractionType.None;
 		}
 
-		if (StrikingFish == fish || (StrikingFish == null && (Powerful || jigPower >= StrikeJigPower)))
+		float strikeRadius = GetStrikeRadius(radius);
+		bool otherFishStriking = StrikingFish != null && StrikingFish != fish && StrikingFish.enabled;
+		if (StrikingFish == fish || (!otherFishStriking && sqrDistance <= strikeRadius * strikeRadius))
 		{
 			return AttractionType.Strike;
 		}
@@ -129,7 +133,7 @@ public class LureBehavior : MonoBehaviour
 		{
 			return CenterOfLure;
 		}
-		float distance = UnityEngine.Random.Range(radius * StrikeRadiusPercent, radius);
+		float distance = UnityEngine.Random.Range(GetStrikeRadius(radius), radius);
 		return CenterOfLure + UnityEngine.Random.onUnitSphere * distance;
 	}
 }
