@@ -13,6 +13,7 @@ public class GameplayTests : IDisposable
 	static GameplayTests()
 	{
 		SoundManager.Initialize(FishingScene.Mixer());
+		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
 	}
 
 	public GameplayTests()
@@ -129,6 +130,8 @@ public class GameplayTests : IDisposable
 	{
 		UnityEngine.Random.seed = 3;
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.Inventory.AwardInGame(game.Player.SelectedLure.ID, 2);
+		Save.Inventory.AwardInGame(game.Player.SelectedLine.ID, 10);
 		FishingScene scene = StartOuting(game);
 		scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
 		Assert.True(scene.Lake.ValidateEquipment(false));
@@ -176,6 +179,36 @@ public class GameplayTests : IDisposable
 
 			scene.Lake.FishCaught.PressedNext();
 			Assert.IsType<CastLinePhase>(scene.Phase);
+		}
+	}
+
+	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
+	{
+		Dialog shown = null;
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 600), what + " was not shown");
+		return shown;
+	}
+
+	[Fact]
+	public void Job4_TheLineSnapsInAFight_TheFishEscapesWithTheLureAndSomeLine()
+	{
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		string lure = game.Player.SelectedLure.ID, line = game.Player.SelectedLine.ID;
+		using (FishingScene scene = CastAtMinnetonka(game)) {
+			JigAndHook(scene);
+			int lures = Save.Inventory[lure], lines = Save.Inventory[line];
+
+			scene.Fight((fighting, tension) => true);
+			Assert.IsType<LineSnappedPhase>(scene.Phase);
+			Assert.True(scene.Phases.GetComponent<FightingPhase>().HookedFish.FishEntry.Size.FishLevel < FishSize.Level.Monster);
+
+			Dialog escaped = ShownDialog(d => d.Message.StartsWith("The fish escaped with your " + game.Player.SelectedLure.Name), "the escape message");
+			Assert.Equal(lures - 1, Save.Inventory[lure]);
+			Assert.Equal(lines - 5, Save.Inventory[line]);
+			Assert.Equal(0, game.FishBucket.GetNumberOfFishInBucket());
+			escaped.Yes();
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase || scene.Phase is CastLinePhase, "the next cast");
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 		}
 	}
 }
