@@ -10,6 +10,12 @@ public class GameplayTests : IDisposable
 {
 	static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "aldedex-gameplay-" + Guid.NewGuid().ToString("N"));
 
+	static GameplayTests()
+	{
+		SoundManager.Initialize(FishingScene.Mixer());
+		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+	}
+
 	public GameplayTests()
 	{
 		ClearMessages();
@@ -120,25 +126,115 @@ public class GameplayTests : IDisposable
 		return scene;
 	}
 
+	static FishingScene CastAtMinnetonka(SoloGame game)
+	{
+		UnityEngine.Random.seed = 3;
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.Inventory.AwardInGame(game.Player.SelectedLure.ID, 2);
+		Save.Inventory.AwardInGame(game.Player.SelectedLine.ID, 10);
+		FishingScene scene = StartOuting(game);
+		scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
+		Assert.True(scene.Lake.ValidateEquipment(false));
+		scene.Lake.Loadout.EquipmentSelectionFinished();
+		scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
+		scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
+		scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
+		scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+		return scene;
+	}
+
+	static FishFightBehavior JigAndHook(FishingScene scene)
+	{
+		FishSwimBehavior biter = scene.JigUntilBite();
+		scene.Flick(new Vector2(0.5f, 0.3f), new Vector2(0.5f, 0.7f));
+		Assert.IsType<FightingPhase>(scene.Phase);
+		FishFightBehavior hooked = scene.Phases.GetComponent<FightingPhase>().HookedFish;
+		Assert.Same(biter.gameObject, hooked.gameObject);
+		Assert.True(hooked.enabled);
+		Assert.False(biter.enabled);
+		return hooked;
+	}
+
 	[Fact]
-	public void Job3_AnOuting_WelcomeLoadoutFlickCastAndTheLureSinksToJigging()
+	public void Job3_AnOuting_CastJigBiteHookFightNetAndCatch_TheRecordBucketAndChallengeShowIt()
+	{
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		using (FishingScene scene = CastAtMinnetonka(game)) {
+			Assert.Equal(new[] { "FishingUI", "MinnetonkaLocation1" }, scene.Levels);
+			Assert.NotNull(game.LastCastResult);
+			JigAndHook(scene);
+			int caughtAtLake = Save.GameData.Fish.GetFishCountAtLake(game.Lake.ID);
+
+			scene.Fight((fighting, tension) => tension < 0.5f);
+			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
+
+			FishEntry fish = scene.Phases.GetComponent<FightingPhase>().HookedFish.FishEntry;
+			Assert.Equal(caughtAtLake + 1, Save.GameData.Fish.GetFishCountAtLake(game.Lake.ID));
+			Assert.Same(fish, scene.Phases.GetComponent<FishCaughtPhase>().LastCaughtFish);
+			Assert.Same(fish, game.FishBucket.LastFish);
+			Assert.Equal(1, game.FishBucket.GetNumberOfFishInBucket());
+			Assert.Same(fish.ReferenceFish, Save.GameData.Fish.GetRecordsForLake(game.Lake, fish.ReferenceFish).ReferenceFish);
+			Assert.True(game.LastFishCaughtCountsTowardChallenge);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+
+			scene.Lake.FishCaught.PressedNext();
+			Assert.IsType<CastLinePhase>(scene.Phase);
+		}
+	}
+
+	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
+	{
+		Dialog shown = null;
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 600), what + " was not shown");
+		return shown;
+	}
+
+	[Fact]
+	public void Job4_TheLineSnapsInAFight_TheFishEscapesWithTheLureAndSomeLine()
+	{
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		string lure = game.Player.SelectedLure.ID, line = game.Player.SelectedLine.ID;
+		using (FishingScene scene = CastAtMinnetonka(game)) {
+			JigAndHook(scene);
+			int lures = Save.Inventory[lure], lines = Save.Inventory[line];
+
+			scene.Fight((fighting, tension) => true);
+			Assert.IsType<LineSnappedPhase>(scene.Phase);
+			Assert.True(scene.Phases.GetComponent<FightingPhase>().HookedFish.FishEntry.Size.FishLevel < FishSize.Level.Monster);
+
+			Dialog escaped = ShownDialog(d => d.Message.StartsWith("The fish escaped with your " + game.Player.SelectedLure.Name), "the escape message");
+			Assert.Equal(lures - 1, Save.Inventory[lure]);
+			Assert.Equal(lines - 5, Save.Inventory[line]);
+			Assert.Equal(0, game.FishBucket.GetNumberOfFishInBucket());
+			escaped.Yes();
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase || scene.Phase is CastLinePhase, "the next cast");
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	static string LeaveOuting(string locationID)
 	{
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
-		SoloGame game = NewSoloGame("minnetonkaDock");
+		SoloGame game = NewSoloGame(locationID);
 		using (FishingScene scene = StartOuting(game)) {
-			Assert.Equal(new[] { "FishingUI", "MinnetonkaLocation1" }, scene.Levels);
-			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
-			Assert.True(scene.Lake.ValidateEquipment(false));
-			scene.Lake.Loadout.EquipmentSelectionFinished();
-			scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
-
-			scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
-			Assert.False(scene.Phase.enabled);
-			scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
-			Assert.IsType<BeforeJiggingPhase>(scene.Phase);
-			Assert.NotNull(game.LastCastResult);
-			Assert.True(scene.Lake.LakeCastArea.PopulationArea.GetComponentsInChildren<FishSwimBehavior>(true).Length > 0, string.Join("\n", scene.Errors));
-			scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase && MessageQueue.ActiveQueue == null, "the loadout");
+			scene.Levels.Clear();
+			scene.Lake.Leave();
+			ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
+			scene.Until(() => scene.Levels.Count > 0, "a map scene");
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+			return scene.Levels.Single();
 		}
+	}
+
+	[Fact]
+	public void Job7_LeavingGoesToTheLakeMapWhileTheLicenceIsActive_ElseToTheGlobeMap()
+	{
+		Lake minnetonka = TackleBox.Instance.LakeLocations.Get("minnetonkaDock").Lake;
+		Save.Expirables.PurchaseInGame(minnetonka.License);
+		Assert.Equal(minnetonka.MapScene, LeaveOuting("minnetonkaDock"));
+
+		Assert.False(TackleBox.Instance.LakeLocations.Get("tahoeShore").Lake.License.IsActive(Save));
+		Assert.Equal("GlobeMap", LeaveOuting("tahoeShore"));
 	}
 }
