@@ -17,16 +17,16 @@ public class AdsTests : IDisposable
 
 	public AdsTests()
 	{
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.FrameDeltaTime = FrameSeconds;
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-ads-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = "http://127.0.0.1:1";
-		Sauron.TearDownUnitTestingSauron();
 	}
 
 	public void Dispose()
 	{
-		Sauron.TearDownUnitTestingSauron();
+		SauronShutdown.End();
 		Engine.FrameDeltaTime = 1f / 60f;
 	}
 

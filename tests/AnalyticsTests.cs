@@ -16,22 +16,23 @@ public class AnalyticsTests : IDisposable
 {
 	public AnalyticsTests()
 	{
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-analytics-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = "http://127.0.0.1:1";
-		Sauron.TearDownUnitTestingSauron();
 		typeof(AnalyticsManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		FB.LoggedAppEvents.Clear();
 	}
 
 	public void Dispose()
 	{
-		Sauron.TearDownUnitTestingSauron();
+		SauronShutdown.End();
 	}
 
 	static SaveGame NewSaveGame()
 	{
 		AwardDataParser.Instance = new AldedexAwardDataParser();
+		TackleBox.TackleBoxLoader.ReloadBuiltinConfig();
 		CurrencyManager.Initialize();
 		InventoryManager.Initialize();
 		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

@@ -17,15 +17,15 @@ public class HouseAdsTests : IDisposable
 	public HouseAdsTests()
 	{
 		server = ServerStandIn.Shared;
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-houseads-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = server.Url;
-		Sauron.TearDownUnitTestingSauron();
 	}
 
 	public void Dispose()
 	{
-		Sauron.TearDownUnitTestingSauron();
+		SauronShutdown.End();
 	}
 
 	[Fact]

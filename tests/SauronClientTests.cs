@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using AldedexServer;
 using com.valdarel.unityjavabridge;
+using Rebar.Saving;
 using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
@@ -20,10 +21,10 @@ public class SauronClientTests : IDisposable
 
 	public SauronClientTests()
 	{
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-sauron-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = server.Url;
-		Sauron.TearDownUnitTestingSauron();
 	}
 
 	public void Dispose()
@@ -31,10 +32,7 @@ public class SauronClientTests : IDisposable
 		foreach (object observer in observers) {
 			NotificationCenter.DefaultCenter.RemoveObserver(observer);
 		}
-		if (Sauron.Instance != null) {
-			StopSauron();
-		}
-		Sauron.TearDownUnitTestingSauron();
+		SauronShutdown.End();
 		Engine.ServerUrl = null;
 	}
 
@@ -67,16 +65,6 @@ public class SauronClientTests : IDisposable
 		return response;
 	}
 
-	static void StopSauron()
-	{
-		Sauron.Instance.Shutdown();
-		NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
-		NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
-		NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
-		NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
-		Sauron.TearDownUnitTestingSauron();
-	}
-
 	[Fact]
 	public void SessionSyncSavesIdsAndConfigThatSurviveARestartWithTheServerDown()
 	{
@@ -90,7 +78,7 @@ public class SauronClientTests : IDisposable
 		Assert.True(TimeManager.Instance.HasServerTime());
 
 		Engine.ServerUrl = ServerStandIn.UnreachableUrl();
-		StopSauron();
+		SauronShutdown.End();
 		StartSauron();
 		Assert.Equal(userID, RequestParameters.Instance.UserID);
 		Assert.Equal(appInstanceID, Sauron.Instance.GetAppInstanceManager().GetCurrentAppInstanceID());
@@ -256,6 +244,7 @@ public class SauronClientTests : IDisposable
 	[Fact]
 	public void ALakeIsDownloadedCachedAndReadyAndAFailedTokenReachesItsListeners()
 	{
+		AwardDataParser.Instance = new AldedexAwardDataParser();
 		RemoteBundleManager.Instance.DefaultBucket = "aldedex";
 		LakeDownloadManager.Initialize();
 		Lake[] lakes = TackleBox.Instance.Lakes.Where(l => l.SortOrder != 0 && l.ID != "lakeTutorial").Take(2).ToArray();

@@ -48,6 +48,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.ServerUrl = server;
 		Engine.DataPath = dataPath;
@@ -71,6 +72,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	public void Dispose()
 	{
 		Application.LevelLoaded -= LevelLoaded;
+		SauronShutdown.End();
 	}
 
 	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
