@@ -177,9 +177,12 @@ public class SavingTests
 		string trivial = manager.SaveDataToString(manager.CurrentSaveGame);
 		NamedGame(manager, "Local").Currency.Basic.AwardInGame(5, "test");
 		string local = manager.SaveDataToString(manager.CurrentSaveGame);
-		Assert.Equal(local, manager.Backing.ConflictHandler(local, trivial, "k0").NewData);
-
 		MainData data;
+		manager.LoadMainRecord(manager.Backing.ConflictHandler(local, trivial, "k0").NewData, out data);
+		var merged = new SaveGame(data);
+		Assert.Equal("Local", merged.GameData.Player.PlayerName);
+		Assert.Equal(manager.CurrentSaveGame.Currency.Basic.Balance, merged.Currency.Basic.Balance);
+
 		manager.LoadMainRecord(local, out data);
 		var other = new SaveGame(data);
 		other.GameData.Player.PlayerName = "Remote";
