@@ -13,21 +13,21 @@ public class GameplayTests : IDisposable
 	public GameplayTests()
 	{
 		ClearMessages();
+		SauronShutdown.End();
 		Engine.Reset();
 		if (AldedexSaveManager.Instance == null) {
 			Engine.DataPath = DataFolder;
 			new GameObject("Init").AddComponent<InitializationScript>().Initialize();
 		}
 		AldedexSaveManager.ResetInstanceForTest(null);
-		Rebar.Sauron.Sauron.TearDownUnitTestingSauron();
 		Rebar.Sauron.Sauron.Initialize("gameplay", null, null, null, "aldedex", "DEV", Rebar.Sauron.AppStore.Google, 0);
 	}
 
 	public void Dispose()
 	{
 		ClearMessages();
+		SauronShutdown.End();
 		Engine.Reset();
-		Rebar.Sauron.Sauron.TearDownUnitTestingSauron();
 	}
 
 	static void ClearMessages()

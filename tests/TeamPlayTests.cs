@@ -20,10 +20,10 @@ public class TeamPlayTests : IDisposable
 
 	public TeamPlayTests()
 	{
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
-		Sauron.TearDownUnitTestingSauron();
 		AwardDataParser.Instance = new AldedexAwardDataParser();
 		StartSauron();
 		game = NewManager().CurrentSaveGame;
@@ -34,14 +34,7 @@ public class TeamPlayTests : IDisposable
 
 	public void Dispose()
 	{
-		if (Sauron.Instance != null) {
-			Sauron.Instance.Shutdown();
-			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
-			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
-			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
-			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
-		}
-		Sauron.TearDownUnitTestingSauron();
+		SauronShutdown.End();
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
