@@ -63,6 +63,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.ServerUrl = server;
 		Engine.DataPath = dataPath;
@@ -103,6 +104,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
+		SauronShutdown.End();
 	}
 
 	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
