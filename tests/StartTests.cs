@@ -45,21 +45,8 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Application.LevelLoaded += LevelLoaded;
 	}
 
-	static void StopSauron()
-	{
-		if (Sauron.Instance != null) {
-			Sauron.Instance.Shutdown();
-			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
-			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
-			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
-			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
-		}
-		Sauron.TearDownUnitTestingSauron();
-	}
-
 	void NewProcess(string dataPath)
 	{
-		StopSauron();
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -100,7 +87,6 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	{
 		Engine.StepUntil(() => !CheckingForMail, 3000);
 		Application.LevelLoaded -= LevelLoaded;
-		StopSauron();
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
