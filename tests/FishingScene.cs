@@ -16,11 +16,11 @@ public sealed class FishingScene : IDisposable
 	public readonly List<string> Errors = new List<string>();
 	public readonly List<string> Exceptions = new List<string>();
 
-	public FishingScene(Game game)
+	public FishingScene(Game game, SaveGame save = null)
 	{
 		Application.LevelLoaded += LevelLoaded;
 		Application.logMessageReceived += Logged;
-		SceneLoadHelper.RunOnLoad(LakeController.LoadedNotification, game.SaveGame, LakeController.Settings(game));
+		SceneLoadHelper.RunOnLoad(LakeController.LoadedNotification, game != null ? game.SaveGame : save, LakeController.Settings(game));
 		Application.LoadLevel("FishingUI");
 	}
 

@@ -237,4 +237,33 @@ public class GameplayTests : IDisposable
 		Assert.False(TackleBox.Instance.LakeLocations.Get("tahoeShore").Lake.License.IsActive(Save));
 		Assert.Equal("GlobeMap", LeaveOuting("tahoeShore"));
 	}
+
+	[Fact]
+	public void Job6_TheTutorialOuting_ANewPlayerCatchesAFishAndTheTutorialEnds()
+	{
+		Assert.False(Save.Tutorials.HasSeenTutorial(Tutorial.Fishing));
+		UnityEngine.Random.seed = 3;
+		using (FishingScene scene = new FishingScene(null, Save)) {
+			scene.Until(() => scene.Phase is WelcomePhase, "the welcome phase");
+			scene.Flick(new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), 1);
+			scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
+			TutorialGame game = Assert.IsType<TutorialGame>(scene.Lake.Game);
+			Assert.Equal("lakeTutorial", game.Lake.ID);
+			Assert.Contains("TutorialLocation1", scene.Levels);
+			Assert.Equal("InitialTutorials", scene.Lake.Tutorials.name.Replace("(Clone)", ""));
+			scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
+			scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
+			scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+			JigAndHook(scene);
+			scene.Fight((fighting, tension) => tension < 0.5f);
+			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
+			Assert.True(Save.Tutorials.HasSeenTutorial(Tutorial.Fishing));
+
+			scene.Levels.Clear();
+			scene.Lake.FishCaught.PressedNext();
+			scene.Until(() => scene.Levels.Count > 0, "the main menu");
+			Assert.Equal("MainMenu", scene.Levels.Single());
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
 }
