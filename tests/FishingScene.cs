@@ -12,6 +12,7 @@ public sealed class FishingScene : IDisposable
 	public LakeController Lake;
 	public GamePhaseController Phases;
 	public LocationContentController Content;
+	public LiveWellController LiveWell;
 	public readonly List<string> Levels = new List<string>();
 	public readonly List<string> Errors = new List<string>();
 	public readonly List<string> Exceptions = new List<string>();
@@ -138,6 +139,9 @@ public sealed class FishingScene : IDisposable
 		if (name == "FishingUI") {
 			BuildFishingUI();
 		}
+		else if (name == "LiveWell") {
+			BuildLiveWell();
+		}
 		else if (additive && Lake && Content == null) {
 			BuildLocation();
 		}
@@ -191,12 +195,16 @@ public sealed class FishingScene : IDisposable
 		overlayRoot.SetActive(false);
 		Overlay overlay = overlayRoot.AddComponent<Overlay>();
 		overlay.HUD = Add<HUDController>(overlayRoot, "HUD");
+		overlay.BottomBar = Filled<BottomBar>(overlayRoot, "BottomBar");
+		overlay.OverlayCamera = Add<Camera>(overlayRoot, "OverlayCamera");
+		overlay.OverlayCamera.gameObject.AddComponent<AudioListener>();
 		overlayRoot.SetActive(true);
 		overlay.enabled = false;
 
 		GameObject root = new GameObject("FishingUI");
 		root.SetActive(false);
 		Lake = root.AddComponent<LakeController>();
+		overlay.Owner = Lake;
 		Lake.UI = Add<Canvas>(root, "UI");
 		Lake.Camera2D = Add<Camera>(root, "Camera2D");
 		Lake.Camera2D.orthographic = true;
@@ -258,6 +266,18 @@ public sealed class FishingScene : IDisposable
 			camera.enabled = false;
 		}
 
+		root.SetActive(true);
+	}
+
+	void BuildLiveWell()
+	{
+		GameObject root = new GameObject("LiveWell");
+		root.SetActive(false);
+		LiveWell = Filled<LiveWellController>(root, "LiveWellController");
+		LiveWell.FirstRow = Add<LiveWellRecordDisplayer>(LiveWell.ScrollContainer.gameObject, "Row");
+		LiveWell.FirstRow.gameObject.AddComponent<Button>();
+		Add<Text>(LiveWell.FirstRow.gameObject, "Name");
+		Add<Camera>(LiveWell.Content3D, "Camera").tag = "MainCamera";
 		root.SetActive(true);
 	}
 

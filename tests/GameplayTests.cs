@@ -266,4 +266,34 @@ public class GameplayTests : IDisposable
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 		}
 	}
+
+	static void Caught(SoloGame game, string fish, FishSize.Level level)
+	{
+		game.UpdateRecord(new FishEntry(TackleBox.Instance.Fish.Get(fish), new FishSize(level, 1f)));
+	}
+
+	[Fact]
+	public void Job9_TheLiveWellShowsTheLargestCatchOfEachSpecies()
+	{
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Caught(NewSoloGame("minnetonkaDock"), "bass", FishSize.Level.Large);
+		Caught(NewSoloGame("minnetonkaBay"), "perch", FishSize.Level.Medium);
+		SoloGame tahoe = NewSoloGame("tahoeShore");
+		Caught(tahoe, "bass", FishSize.Level.Medium);
+		using (FishingScene scene = StartOuting(tahoe)) {
+			scene.Lake.LiveWellButtonPressed();
+			scene.Until(() => scene.LiveWell && scene.LiveWell.FishNameText.text != "", "the live well");
+
+			var rows = scene.LiveWell.ScrollContainer.GetComponentsInChildren<LiveWellRecordDisplayer>().ToDictionary(row => row.Fish.ID);
+			Assert.Equal(new[] { "bass", "perch", "pike" }, rows.Keys.OrderBy(id => id));
+			Assert.Equal(FishSize.Level.Large, ((FishEntry)rows["bass"].Record.Fish).Size.FishLevel);
+			Assert.Equal("minnetonkaDock", rows["bass"].Record.Location);
+			Assert.Equal("minnetonkaBay", rows["perch"].Record.Location);
+			Assert.Null(rows["pike"].Record);
+			Assert.False(rows["pike"].GetComponent<UnityEngine.UI.Button>().interactable);
+			Assert.Equal("Largemouth Bass", scene.LiveWell.FishNameText.text);
+			Assert.Equal("Lake Minnetonka", scene.LiveWell.LocationCaught.text);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
 }
