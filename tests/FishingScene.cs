@@ -13,6 +13,7 @@ public sealed class FishingScene : IDisposable
 	public GamePhaseController Phases;
 	public LocationContentController Content;
 	public LiveWellController LiveWell;
+	public ShopController Shop;
 	public readonly List<string> Levels = new List<string>();
 	public readonly List<string> Errors = new List<string>();
 	public readonly List<string> Exceptions = new List<string>();
@@ -139,6 +140,9 @@ public sealed class FishingScene : IDisposable
 		if (name == "FishingUI") {
 			BuildFishingUI();
 		}
+		else if (name == "ShopHome") {
+			BuildShop();
+		}
 		else if (name == "LiveWell") {
 			BuildLiveWell();
 		}
@@ -193,13 +197,17 @@ public sealed class FishingScene : IDisposable
 		new GameObject("DialogRoot", typeof(RectTransform), typeof(DialogRoot));
 		GameObject overlayRoot = new GameObject("Overlay");
 		overlayRoot.SetActive(false);
+		overlayRoot.AddComponent<Canvas>();
 		Overlay overlay = overlayRoot.AddComponent<Overlay>();
 		overlay.HUD = Add<HUDController>(overlayRoot, "HUD");
 		overlay.BottomBar = Filled<BottomBar>(overlayRoot, "BottomBar");
+		overlay.BottomBar.Owner = overlay;
+		Ticker ticker = overlay.BottomBar.Ticker.AddComponent<Ticker>();
+		ticker.Owner = overlay.BottomBar;
+		ticker.enabled = false;
 		overlay.OverlayCamera = Add<Camera>(overlayRoot, "OverlayCamera");
 		overlay.OverlayCamera.gameObject.AddComponent<AudioListener>();
 		overlayRoot.SetActive(true);
-		overlay.enabled = false;
 
 		GameObject root = new GameObject("FishingUI");
 		root.SetActive(false);
@@ -279,6 +287,32 @@ public sealed class FishingScene : IDisposable
 		Add<Text>(LiveWell.FirstRow.gameObject, "Name");
 		Add<Camera>(LiveWell.Content3D, "Camera").tag = "MainCamera";
 		root.SetActive(true);
+	}
+
+	// The shop scene with its lure picker: a grid of toggle cells, the fish filter's dropdown, and the scene's overlay that hands the overlay's owner to the shop.
+	void BuildShop()
+	{
+		GameObject root = new GameObject("ShopHome");
+		root.SetActive(false);
+		Shop = Filled<ShopController>(root, "Shop");
+		Shop.Rods = Filled<ShopPage>(root, "Rods");
+		Shop.Line = Filled<ShopPage>(root, "Line");
+		Shop.Funds = Filled<ShopPage>(root, "Funds");
+		Shop.Other = Filled<ShopPage>(root, "Other");
+		InventorySelectionController lures = Shop.Lures = Filled<InventorySelectionController>(root, "Lures");
+		lures.Grid.constraintCount = 3;
+		ToggleGroup group = lures.Grid.gameObject.AddComponent<ToggleGroup>();
+		Toggle cell = Add<Toggle>(lures.Grid.gameObject, "Cell");
+		cell.group = group;
+		Fill(cell.gameObject.AddComponent<InventorySelectionInstance>());
+		InventoryFilterRow row = Filled<InventoryFilterRow>(lures.Dropdown, "Row");
+		row.Owner = lures;
+		row.Title.font = new Font();
+		lures.ActiveFilterRow = Filled<InventoryFilterRow>(lures.gameObject, "ActiveFilter");
+		lures.PatternDisplay = Filled<LurePatternDisplayer>(lures.gameObject, "Pattern");
+		Add<Image>(lures.PatternDisplay.Arrows, "Arrow");
+		root.SetActive(true);
+		new GameObject("Overlay").AddComponent<Overlay>().Owner = Shop;
 	}
 
 	void BuildLocation()

@@ -128,12 +128,20 @@ public class GameplayTests : IDisposable
 
 	static FishingScene CastAtMinnetonka(SoloGame game)
 	{
+		return CastAt(game, null);
+	}
+
+	static FishingScene CastAt(SoloGame game, Action<FishingScene> atLoadout)
+	{
 		UnityEngine.Random.seed = 3;
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		Save.Inventory.AwardInGame(game.Player.SelectedLure.ID, 2);
 		Save.Inventory.AwardInGame(game.Player.SelectedLine.ID, 10);
 		FishingScene scene = StartOuting(game);
 		scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
+		if (atLoadout != null) {
+			atLoadout(scene);
+		}
 		Assert.True(scene.Lake.ValidateEquipment(false));
 		scene.Lake.Loadout.EquipmentSelectionFinished();
 		scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
@@ -293,6 +301,37 @@ public class GameplayTests : IDisposable
 			Assert.False(rows["pike"].GetComponent<UnityEngine.UI.Button>().interactable);
 			Assert.Equal("Largemouth Bass", scene.LiveWell.FishNameText.text);
 			Assert.Equal("Lake Minnetonka", scene.LiveWell.LocationCaught.text);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
+	public void Job10_TheLurePickerListsTheLuresForAFish_BuysOne_AndTheNextCastUsesIt()
+	{
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.ShopLures);
+		int coins = Save.Currency.Basic.Balance;
+		Lure spoon = TackleBox.Instance.Inventory.Get<Lure>("lure_spoon");
+		Assert.Equal(0, Save.Inventory[spoon.ID]);
+		using (FishingScene scene = CastAt(NewSoloGame("minnetonkaBay"), loadout => {
+			loadout.Lake.Loadout.ChooseLure();
+			loadout.Until(() => loadout.Shop && loadout.Shop.Lures.gameObject.activeSelf && !loadout.Shop.Home.activeSelf, "the lure picker");
+			InventorySelectionController picker = loadout.Shop.Lures;
+			picker.Dropdown.GetComponentsInChildren<InventoryFilterRow>(true).Single(row => row.Title.text == "Northern Pike").ApplyFilter();
+			InventorySelectionInstance[] listed = picker.Grid.GetComponentsInChildren<InventorySelectionInstance>().Where(cell => cell.DisplayedItem != null).ToArray();
+			Assert.Equal(new[] { spoon.ID }, listed.Select(cell => cell.DisplayedItem.ID));
+
+			listed[0].GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+			picker.NewLureSelected(listed[0].gameObject);
+			Assert.True(picker.BuyButton.interactable);
+			picker.BuyPresed();
+			Assert.Equal(1, Save.Inventory[spoon.ID]);
+			Assert.Equal(coins - 60, Save.Currency.Basic.Balance);
+			Assert.True(picker.UseButton.interactable);
+			picker.Use();
+			loadout.Until(() => !loadout.Shop, "the shop closed");
+		})) {
+			Assert.Same(spoon, scene.Phase.Lure.ReferenceLure);
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 		}
 	}
