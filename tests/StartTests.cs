@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Rebar.Saving;
+using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
@@ -35,6 +36,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 
 	readonly string server;
 	readonly List<string> levels = new List<string>();
+	UnityEngine.Audio.AudioMixer mixer;
 
 	public StartTests(StartServer fixture)
 	{
@@ -43,16 +45,31 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Application.LevelLoaded += LevelLoaded;
 	}
 
+	static void StopSauron()
+	{
+		if (Sauron.Instance != null) {
+			Sauron.Instance.Shutdown();
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(Sauron.Instance.GetAppInstanceManager());
+			NotificationCenter.DefaultCenter.RemoveObserver(PushManager.Instance);
+			NotificationCenter.DefaultCenter.RemoveObserver(RatingsPromptManager.Instance);
+		}
+		Sauron.TearDownUnitTestingSauron();
+	}
+
 	void NewProcess(string dataPath)
 	{
+		StopSauron();
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		SauronShutdown.End();
 		Engine.Reset();
 		Engine.ServerUrl = server;
 		Engine.DataPath = dataPath;
 		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(AldedexLocalNotifications).GetField("LaunchNotificationHandled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		FishingUIProbe.Settings = null;
 		levels.Clear();
 	}
@@ -61,16 +78,33 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	{
 		levels.Add(name);
 		if (name == GameSplashScene.Name) {
-			GameSplashScene.Build();
+			mixer = GameSplashScene.Build().InitializationScript.GetComponent<InitializeSounds>().Mixer;
+		}
+		else if (name == "MainMenu") {
+			StartScenes.MainMenu();
+		}
+		else if (name == "ShopHome") {
+			StartScenes.ShopHome();
 		}
 		else if (name == "FishingUI") {
 			new GameObject("FishingUI").AddComponent<FishingUIProbe>();
 		}
 	}
 
+	static bool CheckingForMail
+	{
+		get { return (bool)typeof(Rebar.Sauron.InboxManager).GetField("checkingForMail", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Rebar.Sauron.InboxManager.Instance); }
+	}
+
 	public void Dispose()
 	{
+		Engine.StepUntil(() => !CheckingForMail, 3000);
 		Application.LevelLoaded -= LevelLoaded;
+		StopSauron();
+		if (IdentityProviderFacebook.Instance.Authenticated) {
+			IdentityProviderFacebook.Instance.Logout(null);
+		}
+		SauronShutdown.End();
 	}
 
 	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
@@ -78,6 +112,11 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		Dialog shown = null;
 		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 3000), what + " was not shown");
 		return shown;
+	}
+
+	static Dialog ShownDialog(string message, string what)
+	{
+		return ShownDialog(d => d.MessageBox != null && d.Message.StartsWith(message), what);
 	}
 
 	static Dialog ShownDialog(string name)
@@ -126,6 +165,8 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		NewProcess(Engine.DataPath);
 		ReloadTo("MainMenu");
 		Assert.Equal("Second Start", Save.GameData.Player.PlayerName);
+		object lastSaved = Save.GetType().BaseType.GetField("LastSaveData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Save);
+		Assert.Equal(SystemInfo.deviceName, ((MainData)lastSaved).Metadata.SavingDeviceName);
 	}
 
 	[Fact]
@@ -198,5 +239,227 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		}
 		Assert.Equal(new[] { "ViewShop:bundle_lure_spoon" }, actions);
 		Assert.Empty(Engine.OpenedUrls);
+	}
+
+	[Fact]
+	public void Job5_ATutorialStepIsShownOnceAndItsSeenBitIsSaved()
+	{
+		StartAndWaitForTheSignInOffer();
+		Save.Tutorials.Step(TutorialStep.LiveWellViewed);
+		ShownDialog(d => d.Message == "See your top fish.", "the live well tip").Yes();
+		Save.Tutorials.Step(TutorialStep.LiveWellViewed);
+		Engine.Step(10);
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => !d.Dismissed && d.Message == "See your top fish.");
+		AldedexSaveManager.Instance.SaveData(false);
+
+		NewProcess(Engine.DataPath);
+		StartAndWaitForTheSignInOffer();
+		Assert.True(Save.Tutorials.HasSeenTutorial(Tutorial.LiveWell));
+	}
+
+	static LocalNotification Scheduled(string id)
+	{
+		return LocalNotificationManager.ScheduledLocalNotifications.SingleOrDefault(note => note.GetID() == id);
+	}
+
+	long SignInAndRegisterForTeamPlay()
+	{
+		Application.LoadLevel(GameSplashScene.Name);
+		ShownDialog("TutorialOrLogin").Yes();
+		Assert.True(Engine.StepUntil(() => Save.Identity.ID != null && Save.GameData.Player.PlayerName != null, 3000));
+		bool loggedIn = false;
+		Rebar.Sauron.TeamPlay.Error failed = null;
+		Save.TeamPlay.Login(error => { failed = error; loggedIn = true; });
+		Assert.True(Engine.StepUntil(() => loggedIn, 3000));
+		Assert.Null(failed);
+		Rebar.Sauron.TeamPlay.LocalPlayer registered = null;
+		Save.TeamPlay.UpdateProfileIfNecessary((response, player) => registered = player);
+		Assert.True(Engine.StepUntil(() => registered != null, 3000));
+		Save.GameData.TeamPlay.PlayerID = registered.PlayerID;
+		return 100000 + (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalDays;
+	}
+
+	void Join(long tournamentID)
+	{
+		AldedexTournament tournament = null;
+		Save.TeamPlay.Session.TournamentFactory.Get(tournamentID, Rebar.Sauron.TeamPlay.TeamPlaySession.NoTimeRequirement, null, (response, found) => tournament = (AldedexTournament)found);
+		Assert.True(Engine.StepUntil(() => tournament != null, 3000));
+		Rebar.Sauron.TeamPlay.Response<Rebar.Sauron.TeamPlay.Tournament> joined = null;
+		tournament.Join(null, (response, entered) => joined = response);
+		Assert.True(Engine.StepUntil(() => joined != null, 3000));
+		Save.TeamPlay.JoinTournament(tournament);
+	}
+
+	[Fact]
+	public void Job6_OnPauseTheDailyCatchTipSheetAndTournamentEndAreScheduled()
+	{
+		long tournamentID = SignInAndRegisterForTeamPlay();
+		Save.GameData.Fish.RecentCatches.Add(new FishCaughtData.FishCaughtEntry { DateCaught = GameTime.Now });
+		Save.Expirables.PurchaseInGame(TackleBox.Instance.Expirables.Get("tipSheet90"));
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(10);
+		Join(tournamentID);
+
+		Engine.Pause(true);
+
+		Assert.Equal(GameTime.Now.Date.AddDays(1) + new TimeSpan(18, 57, 0), Scheduled("claim").FireDate);
+		Assert.Equal(DayOfWeek.Thursday, Scheduled("tipSheet").FireDate.DayOfWeek);
+		Assert.NotNull(Scheduled("tournament" + tournamentID));
+	}
+
+	[Fact]
+	public void Job6_ALaunchFromATournamentStartNotificationGoesToThatTournament()
+	{
+		long tournamentID = SignInAndRegisterForTeamPlay();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(10);
+		AldedexSaveManager.Instance.SaveData(false);
+
+		NewProcess(Engine.DataPath);
+		Engine.ReceiveLocalNotification(new UnityEngine.iOS.LocalNotification { userInfo = new Dictionary<string, object> { { "ID", "startTournament" + tournamentID }, { "tournamentID", tournamentID } } });
+		ReloadTo("GlobeMap");
+		Assert.DoesNotContain("MainMenu", levels);
+	}
+
+	MainMenuController GoToMainMenu()
+	{
+		StartAndWaitForTheSignInOffer();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		AldedexSaveManager.Instance.SaveData(false);
+		NewProcess(Engine.DataPath);
+		ReloadTo("MainMenu");
+		MainMenuController menu = null;
+		Assert.True(Engine.StepUntil(() => (menu = UnityEngine.Object.FindObjectOfType<MainMenuController>()) != null, 100));
+		Assert.True(Engine.StepUntil(() => !CheckingForMail, 3000), "the main menu's mail check did not finish");
+		return menu;
+	}
+
+	static T Shown<T>() where T : Component
+	{
+		T shown = null;
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectOfType<T>()) != null, 300), typeof(T).Name + " was not shown");
+		Engine.Step(2);
+		return shown;
+	}
+
+	static void Click(Component view, string path)
+	{
+		view.transform.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+	}
+
+	[Fact]
+	public void Job7_SettingsKeepVolumesUnitsAndVibrationInThePreferences()
+	{
+		GoToMainMenu().PressedSettings();
+		SettingsDialog settings = Shown<SettingsDialog>();
+		bool imperial = !Save.PreferencesData.ImperialUnits;
+		bool vibration = !Save.PreferencesData.VibrationEnabled;
+
+		settings.MusicVolume.value = -20f;
+		settings.SoundVolume.value = settings.SoundVolume.minValue;
+		settings.MetricImperialUnits.isOn = imperial;
+		settings.Vibration.isOn = vibration;
+		Click(settings, "Box/Close");
+
+		Assert.Equal(-20f, Save.PreferencesData.MusicVolume);
+		Assert.Equal(-80f, Save.PreferencesData.SoundVolume);
+		Assert.Equal(imperial, Save.PreferencesData.ImperialUnits);
+		Assert.Equal(vibration, Save.PreferencesData.VibrationEnabled);
+		Assert.Equal(vibration, TouchSense.instance.hapticsEnabled);
+	}
+
+	[Fact]
+	public void Job7_ARenameCostsWhatTheConfigSaysAndASwearWordIsRefused()
+	{
+		GoToMainMenu();
+		Save.GameData.Player.PlayerName = "Angler";
+		Currency premium = Save.Currency.GetCurrency(CurrencyType.Premium);
+		premium.AwardInGame(10, "test");
+		int balance = premium.Balance;
+		new GameObject("PlayerCard").AddComponent<PlayerCardDialog>().EditPlayer();
+		CharacterAppearanceDialog dialog = Shown<CharacterAppearanceDialog>();
+
+		Click(dialog, "Box/EditName");
+		Dialog price = ShownDialog("Do you want to change your name for ", "the rename price");
+		Assert.Equal("Do you want to change your name for " + CurrencyType.Premium.ToString(5) + "?", price.Message);
+		price.Yes();
+		Engine.Step(2);
+		Assert.True(dialog.PlayerName.interactable);
+		dialog.PlayerName.text = "Big Shit";
+		dialog.PlayerName.onEndEdit.Invoke(dialog.PlayerName.text);
+		Assert.Equal("Angler", dialog.PlayerName.text);
+		ShownDialog("Please try again", "the refusal").Yes();
+
+		dialog.PlayerName.text = "Big Bass";
+		dialog.PlayerName.onEndEdit.Invoke(dialog.PlayerName.text);
+		Click(dialog, "Box/OK");
+		Assert.Equal("Big Bass", Save.GameData.Player.PlayerName);
+		Assert.Equal(balance - 5, premium.Balance);
+		Assert.Equal("Big Bass", Overlay.ActiveOverlay.HUD.PlayerName.text);
+	}
+
+	[Fact]
+	public void Job8_TheLevelUpDialogShowsWhatEachLevelNotYetShownUnlocks()
+	{
+		GoToMainMenu();
+		Save.GameData.Player.LastLevelUpDisplayed = 1;
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(3);
+		LevelUpDialog.DisplayIfNecessary(Save);
+		LevelUpDialog shown = Shown<LevelUpDialog>();
+
+		Assert.Equal("Level 3", shown.Level.text);
+		Assert.Equal(new[] { "Silver Spoon", "Spinning Rod II" }, shown.UnlockedShopContainer.GetComponentsInChildren<UnityEngine.UI.Text>().Skip(1).Select(t => t.text).OrderBy(t => t));
+		Click(shown, "Box/OK");
+		LevelUpDialog.DisplayIfNecessary(Save);
+		Assert.False(MessageQueue.GameMessages.HasQueuedMessages);
+	}
+
+	[Fact]
+	public void Job9_TheMainMenuPlaysItsThemeOnTheMusicGroupAndItsVolumeReachesTheMixer()
+	{
+		MainMenuController menu = GoToMainMenu();
+		AudioSource music = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(source => source.isPlaying && source.clip != null && source.clip.name == "MUS_Menu_Theme");
+		Assert.Equal("Music", music.outputAudioMixerGroup.name);
+		Assert.True(music.loop);
+
+		menu.PressedSettings();
+		Shown<SettingsDialog>().MusicVolume.value = -20f;
+		float volume;
+		Assert.True(mixer.GetFloat("MusicVolume", out volume));
+		Assert.Equal(-20f, volume);
+	}
+
+	[Fact]
+	public void Job10_TheShopOpensOverTheMainMenuAndBackReturnsToIt()
+	{
+		MainMenuController menu = GoToMainMenu();
+		menu.PressedShop();
+		ShopController shop = Shown<ShopController>();
+		Assert.Contains("ShopHome", levels);
+		Assert.False(menu.gameObject.activeSelf);
+		Assert.Same(shop, Overlay.ActiveOverlay.Owner);
+		ShownDialog("The shop is where", "the shop tip").Yes();
+
+		Overlay.ActiveOverlay.PressedBack();
+		Engine.Step(2);
+		Assert.True(menu.gameObject.activeSelf);
+		Assert.Same(menu, Overlay.ActiveOverlay.Owner);
+		Assert.True(shop == null);
+	}
+
+	[Fact]
+	public void MainMenu_EscapeAsksToLeaveWithYesAndNoAndYesQuits()
+	{
+		GoToMainMenu();
+		Input.ReleasedKeys.Add(KeyCode.Escape);
+		try {
+			Engine.Step();
+		}
+		finally {
+			Input.ReleasedKeys.Remove(KeyCode.Escape);
+		}
+		Dialog leave = ShownDialog("Do you really want to leave?", "the quit question");
+		Assert.Equal(new[] { true, true, false }, leave.Buttons.Select(button => button.gameObject.activeSelf));
+		leave.Yes();
+		Assert.True(Engine.QuitRequested);
 	}
 }
