@@ -233,6 +233,12 @@ public sealed class FishingScene : IDisposable
 		Lake.Status.Lake = Lake;
 		Lake.PauseController = Filled<PauseController>(root, "Pause");
 		Lake.TournamentProgress = Filled<TournamentProgressController>(root, "TournamentProgress");
+		Fill(Lake.TournamentProgress.gameObject.AddComponent<ShareController>());
+		TournamentProgressFishingUIDelegate progress = Add<TournamentProgressFishingUIDelegate>(Lake.TournamentProgress.gameObject, "Delegate");
+		progress.Lake = Lake;
+		Lake.TournamentProgress.Delegate = progress;
+		Lake.TournamentProgress.CountdownTimer = Filled<CountdownTimer>(Lake.TournamentProgress.gameObject, "Countdown");
+		Filled<TournamentProgressFishRow>(Lake.TournamentProgress.Rows, "Row").gameObject.AddComponent<Animator>();
 		Lake.Ring = Filled<FightingRing>(root, "Ring");
 		Lake.Ring.Input = Add<FightingRingButton>(Lake.Ring.gameObject, "Input");
 		Lake.Status.WelcomeBar.AddComponent<Animator>();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
@@ -31,6 +32,7 @@ public class GameplayTests : IDisposable
 
 	public void Dispose()
 	{
+		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
 		ClearMessages();
 		SauronShutdown.End();
 		Engine.Reset();
@@ -131,7 +133,7 @@ public class GameplayTests : IDisposable
 		return CastAt(game, null);
 	}
 
-	static FishingScene CastAt(SoloGame game, Action<FishingScene> atLoadout)
+	static FishingScene CastAt(Game game, Action<FishingScene> atLoadout)
 	{
 		UnityEngine.Random.seed = 3;
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
@@ -332,6 +334,63 @@ public class GameplayTests : IDisposable
 			loadout.Until(() => !loadout.Shop, "the shop closed");
 		})) {
 			Assert.Same(spoon, scene.Phase.Lure.ReferenceLure);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	static AldedexTournament RunningTournament(Lake lake)
+	{
+		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
+		TournamentSchedule schedule = null;
+		Save.TeamPlay.Session.TournamentScheduleFactory.Get(lake.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, (response, s) => schedule = s);
+		Assert.True(Engine.StepUntil(() => schedule != null, 600), "no schedule");
+		Tournament[] tournaments = null;
+		schedule.GetCurrentTournaments((response, t) => tournaments = t);
+		Assert.True(Engine.StepUntil(() => tournaments != null, 600), "no tournaments");
+		return tournaments.Cast<AldedexTournament>().Single();
+	}
+
+	static void CastAgain(FishingScene scene)
+	{
+		scene.Until(() => scene.Phase is CastLinePhase && MessageQueue.ActiveQueue == null, "the cast phase");
+		scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
+		scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
+		scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+	}
+
+	[Fact]
+	public void Job5_ATournamentOuting_TimeRuns_ARecastCostsItsPenalty_TheFishIsScored_AndWhenTimeRunsOutTheScoreCanBeSubmitted()
+	{
+		LakeLocation location = TackleBox.Instance.LakeLocations.Get("minnetonkaDock");
+		AldedexTournament tournament = RunningTournament(location.Lake);
+		Save.GameData.TeamPlay.StartTournamentGame(tournament.TournamentID);
+		TournamentGame game = new TournamentGame(Save, location.Lake, location, GameTime.Now, tournament);
+		using (FishingScene scene = CastAt(game, null)) {
+			float elapsed = game.TimeElapsed;
+			Assert.True(elapsed > 0f);
+			Assert.Equal(tournament.OutingDuration.TotalSeconds - elapsed, game.TimeRemaining, 3);
+			scene.Lake.Status.Recast();
+			Assert.Equal(elapsed + 10f, game.TimeElapsed, 3);
+			Assert.Equal(1, game.RecastCount);
+
+			CastAgain(scene);
+			JigAndHook(scene);
+			scene.Fight((fighting, tension) => tension < 0.5f);
+			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
+			FishEntry fish = scene.Phases.GetComponent<FishCaughtPhase>().LastCaughtFish;
+			scene.Lake.FishCaught.PressedNext();
+			Assert.IsType<TournamentProgressPhase>(scene.Phase);
+			Assert.Equal(new[] { fish }, game.GetTournamentFish());
+			Assert.Equal(1000L, game.TournamentScore);
+			Assert.Equal(0, game.RecastCount);
+
+			scene.Lake.TournamentProgress.KeepFishingPressed();
+			CastAgain(scene);
+			game.TimeElapsed = (float)tournament.OutingDuration.TotalSeconds - 0.5f;
+			scene.Until(() => scene.Phase is TournamentProgressPhase, "the end of the outing");
+			Assert.True(game.TimeRemaining < 0f);
+			Assert.True(scene.Lake.TournamentProgress.Submit.gameObject.activeSelf);
+			Assert.False(scene.Lake.TournamentProgress.KeepFishing.gameObject.activeSelf);
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 		}
 	}
