@@ -12,15 +12,17 @@ public sealed class FishingScene : IDisposable
 	public LakeController Lake;
 	public GamePhaseController Phases;
 	public LocationContentController Content;
+	public LiveWellController LiveWell;
+	public ShopController Shop;
 	public readonly List<string> Levels = new List<string>();
 	public readonly List<string> Errors = new List<string>();
 	public readonly List<string> Exceptions = new List<string>();
 
-	public FishingScene(Game game)
+	public FishingScene(Game game, SaveGame save = null)
 	{
 		Application.LevelLoaded += LevelLoaded;
 		Application.logMessageReceived += Logged;
-		SceneLoadHelper.RunOnLoad(LakeController.LoadedNotification, game.SaveGame, LakeController.Settings(game));
+		SceneLoadHelper.RunOnLoad(LakeController.LoadedNotification, game != null ? game.SaveGame : save, LakeController.Settings(game));
 		Application.LoadLevel("FishingUI");
 	}
 
@@ -138,6 +140,12 @@ public sealed class FishingScene : IDisposable
 		if (name == "FishingUI") {
 			BuildFishingUI();
 		}
+		else if (name == "ShopHome") {
+			BuildShop();
+		}
+		else if (name == "LiveWell") {
+			BuildLiveWell();
+		}
 		else if (additive && Lake && Content == null) {
 			BuildLocation();
 		}
@@ -189,14 +197,22 @@ public sealed class FishingScene : IDisposable
 		new GameObject("DialogRoot", typeof(RectTransform), typeof(DialogRoot));
 		GameObject overlayRoot = new GameObject("Overlay");
 		overlayRoot.SetActive(false);
+		overlayRoot.AddComponent<Canvas>();
 		Overlay overlay = overlayRoot.AddComponent<Overlay>();
 		overlay.HUD = Add<HUDController>(overlayRoot, "HUD");
+		overlay.BottomBar = Filled<BottomBar>(overlayRoot, "BottomBar");
+		overlay.BottomBar.Owner = overlay;
+		Ticker ticker = overlay.BottomBar.Ticker.AddComponent<Ticker>();
+		ticker.Owner = overlay.BottomBar;
+		ticker.enabled = false;
+		overlay.OverlayCamera = Add<Camera>(overlayRoot, "OverlayCamera");
+		overlay.OverlayCamera.gameObject.AddComponent<AudioListener>();
 		overlayRoot.SetActive(true);
-		overlay.enabled = false;
 
 		GameObject root = new GameObject("FishingUI");
 		root.SetActive(false);
 		Lake = root.AddComponent<LakeController>();
+		overlay.Owner = Lake;
 		Lake.UI = Add<Canvas>(root, "UI");
 		Lake.Camera2D = Add<Camera>(root, "Camera2D");
 		Lake.Camera2D.orthographic = true;
@@ -217,6 +233,12 @@ public sealed class FishingScene : IDisposable
 		Lake.Status.Lake = Lake;
 		Lake.PauseController = Filled<PauseController>(root, "Pause");
 		Lake.TournamentProgress = Filled<TournamentProgressController>(root, "TournamentProgress");
+		Fill(Lake.TournamentProgress.gameObject.AddComponent<ShareController>());
+		TournamentProgressFishingUIDelegate progress = Add<TournamentProgressFishingUIDelegate>(Lake.TournamentProgress.gameObject, "Delegate");
+		progress.Lake = Lake;
+		Lake.TournamentProgress.Delegate = progress;
+		Lake.TournamentProgress.CountdownTimer = Filled<CountdownTimer>(Lake.TournamentProgress.gameObject, "Countdown");
+		Filled<TournamentProgressFishRow>(Lake.TournamentProgress.Rows, "Row").gameObject.AddComponent<Animator>();
 		Lake.Ring = Filled<FightingRing>(root, "Ring");
 		Lake.Ring.Input = Add<FightingRingButton>(Lake.Ring.gameObject, "Input");
 		Lake.Status.WelcomeBar.AddComponent<Animator>();
@@ -259,6 +281,44 @@ public sealed class FishingScene : IDisposable
 		}
 
 		root.SetActive(true);
+	}
+
+	void BuildLiveWell()
+	{
+		GameObject root = new GameObject("LiveWell");
+		root.SetActive(false);
+		LiveWell = Filled<LiveWellController>(root, "LiveWellController");
+		LiveWell.FirstRow = Add<LiveWellRecordDisplayer>(LiveWell.ScrollContainer.gameObject, "Row");
+		LiveWell.FirstRow.gameObject.AddComponent<Button>();
+		Add<Text>(LiveWell.FirstRow.gameObject, "Name");
+		Add<Camera>(LiveWell.Content3D, "Camera").tag = "MainCamera";
+		root.SetActive(true);
+	}
+
+	// The shop scene with its lure picker: a grid of toggle cells, the fish filter's dropdown, and the scene's overlay that hands the overlay's owner to the shop.
+	void BuildShop()
+	{
+		GameObject root = new GameObject("ShopHome");
+		root.SetActive(false);
+		Shop = Filled<ShopController>(root, "Shop");
+		Shop.Rods = Filled<ShopPage>(root, "Rods");
+		Shop.Line = Filled<ShopPage>(root, "Line");
+		Shop.Funds = Filled<ShopPage>(root, "Funds");
+		Shop.Other = Filled<ShopPage>(root, "Other");
+		InventorySelectionController lures = Shop.Lures = Filled<InventorySelectionController>(root, "Lures");
+		lures.Grid.constraintCount = 3;
+		ToggleGroup group = lures.Grid.gameObject.AddComponent<ToggleGroup>();
+		Toggle cell = Add<Toggle>(lures.Grid.gameObject, "Cell");
+		cell.group = group;
+		Fill(cell.gameObject.AddComponent<InventorySelectionInstance>());
+		InventoryFilterRow row = Filled<InventoryFilterRow>(lures.Dropdown, "Row");
+		row.Owner = lures;
+		row.Title.font = new Font();
+		lures.ActiveFilterRow = Filled<InventoryFilterRow>(lures.gameObject, "ActiveFilter");
+		lures.PatternDisplay = Filled<LurePatternDisplayer>(lures.gameObject, "Pattern");
+		Add<Image>(lures.PatternDisplay.Arrows, "Arrow");
+		root.SetActive(true);
+		new GameObject("Overlay").AddComponent<Overlay>().Owner = Shop;
 	}
 
 	void BuildLocation()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
@@ -31,6 +32,7 @@ public class GameplayTests : IDisposable
 
 	public void Dispose()
 	{
+		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
 		ClearMessages();
 		SauronShutdown.End();
 		Engine.Reset();
@@ -128,12 +130,20 @@ public class GameplayTests : IDisposable
 
 	static FishingScene CastAtMinnetonka(SoloGame game)
 	{
+		return CastAt(game, null);
+	}
+
+	static FishingScene CastAt(Game game, Action<FishingScene> atLoadout)
+	{
 		UnityEngine.Random.seed = 3;
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		Save.Inventory.AwardInGame(game.Player.SelectedLure.ID, 2);
 		Save.Inventory.AwardInGame(game.Player.SelectedLine.ID, 10);
 		FishingScene scene = StartOuting(game);
 		scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
+		if (atLoadout != null) {
+			atLoadout(scene);
+		}
 		Assert.True(scene.Lake.ValidateEquipment(false));
 		scene.Lake.Loadout.EquipmentSelectionFinished();
 		scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
@@ -236,5 +246,152 @@ public class GameplayTests : IDisposable
 
 		Assert.False(TackleBox.Instance.LakeLocations.Get("tahoeShore").Lake.License.IsActive(Save));
 		Assert.Equal("GlobeMap", LeaveOuting("tahoeShore"));
+	}
+
+	[Fact]
+	public void Job6_TheTutorialOuting_ANewPlayerCatchesAFishAndTheTutorialEnds()
+	{
+		Assert.False(Save.Tutorials.HasSeenTutorial(Tutorial.Fishing));
+		UnityEngine.Random.seed = 3;
+		using (FishingScene scene = new FishingScene(null, Save)) {
+			scene.Until(() => scene.Phase is WelcomePhase, "the welcome phase");
+			scene.Flick(new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), 1);
+			scene.Until(() => scene.Phase is CastLinePhase && scene.Lake.Fisherman && scene.Lake.Fisherman.Rod && MessageQueue.ActiveQueue == null, "the cast phase");
+			TutorialGame game = Assert.IsType<TutorialGame>(scene.Lake.Game);
+			Assert.Equal("lakeTutorial", game.Lake.ID);
+			Assert.Contains("TutorialLocation1", scene.Levels);
+			Assert.Equal("InitialTutorials", scene.Lake.Tutorials.name.Replace("(Clone)", ""));
+			scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
+			scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
+			scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+			JigAndHook(scene);
+			scene.Fight((fighting, tension) => tension < 0.5f);
+			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
+			Assert.True(Save.Tutorials.HasSeenTutorial(Tutorial.Fishing));
+
+			scene.Levels.Clear();
+			scene.Lake.FishCaught.PressedNext();
+			scene.Until(() => scene.Levels.Count > 0, "the main menu");
+			Assert.Equal("MainMenu", scene.Levels.Single());
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	static void Caught(SoloGame game, string fish, FishSize.Level level)
+	{
+		game.UpdateRecord(new FishEntry(TackleBox.Instance.Fish.Get(fish), new FishSize(level, 1f)));
+	}
+
+	[Fact]
+	public void Job9_TheLiveWellShowsTheLargestCatchOfEachSpecies()
+	{
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Caught(NewSoloGame("minnetonkaDock"), "bass", FishSize.Level.Large);
+		Caught(NewSoloGame("minnetonkaBay"), "perch", FishSize.Level.Medium);
+		SoloGame tahoe = NewSoloGame("tahoeShore");
+		Caught(tahoe, "bass", FishSize.Level.Medium);
+		using (FishingScene scene = StartOuting(tahoe)) {
+			scene.Lake.LiveWellButtonPressed();
+			scene.Until(() => scene.LiveWell && scene.LiveWell.FishNameText.text != "", "the live well");
+
+			var rows = scene.LiveWell.ScrollContainer.GetComponentsInChildren<LiveWellRecordDisplayer>().ToDictionary(row => row.Fish.ID);
+			Assert.Equal(new[] { "bass", "perch", "pike" }, rows.Keys.OrderBy(id => id));
+			Assert.Equal(FishSize.Level.Large, ((FishEntry)rows["bass"].Record.Fish).Size.FishLevel);
+			Assert.Equal("minnetonkaDock", rows["bass"].Record.Location);
+			Assert.Equal("minnetonkaBay", rows["perch"].Record.Location);
+			Assert.Null(rows["pike"].Record);
+			Assert.False(rows["pike"].GetComponent<UnityEngine.UI.Button>().interactable);
+			Assert.Equal("Largemouth Bass", scene.LiveWell.FishNameText.text);
+			Assert.Equal("Lake Minnetonka", scene.LiveWell.LocationCaught.text);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
+	public void Job10_TheLurePickerListsTheLuresForAFish_BuysOne_AndTheNextCastUsesIt()
+	{
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.ShopLures);
+		int coins = Save.Currency.Basic.Balance;
+		Lure spoon = TackleBox.Instance.Inventory.Get<Lure>("lure_spoon");
+		Assert.Equal(0, Save.Inventory[spoon.ID]);
+		using (FishingScene scene = CastAt(NewSoloGame("minnetonkaBay"), loadout => {
+			loadout.Lake.Loadout.ChooseLure();
+			loadout.Until(() => loadout.Shop && loadout.Shop.Lures.gameObject.activeSelf && !loadout.Shop.Home.activeSelf, "the lure picker");
+			InventorySelectionController picker = loadout.Shop.Lures;
+			picker.Dropdown.GetComponentsInChildren<InventoryFilterRow>(true).Single(row => row.Title.text == "Northern Pike").ApplyFilter();
+			InventorySelectionInstance[] listed = picker.Grid.GetComponentsInChildren<InventorySelectionInstance>().Where(cell => cell.DisplayedItem != null).ToArray();
+			Assert.Equal(new[] { spoon.ID }, listed.Select(cell => cell.DisplayedItem.ID));
+
+			listed[0].GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+			picker.NewLureSelected(listed[0].gameObject);
+			Assert.True(picker.BuyButton.interactable);
+			picker.BuyPresed();
+			Assert.Equal(1, Save.Inventory[spoon.ID]);
+			Assert.Equal(coins - 60, Save.Currency.Basic.Balance);
+			Assert.True(picker.UseButton.interactable);
+			picker.Use();
+			loadout.Until(() => !loadout.Shop, "the shop closed");
+		})) {
+			Assert.Same(spoon, scene.Phase.Lure.ReferenceLure);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	static AldedexTournament RunningTournament(Lake lake)
+	{
+		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
+		TournamentSchedule schedule = null;
+		Save.TeamPlay.Session.TournamentScheduleFactory.Get(lake.TournamentScheduleID, TeamPlaySession.NoTimeRequirement, null, (response, s) => schedule = s);
+		Assert.True(Engine.StepUntil(() => schedule != null, 600), "no schedule");
+		Tournament[] tournaments = null;
+		schedule.GetCurrentTournaments((response, t) => tournaments = t);
+		Assert.True(Engine.StepUntil(() => tournaments != null, 600), "no tournaments");
+		return tournaments.Cast<AldedexTournament>().Single();
+	}
+
+	static void CastAgain(FishingScene scene)
+	{
+		scene.Until(() => scene.Phase is CastLinePhase && MessageQueue.ActiveQueue == null, "the cast phase");
+		scene.Flick(new Vector2(0.5f, 0.2f), new Vector2(0.5f, 0.8f));
+		scene.Lake.Fisherman.SendMessage("LineHasBeenCast");
+		scene.Until(() => scene.Phase is JiggingPhase, "the lure under water");
+	}
+
+	[Fact]
+	public void Job5_ATournamentOuting_TimeRuns_ARecastCostsItsPenalty_TheFishIsScored_AndWhenTimeRunsOutTheScoreCanBeSubmitted()
+	{
+		LakeLocation location = TackleBox.Instance.LakeLocations.Get("minnetonkaDock");
+		AldedexTournament tournament = RunningTournament(location.Lake);
+		Save.GameData.TeamPlay.StartTournamentGame(tournament.TournamentID);
+		TournamentGame game = new TournamentGame(Save, location.Lake, location, GameTime.Now, tournament);
+		using (FishingScene scene = CastAt(game, null)) {
+			float elapsed = game.TimeElapsed;
+			Assert.True(elapsed > 0f);
+			Assert.Equal(tournament.OutingDuration.TotalSeconds - elapsed, game.TimeRemaining, 3);
+			scene.Lake.Status.Recast();
+			Assert.Equal(elapsed + 10f, game.TimeElapsed, 3);
+			Assert.Equal(1, game.RecastCount);
+
+			CastAgain(scene);
+			JigAndHook(scene);
+			scene.Fight((fighting, tension) => tension < 0.5f);
+			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
+			FishEntry fish = scene.Phases.GetComponent<FishCaughtPhase>().LastCaughtFish;
+			scene.Lake.FishCaught.PressedNext();
+			Assert.IsType<TournamentProgressPhase>(scene.Phase);
+			Assert.Equal(new[] { fish }, game.GetTournamentFish());
+			Assert.Equal(1000L, game.TournamentScore);
+			Assert.Equal(0, game.RecastCount);
+
+			scene.Lake.TournamentProgress.KeepFishingPressed();
+			CastAgain(scene);
+			game.TimeElapsed = (float)tournament.OutingDuration.TotalSeconds - 0.5f;
+			scene.Until(() => scene.Phase is TournamentProgressPhase, "the end of the outing");
+			Assert.True(game.TimeRemaining < 0f);
+			Assert.True(scene.Lake.TournamentProgress.Submit.gameObject.activeSelf);
+			Assert.False(scene.Lake.TournamentProgress.KeepFishing.gameObject.activeSelf);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
 	}
 }
