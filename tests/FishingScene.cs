@@ -14,16 +14,24 @@ public sealed class FishingScene : IDisposable
 	public LocationContentController Content;
 	public LiveWellController LiveWell;
 	public ShopController Shop;
+	public GlobeMapController Globe;
+	public LakeMapController LakeMap;
+	public DownloadingSceneController Downloading;
 	public readonly List<string> Levels = new List<string>();
 	public readonly List<string> Errors = new List<string>();
 	public readonly List<string> Exceptions = new List<string>();
 
 	public FishingScene(Game game, SaveGame save = null)
+		: this("FishingUI", LakeController.LoadedNotification, game != null ? game.SaveGame : save, LakeController.Settings(game))
+	{
+	}
+
+	public FishingScene(string level, string loadedNotification, SaveGame save, Dictionary<string, object> settings)
 	{
 		Application.LevelLoaded += LevelLoaded;
 		Application.logMessageReceived += Logged;
-		SceneLoadHelper.RunOnLoad(LakeController.LoadedNotification, game != null ? game.SaveGame : save, LakeController.Settings(game));
-		Application.LoadLevel("FishingUI");
+		SceneLoadHelper.RunOnLoad(loadedNotification, save, settings);
+		Application.LoadLevel(level);
 	}
 
 	public void Dispose()
@@ -145,6 +153,15 @@ public sealed class FishingScene : IDisposable
 		}
 		else if (name == "LiveWell") {
 			BuildLiveWell();
+		}
+		else if (name == "GlobeMap") {
+			BuildGlobeMap();
+		}
+		else if (name == "DownloadingScene") {
+			BuildDownloading();
+		}
+		else if (TackleBox.Instance.Lakes.Any(lake => lake.MapScene == name)) {
+			BuildLakeMap(TackleBox.Instance.Lakes.First(lake => lake.MapScene == name));
 		}
 		else if (additive && Lake && Content == null) {
 			BuildLocation();
@@ -319,6 +336,53 @@ public sealed class FishingScene : IDisposable
 		Add<Image>(lures.PatternDisplay.Arrows, "Arrow");
 		root.SetActive(true);
 		new GameObject("Overlay").AddComponent<Overlay>().Owner = Shop;
+	}
+
+	void BuildGlobeMap()
+	{
+		GameObject root = new GameObject("GlobeMap");
+		root.SetActive(false);
+		Globe = Filled<GlobeMapController>(root, "GlobeMapController");
+		Globe.Globe = Add<GlobeController>(root, "Globe");
+		Globe.LakeIconsOnGlobe = TackleBox.Instance.Lakes.Select(lake => Filled<LakeIconIdentifier>(root, lake.ID).Also(icon => icon.tackleBoxID = lake.ID).Also(icon => icon.gameObject.AddComponent<Image>()).Also(icon => icon.gameObject.AddComponent<SaturationBrightnessContrast>())).ToArray();
+		Overlay overlay = StartScenes.Overlay(Globe);
+		root.SetActive(true);
+		overlay.gameObject.SetActive(true);
+	}
+
+	// The lake map: a spot for each location, with the three button templates (locked shows its level) and the info panel's go button.
+	void BuildLakeMap(Lake lake)
+	{
+		GameObject root = new GameObject(lake.MapScene);
+		root.SetActive(false);
+		LakeMap = Filled<LakeMapController>(root, "LakeMapController");
+		LakeMap.Spots = lake.LocationIDs.Select(id => Add<RawImage>(root, id).transform).ToArray();
+		LakeMap.Screenshots = lake.LocationIDs.Select(id => Add<RawImage>(root, "Screenshot")).ToArray();
+		GameObject templates = new GameObject("Templates");
+		templates.SetActive(false);
+		LakeMap.NewButton = Add<Button>(templates, "NewButton").Also(button => button.gameObject.AddComponent<Animator>());
+		LakeMap.AvailableButton = Add<Button>(templates, "AvailableButton").Also(button => button.gameObject.AddComponent<Animator>());
+		LakeMap.LockedButton = Add<Button>(templates, "LockedButton").Also(button => button.gameObject.AddComponent<Animator>());
+		Add<Text>(LakeMap.LockedButton.gameObject, "Level");
+		LakeMap.Info = Filled<LakeMapInfoPanel>(root, "Info");
+		LakeMap.Info.FishNames = new[] { Add<Text>(LakeMap.Info.gameObject, "FishName") };
+		LakeMap.Info.FishIcons = new[] { Add<Image>(LakeMap.Info.gameObject, "FishIcon") };
+		LakeMap.Info.ChallengeDisplayer = Filled<ChallengeDisplayer>(LakeMap.Info.gameObject, "Challenge");
+		LakeMap.TournamentProgress = Filled<TournamentProgressController>(root, "TournamentProgress");
+		LakeMap.TournamentProgress.gameObject.SetActive(false);
+		Overlay overlay = StartScenes.Overlay(LakeMap);
+		root.SetActive(true);
+		overlay.gameObject.SetActive(true);
+	}
+
+	void BuildDownloading()
+	{
+		GameObject root = new GameObject("DownloadingScene");
+		root.SetActive(false);
+		Downloading = Filled<DownloadingSceneController>(root, "DownloadingSceneController");
+		Overlay overlay = StartScenes.Overlay(Downloading);
+		root.SetActive(true);
+		overlay.gameObject.SetActive(true);
 	}
 
 	void BuildLocation()

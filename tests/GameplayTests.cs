@@ -33,6 +33,7 @@ public class GameplayTests : IDisposable
 	public void Dispose()
 	{
 		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
+		Engine.ServerUrl = null;
 		ClearMessages();
 		SauronShutdown.End();
 		Engine.Reset();
@@ -391,6 +392,42 @@ public class GameplayTests : IDisposable
 			Assert.True(game.TimeRemaining < 0f);
 			Assert.True(scene.Lake.TournamentProgress.Submit.gameObject.activeSelf);
 			Assert.False(scene.Lake.TournamentProgress.KeepFishing.gameObject.activeSelf);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	// The lake's bundle on the server stand-in, as the content server holds it for a lake that is not built in.
+	static void OnServer(Lake lake)
+	{
+		Engine.ServerUrl = ServerStandIn.Shared.Url;
+		RemoteBundleManager.Instance.DefaultBucket = "aldedex";
+		ServerStandIn.Shared.AddBundle("aldedex", "lakes/v5/" + lake.ID.ToLower(), System.Text.Encoding.UTF8.GetBytes("{\"scenes\": [\"Assets/Scenes/" + lake.GetLocations()[0].LocationScene + ".unity\"]}"));
+	}
+
+	[Fact]
+	public void Job8_TheGlobeMapSellsALicence_AndTheLakeMapStartsASoloGameAtTheChosenSpotAfterTheDownload()
+	{
+		Lake tahoe = TackleBox.Instance.Lakes.Get("lakeTahoe");
+		OnServer(tahoe);
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.Lakes.UnlockLocations(2);
+		long coins = Save.Currency.Basic.Balance;
+		using (FishingScene scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, Save, GlobeMapController.Settings())) {
+			scene.Until(() => scene.Globe && scene.Globe.SceneLoadTime != default(DateTime), "the globe map");
+			scene.Globe.GotoLakeMapForSoloPlay(tahoe);
+			ShownDialog(d => d.TitleText == "Purchase License?", "the licence offer").Yes();
+			scene.Until(() => scene.LakeMap, "the lake map");
+			Assert.True(tahoe.License.IsActive(Save));
+			Assert.Equal(coins - 100, Save.Currency.Basic.Balance);
+
+			scene.Until(() => scene.LakeMap.Info.LocationName.text == "Tahoe Shore", "the first spot chosen");
+			Assert.True(scene.LakeMap.Info.GoFishButton.interactable);
+			scene.LakeMap.Info.GoFish();
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the outing");
+			Assert.Equal(new[] { "GlobeMap", tahoe.MapScene, "DownloadingScene", "FishingUI" }, scene.Levels.Take(4));
+			SoloGame game = Assert.IsType<SoloGame>(scene.Lake.Game);
+			Assert.Equal("tahoeShore", game.Location.ID);
+			Assert.True(LakeDownloadManager.IsLakeReady(tahoe));
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 		}
 	}
