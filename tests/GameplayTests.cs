@@ -34,6 +34,9 @@ public class GameplayTests : IDisposable
 	{
 		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
 		Engine.ServerUrl = null;
+		if (Rebar.Saving.IdentityProviderFacebook.Instance.Authenticated) {
+			Rebar.Saving.IdentityProviderFacebook.Instance.Logout(null);
+		}
 		ClearMessages();
 		SauronShutdown.End();
 		Engine.Reset();
@@ -409,6 +412,7 @@ public class GameplayTests : IDisposable
 	{
 		Lake tahoe = TackleBox.Instance.Lakes.Get("lakeTahoe");
 		OnServer(tahoe);
+		Engine.InternetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		Save.Lakes.UnlockLocations(2);
 		long coins = Save.Currency.Basic.Balance;
@@ -421,13 +425,54 @@ public class GameplayTests : IDisposable
 			Assert.Equal(coins - 100, Save.Currency.Basic.Balance);
 
 			scene.Until(() => scene.LakeMap.Info.LocationName.text == "Tahoe Shore", "the first spot chosen");
-			Assert.True(scene.LakeMap.Info.GoFishButton.interactable);
+			Assert.Equal("Download", scene.LakeMap.Info.GoButtonTitle.text);
 			scene.LakeMap.Info.GoFish();
 			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the outing");
 			Assert.Equal(new[] { "GlobeMap", tahoe.MapScene, "DownloadingScene", "FishingUI" }, scene.Levels.Take(4));
 			SoloGame game = Assert.IsType<SoloGame>(scene.Lake.Game);
 			Assert.Equal("tahoeShore", game.Location.ID);
 			Assert.True(LakeDownloadManager.IsLakeReady(tahoe));
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
+	public void Job8_TheGlobeMapJoinsATournament_TheLakeMapStartsItsGame_AndBackFromAnOutingResumesIt()
+	{
+		Lake minnetonka = TackleBox.Instance.LakeLocations.Get("minnetonkaDock").Lake;
+		OnServer(minnetonka);
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		AldedexTournament tournament = RunningTournament(minnetonka);
+		Save.GameData.Player.PlayerName = "Tester";
+		bool signedIn = false;
+		AldedexSaveManager.Instance.IdentityProvider.Login((provider, error) => signedIn = error == null);
+		Assert.True(Engine.StepUntil(() => signedIn, 600), "not signed in");
+		bool loggedIn = false;
+		Save.TeamPlay.Login(error => loggedIn = error == null);
+		Assert.True(Engine.StepUntil(() => loggedIn, 600), "not in team play");
+		var fee = Save.Currency.GetCurrency(tournament.EntryFeeCurrency);
+		long balance = fee.Balance;
+		using (FishingScene scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, Save, GlobeMapController.Settings())) {
+			scene.Until(() => scene.Globe && scene.Globe.SceneLoadTime != default(DateTime), "the globe map");
+			scene.Globe.JoinTournament(minnetonka, tournament);
+			scene.Until(() => scene.LakeMap, "the lake map");
+			Assert.True(Save.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
+			Assert.Equal(balance - tournament.EntryFee, fee.Balance);
+
+			scene.Until(() => scene.LakeMap.Info.LocationName.text == "Minnetonka Dock", "the first spot chosen");
+			scene.LakeMap.Info.GoFish();
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the outing");
+			TournamentGame game = Assert.IsType<TournamentGame>(scene.Lake.Game);
+			Assert.Same(tournament, game.Tournament);
+
+			scene.LakeMap = null;
+			scene.Until(() => MessageQueue.ActiveQueue == null, "the loadout");
+			scene.Lake.Leave();
+			ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
+			scene.Until(() => scene.LakeMap && scene.LakeMap.Info.LocationName.text == "Minnetonka Dock", "the lake map again");
+			scene.LakeMap.Info.GoFish();
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the outing again");
+			Assert.Same(game, scene.Lake.Game);
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 		}
 	}
