@@ -31,26 +31,22 @@ namespace Facebook.Unity {
 	}
 
 	public interface IAppRequestResult : IResult {
-		string RequestID { get; }
 		IEnumerable<string> To { get; }
 	}
 
 	public interface IShareResult : IResult {
-		string PostId { get; }
 	}
 
 	public class AccessToken {
 		public static AccessToken CurrentAccessToken { get; internal set; }
 
 		public string TokenString { get; private set; }
-		public DateTime ExpirationTime { get; private set; }
 		public IEnumerable<string> Permissions { get; private set; }
 		public string UserId { get; private set; }
 
-		internal AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions) {
+		internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions) {
 			TokenString = tokenString;
 			UserId = userId;
-			ExpirationTime = expirationTime;
 			Permissions = permissions;
 		}
 	}
@@ -61,9 +57,7 @@ namespace Facebook.Unity {
 		public bool Cancelled { get; set; }
 		public AccessToken AccessToken { get; set; }
 		public Texture2D Texture { get; set; }
-		public string RequestID { get; set; }
 		public IEnumerable<string> To { get; set; }
-		public string PostId { get; set; }
 
 		public IDictionary<string, object> ResultDictionary {
 			get { return MiniJSON.Json.Deserialize(RawResult) as Dictionary<string, object>; }
@@ -104,7 +98,7 @@ namespace Facebook.Unity {
 		}
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) {
-			var token = new AccessToken("local-test-token", TestUserId, DateTime.UtcNow.AddDays(60), (permissions ?? Enumerable.Empty<string>()).ToList());
+			var token = new AccessToken("local-test-token", TestUserId, (permissions ?? Enumerable.Empty<string>()).ToList());
 			AccessToken.CurrentAccessToken = token;
 			if (callback != null) {
 				callback(new FacebookResult {
@@ -150,9 +144,8 @@ namespace Facebook.Unity {
 			if (!IsLoggedIn) {
 				result.Error = "Not logged in";
 			} else {
-				result.RequestID = (++requestCount).ToString();
 				result.To = to != null ? to.ToList() : new List<string> { TestFriendId };
-				result.RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "request", result.RequestID }, { "to", result.To } });
+				result.RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "request", (++requestCount).ToString() }, { "to", result.To } });
 			}
 			if (callback != null) {
 				callback(result);
@@ -168,7 +161,7 @@ namespace Facebook.Unity {
 				{ "picture", photoURL }
 			});
 			if (callback != null) {
-				callback(new FacebookResult { PostId = postId, RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "postId", postId } }) });
+				callback(new FacebookResult { RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> { { "postId", postId } }) });
 			}
 		}
 

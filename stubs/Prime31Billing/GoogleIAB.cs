@@ -1,4 +1,4 @@
-// Stands in for the store's billing service (Google Play in-app billing through Prime31's GoogleIAB plugin): it knows the products asked for and answers every purchase unpaid, unless a test calls SetPaying(true).
+// Stands in for the store's billing service (Google Play in-app billing through Prime31's GoogleIAB plugin): it knows the products asked for, owns none, and answers every purchase unpaid.
 using System;
 using System.Collections.Generic;
 
@@ -17,7 +17,6 @@ namespace Prime31
 	{
 		public string productId;
 		public string orderId;
-		public string purchaseToken;
 		public string originalJson;
 		public string developerPayload;
 	}
@@ -34,34 +33,15 @@ namespace Prime31
 			if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(purchases, skus);
 		}
 
-		internal static void PurchaseSucceeded(GooglePurchase purchase)
-		{
-			if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase);
-		}
-
 		internal static void PurchaseFailed(string error, int response)
 		{
 			if (purchaseFailedEvent != null) purchaseFailedEvent(error, response);
-		}
-
-		internal static void ConsumePurchaseSucceeded(GooglePurchase purchase)
-		{
-			if (consumePurchaseSucceededEvent != null) consumePurchaseSucceededEvent(purchase);
 		}
 	}
 
 	public static class GoogleIAB
 	{
 		public const int UserCanceledResponse = -1005;
-
-		private static bool paying;
-		private static int orderNumber;
-		private static readonly Dictionary<string, GooglePurchase> owned = new Dictionary<string, GooglePurchase>();
-
-		public static void SetPaying(bool pay)
-		{
-			paying = pay;
-		}
 
 		public static void init(string publicKey)
 		{
@@ -74,30 +54,16 @@ namespace Prime31
 			{
 				skuInfos.Add(new GoogleSkuInfo { productId = sku, title = sku, description = string.Empty });
 			}
-			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(owned.Values), skuInfos);
+			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(), skuInfos);
 		}
 
 		public static void purchaseProduct(string sku, string developerPayload)
 		{
-			if (!paying || owned.ContainsKey(sku))
-			{
-				GoogleIABManager.PurchaseFailed("User canceled", UserCanceledResponse);
-				return;
-			}
-			orderNumber++;
-			var purchase = new GooglePurchase { productId = sku, orderId = "stand-in." + orderNumber, purchaseToken = "token." + orderNumber, originalJson = "{}", developerPayload = developerPayload };
-			owned[sku] = purchase;
-			GoogleIABManager.PurchaseSucceeded(purchase);
+			GoogleIABManager.PurchaseFailed("User canceled", UserCanceledResponse);
 		}
 
 		public static void consumeProduct(string sku)
 		{
-			GooglePurchase purchase;
-			if (owned.TryGetValue(sku, out purchase))
-			{
-				owned.Remove(sku);
-				GoogleIABManager.ConsumePurchaseSucceeded(purchase);
-			}
 		}
 	}
 }

@@ -65,16 +65,10 @@ public sealed class BinaryPlist {
 
 	private void WriteObject(Stream output, object value, int[] refs) {
 		switch (value) {
-		case null:
-			output.WriteByte(0x00);
-			break;
 		case bool flag:
 			output.WriteByte(flag ? (byte)0x09 : (byte)0x08);
 			break;
 		case long number:
-			WriteInteger(output, number);
-			break;
-		case int number:
 			WriteInteger(output, number);
 			break;
 		case double real:

@@ -34,10 +34,6 @@ public sealed class Configurations {
 		}
 	}
 
-	public string SigningModulusHex {
-		get { return Convert.ToHexString(signingKey.ExportParameters(false).Modulus); }
-	}
-
 	public int LatestRevision(string tag) {
 		SortedDictionary<int, byte[]> revisions;
 		if (!files.TryGetValue(tag, out revisions) || revisions.Count == 0) {

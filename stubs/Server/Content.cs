@@ -8,10 +8,10 @@ namespace AldedexServer {
 
 // Bundles are files under <folder>/<bucket>/<content name>; the content name may hold slashes (lakes/v5/<lake>).
 public sealed class ContentService {
-	private readonly string[] folders;
+	private readonly string folder;
 
-	public ContentService(params string[] folders) {
-		this.folders = folders;
+	public ContentService(string folder) {
+		this.folder = folder;
 	}
 
 	// Form fields bucketName, contentName (screenWidth, screenHeight, platform) -> {contentURL, contentVersion, contentCRC, contentSize} or {error}.
@@ -52,13 +52,8 @@ public sealed class ContentService {
 		if (!IsSafe(bucket) || !IsSafe(content)) {
 			return null;
 		}
-		foreach (string folder in folders) {
-			string file = Path.Combine(folder, bucket, content);
-			if (File.Exists(file)) {
-				return file;
-			}
-		}
-		return null;
+		string file = Path.Combine(folder, bucket, content);
+		return File.Exists(file) ? file : null;
 	}
 
 	private static bool IsSafe(string name) {

@@ -25,28 +25,9 @@ public sealed class JavaDataReader {
 		return buffer;
 	}
 
-	public byte[] ReadToEnd() {
-		using (MemoryStream rest = new MemoryStream()) {
-			input.CopyTo(rest);
-			return rest.ToArray();
-		}
-	}
-
-	public byte ReadByte() {
-		return ReadFully(1)[0];
-	}
-
-	public bool ReadBoolean() {
-		return ReadByte() != 0;
-	}
-
 	public ushort ReadUnsignedShort() {
 		byte[] b = ReadFully(2);
 		return (ushort)((b[0] << 8) | b[1]);
-	}
-
-	public short ReadShort() {
-		return (short)ReadUnsignedShort();
 	}
 
 	public int ReadInt() {
@@ -61,10 +42,6 @@ public sealed class JavaDataReader {
 			value = (value << 8) | b[i];
 		}
 		return value;
-	}
-
-	public ulong ReadUnsignedLong() {
-		return (ulong)ReadLong();
 	}
 
 	public string ReadUTF() {
@@ -114,10 +91,6 @@ public sealed class JavaDataWriter {
 
 	public void WriteByte(int value) {
 		output.WriteByte((byte)value);
-	}
-
-	public void WriteBoolean(bool value) {
-		WriteByte(value ? 1 : 0);
 	}
 
 	public void WriteShort(int value) {

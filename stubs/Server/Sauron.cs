@@ -312,7 +312,7 @@ public sealed class SauronService {
 				key = NewKey();
 			}
 			TimeSpan lifetime = parameters.GetValueOrDefault("shortExpirationDate") == "true" ? TimeSpan.FromDays(1) : TimeSpan.FromDays(30);
-			state.GameData[key] = new GameDataRecord { UserID = device.UserID, Data = Convert.ToBase64String(data), Expires = DateTime.UtcNow + lifetime };
+			state.GameData[key] = new GameDataRecord { Data = Convert.ToBase64String(data), Expires = DateTime.UtcNow + lifetime };
 			state.GameDataKeyByUser[userKey] = key;
 			string recoveryURL = string.Format((string)serverFile["recoveryURLFormat"] ?? "{0}", key);
 			if (parameters.GetValueOrDefault("sendRecoveryLink") == "true") {

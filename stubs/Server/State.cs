@@ -14,7 +14,6 @@ public sealed class DeviceRecord {
 }
 
 public sealed class GameDataRecord {
-	public ulong UserID { get; set; }
 	public string Data { get; set; }
 	public DateTime Expires { get; set; }
 }
@@ -51,10 +50,6 @@ public sealed class ServerState {
 			}
 		}
 		return null;
-	}
-
-	public bool IsKnownUser(ulong userID) {
-		return DeviceOf(userID) != null;
 	}
 }
 

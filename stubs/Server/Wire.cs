@@ -7,9 +7,6 @@ using System.IO.Compression;
 namespace AldedexServer {
 
 public sealed class SauronFrame {
-	public int DataVersion { get; private set; }
-	public int MinorVersion { get; private set; }
-	public short AppVariationID { get; private set; }
 	public JavaDataReader Body { get; private set; }
 
 	public static SauronFrame Parse(byte[] request) {
@@ -17,9 +14,6 @@ public sealed class SauronFrame {
 			throw new InvalidDataException("Request shorter than the Sauron header");
 		}
 		SauronFrame frame = new SauronFrame();
-		frame.DataVersion = request[0];
-		frame.MinorVersion = request[1];
-		frame.AppVariationID = (short)((request[2] << 8) | request[3]);
 		frame.Body = new JavaDataReader(new MemoryStream(Gzip.Decompress(request, 4, request.Length - 4)));
 		return frame;
 	}
