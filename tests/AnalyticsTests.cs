@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using Facebook.Unity;
 using Rebar.Analytics;
-using Rebar.Saving;
 using Rebar.Sauron;
 using UnityEngine;
 using Xunit;
@@ -27,16 +26,6 @@ public class AnalyticsTests : IDisposable
 	public void Dispose()
 	{
 		SauronShutdown.End();
-	}
-
-	static SaveGame NewSaveGame()
-	{
-		AwardDataParser.Instance = new AldedexAwardDataParser();
-		TackleBox.TackleBoxLoader.ReloadBuiltinConfig();
-		CurrencyManager.Initialize();
-		InventoryManager.Initialize();
-		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		return new AldedexSaveManager().CurrentSaveGame;
 	}
 
 	static void StartSauronBehaviour()
@@ -67,7 +56,8 @@ public class AnalyticsTests : IDisposable
 		UserFunnel.Initialize();
 		UserFunnel.LoadingScreenShown();
 		UserFunnel.LoadingScreenShown();
-		SaveGame game = NewSaveGame();
+		TackleBox.TackleBoxLoader.ReloadBuiltinConfig();
+		SaveGame game = GameStart.NewSaveManager().CurrentSaveGame;
 		Assert.IsType<PurchaseResult>(TackleBox.Instance.Store.Get("bundle_line_promix4").Purchase(game, "store"));
 		Engine.Step();
 		Assert.Empty(FB.LoggedAppEvents);

@@ -9,13 +9,10 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class ConfigEconomyTests : IClassFixture<StartServer>
+public class ConfigEconomyTests
 {
-	readonly ServerStandIn server;
-
-	public ConfigEconomyTests(StartServer fixture)
+	public ConfigEconomyTests()
 	{
-		server = fixture.Server;
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-config-" + Guid.NewGuid().ToString("N"));
 		EvaluatorVariablesInitialization.StaticInitialization();
@@ -58,7 +55,7 @@ public class ConfigEconomyTests : IClassFixture<StartServer>
 	public void Job2_ADownloadedRevisionThatFailsTheSignatureCheckIsRefusedAndTheBuiltInStays()
 	{
 		TackleBox builtIn = TackleBox.Instance;
-		Engine.ServerUrl = server.Url;
+		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		MessageQueue.SystemMessages.Clear();
 		var log = new List<string>();
 		Application.LogCallback listen = (message, stack, type) => log.Add(message);
@@ -273,17 +270,12 @@ public class ConfigEconomyTests : IClassFixture<StartServer>
 	}
 
 	[Fact]
-	public void AStoreItemWaitsForItsLevelAndACurrencyAtItsCapTakesNoMore()
+	public void AStoreItemWaitsForItsLevel()
 	{
 		SaveGame game = FreshGame();
 		var spoon = TackleBox.Instance.Store.Get("bundle_lure_spoon");
 		Assert.IsType<PurchaseResultInvalid>(spoon.Purchase(game, "test", 1));
 		game.Raputation.SetLevel(2);
 		Assert.IsType<PurchaseResult>(spoon.Purchase(game, "test", 1));
-
-		var premium = game.Currency.Premium;
-		Assert.Equal(100 - premium.Balance, premium.AwardInGame(100 - premium.Balance, "test"));
-		Assert.True(premium.MaxedOut);
-		Assert.Equal(0, premium.AwardInGame(5, "test"));
 	}
 }

@@ -50,30 +50,25 @@ public class DesignConsoleTests : IDisposable
 		var original = GameplayConfigurationConstants.Instance.CameraOnCastStartDistance;
 		try
 		{
-			TuneAndSaveToSlot(displayer);
+			displayer.Click("Game Play");
+			displayer.Click("Camera Controls");
+			displayer.SetValue("Start Distance", 5f);
+			Assert.Equal(5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
+			displayer.Click("Back");
+			displayer.Click("Back");
+			displayer.Click("Save: Not Saving Changes");
+			displayer.Click("Slot 3...");
+			displayer.Click("Save current configuration to slot");
+			Assert.StartsWith("Saved.", displayer.ControlTitles()[2]);
+			GameplayConfigurationConstants.Instance.CameraOnCastStartDistance = 1f;
+			displayer.Click("Load configuration from slot");
+			Assert.StartsWith("Loaded.", displayer.ControlTitles()[2]);
+			Assert.Equal(5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
 		}
 		finally
 		{
 			GameplayConfigurationConstants.Instance.CameraOnCastStartDistance = original;
 		}
-	}
-
-	static void TuneAndSaveToSlot(DesignConsoleDisplayer displayer)
-	{
-		displayer.Click("Game Play");
-		displayer.Click("Camera Controls");
-		displayer.SetValue("Start Distance", 5f);
-		Assert.Equal(5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
-		displayer.Click("Back");
-		displayer.Click("Back");
-		displayer.Click("Save: Not Saving Changes");
-		displayer.Click("Slot 3...");
-		displayer.Click("Save current configuration to slot");
-		Assert.StartsWith("Saved.", displayer.ControlTitles()[2]);
-		GameplayConfigurationConstants.Instance.CameraOnCastStartDistance = 1f;
-		displayer.Click("Load configuration from slot");
-		Assert.StartsWith("Loaded.", displayer.ControlTitles()[2]);
-		Assert.Equal(5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
 	}
 
 	[Fact]

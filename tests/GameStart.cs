@@ -43,6 +43,16 @@ public static class GameStart
 	static void Start(string dataPath)
 	{
 		End();
+		NewProcess(dataPath);
+		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
+		Application.LevelLoaded += LevelLoaded;
+		Application.LoadLevel(GameSplashScene.Name);
+		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
+	}
+
+	// What a new process starts without: no messages, a fresh engine on the server stand-in, nothing initialized, no save manager.
+	public static void NewProcess(string dataPath)
+	{
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -50,18 +60,36 @@ public static class GameStart
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Engine.DataPath = dataPath;
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		ClearSaveManager();
+	}
+
+	static void ClearSaveManager()
+	{
 		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
-		Application.LevelLoaded += LevelLoaded;
-		Application.LoadLevel(GameSplashScene.Name);
-		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
+	}
+
+	// The save manager as the start makes it, with the managers it needs and the Facebook identity provider, without the rest of the start.
+	public static AldedexSaveManager NewSaveManager()
+	{
+		AwardDataParser.Instance = new AldedexAwardDataParser();
+		CurrencyManager.Initialize();
+		InventoryManager.Initialize();
+		ClearSaveManager();
+		AldedexSaveManager manager = new AldedexSaveManager();
+		manager.IdentityProvider = IdentityProviderFacebook.Instance;
+		return manager;
+	}
+
+	public static Dialog ShownDialog(Func<Dialog, bool> which, string what)
+	{
+		Dialog shown = null;
+		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 3000), what + " was not shown");
+		return shown;
 	}
 
 	public static Dialog ShownDialog(string name)
 	{
-		Dialog shown = null;
-		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => d.name.StartsWith(name))) != null, 3000), name + " was not shown");
-		return shown;
+		return ShownDialog(d => d.name.StartsWith(name), name);
 	}
 
 	public static string UploadedGameDataKey()

@@ -196,13 +196,6 @@ public class GameplayTests : IDisposable
 		}
 	}
 
-	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
-	{
-		Dialog shown = null;
-		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 600), what + " was not shown");
-		return shown;
-	}
-
 	[Fact]
 	public void Job4_TheLineSnapsInAFight_TheFishEscapesWithTheLureAndSomeLine()
 	{
@@ -216,7 +209,7 @@ public class GameplayTests : IDisposable
 			Assert.IsType<LineSnappedPhase>(scene.Phase);
 			Assert.True(scene.Phases.GetComponent<FightingPhase>().HookedFish.FishEntry.Size.FishLevel < FishSize.Level.Monster);
 
-			Dialog escaped = ShownDialog(d => d.Message.StartsWith("The fish escaped with your " + game.Player.SelectedLure.Name), "the escape message");
+			Dialog escaped = GameStart.ShownDialog(d => d.Message.StartsWith("The fish escaped with your " + game.Player.SelectedLure.Name), "the escape message");
 			Assert.Equal(lures - 1, Save.Inventory[lure]);
 			Assert.Equal(lines - 5, Save.Inventory[line]);
 			Assert.Equal(0, game.FishBucket.GetNumberOfFishInBucket());
@@ -234,7 +227,7 @@ public class GameplayTests : IDisposable
 			scene.Until(() => scene.Phase is ChooseEquipmentPhase && MessageQueue.ActiveQueue == null, "the loadout");
 			scene.Levels.Clear();
 			scene.Lake.Leave();
-			ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
+			GameStart.ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
 			scene.Until(() => scene.Levels.Count > 0, "a map scene");
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 			return scene.Levels.Single();
@@ -419,7 +412,7 @@ public class GameplayTests : IDisposable
 		using (FishingScene scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, Save, GlobeMapController.Settings())) {
 			scene.Until(() => scene.Globe && scene.Globe.SceneLoadTime != default(DateTime), "the globe map");
 			scene.Globe.GotoLakeMapForSoloPlay(tahoe);
-			ShownDialog(d => d.TitleText == "Purchase License?", "the licence offer").Yes();
+			GameStart.ShownDialog(d => d.TitleText == "Purchase License?", "the licence offer").Yes();
 			scene.Until(() => scene.LakeMap, "the lake map");
 			Assert.True(tahoe.License.IsActive(Save));
 			Assert.Equal(coins - 100, Save.Currency.Basic.Balance);
@@ -468,7 +461,7 @@ public class GameplayTests : IDisposable
 			scene.LakeMap = null;
 			scene.Until(() => MessageQueue.ActiveQueue == null, "the loadout");
 			scene.Lake.Leave();
-			ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
+			GameStart.ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
 			scene.Until(() => scene.LakeMap && scene.LakeMap.Info.LocationName.text == "Minnetonka Dock", "the lake map again");
 			scene.LakeMap.Info.GoFish();
 			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the outing again");

@@ -41,7 +41,7 @@ public class SauronClientTests : IDisposable
 		observers.Add(NotificationCenter.DefaultCenter.AddObserver(handler, notificationName));
 	}
 
-	static SauronBehaviour StartSauron(string pushRegistrationID = null)
+	public static SauronBehaviour StartSauron(string pushRegistrationID = null)
 	{
 		GameObject host = new GameObject("Sauron");
 		SauronBehaviour behaviour = host.AddComponent<SauronBehaviour>();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Rebar.Config;
 using Rebar.Saving;
 using Rebar.Util;
@@ -16,10 +15,7 @@ public class SavingTests
 	static SavingTests()
 	{
 		EvaluatorVariablesInitialization.StaticInitialization();
-		AwardDataParser.Instance = new AldedexAwardDataParser();
 		TackleBox tackleBox = TackleBox.Instance;
-		CurrencyManager.Initialize();
-		InventoryManager.Initialize();
 	}
 
 	public SavingTests()
@@ -35,12 +31,9 @@ public class SavingTests
 
 	static AldedexSaveManager NewManager(bool wipe = false)
 	{
-		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		if (wipe && File.Exists(RecordPath))
 			File.Delete(RecordPath);
-		new AldedexSaveManager();
-		AldedexSaveManager.Instance.IdentityProvider = IdentityProviderFacebook.Instance;
-		return AldedexSaveManager.Instance;
+		return GameStart.NewSaveManager();
 	}
 
 	static SaveGame NamedGame(AldedexSaveManager manager, string name)
@@ -245,6 +238,7 @@ public class SavingTests
 		Assert.Contains(differences, d => d.ToString().Contains("PlayerName"));
 		Assert.Contains(differences, d => d.ToString().Contains("ImperialUnits"));
 	}
+
 	[Fact]
 	public void PurchasesLoadedFromTheRecordCountWithPurchasesAddedAfterLoading()
 	{

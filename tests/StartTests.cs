@@ -4,19 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Rebar.Saving;
-using Rebar.Sauron;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-public sealed class StartServer
-{
-	public readonly ServerStandIn Server = ServerStandIn.Shared;
-}
-
 // The start as host/ joins it: GameSplashScene's objects, the frame loop, the server stand-in and a fresh data folder.
 [Collection("Engine")]
-public class StartTests : IClassFixture<StartServer>, IDisposable
+public class StartTests : IDisposable
 {
 	class FishingUIProbe : SceneController
 	{
@@ -34,28 +28,19 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		}
 	}
 
-	readonly string server;
 	readonly List<string> levels = new List<string>();
 	UnityEngine.Audio.AudioMixer mixer;
 
-	public StartTests(StartServer fixture)
+	public StartTests()
 	{
-		server = fixture.Server.Url;
 		NewProcess(Path.Combine(Path.GetTempPath(), "aldedex-start-" + Guid.NewGuid().ToString("N")));
 		Application.LevelLoaded += LevelLoaded;
 	}
 
 	void NewProcess(string dataPath)
 	{
-		MessageQueue.GameMessages.Clear();
-		MessageQueue.SystemMessages.Clear();
-		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 		SauronShutdown.End();
-		Engine.Reset();
-		Engine.ServerUrl = server;
-		Engine.DataPath = dataPath;
-		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		GameStart.NewProcess(dataPath);
 		typeof(AldedexLocalNotifications).GetField("LaunchNotificationHandled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		FishingUIProbe.Settings = null;
 		levels.Clear();
@@ -93,21 +78,9 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		SauronShutdown.End();
 	}
 
-	static Dialog ShownDialog(Func<Dialog, bool> which, string what)
-	{
-		Dialog shown = null;
-		Assert.True(Engine.StepUntil(() => (shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed && which(d))) != null, 3000), what + " was not shown");
-		return shown;
-	}
-
 	static Dialog ShownDialog(string message, string what)
 	{
-		return ShownDialog(d => d.MessageBox != null && d.Message.StartsWith(message), what);
-	}
-
-	static Dialog ShownDialog(string name)
-	{
-		return ShownDialog(d => d.name.StartsWith(name), name);
+		return GameStart.ShownDialog(d => d.MessageBox != null && d.Message.StartsWith(message), what);
 	}
 
 	static SaveGame Save
@@ -118,7 +91,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	void StartAndWaitForTheSignInOffer()
 	{
 		Application.LoadLevel(GameSplashScene.Name);
-		ShownDialog("TutorialOrLogin");
+		GameStart.ShownDialog("TutorialOrLogin");
 	}
 
 	void ReloadTo(string level)
@@ -132,7 +105,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	public void Job1_AFreshStartOffersSignInBeforeTheTutorialAndNoGoesToTheTutorialLake()
 	{
 		Application.LoadLevel(GameSplashScene.Name);
-		ShownDialog("TutorialOrLogin").No();
+		GameStart.ShownDialog("TutorialOrLogin").No();
 
 		Assert.True(Engine.StepUntil(() => FishingUIProbe.Settings != null, 3000));
 		Assert.Contains("FishingUI", levels);
@@ -191,7 +164,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 		MessageQueue.GameMessages.QueueMessage("Keep fishing?", "Game", results.Add);
 		MessageQueue.SystemMessages.QueueAlert("The server is down.", "System", results.Add);
 
-		Dialog system = ShownDialog(d => d.Message == "The server is down.", "the system alert");
+		Dialog system = GameStart.ShownDialog(d => d.Message == "The server is down.", "the system alert");
 		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => d.Message == "Keep fishing?");
 		system.Yes();
 		Assert.Equal(DialogResult.Yes, results.Single().Result);
@@ -232,7 +205,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	{
 		StartAndWaitForTheSignInOffer();
 		Save.Tutorials.Step(TutorialStep.LiveWellViewed);
-		ShownDialog(d => d.Message == "See your top fish.", "the live well tip").Yes();
+		GameStart.ShownDialog(d => d.Message == "See your top fish.", "the live well tip").Yes();
 		Save.Tutorials.Step(TutorialStep.LiveWellViewed);
 		Engine.Step(10);
 		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => !d.Dismissed && d.Message == "See your top fish.");
@@ -251,7 +224,7 @@ public class StartTests : IClassFixture<StartServer>, IDisposable
 	long SignInAndRegisterForTeamPlay()
 	{
 		Application.LoadLevel(GameSplashScene.Name);
-		ShownDialog("TutorialOrLogin").Yes();
+		GameStart.ShownDialog("TutorialOrLogin").Yes();
 		Assert.True(Engine.StepUntil(() => Save.Identity.ID != null && Save.GameData.Player.PlayerName != null, 3000));
 		bool loggedIn = false;
 		Rebar.Sauron.TeamPlay.Error failed = null;

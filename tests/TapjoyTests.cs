@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
-using Rebar.Saving;
 using UnityEngine;
 using Xunit;
 
@@ -14,11 +12,7 @@ public class TapjoyTests
 	{
 		Engine.Reset();
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-tapjoy-test-" + Guid.NewGuid().ToString("N"));
-		AwardDataParser.Instance = new AldedexAwardDataParser();
-		CurrencyManager.Initialize();
-		InventoryManager.Initialize();
-		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		var premium = new AldedexSaveManager().CurrentSaveGame.Currency.Premium;
+		var premium = GameStart.NewSaveManager().CurrentSaveGame.Currency.Premium;
 
 		GameObject tapjoy = new GameObject("Tapjoy");
 		tapjoy.AddComponent<CSTapjoyInit>();

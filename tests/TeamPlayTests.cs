@@ -9,7 +9,6 @@ using Rebar.Sauron;
 using Rebar.Sauron.TeamPlay;
 using Rebar.Util;
 using UnityEngine;
-using AldedexServer;
 using Xunit;
 
 // One test per job of team play (issue 7), then the rules they rest on: through TeamPlay, TeamPlaySession and TournamentGame, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer); each test plays as its own linked account.
@@ -24,9 +23,8 @@ public class TeamPlayTests : IDisposable
 		Engine.Reset();
 		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
-		AwardDataParser.Instance = new AldedexAwardDataParser();
 		StartSauron();
-		game = NewManager().CurrentSaveGame;
+		game = GameStart.NewSaveManager().CurrentSaveGame;
 		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
 		Assert.True(Engine.StepUntil(() => game.Identity.ID != null && game.GameData.Player.PlayerName != null));
 		game.Identity.ID += "-" + Guid.NewGuid().ToString("N");
@@ -43,26 +41,11 @@ public class TeamPlayTests : IDisposable
 
 	static void StartSauron()
 	{
-		GameObject host = new GameObject("Sauron");
-		SauronBehaviour behaviour = host.AddComponent<SauronBehaviour>();
-		behaviour.encryptionKey = SharedSettings.EncryptionKey;
-		behaviour.defaultAndroidAppConfigFile = Resources.Load<TextAsset>("SauronDefaultConfig");
-		behaviour.AppID = "aldedex";
-		behaviour.BuildType = "DEV";
-		behaviour.EnableAndroidAnalytics = false;
 		bool inboxLoaded = false;
 		object inbox = NotificationCenter.DefaultCenter.AddObserver(note => inboxLoaded = true, InboxManager.InboxMessagesLoadedNotification);
-		host.SendMessage("DoInitialization");
+		SauronClientTests.StartSauron();
 		Assert.True(Engine.StepUntil(() => inboxLoaded && RequestParameters.Instance.UserID != 0, 3000));
 		NotificationCenter.DefaultCenter.RemoveObserver(inbox);
-	}
-
-	static AldedexSaveManager NewManager()
-	{
-		typeof(AbstractSaveManager).GetField("abstractInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		var manager = new AldedexSaveManager();
-		manager.IdentityProvider = IdentityProviderFacebook.Instance;
-		return manager;
 	}
 
 	static void Done(Func<bool> done)
