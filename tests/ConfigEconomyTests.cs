@@ -22,16 +22,7 @@ public class ConfigEconomyTests
 
 	static SaveGame FreshGame()
 	{
-		if (AldedexSaveManager.Instance == null) {
-			CurrencyManager.Initialize();
-			InventoryManager.Initialize();
-			new AldedexSaveManager();
-		}
-		else {
-			AldedexSaveManager.ResetInstanceForTest(null);
-			AldedexSaveManager.LoadDataForTest();
-		}
-		return AldedexSaveManager.Instance.CurrentSaveGame;
+		return GameStart.NewSaveManager().CurrentSaveGame;
 	}
 
 	[Fact]
