@@ -6,8 +6,8 @@ using System.Text;
 namespace Rebar.Util
 {
     /// <summary>
-    /// Reads big-endian data in the format of Java's DataInputStream. The BinaryReader overloads
-    /// are big-endian too.
+    /// Reads big-endian data in the format of Java's DataInputStream; ReadInt32, ReadInt64 and
+    /// ReadUInt64 are big-endian too.
     /// A segment (BeginSegment(length) ... EndSegment()) limits reads to the next length bytes: a read
     /// past its end, or an EndSegment before all of it was read, skips to the end of the segment,
     /// closes it and throws a SegmentException.
@@ -114,11 +114,6 @@ namespace Rebar.Util
             return buffer[0];
         }
 
-        public override sbyte ReadSByte()
-        {
-            return (sbyte)ReadByte();
-        }
-
         public short ReadShort()
         {
             return (short)ReadBigEndian(2);
@@ -149,34 +144,9 @@ namespace Rebar.Util
             return ReadBigEndian(8);
         }
 
-        public float ReadFloat()
-        {
-            return BitConverter.Int32BitsToSingle(ReadInt());
-        }
-
-        public override double ReadDouble()
-        {
-            return BitConverter.Int64BitsToDouble(ReadLong());
-        }
-
-        public override short ReadInt16()
-        {
-            return ReadShort();
-        }
-
-        public override ushort ReadUInt16()
-        {
-            return (ushort)ReadUnsignedShort();
-        }
-
         public override int ReadInt32()
         {
             return ReadInt();
-        }
-
-        public override uint ReadUInt32()
-        {
-            return (uint)ReadUnsignedInt();
         }
 
         public override long ReadInt64()
@@ -187,11 +157,6 @@ namespace Rebar.Util
         public override ulong ReadUInt64()
         {
             return ReadUnsignedLong();
-        }
-
-        public override float ReadSingle()
-        {
-            return ReadFloat();
         }
 
         /// <summary>

@@ -1,11 +1,10 @@
-using System;
 using System.IO;
 using System.Text;
 
 namespace Rebar.Util
 {
     /// <summary>
-    /// Writes big-endian data in the format of Java's DataOutputStream. The BinaryWriter overloads
+    /// Writes big-endian data in the format of Java's DataOutputStream; Write(long) and Write(ulong)
     /// are big-endian too. WriteUTF(null) writes the empty string.
     /// </summary>
     public class ExtendedDataOutputStream : BinaryWriter
@@ -14,11 +13,6 @@ namespace Rebar.Util
 
         public ExtendedDataOutputStream(Stream output) : base(output, new UTF8Encoding(false, true))
         {
-        }
-
-        public void WriteBoolean(bool value)
-        {
-            OutStream.WriteByte(value ? (byte)1 : (byte)0);
         }
 
         public void WriteByte(int value)
@@ -49,16 +43,6 @@ namespace Rebar.Util
         public void WriteUnsignedLong(ulong value)
         {
             WriteBigEndian(value, 8);
-        }
-
-        public void WriteFloat(float value)
-        {
-            WriteInt(BitConverter.SingleToInt32Bits(value));
-        }
-
-        public void WriteDouble(double value)
-        {
-            WriteLong(BitConverter.DoubleToInt64Bits(value));
         }
 
         /// <summary>
@@ -104,31 +88,6 @@ namespace Rebar.Util
             OutStream.Write(bytes, 0, bytes.Length);
         }
 
-        public override void Write(bool value)
-        {
-            WriteBoolean(value);
-        }
-
-        public override void Write(short value)
-        {
-            WriteShort(value);
-        }
-
-        public override void Write(ushort value)
-        {
-            WriteShort(value);
-        }
-
-        public override void Write(int value)
-        {
-            WriteInt(value);
-        }
-
-        public override void Write(uint value)
-        {
-            WriteUnsignedInt(value);
-        }
-
         public override void Write(long value)
         {
             WriteLong(value);
@@ -137,16 +96,6 @@ namespace Rebar.Util
         public override void Write(ulong value)
         {
             WriteUnsignedLong(value);
-        }
-
-        public override void Write(float value)
-        {
-            WriteFloat(value);
-        }
-
-        public override void Write(double value)
-        {
-            WriteDouble(value);
         }
 
         private void WriteBigEndian(ulong value, int count)

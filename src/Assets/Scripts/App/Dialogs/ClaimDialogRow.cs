@@ -51,13 +51,13 @@ public class ClaimDialogRow : GenericClaimDialogRow
         return gameObject;
     }
 
-    public virtual void Claim()
+    public void Claim()
     {
         if (Award == null)
         {
             return;
         }
-        var contents = SaveGame.UnclaimedAwards.Claim(Award);
+        var contents = ClaimAward();
         Award = null;
         ClaimButton.gameObject.SetActive(false);
         Claimed(SaveGame);
@@ -66,5 +66,10 @@ public class ClaimDialogRow : GenericClaimDialogRow
             AwardSoundManager.PlaySoundForClaimingAward(contents);
         }
         gameObject.SetActive(false);
+    }
+
+    protected virtual AwardData ClaimAward()
+    {
+        return SaveGame.UnclaimedAwards.Claim(Award);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Rebar.Saving;
 
@@ -33,20 +32,8 @@ public class ClaimDialogTournamentRow : ClaimDialogRow
         return gameObject;
     }
 
-    public override void Claim()
+    protected override AwardData ClaimAward()
     {
-        if (Award == null)
-        {
-            return;
-        }
-        var contents = SaveGame.UnclaimedAwards.Claim(Award, Tournament);
-        Award = null;
-        ClaimButton.gameObject.SetActive(false);
-        Claimed(SaveGame);
-        if (contents != null)
-        {
-            AwardSoundManager.PlaySoundForClaimingAward(contents);
-        }
-        gameObject.SetActive(false);
+        return SaveGame.UnclaimedAwards.Claim(Award, Tournament);
     }
 }
