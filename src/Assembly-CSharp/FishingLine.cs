@@ -69,7 +69,7 @@ public class FishingLine : InventoryItem
         else
         {
             string[] n = Name.Split(' ');
-            string maxHit = Array.Find(n, w => w.Length > 0 && char.IsDigit(w[0])) ?? string.Empty;
+            string maxHit = n[n.Length - 2];
             int hit;
             if (!int.TryParse(maxHit, out hit))
                 hit = 4;

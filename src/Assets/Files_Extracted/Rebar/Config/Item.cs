@@ -147,8 +147,8 @@ public class Item {
 		ResourceInfo ri = resources.Get(resourceScene, (ResourceInfo)null);
 		if (ri != null) {
 			ri.Loading = false;
-			Resources.UnloadAsset(ri.LoadedResource);
 			ri.LoadedResource = null;
+			Resources.UnloadAsset(ri.LoadedResource);
 		}
 	}
 
