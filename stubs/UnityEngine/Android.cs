@@ -1,22 +1,12 @@
-// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy, AndroidJNI): no device is here, so calls answer plain values, or a C# stand-in of the Java class does.
+// Stand-in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI): no device is here, so calls answer plain values, or a C# stand-in of the Java class does.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine
 {
-	public delegate void AndroidJavaRunnable();
-
 	public struct jvalue
 	{
-		public bool z;
-		public byte b;
-		public char c;
-		public short s;
-		public int i;
-		public long j;
-		public float f;
-		public double d;
 		public IntPtr l;
 	}
 
@@ -61,16 +51,6 @@ namespace UnityEngine
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
 		{
 			return Convert<ReturnType>(Invoke(null, methodName, args));
-		}
-
-		public FieldType Get<FieldType>(string fieldName)
-		{
-			return Answer<FieldType>();
-		}
-
-		public FieldType GetStatic<FieldType>(string fieldName)
-		{
-			return Answer<FieldType>();
 		}
 
 		public void Dispose() { }
@@ -135,16 +115,6 @@ namespace UnityEngine
 	public class AndroidJavaClass : AndroidJavaObject
 	{
 		public AndroidJavaClass(string className) : base(className, true) { }
-	}
-
-	public class AndroidJavaProxy
-	{
-		public readonly AndroidJavaClass javaInterface;
-
-		public AndroidJavaProxy(AndroidJavaClass javaInterface)
-		{
-			this.javaInterface = javaInterface;
-		}
 	}
 
 	public static class AndroidJNI

@@ -12,12 +12,11 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		public int shortNameHash { get; internal set; }
-		public float normalizedTime { get; internal set; }
 	}
 
 	public class AnimatorControllerParameter
 	{
-		public string name { get; set; }
+		public string name { get; }
 
 		public int nameHash
 		{
@@ -33,7 +32,7 @@ namespace UnityEngine
 		private AnimatorStateInfo state;
 
 		public float speed { get; set; } = 1f;
-		public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
+		public AnimatorControllerParameter[] parameters { get; } = new AnimatorControllerParameter[0];
 		public List<StateMachineBehaviour> behaviours { get; } = new List<StateMachineBehaviour>();
 
 		public static int StringToHash(string name)
@@ -90,7 +89,6 @@ namespace UnityEngine
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
 			state.shortNameHash = stateNameHash;
-			state.normalizedTime = normalizedTime;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

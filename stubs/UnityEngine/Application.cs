@@ -55,16 +55,10 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static string productName { get { return "Aldedex"; } }
-		public static string companyName { get { return "Valdarel"; } }
 		public static string unityVersion { get { return "5.3.8f1"; } }
-		public static string version { get { return "1.0.1"; } }
-		public static string bundleIdentifier { get { return "com.valdarel.aldedex"; } }
 		public static NetworkReachability internetReachability { get { return Engine.InternetReachability; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 
 		public static void OpenURL(string url)
 		{
@@ -76,7 +70,6 @@ namespace UnityEngine
 			Engine.QuitRequested = true;
 		}
 
-		public static int loadedLevel { get { return Engine.LevelIndex(currentLevelName); } }
 		public static string loadedLevelName { get { return currentLevelName; } }
 
 		public static void LoadLevel(string name) { Engine.RequestLevelLoad(name, false, false); }
@@ -86,7 +79,6 @@ namespace UnityEngine
 
 		internal static void LevelWasLoaded(string name, bool additive)
 		{
-			Engine.LevelIndex(name);
 			if (!additive) {
 				currentLevelName = name;
 			}

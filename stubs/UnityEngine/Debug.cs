@@ -21,17 +21,8 @@ namespace UnityEngine
 		}
 
 		public static void Log(object message) { Write(LogType.Log, Text(message), null); }
-		public static void Log(object message, Object context) { Write(LogType.Log, Text(message), null); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, Text(message), null); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, Text(message), null); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
-		public static void LogWarningFormat(Object context, string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
 		public static void LogError(object message) { Write(LogType.Error, Text(message), null); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, Text(message), null); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
-		public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
 
 		public static void LogException(Exception exception) { LogException(exception, null); }
 		public static void LogException(Exception exception, Object context)
@@ -39,27 +30,15 @@ namespace UnityEngine
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.ToString());
 		}
 
-		public static void Assert(bool condition)
-		{
-			if (!condition) {
-				Write(LogType.Assert, "Assertion failed", null);
-			}
-		}
 		public static void Assert(bool condition, object message)
 		{
 			if (!condition) {
 				Write(LogType.Assert, Text(message), null);
 			}
 		}
-		public static void Assert(bool condition, object message, Object context) { Assert(condition, message); }
 
-		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
 	}
 }

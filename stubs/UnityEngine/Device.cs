@@ -9,18 +9,17 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
 	}
 
 	public static class Screen
 	{
-		public static int width { get; set; } = 1280;
-		public static int height { get; set; } = 720;
-		public static float dpi { get; set; } = 96f;
+		public static int width { get; } = 1280;
+		public static int height { get; } = 720;
+		public static float dpi { get; } = 96f;
 
 		public static Resolution currentResolution
 		{
-			get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
+			get { return new Resolution { width = width, height = height }; }
 		}
 	}
 
@@ -121,14 +120,6 @@ namespace UnityEngine
 	{
 		private readonly uint u32_0, u32_1, u32_2, u32_3;
 
-		public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3)
-		{
-			this.u32_0 = u32_0;
-			this.u32_1 = u32_1;
-			this.u32_2 = u32_2;
-			this.u32_3 = u32_3;
-		}
-
 		public bool isValid
 		{
 			get { return u32_0 != 0 || u32_1 != 0 || u32_2 != 0 || u32_3 != 0; }
@@ -151,7 +142,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static long maximumAvailableDiskSpace { get; set; } = 4L * 1024 * 1024 * 1024;
+		public static long maximumAvailableDiskSpace { get; } = 4L * 1024 * 1024 * 1024;
 		public static long spaceOccupied { get; set; }
 
 		public static long spaceFree

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -19,10 +18,8 @@ namespace UnityEngine
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
 		static readonly List<AsyncOperation> pendingOperations = new List<AsyncOperation>();
 		static readonly List<WWW> pendingRequests = new List<WWW>();
-		static readonly Dictionary<string, int> levelIndices = new Dictionary<string, int>();
 		static string dataPath;
 		static string serverUrl;
-		static string resourcesPath;
 
 		public static float FrameDeltaTime { get; set; } = 1f / 60f;
 
@@ -33,8 +30,6 @@ namespace UnityEngine
 		public static NetworkReachability InternetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static List<string> OpenedUrls { get; } = new List<string>();
-
-		public static int MainThreadId { get; private set; } = Thread.CurrentThread.ManagedThreadId;
 
 		public static string DataPath
 		{
@@ -65,11 +60,7 @@ namespace UnityEngine
 
 		public static string ResourcesPath
 		{
-			get { return resourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources"); }
-			set {
-				resourcesPath = value;
-				Resources.ClearCache();
-			}
+			get { return Path.Combine(AppContext.BaseDirectory, "Resources"); }
 		}
 
 		public static void Step()
@@ -181,7 +172,6 @@ namespace UnityEngine
 				request.Dispose();
 			}
 			pendingRequests.Clear();
-			levelIndices.Clear();
 			OpenedUrls.Clear();
 			Resources.ClearCache();
 			Time.m_Time = Time.m_UnscaledTime = Time.m_FixedTime = Time.m_LevelLoadTime = 0;
@@ -243,23 +233,10 @@ namespace UnityEngine
 			return operation;
 		}
 
-		internal static int LevelIndex(string name)
-		{
-			if (!levelIndices.TryGetValue(name, out int index)) {
-				index = levelIndices.Count;
-				levelIndices[name] = index;
-			}
-			return index;
-		}
-
 		static void RunPendingLoads()
 		{
 			while (pendingLoads.Count > 0) {
 				PendingLoad load = pendingLoads[0];
-				if (load.operation != null && !load.operation.allowSceneActivation) {
-					load.operation.m_Progress = 0.9f;
-					return;
-				}
 				pendingLoads.RemoveAt(0);
 				if (!load.additive) {
 					foreach (Transform root in roots.ToArray()) {

@@ -311,8 +311,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			foreach (GameObject go in Engine.SceneObjects()) {
@@ -321,17 +319,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject go in Engine.SceneObjects()) {
-				if (go.m_Tag == tag && go.activeInHierarchy) {
-					found.Add(go);
-				}
-			}
-			return found.ToArray();
 		}
 	}
 }

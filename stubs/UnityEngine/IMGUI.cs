@@ -49,14 +49,14 @@ namespace UnityEngine
 
 	public sealed class GUISkin : ScriptableObject
 	{
-		public GUIStyle label { get; set; } = new GUIStyle();
-		public GUIStyle button { get; set; } = new GUIStyle();
-		public GUIStyle toggle { get; set; } = new GUIStyle();
+		public GUIStyle label { get; } = new GUIStyle();
+		public GUIStyle button { get; } = new GUIStyle();
+		public GUIStyle toggle { get; } = new GUIStyle();
 	}
 
 	public class GUI
 	{
-		public static GUISkin skin { get; set; } = new GUISkin();
+		public static GUISkin skin { get; } = new GUISkin();
 	}
 
 	public class GUILayout

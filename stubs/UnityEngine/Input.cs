@@ -21,9 +21,8 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
+		public Vector2 position { get; }
+		public Vector2 deltaPosition { get; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -36,7 +35,7 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; set; }
 		public static Touch[] touches { get; set; } = new Touch[0];
-		public static bool touchSupported { get; set; }
+		public static bool touchSupported { get; }
 
 		public static int touchCount
 		{

@@ -7,12 +7,6 @@ namespace UnityEngine
 
 		private int mask;
 
-		public int value
-		{
-			get { return mask; }
-			set { mask = value; }
-		}
-
 		public static implicit operator int(LayerMask mask)
 		{
 			return mask.mask;
