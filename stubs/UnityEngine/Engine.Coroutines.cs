@@ -169,11 +169,6 @@ namespace UnityEngine
 			invokes.RemoveAll(e => (object)e.owner == (object)owner && (methodName == null || e.methodName == methodName));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			return invokes.Exists(e => (object)e.owner == (object)owner && (methodName == null || e.methodName == methodName));
-		}
-
 		static void RunInvokes()
 		{
 			foreach (InvokeEntry entry in invokes.ToArray()) {

@@ -6,22 +6,10 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
 	public abstract class UnityEventBase
 	{
 		protected readonly List<Delegate> listeners = new List<Delegate>();
-
-		public void RemoveAllListeners()
-		{
-			listeners.Clear();
-		}
-
-		public int GetPersistentEventCount()
-		{
-			return 0;
-		}
 
 		protected Delegate[] Snapshot()
 		{
@@ -33,7 +21,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void Invoke()
 		{
 			foreach (var d in Snapshot()) {
@@ -46,37 +33,10 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 		public void Invoke(T0 arg0)
 		{
 			foreach (var d in Snapshot()) {
 				((UnityAction<T0>)d)(arg0);
-			}
-		}
-	}
-
-	[Serializable]
-	public abstract class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { listeners.Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1)
-		{
-			foreach (var d in Snapshot()) {
-				((UnityAction<T0, T1>)d)(arg0, arg1);
-			}
-		}
-	}
-
-	[Serializable]
-	public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { listeners.Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-		{
-			foreach (var d in Snapshot()) {
-				((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
 			}
 		}
 	}

@@ -12,14 +12,6 @@ namespace UnityEngine
 		public float m03, m13, m23, m33;
 
 		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-		public static Matrix4x4 identity
-		{
-			get {
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = m.m11 = m.m22 = m.m33 = 1f;
-				return m;
-			}
-		}
 
 		public float this[int row, int column]
 		{
@@ -111,17 +103,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			Vector3 v = MultiplyPoint3x4(point);
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			w = 1f / w;
-			return v * w;
-		}
-
 		public Vector3 MultiplyPoint3x4(Vector3 point)
 		{
 			return new Vector3(
@@ -147,15 +128,6 @@ namespace UnityEngine
 				}
 			}
 			return m;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-		{
-			return new Vector4(
-				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
 		}
 
 		public override string ToString()

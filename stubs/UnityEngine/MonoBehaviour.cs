@@ -6,24 +6,12 @@ namespace UnityEngine
 {
 	public partial class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) {
 				throw new NullReferenceException("routine is null");
 			}
 			return Engine.StartCoroutine(this, routine, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine(methodName, null);
 		}
 
 		public Coroutine StartCoroutine(string methodName, object value)
@@ -36,19 +24,9 @@ namespace UnityEngine
 			return Engine.StartCoroutine(this, routine, methodName);
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			Engine.StopCoroutines(this, c => c.routine == routine);
-		}
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			Engine.StopCoroutines(this, c => c == routine);
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			Engine.StopCoroutines(this, c => c.methodName == methodName);
 		}
 
 		public void StopAllCoroutines()
@@ -74,16 +52,6 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName)
 		{
 			Engine.CancelInvokes(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Engine.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Engine.IsInvoking(this, methodName);
 		}
 	}
 
@@ -135,41 +103,5 @@ namespace UnityEngine
 		public bool MoveNext() { return keepWaiting; }
 
 		public virtual void Reset() { }
-	}
-
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		float waitUntilTime;
-
-		public WaitForSecondsRealtime(float time)
-		{
-			waitUntilTime = Time.realtimeSinceStartup + time;
-		}
-
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < waitUntilTime; } }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitUntil(Func<bool> predicate)
-		{
-			this.predicate = predicate;
-		}
-
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			this.predicate = predicate;
-		}
-
-		public override bool keepWaiting { get { return predicate(); } }
 	}
 }

@@ -75,16 +75,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			lock (sync) {
-				Load();
-				Remove(key);
-				floats[key] = value;
-				Write();
-			}
-		}
-
 		public static void SetString(string key, string value)
 		{
 			lock (sync) {
@@ -104,7 +94,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue)
 		{
 			lock (sync) {
@@ -127,15 +116,6 @@ namespace UnityEngine
 			lock (sync) {
 				Load();
 				return ints.ContainsKey(key) || floats.ContainsKey(key) || strings.ContainsKey(key);
-			}
-		}
-
-		public static void DeleteKey(string key)
-		{
-			lock (sync) {
-				Load();
-				Remove(key);
-				Write();
 			}
 		}
 

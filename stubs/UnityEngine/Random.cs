@@ -17,8 +17,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void InitState(int seed) { Random.seed = seed; }
-
 		public static float value { get { return (float)generator.NextDouble(); } }
 
 		public static Vector3 onUnitSphere

@@ -72,7 +72,7 @@ namespace UnityEngine
 	{
 		public string text { get; set; }
 		public int fontSize { get; set; }
-		public Font font { get; set; }
+		public Font font { get; }
 	}
 
 	public sealed class TrailRenderer : Renderer
@@ -115,12 +115,6 @@ namespace UnityEngine
 			floats[name] = value;
 		}
 
-		public float GetFloat(string name)
-		{
-			float value;
-			return floats.TryGetValue(name, out value) ? value : 0f;
-		}
-
 		public void SetColor(string name, Color value)
 		{
 			colors[name] = value;
@@ -135,12 +129,6 @@ namespace UnityEngine
 		public void SetVector(string name, Vector4 value)
 		{
 			vectors[name] = value;
-		}
-
-		public Vector4 GetVector(string name)
-		{
-			Vector4 value;
-			return vectors.TryGetValue(name, out value) ? value : new Vector4(0f, 0f, 0f, 0f);
 		}
 	}
 
@@ -214,12 +202,6 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		public bool Create()
-		{
-			created = true;
-			return true;
-		}
-
 		public bool IsCreated()
 		{
 			return created;
@@ -247,12 +229,10 @@ namespace UnityEngine
 	public sealed class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = pivot };
+			return new Sprite { texture = texture };
 		}
 	}
 
@@ -348,7 +328,7 @@ namespace UnityEngine
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
-			Vector3 p = Rotate(Conjugate(transform.rotation), Sub(position, transform.position));
+			Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
 			float halfHeight = HalfHeightAt(p.z);
 			float halfWidth = halfHeight * aspect;
 			return new Vector3(0.5f + p.x / halfWidth * 0.5f, 0.5f + p.y / halfHeight * 0.5f, p.z);
@@ -359,7 +339,7 @@ namespace UnityEngine
 			float halfHeight = HalfHeightAt(position.z);
 			float halfWidth = halfHeight * aspect;
 			Vector3 p = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
-			return Add(transform.position, Rotate(transform.rotation, p));
+			return transform.position + transform.rotation * p;
 		}
 
 		public Vector3 ScreenToViewportPoint(Vector3 position)
@@ -377,21 +357,11 @@ namespace UnityEngine
 			return ViewportToWorldPoint(ScreenToViewportPoint(position));
 		}
 
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			return ViewportToScreenPoint(WorldToViewportPoint(position));
-		}
-
 		public Ray ViewportPointToRay(Vector3 position)
 		{
 			Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
 			Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane + 1f));
-			return new Ray(near, Sub(far, near));
-		}
-
-		public Ray ScreenPointToRay(Vector3 position)
-		{
-			return ViewportPointToRay(ScreenToViewportPoint(position));
+			return new Ray(near, far - near);
 		}
 
 		private float HalfHeightAt(float distance)
@@ -400,36 +370,6 @@ namespace UnityEngine
 				return orthographicSize;
 			}
 			return (float)Math.Tan(fieldOfView * Math.PI / 360.0) * distance;
-		}
-
-		private static Vector3 Add(Vector3 a, Vector3 b)
-		{
-			return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-		}
-
-		private static Vector3 Sub(Vector3 a, Vector3 b)
-		{
-			return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		}
-
-		private static Quaternion Conjugate(Quaternion q)
-		{
-			Quaternion r = q;
-			r.x = -q.x;
-			r.y = -q.y;
-			r.z = -q.z;
-			return r;
-		}
-
-		private static Vector3 Rotate(Quaternion q, Vector3 v)
-		{
-			float tx = 2f * (q.y * v.z - q.z * v.y);
-			float ty = 2f * (q.z * v.x - q.x * v.z);
-			float tz = 2f * (q.x * v.y - q.y * v.x);
-			return new Vector3(
-				v.x + q.w * tx + (q.y * tz - q.z * ty),
-				v.y + q.w * ty + (q.z * tx - q.x * tz),
-				v.z + q.w * tz + (q.x * ty - q.y * tx));
 		}
 	}
 
@@ -459,8 +399,8 @@ namespace UnityEngine
 
 	public sealed class Gradient
 	{
-		public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-		public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+		public GradientColorKey[] colorKeys { get; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+		public GradientAlphaKey[] alphaKeys { get; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
 		public Color Evaluate(float time)
 		{
@@ -472,7 +412,7 @@ namespace UnityEngine
 					} else {
 						GradientColorKey a = colorKeys[i - 1], b = colorKeys[i];
 						float t = b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f;
-						c = new Color(a.color.r + (b.color.r - a.color.r) * t, a.color.g + (b.color.g - a.color.g) * t, a.color.b + (b.color.b - a.color.b) * t, 1f);
+						c = Color.Lerp(a.color, b.color, t);
 					}
 					break;
 				}
@@ -484,7 +424,7 @@ namespace UnityEngine
 					if (i > 0) {
 						GradientAlphaKey a = alphaKeys[i - 1], b = alphaKeys[i];
 						float t = b.time > a.time ? (time - a.time) / (b.time - a.time) : 1f;
-						alpha = a.alpha + (b.alpha - a.alpha) * t;
+						alpha = Mathf.Lerp(a.alpha, b.alpha, t);
 					}
 					break;
 				}

@@ -171,11 +171,6 @@ namespace UnityEngine
 			return placeholder;
 		}
 
-		public static Object[] LoadAll(string path)
-		{
-			return LoadAll(path, typeof(Object));
-		}
-
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			List<Object> found = new List<Object>();
@@ -189,15 +184,6 @@ namespace UnityEngine
 						}
 					}
 				}
-			}
-			return found.ToArray();
-		}
-
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			List<T> found = new List<T>();
-			foreach (Object asset in LoadAll(path, typeof(T))) {
-				found.Add((T)asset);
 			}
 			return found.ToArray();
 		}

@@ -99,16 +99,11 @@ namespace UnityEngine
 	public struct UIVertex
 	{
 		public Vector3 position;
-		public Vector3 normal;
-		public Color32 color;
 		public Vector2 uv0;
-		public Vector2 uv1;
-		public Vector4 tangent;
 	}
 
 	public struct UICharInfo
 	{
-		public Vector2 cursorPos;
 		public float charWidth;
 	}
 
@@ -116,12 +111,11 @@ namespace UnityEngine
 	{
 		public int startCharIdx;
 		public int height;
-		public float topY;
 	}
 
 	public sealed class TextGenerator
 	{
-		public Rect rectExtents { get; set; }
+		public Rect rectExtents { get; }
 
 		public UILineInfo[] GetLinesArray()
 		{
@@ -213,8 +207,6 @@ namespace UnityEngine.UI
 
 		public Font font { get; set; }
 		public int fontSize { get; set; } = 14;
-		public FontStyle fontStyle { get; set; }
-		public TextAnchor alignment { get; set; }
 
 		public TextGenerator cachedTextGenerator
 		{
@@ -253,7 +245,7 @@ namespace UnityEngine.UI
 		public override void ModifyMesh(VertexHelper vh) { }
 	}
 
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		public enum Transition
 		{
@@ -281,8 +273,6 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerDown(PointerEventData eventData) { }
 		public virtual void OnPointerUp(PointerEventData eventData) { }
-		public virtual void OnPointerEnter(PointerEventData eventData) { }
-		public virtual void OnPointerExit(PointerEventData eventData) { }
 	}
 
 	public struct ColorBlock
@@ -306,20 +296,15 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Button : Selectable, IPointerClickHandler
+	public class Button : Selectable
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
 
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			onClick.Invoke();
-		}
+		public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 	}
 
-	public class Toggle : Selectable, IPointerClickHandler
+	public class Toggle : Selectable
 	{
 		public enum ToggleTransition
 		{
@@ -334,7 +319,7 @@ namespace UnityEngine.UI
 
 		public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
 		public ToggleGroup group { get; set; }
-		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+		public ToggleEvent onValueChanged { get; } = new ToggleEvent();
 
 		public bool isOn
 		{
@@ -346,13 +331,6 @@ namespace UnityEngine.UI
 				}
 				m_IsOn = value;
 				onValueChanged.Invoke(value);
-			}
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (interactable) {
-				isOn = !isOn;
 			}
 		}
 	}
@@ -371,7 +349,7 @@ namespace UnityEngine.UI
 
 		public float minValue { get; set; }
 		public float maxValue { get; set; } = 1f;
-		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+		public SliderEvent onValueChanged { get; } = new SliderEvent();
 
 		public float value
 		{
@@ -390,7 +368,7 @@ namespace UnityEngine.UI
 
 	public class Scrollbar : Selectable
 	{
-		public float size { get; set; } = 0.2f;
+		public float size { get; } = 0.2f;
 	}
 
 	public class InputField : Selectable
@@ -403,8 +381,8 @@ namespace UnityEngine.UI
 
 		private string m_Text = string.Empty;
 
-		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+		public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
+		public SubmitEvent onEndEdit { get; } = new SubmitEvent();
 
 		public string text
 		{
@@ -423,8 +401,8 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
-		public RectTransform content { get; set; }
-		public Vector2 velocity { get; set; }
+		public RectTransform content { get; }
+		public Vector2 velocity { get; }
 		public float horizontalNormalizedPosition { get; set; }
 		public float verticalNormalizedPosition { get; set; }
 	}
@@ -435,7 +413,7 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+		public Vector2 cellSize { get; } = new Vector2(100f, 100f);
 		public int constraintCount { get; set; } = 2;
 	}
 

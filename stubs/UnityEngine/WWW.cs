@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -165,9 +164,6 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url) { cacheVersion = version }; }
 		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url) { cacheVersion = version }; }
-
-		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
-		public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
 	}
 
 	public sealed class WWWForm
