@@ -1,5 +1,4 @@
 // Stand-in for Unity's animation (Animator, AnimatorStateInfo, StateMachineBehaviour, AnimationCurve): plain holders of the values that the code sets and reads, and curves evaluated from their keys.
-using System;
 using System.Collections.Generic;
 using System.Text;
 

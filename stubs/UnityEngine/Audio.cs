@@ -1,5 +1,4 @@
 // Stand-in for Unity's audio (AudioSource, AudioClip, AudioListener, UnityEngine.Audio mixers): plain holders of the values that the code sets and reads; nothing is heard.
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine.Audio;

@@ -30,13 +30,6 @@ namespace UnityEngine
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.ToString());
 		}
 
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition) {
-				Write(LogType.Assert, Text(message), null);
-			}
-		}
-
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: script messages found by reflection (private too), cached per type, and SendMessage.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -126,15 +125,6 @@ namespace UnityEngine
 			if (!received && options == SendMessageOptions.RequireReceiver) {
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
-		}
-
-		internal static IEnumerator CallForEnumerator(MonoBehaviour mb, string methodName, object value)
-		{
-			MethodInfo m = PickMethod(mb.GetType(), methodName, value, out bool withArgument);
-			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType)) {
-				return null;
-			}
-			return (IEnumerator)m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, withArgument ? new[] { value } : null, null);
 		}
 	}
 }

@@ -254,7 +254,7 @@ namespace UnityEngine
 				}
 				mb.startCalled = true;
 				if (CallMessage(MessagesOf(mb).Start, mb) is System.Collections.IEnumerator routine && mb.m_GameObject.activeState) {
-					StartCoroutine(mb, routine, null);
+					StartCoroutine(mb, routine);
 				}
 			}
 		}

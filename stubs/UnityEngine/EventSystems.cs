@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.EventSystems: the event system, event data and the pointer and drag handler interfaces.
-using UnityEngine;
-
 namespace UnityEngine.EventSystems
 {
 	public abstract class UIBehaviour : MonoBehaviour

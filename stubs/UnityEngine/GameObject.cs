@@ -100,25 +100,6 @@ namespace UnityEngine
 			return (T)(object)GetComponent(typeof(T));
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components) {
-				for (Type t = c.GetType(); t != null; t = t.BaseType) {
-					if (t.Name == type || t.FullName == type) {
-						return c;
-					}
-				}
-			}
-			return null;
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> found = new List<Component>();
-			CollectComponents(type, found);
-			return found.ToArray();
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> found = new List<T>();
@@ -145,8 +126,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			if (!includeInactive && !activeInHierarchy) {
@@ -166,9 +145,6 @@ namespace UnityEngine
 		}
 
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
@@ -221,30 +197,6 @@ namespace UnityEngine
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
-		public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
-
-		public Component[] GetComponentsInParent(Type type, bool includeInactive)
-		{
-			List<Component> found = new List<Component>();
-			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent) {
-				if (includeInactive || t.gameObject.activeInHierarchy) {
-					t.gameObject.CollectComponents(type, found);
-				}
-			}
-			return found.ToArray();
-		}
-
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> found = new List<T>();
-			foreach (Component c in GetComponentsInParent(typeof(T), includeInactive)) {
-				found.Add((T)(object)c);
-			}
-			return found.ToArray();
-		}
-
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
@@ -253,19 +205,6 @@ namespace UnityEngine
 			Engine.SendMessage(new[] { this }, methodName, value, options);
 		}
 
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			List<GameObject> targets = new List<GameObject>();
-			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent) {
-				targets.Add(t.gameObject);
-			}
-			Engine.SendMessage(targets, methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
@@ -305,16 +244,6 @@ namespace UnityEngine
 			}
 			foreach (GameObject go in Engine.SceneObjects()) {
 				if (go.name == name && go.activeInHierarchy) {
-					return go;
-				}
-			}
-			return null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in Engine.SceneObjects()) {
-				if (go.m_Tag == tag && go.activeInHierarchy) {
 					return go;
 				}
 			}

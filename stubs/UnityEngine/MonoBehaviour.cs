@@ -11,17 +11,7 @@ namespace UnityEngine
 			if (routine == null) {
 				throw new NullReferenceException("routine is null");
 			}
-			return Engine.StartCoroutine(this, routine, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			IEnumerator routine = Engine.CallForEnumerator(this, methodName, value);
-			if (routine == null) {
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			return Engine.StartCoroutine(this, routine, methodName);
+			return Engine.StartCoroutine(this, routine);
 		}
 
 		public void StopCoroutine(Coroutine routine)
@@ -63,7 +53,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string methodName;
 		internal readonly System.Collections.Generic.Stack<IEnumerator> stack = new System.Collections.Generic.Stack<IEnumerator>();
 		internal bool finished;
 		internal Engine.WaitKind wait;

@@ -88,21 +88,9 @@ namespace UnityEngine
 		{
 			return Engine.Instantiate(original, null, false, false, Vector3.zero, Quaternion.identity);
 		}
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Engine.Instantiate(original, parent, false, false, Vector3.zero, Quaternion.identity);
-		}
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Engine.Instantiate(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-		}
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Engine.Instantiate(original, null, true, true, position, rotation);
-		}
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Engine.Instantiate(original, parent, true, true, position, rotation);
 		}
 		public static T Instantiate<T>(T original) where T : Object
 		{

@@ -10,14 +10,12 @@ namespace UnityEngine
 	{
 		static readonly object sync = new object();
 		static Dictionary<string, int> ints;
-		static Dictionary<string, float> floats;
 		static Dictionary<string, string> strings;
-		static readonly JsonSerializerOptions options = new JsonSerializerOptions { WriteIndented = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals };
+		static readonly JsonSerializerOptions options = new JsonSerializerOptions { WriteIndented = true };
 
 		sealed class Stored
 		{
 			public Dictionary<string, int> ints { get; set; }
-			public Dictionary<string, float> floats { get; set; }
 			public Dictionary<string, string> strings { get; set; }
 		}
 
@@ -45,14 +43,13 @@ namespace UnityEngine
 				Debug.LogWarning("PlayerPrefs could not be read: " + e.Message);
 			}
 			ints = stored?.ints ?? new Dictionary<string, int>();
-			floats = stored?.floats ?? new Dictionary<string, float>();
 			strings = stored?.strings ?? new Dictionary<string, string>();
 		}
 
 		static void Write()
 		{
 			Directory.CreateDirectory(Engine.DataPath);
-			Stored stored = new Stored { ints = ints, floats = floats, strings = strings };
+			Stored stored = new Stored { ints = ints, strings = strings };
 			string temp = FilePath + ".tmp";
 			File.WriteAllText(temp, JsonSerializer.Serialize(stored, options));
 			File.Move(temp, FilePath, true);
@@ -61,7 +58,6 @@ namespace UnityEngine
 		static void Remove(string key)
 		{
 			ints.Remove(key);
-			floats.Remove(key);
 			strings.Remove(key);
 		}
 
@@ -94,14 +90,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static float GetFloat(string key, float defaultValue)
-		{
-			lock (sync) {
-				Load();
-				return floats.TryGetValue(key, out float value) ? value : defaultValue;
-			}
-		}
-
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue)
 		{
@@ -115,7 +103,7 @@ namespace UnityEngine
 		{
 			lock (sync) {
 				Load();
-				return ints.ContainsKey(key) || floats.ContainsKey(key) || strings.ContainsKey(key);
+				return ints.ContainsKey(key) || strings.ContainsKey(key);
 			}
 		}
 
@@ -124,7 +112,6 @@ namespace UnityEngine
 			lock (sync) {
 				Load();
 				ints.Clear();
-				floats.Clear();
 				strings.Clear();
 				Write();
 			}

@@ -347,11 +347,6 @@ namespace UnityEngine
 			return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
 		}
 
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-		}
-
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
 			return ViewportToWorldPoint(ScreenToViewportPoint(position));

@@ -171,23 +171,6 @@ namespace UnityEngine
 			return placeholder;
 		}
 
-		public static Object[] LoadAll(string path, Type systemTypeInstance)
-		{
-			List<Object> found = new List<Object>();
-			lock (sync) {
-				string prefix = Key(path);
-				foreach (string key in new List<string>(Index().Keys)) {
-					if (prefix.Length == 0 || key == prefix || key.StartsWith(prefix + "/", StringComparison.Ordinal)) {
-						Object asset = LoadLocked(key, systemTypeInstance);
-						if (asset != null) {
-							found.Add(asset);
-						}
-					}
-				}
-			}
-			return found.ToArray();
-		}
-
 		public static ResourceRequest LoadAsync(string path)
 		{
 			return LoadAsync(path, typeof(Object));

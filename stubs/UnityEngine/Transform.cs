@@ -190,8 +190,6 @@ namespace UnityEngine
 
 		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
-		public Vector3 TransformPoint(Vector3 position) { return localToWorldMatrix.MultiplyPoint3x4(position); }
-		public Vector3 InverseTransformPoint(Vector3 position) { return worldToLocalMatrix.MultiplyPoint3x4(position); }
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
@@ -212,11 +210,6 @@ namespace UnityEngine
 			}
 		}
 		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			Vector3 worldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
-			rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
-		}
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
