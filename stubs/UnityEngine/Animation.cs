@@ -1,5 +1,4 @@
 // Stand-in for Unity's animation (Animator, AnimatorStateInfo, StateMachineBehaviour, AnimationCurve): plain holders of the values that the code sets and reads, and curves evaluated from their keys.
-using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -12,12 +11,11 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		public int shortNameHash { get; internal set; }
-		public float normalizedTime { get; internal set; }
 	}
 
 	public class AnimatorControllerParameter
 	{
-		public string name { get; set; }
+		public string name { get; }
 
 		public int nameHash
 		{
@@ -33,7 +31,7 @@ namespace UnityEngine
 		private AnimatorStateInfo state;
 
 		public float speed { get; set; } = 1f;
-		public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
+		public AnimatorControllerParameter[] parameters { get; } = new AnimatorControllerParameter[0];
 		public List<StateMachineBehaviour> behaviours { get; } = new List<StateMachineBehaviour>();
 
 		public static int StringToHash(string name)
@@ -90,7 +88,6 @@ namespace UnityEngine
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
 			state.shortNameHash = stateNameHash;
-			state.normalizedTime = normalizedTime;
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

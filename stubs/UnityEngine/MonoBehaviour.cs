@@ -6,49 +6,17 @@ namespace UnityEngine
 {
 	public partial class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) {
 				throw new NullReferenceException("routine is null");
 			}
-			return Engine.StartCoroutine(this, routine, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine(methodName, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			IEnumerator routine = Engine.CallForEnumerator(this, methodName, value);
-			if (routine == null) {
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			return Engine.StartCoroutine(this, routine, methodName);
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			Engine.StopCoroutines(this, c => c.routine == routine);
+			return Engine.StartCoroutine(this, routine);
 		}
 
 		public void StopCoroutine(Coroutine routine)
 		{
 			Engine.StopCoroutines(this, c => c == routine);
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			Engine.StopCoroutines(this, c => c.methodName == methodName);
 		}
 
 		public void StopAllCoroutines()
@@ -75,16 +43,6 @@ namespace UnityEngine
 		{
 			Engine.CancelInvokes(this, methodName);
 		}
-
-		public bool IsInvoking()
-		{
-			return Engine.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Engine.IsInvoking(this, methodName);
-		}
 	}
 
 	public class YieldInstruction
@@ -95,7 +53,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string methodName;
 		internal readonly System.Collections.Generic.Stack<IEnumerator> stack = new System.Collections.Generic.Stack<IEnumerator>();
 		internal bool finished;
 		internal Engine.WaitKind wait;
@@ -135,41 +92,5 @@ namespace UnityEngine
 		public bool MoveNext() { return keepWaiting; }
 
 		public virtual void Reset() { }
-	}
-
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		float waitUntilTime;
-
-		public WaitForSecondsRealtime(float time)
-		{
-			waitUntilTime = Time.realtimeSinceStartup + time;
-		}
-
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < waitUntilTime; } }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitUntil(Func<bool> predicate)
-		{
-			this.predicate = predicate;
-		}
-
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			this.predicate = predicate;
-		}
-
-		public override bool keepWaiting { get { return predicate(); } }
 	}
 }

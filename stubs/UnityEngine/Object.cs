@@ -38,8 +38,6 @@ namespace UnityEngine
 
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID() { return instanceId; }
-
 		internal bool IsAlive { get { return !isDestroyed; } }
 
 		internal Object CloneObject()
@@ -90,41 +88,17 @@ namespace UnityEngine
 		{
 			return Engine.Instantiate(original, null, false, false, Vector3.zero, Quaternion.identity);
 		}
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Engine.Instantiate(original, parent, false, false, Vector3.zero, Quaternion.identity);
-		}
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Engine.Instantiate(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-		}
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Engine.Instantiate(original, null, true, true, position, rotation);
-		}
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Engine.Instantiate(original, parent, true, true, position, rotation);
 		}
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Instantiate((Object)original);
 		}
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent);
-		}
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
-		}
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation);
-		}
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation, parent);
 		}
 
 		public static void Destroy(Object obj)
