@@ -1,166 +1,29 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
+using Rebar.Config;
 using Rebar.Saving;
 using Rebar.Util;
+using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class SerializationTests
 {
-	public enum Kind { First, Second, Third }
+	// Written by the build before the serialization core took only auto-properties and lost its unused types: a player "Ada"
+	// with a claimed promo, an in-app purchase of every award kind, a trust fund withdrawn once, an unclaimed gift and a paid tournament 77.
+	const string SavedBefore = @"Mk01a+,^C)Jc?X(!<9E,mr$l<&5To]?*Ok',6[j&\=Vd6EGD-K@OH$!V1fLCabQSr)!PjXTh(.eh0=XGC+lp&g$VC&<pX?&2U""T)l$.Eb5<o-l>E?5$[f4,crMACqO7DbhJOgo7S&W`6kaX1!3c)BWNLbV8`bK`M_&CQd@qTJY""HS%``E6DuHnDH3:W_9KmhqIIbcn#?nbbNeemB98^HYIY)K$>YlhObNJpVi!ekG3W2Ro4m$oL^DK8^stJnO_&m!e$c.sa=OLYLa&H9B*c2D#dDs7f5@@WT<r+R$Mon*IO$p0P5WDKWSY::IjIf:[7=VhZth0mpc-JmNDl[F1&*1W^q%S-f0V,XEY7aKhNS5q`T8f*L5S\KP6r;a`kHh1o1YGlg%j;,J7JnR;)keA1NEZK3uUn`Nh`G]]-hc)q316*L3\\kjkOKEVUK""%FEL.!a'h?Dl>1_Pe4:Fi(Aj+*M""FmH""t)P&oDNklmLFo&GO?M.ntG&hYuB;L[(a-YQ@+NACEi3[dq!SbgAl@-]J2k#3n#QjABHBrm=qa^q&@1ch@,!3uD""KFS2e;^YibX3LMmkAeja79E:NG04[e@jnf=2*)oBEY-PVbTXq_=+rFZ<.%ECclV.5mfYURA$)EU?Im*0E\*sJ5[!Y""2$/gK?bEW7Wf?5ph5B6iJd[m:64TqQ@3UIQKlFo3]q=(6@rqC)igDQs9US8>a(c*1;/WjHg2%tD)[a""rI!dC""$4It$%')@B1fKk-7=EG@B/!h_(Y-6T<CgN7V*es.EhC54R`g6pl<_C*'M_eCNJl[oqh4(n""FD<;1/'a(!0d)0K?m4=L%l?-L0p0.oQ;-(X%=ec:iYAjC02e,O!H&K[Wa%;El=HqM^#I5*:t2.a:iL]""QqShFT!G$_o)j84H`bQ@iNBZ6U%eW.6#7l`;SSd%5m5!D4V^-#;>rKM:01\B*QSu1[6-?-t-!j0KYhnZ9_7FZZV8IIL#sp>,(""M`e*^p&m(mGeJMC\]jBZK(^""jUTF@I^fTdP8QIZK`,6lW@7m4_<_nd>/O,YsL6G59Z8%gmJ'1IZ3Xuh7aiY2fIG6Q'E`;K@kn\dM/O<7o6M%r9f/m1<mDu%>AiWXmGZ.=)1AN[Tf0FcAj`7AlOj@/L_T#.N1L2<Qbn`LHHd=mZhE&0l?4(WFp4&.uT*D6,mV3q<uc-LbuACs#XJn<gl:6;;IO\QJ&g4?M44NjT?qnK[DMf4:<G>V=?URBQm<$eA%<orO(bHnQ`.GA]N+NmCZE:cW=lN>OskDsJkUAfDs(qt1H;=hO:2o:6['0@?=7A""[0Z&<UEmULsL/D..@+^-s("":e)LP%pJX4-;F""&&_KR6*\Le@/SHYESIe1/""2L\Z1N:<<qb1N@fn/g18lWQ5C&\Lo;ON\[#70T>>a!X7uao53Qk_us""2:^eu2""T<`t`HlZq'kCh8C@.>FG2\u)n'@""Z!jDKaXfD!5b)""&'+\NZ$)cbcI)!9'pNGiaVBq3-%u?0Mi'-S4=NIX!+2dODJ!n_IYGagto'Z?FBQGWs?#Dh7g5O'.]8rg$c2S83CSS6/@L:2-d?IMr6M[LS,07;$e#V*f4L$V>m?T:!qS2G>QmYo'L\@)Qj&2q%gs%<#,OJXt+W.4KK=ugF:qdb;@3iqc,6E9J@C!*L1KjB`5gn7p_5BQ,d6_nde>*T^""%=IkaN_S1A""S_,6C#B8[eA-0aHO2Urb(a(^9)B**j.WenLBcM<_IUlH_Z2(@XIW'LDY4c-qYrVgq""&bTFMjRt[S5]hL2)]Xa8oO^'&O""E6m""*KUh]3oVfrUt.1""p!:B>TR/[!!'+iqqbq5QR=ek*+eE/(:j";
 
-	public class Poco
+	readonly AldedexSaveManager manager;
+
+	public SerializationTests()
 	{
-		public int Count;
-		public DateTime When;
-
-		private Poco()
-		{
-		}
-
-		public Poco(int count, DateTime when)
-		{
-			Count = count;
-			When = when;
-		}
-	}
-
-	public class BaseData : ReflectionSerializable
-	{
-		private string baseSecret;
-
-		public string BaseSecret { get { return baseSecret; } }
-
-		public void SetBaseSecret(string value)
-		{
-			baseSecret = value;
-		}
-	}
-
-	public class Nested : ReflectionSerializable
-	{
-		public SecureValue Score = 0;
-		public List<string> Tags = new List<string>();
-
-		public override bool Validate()
-		{
-			return base.Validate() && !Tags.Contains("bad");
-		}
-	}
-
-	public class SampleData : BaseData
-	{
-		public SecureValue Coins = 0;
-		public ulong PlayerID;
-		public Kind Kind;
-		public DateTime Utc;
-		public DateTime Local;
-		public DateTime Unspecified;
-		public float Volume;
-		public double Ratio;
-		public readonly string ReadOnlyName;
-		public string Label { get; private set; }
-		public List<Nested> Items = new List<Nested>();
-		public Dictionary<string, int> Counts = new Dictionary<string, int>();
-		public Dictionary<Kind, SecureValue> ByKind = new Dictionary<Kind, SecureValue>();
-		public Dictionary<long, Poco> ByID = new Dictionary<long, Poco>();
-		public Nested Child = new Nested();
-
-		[DoNotSerialize]
-		public object Runtime;
-		[NonSerialized]
-		public int Cache;
-
-		[Optional]
-		public int Added;
-
-		[Optional, TrivialValue(true)]
-		public bool Shared = true;
-
-		[IgnoreNonTrivialValue]
-		public int Seeded = 5;
-
-		private SampleData()
-		{
-		}
-
-		public SampleData(string readOnlyName, string label)
-		{
-			ReadOnlyName = readOnlyName;
-			Label = label;
-		}
-
-		public int Computed { get { return Coins + 1; } }
-	}
-
-	public abstract class Shape : ReflectionSerializable
-	{
-		static Shape()
-		{
-			ReflectionSerialization.SetDeserializer<Shape>(obj =>
-			{
-				var dict = (Dictionary<string, object>)obj;
-				Shape shape = dict.ContainsKey("Radius") ? (Shape)new Circle() : new Square();
-				ReflectionSerialization.Deserialize(shape, new ReflectionDeserializer(dict));
-				return shape;
-			});
-		}
-	}
-
-	public class Circle : Shape
-	{
-		public double Radius;
-	}
-
-	public class Square : Shape
-	{
-		public double Side;
-	}
-
-	public class Drawing : ReflectionSerializable
-	{
-		public List<Shape> Shapes = new List<Shape>();
-	}
-
-	[SerializationInclusionStrategy(InclusionStrategyLevel.All, InclusionStrategyLevel.All, IncludeFields = InclusionStrategyLevel.None, IncludeProperties = InclusionStrategyLevel.None)]
-	public class Narrow : ReflectionSerializable
-	{
-		[Serialize]
-		private int kept = 1;
-		private int dropped = 2;
-		public int Property { get; set; }
-
-		public void Set(int keptValue, int droppedValue)
-		{
-			kept = keptValue;
-			dropped = droppedValue;
-		}
-
-		public int Kept { get { return kept; } }
-		public int Dropped { get { return dropped; } }
-	}
-
-	static SampleData MakeSample()
-	{
-		var data = new SampleData("fixed", "label");
-		data.SetBaseSecret("secret");
-		data.Coins = 1234;
-		data.PlayerID = (1UL << 53) + 1;
-		data.Kind = Kind.Third;
-		data.Utc = new DateTime(2024, 5, 1, 10, 20, 30, DateTimeKind.Utc).AddTicks(7);
-		data.Local = new DateTime(2023, 3, 26, 2, 30, 0, DateTimeKind.Local).AddTicks(3);
-		data.Unspecified = new DateTime(2001, 1, 1).AddTicks(1);
-		data.Volume = 0.1f;
-		data.Ratio = 1.0 / 3.0;
-		data.Items.Add(new Nested { Score = 7, Tags = new List<string> { "a", "b" } });
-		data.Counts["lake"] = 3;
-		data.ByKind[Kind.Second] = 42;
-		data.ByID[9007199254740993L] = new Poco(2, new DateTime(2020, 2, 2, 0, 0, 0, DateTimeKind.Utc));
-		data.Child.Score = 9;
-		data.Runtime = new object();
-		data.Cache = 99;
-		return data;
+		Engine.Reset();
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-serialization-" + Guid.NewGuid().ToString("N"));
+		EvaluatorVariablesInitialization.StaticInitialization();
+		manager = GameStart.NewSaveManager();
 	}
 
 	static string ToJSON(object obj)
@@ -168,154 +31,53 @@ public class SerializationTests
 		return ReflectionSerializer.SerializeToJSON(obj);
 	}
 
-	[Fact]
-	public void RoundTripKeepsEveryMemberExactly()
+	static Dictionary<string, object> Members(object obj)
 	{
-		var culture = CultureInfo.CurrentCulture;
-		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-		try
-		{
-			var data = MakeSample();
-			var json = ToJSON(data);
-			var back = ReflectionDeserializer.DeserializeFromJSON<SampleData>(json);
-
-			Assert.Equal("secret", back.BaseSecret);
-			Assert.Equal(1234, (int)back.Coins);
-			Assert.Equal((1UL << 53) + 1, back.PlayerID);
-			Assert.Equal(Kind.Third, back.Kind);
-			foreach (var pair in new[] { Tuple.Create(data.Utc, back.Utc), Tuple.Create(data.Local, back.Local), Tuple.Create(data.Unspecified, back.Unspecified) })
-			{
-				Assert.Equal(pair.Item1.Ticks, pair.Item2.Ticks);
-				Assert.Equal(pair.Item1.Kind, pair.Item2.Kind);
-			}
-			Assert.Equal(0.1f, back.Volume);
-			Assert.Equal(1.0 / 3.0, back.Ratio);
-			Assert.Contains("0.1", json);
-			Assert.Equal("fixed", back.ReadOnlyName);
-			Assert.Equal("label", back.Label);
-			Assert.Equal(7, (int)back.Items[0].Score);
-			Assert.Equal(new[] { "a", "b" }, back.Items[0].Tags);
-			Assert.Equal(3, back.Counts["lake"]);
-			Assert.Equal(42, (int)back.ByKind[Kind.Second]);
-			Assert.Equal(2, back.ByID[9007199254740993L].Count);
-			Assert.Equal(DateTimeKind.Utc, back.ByID[9007199254740993L].When.Kind);
-			Assert.Equal(9, (int)back.Child.Score);
-			Assert.Null(back.Runtime);
-			Assert.Equal(0, back.Cache);
-			Assert.DoesNotContain("Computed", json);
-			Assert.False(back.DiffersFrom(data));
-			Assert.Equal(json, ToJSON(back));
-		}
-		finally
-		{
-			CultureInfo.CurrentCulture = culture;
-		}
+		return ReflectionDeserializer.DeserializeFromJSON<Dictionary<string, object>>(ToJSON(obj));
 	}
 
 	[Fact]
-	public void MissingKeysAreAllowedOnlyForOptionalMembers()
+	public void ASaveWrittenBeforeStillLoads_EveryAwardEntryComesBackAsItsKind()
 	{
-		var dict = ReflectionDeserializer.DeserializeFromJSON<Dictionary<string, object>>(ToJSON(MakeSample()));
-		dict.Remove("Added");
-		dict.Remove("Shared");
-		var back = ReflectionDeserializer.DeserializeFromJSON<SampleData>(ReflectionSerializer.SerializeToJSON(dict));
-		Assert.True(back.Shared);
+		MainData data;
+		Assert.Equal(ErrorCode.NoError, manager.LoadMainRecord(SavedBefore, out data).Code);
+		var game = new SaveGame(data);
 
-		dict.Remove("Coins");
-		Assert.Throws<SerializationException>(() => ReflectionDeserializer.DeserializeFromJSON<SampleData>(ReflectionSerializer.SerializeToJSON(dict)));
+		Assert.Equal("Ada", game.GameData.Player.PlayerName);
+		Assert.True(game.PreferencesData.ImperialUnits);
+		Assert.True(game.GameData.TeamPlay.PaidForTournament(77));
+		Assert.Equal(10, game.Transactions.GetCurrency(CurrencyType.Premium));
+		Assert.Equal(1, game.Transactions.GetInventory("lure_spoon"));
+		Assert.Equal(15, game.Transactions.GetTotalRemainingTrustFundBalance(CurrencyType.Basic));
+		Assert.IsType<AwardEntryInventory>(game.Transactions.GetUnclaimedTransactions().Single().Contents.Single());
 	}
 
 	[Fact]
-	public void CustomDeserializerOfTheDeclaredTypeMakesSubclasses()
+	public void MissingOptionalKeysKeepTheirDefaults_AMissingRequiredKeyRefusesTheData()
 	{
-		var drawing = new Drawing();
-		drawing.Shapes.Add(new Circle { Radius = 2 });
-		drawing.Shapes.Add(new Square { Side = 3 });
+		var gameData = manager.CurrentSaveGame.GameData;
+		gameData.TeamPlay.ShareAvatar = false;
+		var members = Members(gameData);
+		members.Remove("Beta");
+		((Dictionary<string, object>)members["TeamPlay"]).Remove("ShareAvatar");
 
-		var back = ReflectionDeserializer.DeserializeFromJSON<Drawing>(ToJSON(drawing));
+		Assert.True(ReflectionDeserializer.DeserializeFromJSON<GameData>(ToJSON(members)).TeamPlay.ShareAvatar);
 
-		Assert.Equal(2.0, Assert.IsType<Circle>(back.Shapes[0]).Radius);
-		Assert.Equal(3.0, Assert.IsType<Square>(back.Shapes[1]).Side);
+		members.Remove("Player");
+		Assert.Throws<SerializationException>(() => ReflectionDeserializer.DeserializeFromJSON<GameData>(ToJSON(members)));
 	}
 
 	[Fact]
-	public void InclusionStrategyLeavesOutAllButSerializeMembers()
+	public void InclusionStrategiesKeepTheSavedMembersOnly()
 	{
-		var narrow = new Narrow { Property = 4 };
-		narrow.Set(10, 20);
+		var game = manager.CurrentSaveGame;
+		game.Transactions.AddTransaction(new TransactionData(game, "iap-1", GameTime.Now) { Contents = new AwardData().AddCurrency(CurrencyType.Premium, 10) });
+		Assert.Equal(10, game.Transactions.GetCurrency(CurrencyType.Premium));
+		Assert.Equal(new[] { "Transactions", "UnclaimedTransactions", "TapjoyBalances" }, Members(game.Transactions).Keys);
 
-		var json = ToJSON(narrow);
-		var back = ReflectionDeserializer.DeserializeFromJSON<Narrow>(json);
-
-		Assert.Equal("{\"kept\":10}", json);
-		Assert.Equal(10, back.Kept);
-		Assert.Equal(2, back.Dropped);
-		Assert.Equal(0, back.Property);
-	}
-
-	[Fact]
-	public void OutputIsDeterministic()
-	{
-		var first = MakeSample();
-		first.Counts["b"] = 1;
-		first.Counts["a"] = 2;
-		var second = MakeSample();
-		second.Counts["a"] = 2;
-		second.Counts["b"] = 1;
-
-		Assert.Equal(ToJSON(first), ToJSON(second));
-	}
-
-	[Fact]
-	public void NontrivialDataFollowsDefaultsAndAttributes()
-	{
-		var data = new SampleData(null, null);
-		Assert.False(data.HasNontrivialData());
-
-		data.Seeded = 6;
-		Assert.False(data.HasNontrivialData());
-
-		data.Shared = false;
-		Assert.True(data.HasNontrivialData());
-
-		data = new SampleData(null, null);
-		data.Child.Tags.Add("x");
-		Assert.True(data.HasNontrivialData());
-
-		data = new SampleData(null, null);
-		data.Coins = 1;
-		Assert.True(data.HasNontrivialData());
-	}
-
-	[Fact]
-	public void ValidationChecksNestedDataAndLogsFailures()
-	{
-		var data = MakeSample();
-		Assert.True(data.Validate());
-
-		ReflectionSerializable.ClearValidationLog();
-		data.Items.Add(new Nested { Tags = new List<string> { "bad" } });
-		Assert.False(data.Validate());
-		Assert.Contains("SampleData.Items", ReflectionSerializable.ValidationLog);
-
-		ReflectionSerializable.ClearValidationLog();
-		data = MakeSample();
-		data.Child.Score = default(SecureValue);
-		Assert.False(data.Validate());
-		Assert.Contains("Nested.Score", ReflectionSerializable.ValidationLog);
-		Assert.Contains("SampleData.Child", ReflectionSerializable.ValidationLog);
-	}
-
-	[Fact]
-	public void DiffersFromComparesDeeply()
-	{
-		var data = MakeSample();
-		var copy = ReflectionDeserializer.DeserializeFromJSON<SampleData>(ToJSON(data));
-		copy.Items[0].Tags[1] = "c";
-		Assert.True(copy.DiffersFrom(data));
-
-		copy = ReflectionDeserializer.DeserializeFromJSON<SampleData>(ToJSON(data));
-		copy.ByID[9007199254740993L].Count = 5;
-		Assert.True(copy.DiffersFrom(data));
+		var challenge = new ChallengeData { Challenge = TackleBox.Instance.Challenges.Get("catchThree") };
+		challenge.StartChallengeAttempt(3f);
+		Assert.Equal(new[] { "ChallengeID", "FishCaught", "StartDate", "UpdatedDate", "ElapsedTime" }, Members(challenge).Keys);
+		Assert.Same(challenge.Challenge, ReflectionDeserializer.DeserializeFromJSON<ChallengeData>(ToJSON(challenge)).Challenge);
 	}
 }

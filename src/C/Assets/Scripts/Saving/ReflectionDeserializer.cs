@@ -120,9 +120,6 @@ namespace Rebar.Saving
 		{
 			if (type == typeof(object))
 				return raw;
-			var underlying = Nullable.GetUnderlyingType(type);
-			if (underlying != null)
-				return raw == null ? null : ConvertValue(raw, underlying);
 			if (raw == null)
 			{
 				if (type.IsValueType)
@@ -140,22 +137,12 @@ namespace Rebar.Saving
 				return Enum.ToObject(type, raw is ulong ? raw : Convert.ToInt64(raw, CultureInfo.InvariantCulture));
 			}
 			if (type == typeof(DateTime))
-			{
-				if (raw is string)
-					return DateTime.Parse((string)raw, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 				return DecodeDateTime(Convert.ToInt64(raw, CultureInfo.InvariantCulture));
-			}
-			if (type == typeof(TimeSpan))
-				return TimeSpan.FromTicks(Convert.ToInt64(raw, CultureInfo.InvariantCulture));
-			if (type == typeof(Guid))
-				return new Guid((string)raw);
-			if (type == typeof(byte[]) && raw is string)
-				return Convert.FromBase64String((string)raw);
 			if (type == typeof(float))
 				return raw is string ? float.Parse((string)raw, CultureInfo.InvariantCulture) : (float)Convert.ToDouble(raw, CultureInfo.InvariantCulture);
 			if (type == typeof(double))
 				return raw is string ? double.Parse((string)raw, CultureInfo.InvariantCulture) : Convert.ToDouble(raw, CultureInfo.InvariantCulture);
-			if (type.IsPrimitive || type == typeof(decimal))
+			if (type.IsPrimitive)
 				return Convert.ChangeType(raw, type, CultureInfo.InvariantCulture);
 
 			var custom = ReflectionSerialization.FindDeserializer(type);
@@ -166,15 +153,6 @@ namespace Rebar.Saving
 					return result;
 			}
 
-			if (type.IsArray)
-			{
-				var elementType = type.GetElementType();
-				var list = AsList(raw, type);
-				var array = Array.CreateInstance(elementType, list.Count);
-				for (int i = 0; i < list.Count; ++i)
-					array.SetValue(ConvertValue(list[i], elementType), i);
-				return array;
-			}
 			if (!typeof(ReflectionSerializable).IsAssignableFrom(type))
 			{
 				var dictionaryType = FindGenericInterface(type, typeof(IDictionary<,>));
@@ -241,21 +219,13 @@ namespace Rebar.Saving
 				return key;
 			if (type.IsEnum)
 				return Enum.Parse(type, key);
-			if (type == typeof(Guid))
-				return new Guid(key);
 			return Convert.ChangeType(key, type, CultureInfo.InvariantCulture);
 		}
 
 		static object ConvertCollection(object raw, Type type, Type elementType)
 		{
 			var list = AsList(raw, type);
-			Type concrete = type;
-			if (type.IsInterface)
-			{
-				var setType = typeof(ISet<>).MakeGenericType(elementType);
-				concrete = (type == setType ? typeof(HashSet<>) : typeof(List<>)).MakeGenericType(elementType);
-			}
-			var collection = Activator.CreateInstance(concrete, true);
+			var collection = Activator.CreateInstance(type, true);
 			var add = typeof(ICollection<>).MakeGenericType(elementType).GetMethod("Add");
 			var arguments = new object[1];
 			foreach (var element in list)

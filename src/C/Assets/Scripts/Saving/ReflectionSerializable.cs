@@ -110,12 +110,11 @@ namespace Rebar.Saving
 				return ((SecureValue)value).HasNontrivialData(trivial);
 			if (value == null || trivial == null)
 				return value != trivial;
-			var valueType = Nullable.GetUnderlyingType(type) ?? type;
-			if (trivial.GetType() != valueType)
+			if (trivial.GetType() != type)
 			{
 				try
 				{
-					trivial = valueType.IsEnum ? Enum.ToObject(valueType, trivial) : Convert.ChangeType(trivial, valueType, CultureInfo.InvariantCulture);
+					trivial = type.IsEnum ? Enum.ToObject(type, trivial) : Convert.ChangeType(trivial, type, CultureInfo.InvariantCulture);
 				}
 				catch (Exception)
 				{
@@ -142,7 +141,7 @@ namespace Rebar.Saving
 			if (enumerable != null)
 				return enumerable.GetEnumerator().MoveNext();
 			var type = value.GetType();
-			if (type.IsPrimitive || type.IsEnum || value is DateTime || value is TimeSpan || value is decimal || value is Guid)
+			if (type.IsPrimitive || type.IsEnum || value is DateTime)
 				return !value.Equals(Activator.CreateInstance(type));
 			foreach (var member in ReflectionSerialization.GetMembers(type))
 			{
@@ -181,7 +180,7 @@ namespace Rebar.Saving
 			var serializable = a as ReflectionSerializable;
 			if (serializable != null)
 				return serializable.DiffersFrom((ReflectionSerializable)b);
-			if (a is string || a.GetType().IsPrimitive || a.GetType().IsEnum || a is DateTime || a is TimeSpan || a is decimal || a is Guid)
+			if (a is string || a.GetType().IsPrimitive || a.GetType().IsEnum || a is DateTime)
 				return !a.Equals(b);
 			var dictionaryA = a as IDictionary;
 			if (dictionaryA != null)

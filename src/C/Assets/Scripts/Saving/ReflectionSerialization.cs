@@ -8,7 +8,7 @@ namespace Rebar.Saving
 {
 	/// <summary>
 	/// The members that ReflectionSerializer and ReflectionDeserializer read and write: the instance fields of every
-	/// visibility and the read/write properties, walking the base classes first, in declaration order. A class may
+	/// visibility and the auto-properties with a setter, walking the base classes first, in declaration order. A class may
 	/// narrow this with SerializationInclusionStrategy; [Serialize] brings a member back, [DoNotSerialize] and
 	/// [NonSerialized] leave it out.
 	/// </summary>
@@ -205,9 +205,7 @@ namespace Rebar.Saving
 				{
 					var getter = property.GetGetMethod(true);
 					var setter = property.GetSetMethod(true);
-					if (getter == null || setter == null || property.GetIndexParameters().Length > 0 || property.Name.Contains("."))
-						continue;
-					if (getter.GetBaseDefinition().DeclaringType != getter.DeclaringType)
+					if (setter == null || t.GetField("<" + property.Name + ">k__BackingField", declared) == null)
 						continue;
 					if (!Included(property, getter.IsPublic && setter.IsPublic, propertyLevel, plist))
 						continue;

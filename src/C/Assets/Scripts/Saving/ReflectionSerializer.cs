@@ -84,9 +84,6 @@ namespace Rebar.Saving
 				case TypeCode.Boolean:
 					writer.WriteValue((bool)value);
 					return;
-				case TypeCode.Char:
-					writer.WriteValue(value.ToString());
-					return;
 				case TypeCode.SByte:
 				case TypeCode.Byte:
 				case TypeCode.Int16:
@@ -105,27 +102,9 @@ namespace Rebar.Saving
 				case TypeCode.Double:
 					writer.WriteValue((double)value);
 					return;
-				case TypeCode.Decimal:
-					writer.WriteValue((decimal)value);
-					return;
 				case TypeCode.DateTime:
 					writer.WriteValue(EncodeDateTime((DateTime)value));
 					return;
-			}
-			if (value is TimeSpan)
-			{
-				writer.WriteValue(((TimeSpan)value).Ticks);
-				return;
-			}
-			if (value is Guid)
-			{
-				writer.WriteValue(value.ToString());
-				return;
-			}
-			if (value is byte[])
-			{
-				writer.WriteValue(Convert.ToBase64String((byte[])value));
-				return;
 			}
 			var dictionary = value as IDictionary;
 			if (dictionary != null)

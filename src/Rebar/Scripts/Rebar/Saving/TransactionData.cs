@@ -41,7 +41,6 @@ namespace Rebar.Saving
             return true;
         }
 
-        [DoNotSerializeAttribute]
         public AwardData Contents {
             set {
                 contents = new TransactionAwardData(SaveGame, value);
