@@ -2,15 +2,6 @@ using UnityEngine;
 
 public class FishingLineBehavior : MonoBehaviour
 {
-	public enum LineState
-	{
-		Idle,
-		Cast,
-		InWater,
-		Hooked,
-		Caught
-	}
-
 	public Transform AttatchedTo;
 	public Transform Rod;
 	public Transform Boat;
@@ -23,10 +14,6 @@ public class FishingLineBehavior : MonoBehaviour
 	public float JigDuration = 0.2f;
 
 	public FishingLine ReferenceLine { get; set; }
-
-	public LineState State { get; private set; }
-	public CastResult CastResult { get; private set; }
-	public Vector3 CaughtPosition { get; private set; }
 
 	public bool Reeling { get; set; }
 	public float ReelInPercent { get; set; }
@@ -59,8 +46,6 @@ public class FishingLineBehavior : MonoBehaviour
 
 	public void Cast(CastResult castResult)
 	{
-		CastResult = castResult;
-		State = LineState.Cast;
 		PercentMoving = 1f;
 		Reeling = false;
 		ReelInPercent = 0f;
@@ -71,7 +56,6 @@ public class FishingLineBehavior : MonoBehaviour
 
 	public void HitWater()
 	{
-		State = LineState.InWater;
 	}
 
 	public void Jigged(Vector3 direction)
@@ -84,14 +68,11 @@ public class FishingLineBehavior : MonoBehaviour
 
 	public void Hooked()
 	{
-		State = LineState.Hooked;
 		PercentMoving = 1f;
 	}
 
 	public void Caught(Vector3 displayPosition)
 	{
-		State = LineState.Caught;
-		CaughtPosition = displayPosition;
 		TensionPercent = 0f;
 		ReelInPercent = 1f;
 	}
