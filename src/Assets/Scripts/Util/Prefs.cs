@@ -1,5 +1,6 @@
 using Rebar;
 using Rebar.Util;
+using Rebar.Identity;
 
 public class Prefs {
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using UnityEngine;
+using Rebar.Identity;
 
 namespace Rebar.Saving
 {

@@ -1,3 +1,5 @@
+using Rebar.Identity;
+
 namespace Rebar.Saving {
     using System;
     using Rebar.Sauron;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using Rebar.Util;
 using Rebar.Saving;
+using Rebar.Identity;
 
 namespace Rebar.Saving
 {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Rebar.Util;
 using Rebar.Saving;
+using Rebar.Identity;
 using System.IO;
 using ICSharpCode.SharpZipLib.GZip;
 using System.Runtime.Serialization.Formatters.Binary;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Rebar.Config;
 using Rebar.Util;
+using Rebar.Identity;
 using Amazon;
 using Amazon.CognitoIdentity;
 using Amazon.CognitoSync.SyncManager;
