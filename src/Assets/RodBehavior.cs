@@ -2,6 +2,6 @@ using UnityEngine;
 
 public class RodBehavior : MonoBehaviour
 {
-	public Transform Nub;
-	public Animator RodAnimator;
+    public Transform Nub;
+    public Animator RodAnimator;
 }

@@ -2,29 +2,29 @@ using UnityEngine;
 
 public abstract class CameraController : MonoBehaviour
 {
-	private Camera linkedCamera;
+    private Camera linkedCamera;
 
-	public Camera Camera
-	{
-		get
-		{
-			if (!linkedCamera)
-			{
-				LakeController lake = FindObjectOfType<LakeController>();
-				if (lake)
-				{
-					linkedCamera = lake.Camera3D;
-				}
-			}
-			return linkedCamera;
-		}
-	}
+    public Camera Camera
+    {
+        get
+        {
+            if (!linkedCamera)
+            {
+                LakeController lake = FindObjectOfType<LakeController>();
+                if (lake)
+                {
+                    linkedCamera = lake.Camera3D;
+                }
+            }
+            return linkedCamera;
+        }
+    }
 
-	public virtual void OnEnable()
-	{
-	}
+    public virtual void OnEnable()
+    {
+    }
 
-	public virtual void OnDisable()
-	{
-	}
+    public virtual void OnDisable()
+    {
+    }
 }

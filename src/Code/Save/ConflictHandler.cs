@@ -1,4 +1,3 @@
-namespace Rebar.Saving
-{
+namespace Rebar.Saving {
 	public delegate ConflictResolution ConflictHandler(string localRecord, string remoteRecord, string conflictKey);
 }

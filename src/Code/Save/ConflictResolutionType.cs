@@ -1,7 +1,5 @@
-namespace Rebar.Saving
-{
-	public enum ConflictResolutionType
-	{
+namespace Rebar.Saving {
+	public enum ConflictResolutionType {
 		Cancel,
 		Local,
 		Remote,

@@ -1,7 +1,5 @@
-namespace Rebar.Saving
-{
-	public enum CurrencyType
-	{
+namespace Rebar.Saving {
+	public enum CurrencyType {
 		Basic,
 		Premium,
 	}
