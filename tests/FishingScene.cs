@@ -321,6 +321,8 @@ public sealed class FishingScene : IDisposable
 		Shop.Rods = Filled<ShopPage>(root, "Rods");
 		Shop.Line = Filled<ShopPage>(root, "Line");
 		Shop.Funds = Filled<ShopPage>(root, "Funds");
+		Shop.Funds.ItemPrefab = Filled<ShopDisplayItem>(Shop.Funds.gameObject, "Item");
+		Shop.Funds.ItemPrefab.gameObject.SetActive(false);
 		Shop.Other = Filled<ShopPage>(root, "Other");
 		InventorySelectionController lures = Shop.Lures = Filled<InventorySelectionController>(root, "Lures");
 		lures.Grid.constraintCount = 3;

@@ -430,6 +430,26 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
+	public void Job8_ALicenceThePlayerCannotAfford_SpendsNothing_AndYesOnNotEnoughCoinsOpensTheShopOnItsFunds()
+	{
+		Lake tahoe = TackleBox.Instance.Lakes.Get("lakeTahoe");
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		Save.Lakes.UnlockLocations(2);
+		Save.Currency.Basic.Spend(Save.Currency.Basic.Balance - 60, "test");
+		using (FishingScene scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, Save, GlobeMapController.Settings())) {
+			scene.Until(() => scene.Globe && scene.Globe.SceneLoadTime != default(DateTime), "the globe map");
+			scene.Globe.GotoLakeMapForSoloPlay(tahoe);
+			GameStart.ShownDialog("NotEnoughBasicDialog").Yes();
+			scene.Until(() => scene.Shop && scene.Shop.Funds.ItemParent.childCount > 0, "the shop's funds page");
+			Assert.True(scene.Shop.Funds.gameObject.activeSelf);
+			Assert.Equal(60, Save.Currency.Basic.Balance);
+			Assert.False(tahoe.License.IsActive(Save));
+			Assert.Equal("Sack of Coins", scene.Shop.Funds.ItemParent.GetChild(0).GetComponent<ShopDisplayItem>().Name.text);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
 	public void Job8_TheGlobeMapJoinsATournament_TheLakeMapStartsItsGame_AndBackFromAnOutingResumesIt()
 	{
 		Lake minnetonka = TackleBox.Instance.LakeLocations.Get("minnetonkaDock").Lake;
