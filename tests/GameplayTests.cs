@@ -197,6 +197,42 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
+	public void Job3_ACatchThatWinsALureShowsWhichLure_AndTheMessagesQueuedAfterItRun()
+	{
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		Lure spoon = TackleBox.Instance.Inventory.Get<Lure>("lure_spoon");
+		using (FishingScene scene = CastAtMinnetonka(game)) {
+			JigAndHook(scene).GetComponent<FishSwimBehavior>().SetAwardedLure(spoon);
+			scene.Fight((fighting, tension) => tension < 0.5f);
+			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
+			scene.Lake.FishCaught.StartAnimateMeasurement();
+
+			LureWonDialog won = Assert.IsType<LureWonDialog>(GameStart.ShownDialog("LureWonDialog"));
+			Assert.Equal(spoon.Name, won.LureName.text);
+			Assert.Equal(1, Save.Inventory[spoon.ID]);
+			Assert.False(scene.Lake.FishCaught.SoloPlayButtons.activeSelf);
+			won.Yes();
+			scene.Until(() => scene.Lake.FishCaught.SoloPlayButtons.activeSelf, "the next cast's buttons");
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
+	public void Job3_YesterdaysSecretHotspotIsOfferedToKeep_NoDropsIt_AndTheOutingGoesOn()
+	{
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		Save.Lakes.DiscoverSecretHotspot(new SoloGame(Save, game.Lake, game.Location, game.ReferenceTime.AddDays(-1)));
+		using (FishingScene scene = StartOuting(game)) {
+			GameStart.ShownDialog("KeepHotspotDialog").No();
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
+			Assert.False(Save.Lakes.SecretHotspotNeedsResolution(game));
+			Assert.False(Save.Lakes.HasDiscoveredSecretHotspot(game));
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
 	public void Job4_TheLineSnapsInAFight_TheFishEscapesWithTheLureAndSomeLine()
 	{
 		SoloGame game = NewSoloGame("minnetonkaDock");
