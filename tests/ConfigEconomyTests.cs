@@ -222,7 +222,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job10_TheWeeksLakeReportAndThePoorHouseForAPlayerWhoCannotAffordALicence()
+	public void Job10_TheWeeksLakeReport_AndAPlayerWhoCannotAffordALicenceGetsTheCheapestFreeAfterTheStaticAdWhenNoVideoPlays()
 	{
 		SaveGame game = FreshGame();
 		var bonuses = TackleBox.Instance.WeeklyLakeBonuses;
@@ -231,19 +231,24 @@ public class ConfigEconomyTests
 		Assert.Null(bonuses.GetFromLake("lakeMinnetonka", evenWeek.AddDays(7)));
 		Assert.Equal("Yellow Perch love the Original Floater this week.", bonuses.GetFromLake("lakeTahoe", evenWeek.AddDays(7)).ReportText);
 
-		Assert.False(PoorHouse.HasNoAccessToLicenses(game));
 		game.Currency.Basic.Spend(game.Currency.Basic.Balance, "test");
-		Assert.True(PoorHouse.HasNoAccessToLicenses(game));
-		Assert.False(PoorHouse.GivingHandouts(PoorHouse.WorkReason.License));
-		ConfigurationFile.SetDesignConsoleOverride("PoorHouse.ShowAd.All", 0);
+		SoundManager.Initialize(FishingScene.Mixer());
+		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+		MessageQueue.SystemMessages.Clear();
+		Rebar.Sauron.Sauron.Initialize("config", null, null, null, "aldedex", "DEV", Rebar.Sauron.AppStore.Google, 0);
+		Lake cheapest = TackleBox.Instance.Lakes.Get("lakeTutorial");
 		try {
-			Assert.True(PoorHouse.GivingHandouts(PoorHouse.WorkReason.License));
+			using (FishingScene scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, game, GlobeMapController.Settings())) {
+				GameStart.ShownDialog(d => d.TitleText == "Handouts!", "the handout offer").Yes();
+				Assert.IsType<StaticAdDialog>(GameStart.ShownDialog("StaticAd")).ExitButtons[0].onClick.Invoke();
+				scene.Until(() => scene.LakeMap, "the cheapest lake's map");
+				Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+			}
 		}
 		finally {
-			ConfigurationFile.RemoveDesignConsoleOverride("PoorHouse.ShowAd.All");
+			SauronShutdown.End();
 		}
-		game.Expirables.PurchaseInGame(TackleBox.Instance.Lakes.Get("lakeTutorial").License);
-		Assert.False(PoorHouse.HasNoAccessToLicenses(game));
+		Assert.True(game.Lakes.HasLicenseForLake(cheapest));
 	}
 
 	[Fact]
