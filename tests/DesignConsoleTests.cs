@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Rebar;
 using Rebar.Config;
@@ -157,19 +156,18 @@ public class DesignConsoleTests : IDisposable
 	}
 
 	[Fact]
-	public void TheCloudSaveScreenSavesAndForceSavesOnTheLocalBacking()
+	public void TheCloudSaveScreenForceSavesAndSavesTheSignedInGameToTheCloud()
 	{
 		var displayer = OpenConsole();
+		var game = GameStart.SignInFromTheOffer();
 		displayer.Click("Cognito");
-		Assert.Contains(displayer.ControlTitles(), title => title.Contains("DOES NOT SUPPORT syncing") || title.Contains("NOT SUPPORTED"));
-		var path = Path.Combine(ApplicationUtils.PersistentDataPath, "FakeCognito", "Main", "Main");
-		Assert.False(File.Exists(path));
+		Assert.Contains("Cognito is enabled.", displayer.ControlTitles());
+		game.Currency.Basic.AwardInGame(5, "test");
 		displayer.Click("Force Save Now");
-		Assert.True(Engine.StepUntil(() => File.Exists(path)));
-		var forced = File.ReadAllText(path);
-		AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.PlayerName = "Saved Again";
+		Assert.True(Engine.StepUntil(() => GameStart.CloudSave() != null && GameStart.CloudSave().Currency.Basic.Balance == game.Currency.Basic.Balance));
+		game.GameData.Player.PlayerName = "Saved Again";
 		displayer.Click("Save If Necessary");
-		Assert.True(Engine.StepUntil(() => File.ReadAllText(path) != forced));
+		Assert.True(Engine.StepUntil(() => GameStart.CloudSave().GameData.Player.PlayerName == "Saved Again"));
 	}
 
 	[Fact]

@@ -10,7 +10,7 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-// The start as host/ joins it, against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console. Run starts a new install on a fresh data folder; Restart quits and starts again on the same one; End stops building the scenes when they load (GameSplashScene's objects, the other scenes' DialogRoot).
+// The start as host/ joins it, against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console. Run starts a new install on a fresh data folder for a new player; RunAnotherInstall does so for the same player; Restart quits and starts again on the same install (or the one given); End stops building the scenes when they load (GameSplashScene's objects, the other scenes' DialogRoot) and signs out.
 public static class GameStart
 {
 	static void LevelLoaded(string name, bool additive)
@@ -25,34 +25,54 @@ public static class GameStart
 
 	public static void Run()
 	{
-		FB.LogOut();
-		Start(Path.Combine(Path.GetTempPath(), "aldedex-test-" + Guid.NewGuid().ToString("N")));
+		NewPlayer();
+		Start(NewDataFolder());
 	}
 
-	public static void Restart()
+	public static void RunAnotherInstall()
+	{
+		Restart(NewDataFolder());
+	}
+
+	static string NewDataFolder()
+	{
+		return Path.Combine(Path.GetTempPath(), "aldedex-test-" + Guid.NewGuid().ToString("N"));
+	}
+
+	// The Facebook account that the next sign-in uses: one of its own, so that no other test's cloud save is linked to it.
+	public static void NewPlayer()
+	{
+		FB.TestUserId = Guid.NewGuid().ToString("N");
+	}
+
+	public static void Restart(string dataPath = null)
 	{
 		Engine.Quit();
-		Start(Engine.DataPath);
+		Start(dataPath ?? Engine.DataPath);
 	}
 
 	public static void End()
 	{
 		Application.LevelLoaded -= LevelLoaded;
+		if (IdentityProviderFacebook.Instance.Authenticated) {
+			IdentityProviderFacebook.Instance.Logout(null);
+		}
 	}
 
 	static void Start(string dataPath)
 	{
-		End();
+		Application.LevelLoaded -= LevelLoaded;
 		NewProcess(dataPath);
-		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
 		Application.LevelLoaded += LevelLoaded;
 		Application.LoadLevel(GameSplashScene.Name);
 		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
 	}
 
-	// What a new process starts without: no messages, a fresh engine on the server stand-in, nothing initialized, no save manager.
+	// What a new process starts without: no messages, a fresh engine on the server stand-in, nothing initialized, no Facebook session in memory, no save manager.
 	public static void NewProcess(string dataPath)
 	{
+		typeof(FB).GetProperty("IsInitialized").SetValue(null, false);
+		typeof(AccessToken).GetProperty("CurrentAccessToken").SetValue(null, null);
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -60,6 +80,7 @@ public static class GameStart
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Engine.DataPath = dataPath;
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
 		ClearSaveManager();
 	}
 
@@ -90,6 +111,28 @@ public static class GameStart
 	public static Dialog ShownDialog(string name)
 	{
 		return ShownDialog(d => d.name.StartsWith(name), name);
+	}
+
+	// Yes to the start's sign-in offer; the game is linked and synced when the player's name comes from the profile, and no alert follows.
+	public static SaveGame SignInFromTheOffer()
+	{
+		ShownDialog("TutorialOrLogin").Yes();
+		Assert.True(Engine.StepUntil(() => AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.PlayerName != null));
+		Engine.Step(2);
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => !d.Dismissed);
+		return AldedexSaveManager.Instance.CurrentSaveGame;
+	}
+
+	// The save in the server stand-in's Cognito dataset of this install's identity, or null.
+	public static SaveGame CloudSave()
+	{
+		string identity = ((CognitoUnitySaveBacking)AldedexSaveManager.Instance.Backing).CognitoIdentityID;
+		JsonNode record = JsonNode.Parse(File.ReadAllText(Path.Combine(ServerStandIn.Shared.DataFolder, "cognito.json")))["Datasets"][identity + "/Main"]?["Records"]["Main"];
+		MainData data;
+		if (record == null || AldedexSaveManager.Instance.LoadMainRecord((string)record["Value"], out data).Code != ErrorCode.NoError) {
+			return null;
+		}
+		return new SaveGame(data);
 	}
 
 	public static string UploadedGameDataKey()

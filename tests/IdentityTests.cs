@@ -10,6 +10,7 @@ using Rebar.Identity;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
@@ -26,24 +27,15 @@ public class IdentityTests : IDisposable
 		return AldedexSaveManager.Instance;
 	}
 
-	static SaveGame SignInFromTheOffer()
-	{
-		GameStart.Run();
-		GameStart.ShownDialog("TutorialOrLogin").Yes();
-		Assert.True(Engine.StepUntil(() => AldedexSaveManager.Instance.CurrentSaveGame.Identity.ID != null));
-		GameStart.ShownDialog("Dialog").Yes();
-		Engine.Step();
-		return AldedexSaveManager.Instance.CurrentSaveGame;
-	}
-
 	[Fact]
 	public void Job1_FacebookSigninLinksTheSaveAndFillsTheProfile_AnotherAccountStartsTheErrorFlow()
 	{
-		var game = SignInFromTheOffer();
+		GameStart.Run();
+		var game = GameStart.SignInFromTheOffer();
 		Assert.Equal("graph.facebook.com", game.Identity.Provider);
 		Assert.Equal(IdentityProviderFacebook.Instance.Identity, game.Identity.ID);
 		Assert.Equal("Test Angler", game.GameData.Player.PlayerName);
-		Assert.Equal(PlayerData.PlayerCharacterType.HumanMale, game.GameData.Player.Character);
+		Assert.Equal(PlayerData.PlayerCharacterType.HumanFemale, game.GameData.Player.Character);
 		Assert.Equal("graph.facebook.com:" + game.Identity.ID, game.TeamPlay.PlayerKey);
 
 		game.Identity.ID = "another-account";
@@ -55,9 +47,12 @@ public class IdentityTests : IDisposable
 	[Fact]
 	public void Job2_ThePreviousSessionIsRestoredOnTheNextStart_SwitchingAccountResetsTheGameAndClearsTheIdentity()
 	{
-		var linked = SignInFromTheOffer().Identity.ID;
+		GameStart.Run();
+		var linked = GameStart.SignInFromTheOffer().Identity.ID;
 		GameStart.Restart();
 		Assert.True(Engine.StepUntil(() => IdentityProviderFacebook.Instance.Authenticated));
+		Engine.Step(2);
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => !d.Dismissed);
 		var game = AldedexSaveManager.Instance.CurrentSaveGame;
 		Assert.Equal(linked, game.Identity.ID);
 		Assert.Equal("Test Angler", game.GameData.Player.PlayerName);
@@ -115,5 +110,24 @@ public class IdentityTests : IDisposable
 		Assert.EndsWith(fish.ReferenceFish.Name, (string)Everyplay.Metadata["Fish"]);
 		share.PressedShareFacebook();
 		Assert.Equal("I just caught " + fish, FB.SharedLinks.Last()["description"]);
+	}
+
+	[Fact]
+	public void Job5_SignOutFromSettingsSavesToTheCloudAndStartsAFreshGame_SigningBackInBringsTheSaveBack()
+	{
+		GameStart.Run();
+		var game = GameStart.SignInFromTheOffer();
+		game.Currency.Basic.AwardInGame(25, "test");
+		int coins = game.Currency.Basic.Balance;
+		var settings = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("SettingsDialog")).GetComponent<SettingsDialog>();
+		settings.Initialize(game);
+		settings.transform.Find("Box/FacebookLogout").GetComponent<Button>().onClick.Invoke();
+		GameStart.ShownDialog("SwitchAccountDialog").No();
+		Assert.True(Engine.StepUntil(() => AldedexSaveManager.Instance.CurrentSaveGame != game));
+		Assert.False(FB.IsLoggedIn);
+		Assert.Null(AldedexSaveManager.Instance.CurrentSaveGame.Identity.ID);
+		Assert.NotEqual(coins, AldedexSaveManager.Instance.CurrentSaveGame.Currency.Basic.Balance);
+
+		Assert.Equal(coins, GameStart.SignInFromTheOffer().Currency.Basic.Balance);
 	}
 }

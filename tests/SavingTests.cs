@@ -10,29 +10,21 @@ using Xunit;
 [Collection("Engine")]
 public class SavingTests
 {
-	static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "aldedex-saving-test-" + Guid.NewGuid().ToString("N"));
-
 	static SavingTests()
 	{
 		EvaluatorVariablesInitialization.StaticInitialization();
+		AwardDataParser.Instance = new AldedexAwardDataParser();
 		TackleBox tackleBox = TackleBox.Instance;
 	}
 
 	public SavingTests()
 	{
-		Engine.Reset();
-		Engine.DataPath = DataFolder;
+		GameStart.NewProcess(Path.Combine(Path.GetTempPath(), "aldedex-saving-test-" + Guid.NewGuid().ToString("N")));
+		GameStart.NewPlayer();
 	}
 
-	static string RecordPath
+	static AldedexSaveManager NewManager()
 	{
-		get { return Path.Combine(ApplicationUtils.PersistentDataPath, "FakeCognito", "Main", "Main"); }
-	}
-
-	static AldedexSaveManager NewManager(bool wipe = false)
-	{
-		if (wipe && File.Exists(RecordPath))
-			File.Delete(RecordPath);
 		return GameStart.NewSaveManager();
 	}
 
@@ -46,10 +38,10 @@ public class SavingTests
 	[Fact]
 	public void Job1_NewGameIsSavedAsMk01AndLoadsBackEqual_BadChecksumGivesFreshGame()
 	{
-		var manager = NewManager(true);
+		var manager = NewManager();
 		NamedGame(manager, "Ada").Currency.Basic.AwardInGame(10, "test");
 		Assert.Equal(AbstractSaveManager.SaveResult.Success, manager.SaveData(false));
-		string record = File.ReadAllText(RecordPath);
+		string record = manager.Backing.GetData();
 		Assert.StartsWith("Mk01a", record);
 
 		var loaded = NewManager().CurrentSaveGame;
@@ -58,20 +50,20 @@ public class SavingTests
 		loaded.PreferencesData.ImperialUnits = true;
 		Assert.Equal(AbstractSaveManager.SaveResult.Success, AldedexSaveManager.Instance.SaveData(false));
 		Assert.True(NewManager().CurrentSaveGame.PreferencesData.ImperialUnits);
-		record = File.ReadAllText(RecordPath);
+		record = AldedexSaveManager.Instance.Backing.GetData();
 
 		MainData data;
 		char[] chars = record.ToCharArray();
 		chars[10] = chars[10] == 'A' ? 'B' : 'A';
 		Assert.Equal(ErrorCode.BadChecksum, AldedexSaveManager.Instance.LoadMainRecord(new string(chars), out data).Code);
-		File.WriteAllText(RecordPath, new string(chars));
+		AldedexSaveManager.Instance.Backing.PutData(new string(chars));
 		Assert.Null(NewManager().CurrentSaveGame.GameData.Player.PlayerName);
 	}
 
 	[Fact]
 	public void Job2_CoinsAreAwardedSpentRefusedCappedAndKept()
 	{
-		var manager = NewManager(true);
+		var manager = NewManager();
 		var coins = manager.CurrentSaveGame.Currency.Basic;
 		int start = coins.Balance;
 		Assert.Equal(50, coins.AwardInGame(50, "test"));
@@ -88,7 +80,7 @@ public class SavingTests
 	[Fact]
 	public void Job3_DefaultItemsAreOwnedAndItemsAreAwardedSpentSubtracted()
 	{
-		var inventory = NewManager(true).CurrentSaveGame.Inventory;
+		var inventory = NewManager().CurrentSaveGame.Inventory;
 		Assert.True(inventory.OwnAny("rod_spinner1"));
 		Assert.Equal(5, inventory["line_promix4"]);
 		inventory.AwardInGame("line_promix4", 3);
@@ -101,7 +93,7 @@ public class SavingTests
 	[Fact]
 	public void Job4_LakeLicenceBoughtIsActiveUntilItsDate_BuyingAgainExtendsIt()
 	{
-		var game = NewManager(true).CurrentSaveGame;
+		var game = NewManager().CurrentSaveGame;
 		var licence = TackleBox.Instance.Lakes.Get("lakeMinnetonka").License;
 		var store = licence.GetStoreItem();
 		int coins = game.Currency.Basic.Balance;
@@ -131,7 +123,7 @@ public class SavingTests
 	[Fact]
 	public void Job5_PromoIsClaimedOnce_MergedWithoutDoubling_TrustFundPaysDaily()
 	{
-		var manager = NewManager(true);
+		var manager = NewManager();
 		var game = NamedGame(manager, "Ada");
 		int coins = game.Currency.Basic.Balance;
 		var promo = new TransactionData(game, "freelure", GameTime.Now) { Source = "promo", Contents = ConfigurationFile.Instance.UniversalCodes.Get("freelure").Award };
@@ -166,7 +158,7 @@ public class SavingTests
 	[Fact]
 	public void Job6_TrivialSideLosesAutomatically_OtherwiseThePlayerResolvesAndNoPurchaseIsLost()
 	{
-		var manager = NewManager(true);
+		var manager = NewManager();
 		string trivial = manager.SaveDataToString(manager.CurrentSaveGame);
 		NamedGame(manager, "Local").Currency.Basic.AwardInGame(5, "test");
 		string local = manager.SaveDataToString(manager.CurrentSaveGame);
@@ -196,7 +188,7 @@ public class SavingTests
 	[Fact]
 	public void Job7_RecoveryOfTheSamePlayersRecordAndForSupport_AnotherPlayersRecordIsForbidden()
 	{
-		var manager = NewManager(true);
+		var manager = NewManager();
 		var facebook = IdentityProviderFacebook.Instance;
 		facebook.Login(null);
 		try
@@ -213,7 +205,7 @@ public class SavingTests
 			Assert.Equal(ErrorCode.ForbiddenData, manager.LoadRecoveryData(theirs, false).Code);
 			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(mine, false).Code);
 			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(theirs, true).Code);
-			Assert.Equal("Support", manager.CurrentSaveGame.GameData.Player.PlayerName);
+			Assert.True(Engine.StepUntil(() => manager.CurrentSaveGame.GameData.Player.PlayerName == "Support"));
 		}
 		finally
 		{
@@ -225,7 +217,7 @@ public class SavingTests
 	[Fact]
 	public void Job8_CollectDifferencesListsWhatDiffers()
 	{
-		var manager = NewManager(true);
+		var manager = NewManager();
 		var original = manager.CurrentSaveGame;
 		MainData data;
 		manager.LoadMainRecord(manager.SaveDataToString(original), out data);
@@ -239,10 +231,56 @@ public class SavingTests
 		Assert.Contains(differences, d => d.ToString().Contains("ImperialUnits"));
 	}
 
+	static void Buy(string id)
+	{
+		var game = AldedexSaveManager.Instance.CurrentSaveGame;
+		game.Transactions.AddTransaction(new TransactionData(game, id, GameTime.Now) { Contents = new AwardData().AddCurrency(CurrencyType.Premium, 10) });
+	}
+
+	static bool Owns(SaveGame game, params string[] purchases)
+	{
+		return Array.TrueForAll(purchases, game.Transactions.TransactionExists);
+	}
+
+	[Fact]
+	public void Job9_TwoInstallsOfOnePlayer_TheGuestsSaveAndTheSecondToSyncAreMergedAndNoPurchaseIsLost()
+	{
+		try
+		{
+			GameStart.Run();
+			GameStart.SignInFromTheOffer();
+			string first = Engine.DataPath;
+
+			GameStart.RunAnotherInstall();
+			string second = Engine.DataPath;
+			Buy("iap-guest");
+			AldedexSaveManager.Instance.SaveData(false);
+			Assert.True(Owns(GameStart.SignInFromTheOffer(), "iap-guest"));
+			Buy("iap-second");
+			Engine.ServerUrl = ServerStandIn.UnreachableUrl();
+
+			GameStart.Restart(first);
+			Assert.True(Engine.StepUntil(() => Owns(AldedexSaveManager.Instance.CurrentSaveGame, "iap-guest")));
+			Buy("iap-first");
+			AbstractSaveManager.SyncResult synced = AbstractSaveManager.SyncResult.Error;
+			AldedexSaveManager.Instance.SaveData(true, false, false, result => synced = result);
+			Assert.True(Engine.StepUntil(() => synced == AbstractSaveManager.SyncResult.Success));
+
+			GameStart.Restart(second);
+			Assert.True(Engine.StepUntil(() => Owns(AldedexSaveManager.Instance.CurrentSaveGame, "iap-first")));
+			Assert.True(Owns(AldedexSaveManager.Instance.CurrentSaveGame, "iap-guest", "iap-second"));
+			Assert.True(Owns(GameStart.CloudSave(), "iap-guest", "iap-second", "iap-first"));
+		}
+		finally
+		{
+			GameStart.End();
+		}
+	}
+
 	[Fact]
 	public void PurchasesLoadedFromTheRecordCountWithPurchasesAddedAfterLoading()
 	{
-		var manager = NewManager(true);
+		var manager = NewManager();
 		var game = manager.CurrentSaveGame;
 		int premium = game.Currency.Premium.Balance;
 		int lines = game.Inventory["line_promix8"];

@@ -34,6 +34,7 @@ public class StartTests : IDisposable
 	public StartTests()
 	{
 		NewProcess(Path.Combine(Path.GetTempPath(), "aldedex-start-" + Guid.NewGuid().ToString("N")));
+		GameStart.NewPlayer();
 		Application.LevelLoaded += LevelLoaded;
 	}
 

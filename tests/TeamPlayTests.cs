@@ -23,6 +23,7 @@ public class TeamPlayTests : IDisposable
 		Engine.Reset();
 		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
+		GameStart.NewPlayer();
 		StartSauron();
 		game = GameStart.NewSaveManager().CurrentSaveGame;
 		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);

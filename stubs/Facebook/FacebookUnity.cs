@@ -1,6 +1,7 @@
-// Stand-in for the Facebook Unity SDK: a local test identity logs in when the player asks for it; the Graph API answers that identity and blank pictures; requests succeed; shares succeed and are kept; app events are kept by name.
+// Stand-in for the Facebook Unity SDK: a local test identity (TestUserId) logs in when the player asks for it, and the login is kept in the data folder until LogOut, so that FB.Init finds it in the next process; the Graph API answers that identity and blank pictures; requests succeed; shares succeed and are kept; app events are kept by name.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -69,14 +70,7 @@ namespace Facebook.Unity {
 	}
 
 	public static class FB {
-		private const string TestUserId = "100000000000001";
 		private const string TestFriendId = "100000000000002";
-		private static readonly Dictionary<string, object> TestUser = new Dictionary<string, object> {
-			{ "id", TestUserId },
-			{ "name", "Test Angler" },
-			{ "first_name", "Test" },
-			{ "last_name", "Angler" }
-		};
 
 		private static int requestCount;
 
@@ -84,7 +78,13 @@ namespace Facebook.Unity {
 
 		public static readonly List<string> LoggedAppEvents = new List<string>();
 
+		public static string TestUserId { get; set; } = "100000000000001";
+
 		public static bool IsInitialized { get; private set; }
+
+		private static string TokenFile {
+			get { return Path.Combine(Application.persistentDataPath, "facebook-login.json"); }
+		}
 
 		public static bool IsLoggedIn {
 			get { return AccessToken.CurrentAccessToken != null; }
@@ -92,14 +92,23 @@ namespace Facebook.Unity {
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null) {
 			IsInitialized = true;
+			if (File.Exists(TokenFile)) {
+				var saved = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(TokenFile));
+				AccessToken.CurrentAccessToken = new AccessToken((string)saved["access_token"], (string)saved["user_id"], ((List<object>)saved["permissions"]).Cast<string>().ToList());
+			}
 			if (onInitComplete != null) {
 				onInitComplete();
 			}
 		}
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) {
-			var token = new AccessToken("local-test-token", TestUserId, (permissions ?? Enumerable.Empty<string>()).ToList());
+			var token = new AccessToken("local-test-token-" + TestUserId, TestUserId, (permissions ?? Enumerable.Empty<string>()).ToList());
 			AccessToken.CurrentAccessToken = token;
+			File.WriteAllText(TokenFile, MiniJSON.Json.Serialize(new Dictionary<string, object> {
+				{ "user_id", token.UserId },
+				{ "access_token", token.TokenString },
+				{ "permissions", token.Permissions }
+			}));
 			if (callback != null) {
 				callback(new FacebookResult {
 					AccessToken = token,
@@ -114,6 +123,7 @@ namespace Facebook.Unity {
 
 		public static void LogOut() {
 			AccessToken.CurrentAccessToken = null;
+			File.Delete(TokenFile);
 		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null) {
@@ -124,8 +134,15 @@ namespace Facebook.Unity {
 				var parts = query.Split(new[] { '?' }, 2);
 				var path = parts[0].Trim('/').Split('/');
 				var arguments = parts.Length > 1 ? parts[1] : string.Empty;
-				if (path.Length == 1 && (path[0] == "me" || path[0] == TestUserId)) {
-					result.RawResult = MiniJSON.Json.Serialize(TestUser);
+				var userId = AccessToken.CurrentAccessToken.UserId;
+				if (path.Length == 1 && (path[0] == "me" || path[0] == userId)) {
+					result.RawResult = MiniJSON.Json.Serialize(new Dictionary<string, object> {
+						{ "id", userId },
+						{ "name", "Test Angler" },
+						{ "first_name", "Test" },
+						{ "last_name", "Angler" },
+						{ "gender", "female" }
+					});
 				} else if (path.Length == 2 && path[1] == "picture") {
 					result.RawResult = arguments.Contains("redirect=false")
 						? "{\"data\":{\"is_silhouette\":true,\"url\":\"\"}}"

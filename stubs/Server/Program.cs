@@ -1,4 +1,4 @@
-// Stands in for the game's servers (Sauron session, inbox, house ads, content tokens and bundles, game-data transfer, config download, team play) on 127.0.0.1.
+// Stands in for the game's servers (Sauron session, inbox, house ads, content tokens and bundles, game-data transfer, config download, team play, Cognito identities and sync) on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -53,12 +53,13 @@ public static class Program {
 		SauronService sauron = new SauronService(state, serverFile, configurations, settings);
 		ContentService content = new ContentService(Path.Combine(settings.DataFolder, "bundles"));
 		TeamPlayBridge teamPlay = new TeamPlayBridge(settings.GameAssembly);
+		CognitoService cognito = new CognitoService(settings.DataFolder);
 
 		WebApplicationBuilder builder = WebApplication.CreateSlimBuilder(args);
 		builder.Logging.ClearProviders();
 		WebApplication app = builder.Build();
 		app.Urls.Add(settings.Url);
-		app.Run(context => Handle(context, sauron, content, configurations, teamPlay));
+		app.Run(context => Handle(context, sauron, content, configurations, teamPlay, cognito));
 		app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("Aldedex server stand-in listening on " + settings.Url + " (state in " + settings.DataFolder + ")"));
 		app.Run();
 	}
@@ -77,7 +78,7 @@ public static class Program {
 		}
 	}
 
-	private static async Task Handle(HttpContext context, SauronService sauron, ContentService content, Configurations configurations, TeamPlayBridge teamPlay) {
+	private static async Task Handle(HttpContext context, SauronService sauron, ContentService content, Configurations configurations, TeamPlayBridge teamPlay, CognitoService cognito) {
 		HttpRequest request = context.Request;
 		string path = request.Path.Value ?? "/";
 		byte[] body = await ReadBody(request);
@@ -105,6 +106,8 @@ public static class Program {
 			string file = path.Substring("/configuration/".Length).Replace('+', ' ');
 			reply = configurations.Download(file);
 			summary = reply == null ? "no such configuration file" : reply.Length + " bytes";
+		} else if (path.StartsWith("/cognito/")) {
+			reply = Text(cognito.Answer(request.Method, path.Substring("/cognito/".Length), body, out status, out summary), out contentType);
 		} else if (request.Method == "POST" && path.StartsWith("/teamPlay/")) {
 			reply = teamPlay.Answer(TeamPlayURL(request, path), body, Headers(request), out string error);
 			if (!string.IsNullOrEmpty(error)) {
