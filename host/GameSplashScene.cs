@@ -18,12 +18,7 @@ public static class GameSplashScene
 		GameObject initialization = new GameObject("Initialization");
 		initialization.SetActive(false);
 		InitializationScript script = initialization.AddComponent<InitializationScript>();
-		SauronBehaviour sauron = initialization.AddComponent<SauronBehaviour>();
-		sauron.encryptionKey = SharedSettings.EncryptionKey;
-		sauron.defaultAndroidAppConfigFile = Resources.Load<TextAsset>("SauronDefaultConfig");
-		sauron.AppID = "aldedex";
-		sauron.BuildType = "DEV";
-		sauron.EnableAndroidAnalytics = false;
+		AddSauron(initialization);
 		initialization.AddComponent<RecoveryManager>();
 		initialization.AddComponent<DialogInitialization>().DialogPrefab = Resources.Load<GameObject>("Dialog");
 		initialization.AddComponent<InitializeSounds>().Mixer = Mixer();
@@ -41,6 +36,20 @@ public static class GameSplashScene
 		splash.SetActive(true);
 		initialization.SetActive(true);
 		return controller;
+	}
+
+	public static SauronBehaviour AddSauron(GameObject initialization)
+	{
+		SauronBehaviour sauron = initialization.AddComponent<SauronBehaviour>();
+		sauron.encryptionKey = SharedSettings.EncryptionKey;
+		sauron.defaultAndroidAppConfigFile = Resources.Load<TextAsset>("SauronDefaultConfig");
+		sauron.AppID = "aldedex";
+		sauron.BuildType = "DEV";
+		sauron.EnableGoogleAnalyticsAndroid = true;
+		sauron.EnableFacebookAnalyticsAndroid = true;
+		sauron.EnableUnityAnalytics = true;
+		sauron.GooglePushRegistrationID = "aldedex-sender";
+		return sauron;
 	}
 
 	static AudioMixer Mixer()

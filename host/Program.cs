@@ -1,4 +1,4 @@
-// The start: does the Unity engine's part for the first scene, runs the frame loop and prints the levels the game loads and the messages it shows.
+// The start: does the Unity engine's part for the first scene, runs the frame loop and prints the levels the game loads, the messages it shows, what it logs and whether it quit.
 using System;
 using Rebar.Util;
 using UnityEngine;
@@ -16,9 +16,7 @@ public static class Program
 		int lastEventFrame = 0;
 		Engine.LogToConsole = false;
 		Application.logMessageReceived += (condition, stackTrace, type) => {
-			if (type != LogType.Log) {
-				Console.WriteLine(type.ToString().ToLower() + ": " + condition + (type == LogType.Exception ? "\n" + stackTrace : ""));
-			}
+			Console.WriteLine(type.ToString().ToLower() + ": " + condition + (type == LogType.Exception ? "\n" + stackTrace : ""));
 		};
 		Application.LevelLoaded += (name, additive) => {
 			Console.WriteLine("level " + name + (additive ? " (additive)" : ""));
@@ -39,7 +37,10 @@ public static class Program
 		Engine.StepUntil(() => firstScene != null || Engine.QuitRequested
 			|| (MessageQueue.ActiveQueue != null && Time.frameCount - lastEventFrame > QuietFramesWhileWaiting), maxFrames);
 
-		if (firstScene != null) {
+		if (Engine.QuitRequested) {
+			Console.WriteLine("the game quit");
+		}
+		else if (firstScene != null) {
 			Console.WriteLine("went to " + firstScene);
 		}
 		else if (MessageQueue.ActiveQueue != null) {

@@ -41,18 +41,10 @@ public class SauronClientTests : IDisposable
 		observers.Add(NotificationCenter.DefaultCenter.AddObserver(handler, notificationName));
 	}
 
-	public static SauronBehaviour StartSauron(string pushRegistrationID = null)
+	// SauronBehaviour as GameSplashScene sets it, initialized without the rest of the start.
+	public static void StartSauron()
 	{
-		GameObject host = new GameObject("Sauron");
-		SauronBehaviour behaviour = host.AddComponent<SauronBehaviour>();
-		behaviour.encryptionKey = SharedSettings.EncryptionKey;
-		behaviour.defaultAndroidAppConfigFile = Resources.Load<TextAsset>("SauronDefaultConfig");
-		behaviour.AppID = "aldedex";
-		behaviour.BuildType = "DEV";
-		behaviour.EnableAndroidAnalytics = false;
-		behaviour.GooglePushRegistrationID = pushRegistrationID;
-		host.SendMessage("DoInitialization");
-		return behaviour;
+		GameSplashScene.AddSauron(new GameObject("Sauron")).SendMessage("DoInitialization");
 	}
 
 	static Dictionary<string, object> NextSessionResponse()
@@ -113,18 +105,42 @@ public class SauronClientTests : IDisposable
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "SauronConfig.bytes")));
 	}
 
+	// Starts as this version of the game and answers the native dialog that its config brings, as Unity's log reports it.
+	static string NativeDialogAtVersion(string version)
+	{
+		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideVersionPreference, "true");
+		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideVersionValue, version);
+		string shown = null;
+		Application.LogCallback log = (condition, stackTrace, type) => { if (condition.StartsWith("native dialog")) shown = condition; };
+		Application.logMessageReceived += log;
+		try {
+			StartSauron();
+			Assert.True(Engine.StepUntil(() => shown != null, 3000));
+		}
+		finally {
+			Application.logMessageReceived -= log;
+		}
+		return shown;
+	}
+
 	[Fact]
 	public void ACriticalExpiredConfigPostsVersionExpiredShowsItsDialogOpensTheStoreAndQuits()
 	{
-		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideVersionPreference, "true");
-		PlayerPrefs.SetString(ClientLifecycleHandler.TestingOverrideVersionValue, "0.9");
 		bool? critical = null;
 		Observe(VersionManager.VersionExpiredNotification, note => critical = (bool)note.UserInfo[VersionManager.CriticalExpirationKey]);
-		StartSauron();
+		Assert.Equal("native dialog \"Update Required\": There is an important update available for this application. You need to update now.", NativeDialogAtVersion("0.9"));
 		Assert.True(Engine.StepUntil(() => Engine.QuitRequested, 3000));
 		Assert.True(critical);
-		Assert.Equal("Update Required", com.valdarel.unityjavabridge.NativeDialog.LastTitle);
 		Assert.NotEmpty(Engine.OpenedUrls);
+	}
+
+	[Fact]
+	public void AnOptionalExpiredConfigShowsItsDialogOpensTheStoreAndTheGameGoesOn()
+	{
+		Assert.Equal("native dialog \"Update Available\": There is an update available for this application.", NativeDialogAtVersion("1.0.0"));
+		Assert.True(Engine.StepUntil(() => Engine.OpenedUrls.Count > 0, 60));
+		Engine.Step(10);
+		Assert.False(Engine.QuitRequested);
 	}
 
 	[Fact]
@@ -171,17 +187,20 @@ public class SauronClientTests : IDisposable
 	[Fact]
 	public void EnablingPushesRegistersTheTokenWithTheServerAndDisablingUnregistersIt()
 	{
-		StartSauron("aldedex-sender");
+		StartSauron();
 		Assert.True(PushManager.Instance.ArePushesEnabled());
 		Assert.Equal("success", SendUntilPushResult());
+		Engine.Step();
+		string token = PlayerPrefs.GetString("LastReportedToken", "");
+		Assert.Contains(SystemInfo.deviceUniqueIdentifier, token);
 		string state = Path.Combine(server.DataFolder, "state.json");
-		Assert.Contains("gcm:aldedex-sender", File.ReadAllText(state));
+		Assert.Contains(token, File.ReadAllText(state));
 
 		PushManager.Instance.SetPushesEnabled(false);
 		Engine.Step();
 		Sauron.Instance.SendSessionRequestNow();
 		Assert.Equal("success", SendUntilPushResult());
-		Assert.DoesNotContain("gcm:", File.ReadAllText(state));
+		Assert.DoesNotContain(token, File.ReadAllText(state));
 	}
 
 	// A relaunch after this much play: TimeUtil holds the play time of the earlier sessions, as it reads it at launch.

@@ -1,4 +1,4 @@
-// Stand-in for the game's Android Java bridge (com.valdarel.unityjavabridge), reached through AndroidJavaClass: the push registration that Google's service would give this device; the ratings prompt answers as the player set here does and the native dialog with its first button, back through UnitySendMessage to Aragog's one-shot callbacks.
+// Stand-in for the game's Android Java bridge (com.valdarel.unityjavabridge), reached through AndroidJavaClass: the push registration that Google's service would give this device; the ratings prompt answers as the player set here does and the native dialog with its first button, back through UnitySendMessage to Aragog's one-shot callbacks; the native dialog's title and message go to Unity's log, as the device's log shows them.
 using System.Collections.Generic;
 using System.Text.Json;
 using com.unity3d.player;
@@ -48,11 +48,9 @@ namespace com.valdarel.unityjavabridge
 
 	public class NativeDialog
 	{
-		public static string LastTitle;
-
 		public static void show(string title, string message, string[] buttons, string callbackID)
 		{
-			LastTitle = title;
+			Debug.Log("native dialog \"" + title + "\": " + message);
 			NativeCallback.Answer(callbackID, new Dictionary<string, object> { { "button", 0 } });
 		}
 	}
