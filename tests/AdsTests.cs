@@ -1,72 +1,62 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
+using System.Reflection;
+using Rebar.Config;
 using Rebar.Sauron;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-// One test per ads job of issue 6, through AdManager and the ad points, with the test's own app config.
+// The ads jobs of issues 6 and 16, from the start, with the app config that it downloads from the server stand-in.
 [Collection("Engine")]
 public class AdsTests : IDisposable
 {
 	const float FrameSeconds = 0.5f;
-	const int StartAppSeconds = 20;
-	const int IntervalSeconds = 60;
 
 	public AdsTests()
 	{
 		SauronShutdown.End();
-		Engine.Reset();
-		Engine.FrameDeltaTime = FrameSeconds;
-		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-ads-test-" + Guid.NewGuid().ToString("N"));
-		Engine.ServerUrl = "http://127.0.0.1:1";
 	}
 
 	public void Dispose()
 	{
+		GameStart.End();
 		SauronShutdown.End();
 		Engine.FrameDeltaTime = 1f / 60f;
 	}
 
-	static Dictionary<string, object> Network(string type, string key = null, string value = null)
+	static SaveGame Save
 	{
-		var network = new Dictionary<string, object> { { "type", type } };
-		if (key != null) {
-			network[key] = value;
+		get { return AldedexSaveManager.Instance.CurrentSaveGame; }
+	}
+
+	// A player past the tutorial: the second start goes to the main menu.
+	static void StartPastTheTutorial()
+	{
+		GameStart.Run();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		AldedexSaveManager.Instance.SaveData(false);
+		GameStart.Restart();
+		Assert.True(Engine.StepUntil(() => Application.loadedLevelName == "MainMenu", 3000));
+	}
+
+	static int AdInfo(string key)
+	{
+		return Sauron.Instance.GetConfig().GetChildDictionary("app", "adInfo").Get(key, 0);
+	}
+
+	// Half-second frames until the condition holds or this many seconds have passed.
+	static bool WaitUntil(Func<bool> condition, int seconds)
+	{
+		Engine.FrameDeltaTime = FrameSeconds;
+		try {
+			return Engine.StepUntil(condition, (int)(seconds / FrameSeconds) + 2);
 		}
-		return network;
-	}
-
-	static void StartSauron()
-	{
-		Sauron.Initialize(AldedexServer.SharedSettings.EncryptionKey, null, null, null, "aldedex", "DEV", AppStore.Google, 0);
-		AppConfigFile.Post(new Dictionary<string, object> {
-			{ "adPoints", new Dictionary<string, object> {
-				{ "exitFishing", new Dictionary<string, object> {
-					{ "configs", new Dictionary<string, object> {
-						{ "1", Network("MoPub") },
-						{ "2", Network("AdMobInterstitial") },
-						{ "3", Network("TapjoyInterstitial", "placement", "exit_fishing") },
-						{ "4", Network("Vungle", "appID", "vungle") },
-					} },
-					{ "settings", new Dictionary<string, object> { { "strictOrdering", true } } },
-				} },
-				{ "mulliganCatch", new Dictionary<string, object> {
-					{ "configs", new Dictionary<string, object> { { "1", Network("TapjoyInterstitial", "placement", "mulligan_video") } } },
-				} },
-				{ "skipChallenge", new Dictionary<string, object> { { "configs", new Dictionary<string, object>() } } },
-			} },
-			{ "app", new Dictionary<string, object> {
-				{ "adInfo", new Dictionary<string, object> { { "startAppTimeInterval", StartAppSeconds }, { "timeInterval", IntervalSeconds } } },
-			} },
-		});
-	}
-
-	static int Frames(int seconds)
-	{
-		return (int)(seconds / FrameSeconds) + 2;
+		finally {
+			Engine.FrameDeltaTime = 1f / 60f;
+		}
 	}
 
 	static bool ShowExitFishing()
@@ -77,61 +67,77 @@ public class AdsTests : IDisposable
 	}
 
 	[Fact]
-	public void ExitFishingShowsTheFirstNetworkOfTheWaterfallThatFillsAndHoldsTheNextBackForTheInterval()
+	public void LeavingAnOutingShowsTheExitFishingInterstitialAfterTheStartIntervalAndHoldsTheNextBackForTheInterval()
 	{
-		StartSauron();
+		StartPastTheTutorial();
 		int shown = 0;
 		NotificationCenter.DefaultCenter.AddObserver(note => shown++, AdAdapter.AdapterDidShowModalNotification);
 
-		AdManager.Instance.EnsureInterstitialLoading("exitFishing");
-		Assert.True(Engine.StepUntil(() => AdManager.Instance.IsInterstitialReady("exitFishing"), 20));
-		Assert.Equal("TapjoyInterstitial", AdManager.Instance.GetAdPointStatus("exitFishing").CurrentAdAdapter);
-
-		Assert.True(ShowExitFishing());
+		FishingScene.LeaveOuting(Save, "minnetonkaDock");
 		Assert.Equal(0, shown);
 
-		Engine.Step(Frames(StartAppSeconds));
+		WaitUntil(() => false, AdInfo("startAppTimeInterval"));
+		FishingScene.LeaveOuting(Save, "minnetonkaDock");
+		Assert.Equal(1, shown);
+
+		Assert.True(WaitUntil(() => AdManager.Instance.IsInterstitialReady("exitFishing"), AdInfo("timeInterval")));
 		Assert.True(ShowExitFishing());
 		Assert.Equal(1, shown);
 
-		Assert.True(Engine.StepUntil(() => AdManager.Instance.IsInterstitialReady("exitFishing"), Frames(15)));
-		Assert.True(ShowExitFishing());
-		Assert.Equal(1, shown);
-
-		Engine.Step(Frames(IntervalSeconds));
+		WaitUntil(() => false, AdInfo("timeInterval"));
 		Assert.True(ShowExitFishing());
 		Assert.Equal(2, shown);
 	}
 
 	[Fact]
-	public void ACompletedVideoGivesTheRewardAndWithNoNetworkThePlayerIsToldNoneIsAvailable()
+	public void AVideoAtEachRewardedPointPlaysToTheEndAndWithNoNetworkThePlayerIsToldNoneIsAvailable()
 	{
-		StartSauron();
-		bool rewarded = false;
-		new IncentivizedVideoLoader("mulliganCatch", () => rewarded = true);
-		Assert.True(Engine.StepUntil(() => rewarded, 20));
+		GameStart.Run();
+		foreach (string point in new[] { "poorhouse", "doublePayouts", "unlockDailyCatch", "mulliganCatch", "keepSecretHotspot", "tournamentEntryFee", "skipChallenge", "addTournamentTime", "insufficientFundsDialog" }) {
+			IncentivizedAdResult? played = null;
+			new IncentivizedVideoLoader(point, r => played = r);
+			Assert.True(Engine.StepUntil(() => played != null, 20), point);
+			Assert.Equal(IncentivizedAdResult.Completed, played);
+		}
 
 		IncentivizedAdResult? result = null;
-		var loader = new IncentivizedVideoLoader("skipChallenge", r => result = r);
+		var loader = new IncentivizedVideoLoader("unconfigured", r => result = r);
 		Assert.True(Engine.StepUntil(() => result != null, 20));
 		Assert.Equal(IncentivizedAdResult.ContentUnavailable, result);
 		Assert.False(loader.ShowedVideo);
 
 		bool? given = null;
-		new IncentivizedVideoLoader("skipChallenge", success => given = success);
-		Assert.True(Engine.StepUntil(() => MessageQueue.GameMessages.HasQueuedMessages, 20));
+		new IncentivizedVideoLoader("unconfigured", success => given = success);
+		GameStart.ShownDialog(d => d.Message.StartsWith("Sorry, no videos could be found"), "the no-video message");
 		Assert.Null(given);
+	}
+
+	[Fact]
+	public void ThePoorhouseVideoGivesAPlayerWithoutGearOrMoneyALureAndLine()
+	{
+		StartPastTheTutorial();
+		foreach (InventoryItem item in TackleBox.Instance.Inventory.Where(item => item is Lure || item is FishingLine)) {
+			Save.Inventory.Subtract(item.ID, Save.Inventory[item.ID]);
+		}
+		Currency basic = Save.Currency.GetCurrency(CurrencyType.Basic);
+		basic.Spend(basic.Balance, "test");
+
+		LakeLocation dock = TackleBox.Instance.LakeLocations.Get("minnetonkaDock");
+		using (FishingScene scene = new FishingScene(new SoloGame(Save, dock.Lake, dock, GameTime.Now))) {
+			GameStart.ShownDialog(d => d.TitleText == "Handouts!", "the handout offer").Yes();
+			scene.Until(() => Save.Inventory["lure_originalfloater"] == 1 && Save.Inventory["line_promix4"] == 5, "the free gear");
+		}
 	}
 
 	[Fact]
 	public void ABannerPointTakesAnIntegerRefreshIntervalFromTheConfig()
 	{
-		StartSauron();
-		var config = Sauron.Instance.GetConfig();
-		config.Get<Dictionary<string, object>>("adPoints")["mainMenu"] = new Dictionary<string, object> {
+		GameStart.Run();
+		Sauron.Instance.GetConfig().Get<Dictionary<string, object>>("adPoints")["mainMenu"] = new Dictionary<string, object> {
 			{ "configs", new Dictionary<string, object>() },
 			{ "settings", new Dictionary<string, object> { { "refreshInterval", 30L } } },
 		};
-		Assert.NotNull(AdManager.Instance.GetBannerAdPoint("mainMenu", 320, 50));
+		BannerAdPoint banner = AdManager.Instance.GetBannerAdPoint("mainMenu", 320, 50);
+		Assert.Equal(30f, typeof(BannerAdPoint).GetField("refreshInterval", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(banner));
 	}
 }

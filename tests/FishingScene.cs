@@ -130,6 +130,22 @@ public sealed class FishingScene : IDisposable
 		Input.HeldMouseButtons.Clear();
 	}
 
+	// An outing at this spot, left from its loadout: the level it goes back to.
+	public static string LeaveOuting(SaveGame save, string locationID)
+	{
+		save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		LakeLocation location = TackleBox.Instance.LakeLocations.Get(locationID);
+		using (FishingScene scene = new FishingScene(new SoloGame(save, location.Lake, location, Rebar.Util.GameTime.Now))) {
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase && MessageQueue.ActiveQueue == null, "the loadout");
+			scene.Levels.Clear();
+			scene.Lake.Leave();
+			GameStart.ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
+			scene.Until(() => scene.Levels.Count > 0, "a map scene");
+			Xunit.Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+			return scene.Levels.Single();
+		}
+	}
+
 	public GenericPhase Phase
 	{
 		get { return Phases ? Phases.CurrentPhase : null; }

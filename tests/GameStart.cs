@@ -47,18 +47,21 @@ public static class GameStart
 		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
 		Application.LevelLoaded += LevelLoaded;
 		Application.LoadLevel(GameSplashScene.Name);
-		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
+		Assert.True(Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0), "the start's session did not answer");
 	}
 
-	// What a new process starts without: no messages, a fresh engine on the server stand-in, nothing initialized, no save manager.
+	// What a new process starts without: no Sauron, no messages, a fresh engine on the server stand-in, nothing initialized, no save manager, the request parameters read afresh from its data folder.
 	public static void NewProcess(string dataPath)
 	{
+		SauronShutdown.End();
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
 		typeof(MessageQueue).GetMethod("UpdateDisplayedMessage", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 		Engine.Reset();
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Engine.DataPath = dataPath;
+		NotificationCenter.DefaultCenter.RemoveObserver(RequestParameters.Instance);
+		Activator.CreateInstance(typeof(RequestParameters), true);
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		ClearSaveManager();
 	}

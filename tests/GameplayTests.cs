@@ -219,30 +219,15 @@ public class GameplayTests : IDisposable
 		}
 	}
 
-	static string LeaveOuting(string locationID)
-	{
-		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
-		SoloGame game = NewSoloGame(locationID);
-		using (FishingScene scene = StartOuting(game)) {
-			scene.Until(() => scene.Phase is ChooseEquipmentPhase && MessageQueue.ActiveQueue == null, "the loadout");
-			scene.Levels.Clear();
-			scene.Lake.Leave();
-			GameStart.ShownDialog(d => d.Message == "Return to the Map?", "the leave prompt").Yes();
-			scene.Until(() => scene.Levels.Count > 0, "a map scene");
-			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
-			return scene.Levels.Single();
-		}
-	}
-
 	[Fact]
 	public void Job7_LeavingGoesToTheLakeMapWhileTheLicenceIsActive_ElseToTheGlobeMap()
 	{
 		Lake minnetonka = TackleBox.Instance.LakeLocations.Get("minnetonkaDock").Lake;
 		Save.Expirables.PurchaseInGame(minnetonka.License);
-		Assert.Equal(minnetonka.MapScene, LeaveOuting("minnetonkaDock"));
+		Assert.Equal(minnetonka.MapScene, FishingScene.LeaveOuting(Save, "minnetonkaDock"));
 
 		Assert.False(TackleBox.Instance.LakeLocations.Get("tahoeShore").Lake.License.IsActive(Save));
-		Assert.Equal("GlobeMap", LeaveOuting("tahoeShore"));
+		Assert.Equal("GlobeMap", FishingScene.LeaveOuting(Save, "tahoeShore"));
 	}
 
 	[Fact]

@@ -39,7 +39,6 @@ public class StartTests : IDisposable
 
 	void NewProcess(string dataPath)
 	{
-		SauronShutdown.End();
 		GameStart.NewProcess(dataPath);
 		typeof(AldedexLocalNotifications).GetField("LaunchNotificationHandled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		FishingUIProbe.Settings = null;
