@@ -28,19 +28,62 @@ public class DesignConsoleTests : IDisposable
 		return UnityEngine.Object.FindObjectOfType<DesignConsoleDisplayer>();
 	}
 
+	static void Tap()
+	{
+		Input.PressedMouseButtons.Add(0);
+		Engine.Step();
+		Input.PressedMouseButtons.Clear();
+	}
+
 	[Fact]
 	public void OpeningGivesTheAldedexScreenAButtonPushesBackPopsAndClosingLetsTapsThrough()
 	{
 		var displayer = OpenConsole();
 		Assert.IsType<DesignConsoleAldedexScreen>(displayer.TopScreen);
-		Assert.True(DesignConsoleToggler.DesignConsoleDisplaying);
 		displayer.Click("Game Play");
 		Assert.IsType<DesignConsoleGamePlayScreen>(displayer.TopScreen);
 		displayer.Click("Back");
 		Assert.IsType<DesignConsoleAldedexScreen>(displayer.TopScreen);
-		displayer.Click("Close");
-		Assert.False(DesignConsoleToggler.DesignConsoleDisplaying);
+
+		var dock = TackleBox.Instance.LakeLocations.Get("minnetonkaDock");
+		using (var scene = new FishingScene(new SoloGame(AldedexSaveManager.Instance.CurrentSaveGame, dock.Lake, dock, GameTime.Now)))
+		{
+			scene.Until(() => scene.Phase is WelcomePhase, "the welcome");
+			Tap();
+			Engine.Step(60);
+			Assert.IsType<WelcomePhase>(scene.Phase);
+			displayer.Click("Close");
+			Tap();
+			scene.Until(() => !(scene.Phase is WelcomePhase), "the welcome tapped away");
+		}
 		Assert.Throws<InvalidOperationException>(() => displayer.Click("Game Play"));
+	}
+
+	[Fact]
+	public void TuningChangedWithASlotInUseIsThereInTheNextProcess()
+	{
+		var displayer = OpenConsole();
+		var original = GameplayConfigurationConstants.Instance.CameraOnCastStartDistance;
+		try
+		{
+			displayer.Click("Save: Not Saving Changes");
+			displayer.Click("Slot 1...");
+			displayer.Click("Use slot");
+			displayer.Click("Back");
+			displayer.Click("Back");
+			displayer.Click("Game Play");
+			displayer.Click("Camera Controls");
+			displayer.SetValue("Start Distance", 5.5f);
+			displayer.Click("Close");
+
+			GameStart.Restart();
+			GameplayConfigurationConstants.Initialize();
+			Assert.Equal(5.5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
+		}
+		finally
+		{
+			GameplayConfigurationConstants.Instance.CameraOnCastStartDistance = original;
+		}
 	}
 
 	[Fact]
@@ -115,7 +158,14 @@ public class DesignConsoleTests : IDisposable
 		Assert.Equal(balance + 25, saveGame.Currency.GetCurrency(currency).Balance);
 		displayer.Click("Back");
 		displayer.Click("Inventory Data");
-		Assert.NotEmpty(displayer.ControlTitles());
+		displayer.Click("Lure");
+		var spoon = TackleBox.Instance.Inventory.Get("lure_spoon");
+		var count = saveGame.Inventory["lure_spoon"];
+		displayer.Click("lure_spoon: " + spoon.Name + " = " + count);
+		displayer.SetValue("Quantity Earned", saveGame.GameData.Inventory.GetEarned("lure_spoon") + 3);
+		Assert.Equal(count + 3, saveGame.Inventory["lure_spoon"]);
+		displayer.Click("Back");
+		Assert.Contains("lure_spoon: " + spoon.Name + " = " + (count + 3), displayer.ControlTitles());
 	}
 
 	static void UploadAndReopen(DesignConsoleDisplayer displayer)
@@ -156,6 +206,12 @@ public class DesignConsoleTests : IDisposable
 		Assert.Equal("12", displayer.GetValue("Level"));
 	}
 
+	// The save record as the save manager writes it: "Mk01a", then Ascii85 of the gzipped record and its hash.
+	static string SavedText(string path)
+	{
+		return System.Text.Encoding.UTF8.GetString(GZipUtil.Decompress(Ascii85.Decode(File.ReadAllText(path), "Mk01a".Length)));
+	}
+
 	[Fact]
 	public void TheCloudSaveScreenSavesAndForceSavesOnTheLocalBacking()
 	{
@@ -166,10 +222,9 @@ public class DesignConsoleTests : IDisposable
 		Assert.False(File.Exists(path));
 		displayer.Click("Force Save Now");
 		Assert.True(Engine.StepUntil(() => File.Exists(path)));
-		var forced = File.ReadAllText(path);
 		AldedexSaveManager.Instance.CurrentSaveGame.GameData.Player.PlayerName = "Saved Again";
 		displayer.Click("Save If Necessary");
-		Assert.True(Engine.StepUntil(() => File.ReadAllText(path) != forced));
+		Assert.True(Engine.StepUntil(() => SavedText(path).Contains("Saved Again")));
 	}
 
 	[Fact]

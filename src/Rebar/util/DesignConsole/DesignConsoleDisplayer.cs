@@ -74,6 +74,7 @@ namespace Rebar.Util.DesignConsole
             {
                 screen.OnHide();
             }
+            GameplayConfigurationConstantsManager.SaveFile();
         }
 
         internal void ShowConsole(Func<DesignConsoleScreen> createFirstScreen)
