@@ -235,6 +235,9 @@ public class ConfigEconomyTests
 		SoundManager.Initialize(FishingScene.Mixer());
 		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
 		MessageQueue.SystemMessages.Clear();
+		// No server answers, so the shipped app config stays, whose poorhouse point has no network: no video plays.
+		string server = Engine.ServerUrl;
+		Engine.ServerUrl = "http://127.0.0.1:1";
 		Rebar.Sauron.Sauron.Initialize("config", null, null, null, "aldedex", "DEV", Rebar.Sauron.AppStore.Google, 0);
 		Lake cheapest = TackleBox.Instance.Lakes.Get("lakeTutorial");
 		try {
@@ -247,6 +250,7 @@ public class ConfigEconomyTests
 		}
 		finally {
 			SauronShutdown.End();
+			Engine.ServerUrl = server;
 		}
 		Assert.True(game.Lakes.HasLicenseForLake(cheapest));
 	}

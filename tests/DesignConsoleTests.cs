@@ -27,19 +27,62 @@ public class DesignConsoleTests : IDisposable
 		return UnityEngine.Object.FindObjectOfType<DesignConsoleDisplayer>();
 	}
 
+	static void Tap()
+	{
+		Input.PressedMouseButtons.Add(0);
+		Engine.Step();
+		Input.PressedMouseButtons.Clear();
+	}
+
 	[Fact]
 	public void OpeningGivesTheAldedexScreenAButtonPushesBackPopsAndClosingLetsTapsThrough()
 	{
 		var displayer = OpenConsole();
 		Assert.IsType<DesignConsoleAldedexScreen>(displayer.TopScreen);
-		Assert.True(DesignConsoleToggler.DesignConsoleDisplaying);
 		displayer.Click("Game Play");
 		Assert.IsType<DesignConsoleGamePlayScreen>(displayer.TopScreen);
 		displayer.Click("Back");
 		Assert.IsType<DesignConsoleAldedexScreen>(displayer.TopScreen);
-		displayer.Click("Close");
-		Assert.False(DesignConsoleToggler.DesignConsoleDisplaying);
+
+		var dock = TackleBox.Instance.LakeLocations.Get("minnetonkaDock");
+		using (var scene = new FishingScene(new SoloGame(AldedexSaveManager.Instance.CurrentSaveGame, dock.Lake, dock, GameTime.Now)))
+		{
+			scene.Until(() => scene.Phase is WelcomePhase, "the welcome");
+			Tap();
+			Engine.Step(60);
+			Assert.IsType<WelcomePhase>(scene.Phase);
+			displayer.Click("Close");
+			Tap();
+			scene.Until(() => !(scene.Phase is WelcomePhase), "the welcome tapped away");
+		}
 		Assert.Throws<InvalidOperationException>(() => displayer.Click("Game Play"));
+	}
+
+	[Fact]
+	public void TuningChangedWithASlotInUseIsThereInTheNextProcess()
+	{
+		var displayer = OpenConsole();
+		var original = GameplayConfigurationConstants.Instance.CameraOnCastStartDistance;
+		try
+		{
+			displayer.Click("Save: Not Saving Changes");
+			displayer.Click("Slot 1...");
+			displayer.Click("Use slot");
+			displayer.Click("Back");
+			displayer.Click("Back");
+			displayer.Click("Game Play");
+			displayer.Click("Camera Controls");
+			displayer.SetValue("Start Distance", 5.5f);
+			displayer.Click("Close");
+
+			GameStart.Restart();
+			GameplayConfigurationConstants.Initialize();
+			Assert.Equal(5.5f, GameplayConfigurationConstants.Instance.CameraOnCastStartDistance);
+		}
+		finally
+		{
+			GameplayConfigurationConstants.Instance.CameraOnCastStartDistance = original;
+		}
 	}
 
 	[Fact]
@@ -114,7 +157,14 @@ public class DesignConsoleTests : IDisposable
 		Assert.Equal(balance + 25, saveGame.Currency.GetCurrency(currency).Balance);
 		displayer.Click("Back");
 		displayer.Click("Inventory Data");
-		Assert.NotEmpty(displayer.ControlTitles());
+		displayer.Click("Lure");
+		var spoon = TackleBox.Instance.Inventory.Get("lure_spoon");
+		var count = saveGame.Inventory["lure_spoon"];
+		displayer.Click("lure_spoon: " + spoon.Name + " = " + count);
+		displayer.SetValue("Quantity Earned", saveGame.GameData.Inventory.GetEarned("lure_spoon") + 3);
+		Assert.Equal(count + 3, saveGame.Inventory["lure_spoon"]);
+		displayer.Click("Back");
+		Assert.Contains("lure_spoon: " + spoon.Name + " = " + (count + 3), displayer.ControlTitles());
 	}
 
 	static void UploadAndReopen(DesignConsoleDisplayer displayer)

@@ -65,12 +65,13 @@ public static class GameStart
 		NewProcess(dataPath);
 		Application.LevelLoaded += LevelLoaded;
 		Application.LoadLevel(GameSplashScene.Name);
-		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
+		Assert.True(Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0), "the start's session did not answer");
 	}
 
-	// What a new process starts without: no messages, a fresh engine on the server stand-in, nothing initialized, no Facebook session in memory, no save manager.
+	// What a new process starts without: no Sauron, no messages, a fresh engine on the server stand-in, nothing initialized, no Facebook session in memory, no save manager, the request parameters read afresh from its data folder.
 	public static void NewProcess(string dataPath)
 	{
+		SauronShutdown.End();
 		typeof(FB).GetProperty("IsInitialized").SetValue(null, false);
 		typeof(AccessToken).GetProperty("CurrentAccessToken").SetValue(null, null);
 		MessageQueue.GameMessages.Clear();
@@ -79,6 +80,8 @@ public static class GameStart
 		Engine.Reset();
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Engine.DataPath = dataPath;
+		NotificationCenter.DefaultCenter.RemoveObserver(RequestParameters.Instance);
+		Activator.CreateInstance(typeof(RequestParameters), true);
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
 		ClearSaveManager();
