@@ -318,7 +318,8 @@ namespace UnityEngine
 					continue;
 				}
 				Object target = map.TryGetValue(call.target, out object mapped) ? (Object)mapped : call.target;
-				result = Delegate.Combine(result, MakePersistentDelegate(single.GetType(), target, call.method, call.argument));
+				object argument = call.argument != null && map.TryGetValue(call.argument, out object mappedArgument) ? mappedArgument : call.argument;
+				result = Delegate.Combine(result, MakePersistentDelegate(single.GetType(), target, call.method, argument));
 			}
 			return (object)result ?? dropped;
 		}

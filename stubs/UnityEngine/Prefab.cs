@@ -229,7 +229,11 @@ namespace UnityEngine
 				if (receiver == null) {
 					throw new MissingMethodException("no component on " + go.name + " has a method " + method);
 				}
-				Engine.AddPersistentListener(unityEvent, receiver, method, call.TryGetProperty("argument", out JsonElement argument) ? argument.GetString() : null);
+				object argument = null;
+				if (call.TryGetProperty("argument", out JsonElement a)) {
+					argument = a.ValueKind == JsonValueKind.String ? a.GetString() : Reference(ResolvePath(a.GetProperty("ref").GetString(), context), typeof(Object), a);
+				}
+				Engine.AddPersistentListener(unityEvent, receiver, method, argument);
 			}
 		}
 
