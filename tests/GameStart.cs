@@ -50,7 +50,7 @@ public static class GameStart
 		Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0);
 	}
 
-	// What a new process starts without: no messages, a fresh engine on the server stand-in, nothing initialized, no save manager.
+	// What a new process starts without: no messages, a fresh engine on the server stand-in, an inbox read from the data folder, no music, nothing initialized, no save manager.
 	public static void NewProcess(string dataPath)
 	{
 		MessageQueue.GameMessages.Clear();
@@ -59,6 +59,8 @@ public static class GameStart
 		Engine.Reset();
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
 		Engine.DataPath = dataPath;
+		typeof(InboxManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(typeof(InboxManager), true));
+		typeof(MusicManager).GetField("currentSituation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, MusicSituation.BeforeLaunch);
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		ClearSaveManager();
 	}

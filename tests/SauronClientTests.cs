@@ -22,9 +22,7 @@ public class SauronClientTests : IDisposable
 	public SauronClientTests()
 	{
 		SauronShutdown.End();
-		Engine.Reset();
-		Engine.DataPath = Path.Combine(Path.GetTempPath(), "aldedex-sauron-test-" + Guid.NewGuid().ToString("N"));
-		Engine.ServerUrl = server.Url;
+		GameStart.NewProcess(Path.Combine(Path.GetTempPath(), "aldedex-sauron-test-" + Guid.NewGuid().ToString("N")));
 	}
 
 	public void Dispose()

@@ -289,6 +289,7 @@ public class StartTests : IDisposable
 		MainMenuController menu = null;
 		Assert.True(Engine.StepUntil(() => (menu = UnityEngine.Object.FindObjectOfType<MainMenuController>()) != null, 100));
 		Assert.True(Engine.StepUntil(() => !CheckingForMail, 3000), "the main menu's mail check did not finish");
+		Engine.Step();
 		return menu;
 	}
 
@@ -327,14 +328,16 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job7_ARenameCostsWhatTheConfigSaysAndASwearWordIsRefused()
+	public void Job7_ARenameFromTheHUDsPlayerCardCostsWhatTheConfigSaysAndASwearWordIsRefused()
 	{
 		GoToMainMenu();
 		Save.GameData.Player.PlayerName = "Angler";
+		Save.GameData.Player.Character = PlayerData.PlayerCharacterType.HumanMale;
 		Currency premium = Save.Currency.GetCurrency(CurrencyType.Premium);
 		premium.AwardInGame(10, "test");
 		int balance = premium.Balance;
-		new GameObject("PlayerCard").AddComponent<PlayerCardDialog>().EditPlayer();
+		Overlay.ActiveOverlay.HUD.DisplayPlayerCard();
+		Click(GameStart.ShownDialog("PlayerCard"), "Box/Edit");
 		CharacterAppearanceDialog dialog = Shown<CharacterAppearanceDialog>();
 
 		Click(dialog, "Box/EditName");
@@ -354,6 +357,7 @@ public class StartTests : IDisposable
 		Assert.Equal("Big Bass", Save.GameData.Player.PlayerName);
 		Assert.Equal(balance - 5, premium.Balance);
 		Assert.Equal("Big Bass", Overlay.ActiveOverlay.HUD.PlayerName.text);
+		GameStart.ShownDialog(d => d is PlayerCardDialog card && card.Name.text == "Big Bass", "the renamed player card");
 	}
 
 	[Fact]
@@ -403,6 +407,55 @@ public class StartTests : IDisposable
 		Assert.True(menu.gameObject.activeSelf);
 		Assert.Same(menu, Overlay.ActiveOverlay.Owner);
 		Assert.True(shop == null);
+	}
+
+	[Fact]
+	public void MainMenu_TheRewardsSellYesterdaysCatchIntoTheSave()
+	{
+		MainMenuController menu = GoToMainMenu();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
+		Save.GameData.Fish.RecentCatches.Add(new FishCaughtData.FishCaughtEntry { Fish = new SavableFishEntry { FishID = "bass", Level = FishSize.Level.Medium }, DateCaught = GameTime.Now.AddDays(-1) });
+		int coins = Save.Currency.Basic.Balance;
+		menu.PressedRewards();
+		ClaimDialog rewards = Shown<ClaimDialog>();
+		Assert.Equal("Largemouth Bass #1", rewards.DailyCatch.GetComponentInChildren<DailyCatchDialogRow>().FishName.text);
+
+		Click(rewards, "Box/DailyCatch/List/Row/Sell");
+		Assert.Equal(coins + 5, Save.Currency.Basic.Balance);
+		Assert.Empty(Save.GameData.Fish.RecentCatches);
+		Click(rewards, "Box/Close");
+		Assert.True(Engine.StepUntil(() => rewards == null, 100));
+	}
+
+	[Fact]
+	public void MainMenu_TheInboxShowsTheServersMessagesAndDeletesOne()
+	{
+		MainMenuController menu = GoToMainMenu();
+		menu.PressedInbox();
+		Rebar.Sauron.InboxDisplayer inbox = Shown<Rebar.Sauron.InboxDisplayer>();
+		Rebar.Sauron.InboxMessageDisplayer welcome = inbox.MessageContainer.GetComponentsInChildren<Rebar.Sauron.InboxMessageDisplayer>().Single(m => m.TitleBox.text == "Welcome to Aldedex");
+		Assert.Equal("Shop", welcome.Button.text);
+
+		Click(welcome, "Delete");
+		Rebar.Sauron.InboxManager.Instance.CheckForMailNow();
+		Assert.True(Engine.StepUntil(() => !CheckingForMail, 3000));
+		Engine.Step(2);
+		Assert.DoesNotContain(inbox.MessageContainer.GetComponentsInChildren<Rebar.Sauron.InboxMessageDisplayer>(), m => m.TitleBox.text == "Welcome to Aldedex");
+		Assert.DoesNotContain(Rebar.Sauron.InboxManager.Instance.GetAvailableMessages(), m => m.Title == "Welcome to Aldedex");
+	}
+
+	[Fact]
+	public void MainMenu_TheLeaderboardsShowTheTopAnglers()
+	{
+		MainMenuController menu = GoToMainMenu();
+		Rebar.GameServices.Authenticate();
+		Rebar.LeaderboardsManager.SubmitScore("topAngler", 1);
+		List<Rebar.LeaderboardScore> scores = null;
+		Rebar.LeaderboardsManager.LoadScores("topAngler", Rebar.LeaderboardScope.Overall, false, loaded => scores = loaded);
+		menu.PressedLeaderboards();
+		LeaderboardsDialogRow top = Shown<LeaderboardsDialog>().Rungs.GetComponentInChildren<LeaderboardsDialogRow>();
+		Assert.Equal("Local Player", top.Name.text);
+		Assert.Equal("<color=white>`</color>" + ((int)scores[0].Value).ToString("N0"), top.SingleRowScore.text);
 	}
 
 	[Fact]
