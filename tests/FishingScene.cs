@@ -344,6 +344,11 @@ public sealed class FishingScene : IDisposable
 		root.SetActive(false);
 		Globe = Filled<GlobeMapController>(root, "GlobeMapController");
 		Globe.Globe = Add<GlobeController>(root, "Globe");
+		Globe.Poster = Filled<TournamentPoster>(root, "Poster");
+		Globe.Poster.CountdownTimer = Filled<CountdownTimer>(Globe.Poster.gameObject, "Countdown");
+		Globe.Poster.Costs = Globe.Poster.CurrencyRewards = Globe.Poster.TournamentPointRewards = new Text[0];
+		Globe.Poster.CostButtons = new Button[0];
+		Globe.Poster.gameObject.SetActive(false);
 		Globe.LakeIconsOnGlobe = TackleBox.Instance.Lakes.Select(lake => Filled<LakeIconIdentifier>(root, lake.ID).Also(icon => icon.tackleBoxID = lake.ID).Also(icon => icon.gameObject.AddComponent<Image>()).Also(icon => icon.gameObject.AddComponent<SaturationBrightnessContrast>())).ToArray();
 		Overlay overlay = StartScenes.Overlay(Globe);
 		root.SetActive(true);

@@ -17,12 +17,16 @@ public class TeamPlayTests : IDisposable
 {
 	readonly SaveGame game;
 
+	static TeamPlayTests()
+	{
+		SoundManager.Initialize(FishingScene.Mixer());
+		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+	}
+
 	public TeamPlayTests()
 	{
 		SauronShutdown.End();
-		Engine.Reset();
-		Engine.DataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N"));
-		Engine.ServerUrl = ServerStandIn.Shared.Url;
+		GameStart.NewProcess(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aldedex-teamplay-test-" + Guid.NewGuid().ToString("N")));
 		StartSauron();
 		game = GameStart.NewSaveManager().CurrentSaveGame;
 		FacebookSigninDialogManager.DisplayFacebookDialog(game, FacebookSigninFlowType.Abbreviated, MessageQueue.GameMessages);
@@ -62,6 +66,20 @@ public class TeamPlayTests : IDisposable
 		} finally {
 			Engine.ServerUrl = url;
 		}
+	}
+
+	// The dialog T, once the alerts queued before it are answered (the sign-in leaves some: no sync server, the test's own account ID).
+	static T ShownAfterTheAlerts<T>() where T : Dialog
+	{
+		Dialog shown = null;
+		Done(() => {
+			shown = UnityEngine.Object.FindObjectsOfType<Dialog>().FirstOrDefault(d => !d.Dismissed);
+			if (shown != null && !(shown is T)) {
+				shown.Yes();
+			}
+			return shown is T;
+		});
+		return (T)shown;
 	}
 
 	static string[] QueuedMessages()
@@ -117,6 +135,32 @@ public class TeamPlayTests : IDisposable
 		return tournament;
 	}
 
+	// Another player on the same team-play server, who joins the tournament and, given a score, submits it.
+	void Entrant(Tournament tournament, long score = 0)
+	{
+		var session = new TeamPlaySession("aldedex", (Rebar.Sauron.Util.TestServer)typeof(TeamPlaySession).GetField("testServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.TeamPlay.Session));
+		string key = "entrant:" + Guid.NewGuid().ToString("N");
+		session.LocalPlayer.Name = "Entrant";
+		session.LocalPlayer.ProfileData = game.TeamPlay.CreateProfileData();
+		session.LocalPlayer.SetSocialNetworkID(SocialNetwork.Facebook, key, true);
+		Response<LocalPlayer> registered = null;
+		session.LocalPlayer.Register(key, (response, p) => registered = response);
+		Done(() => registered != null);
+		Tournament entered = null;
+		session.TournamentFactory.Get(tournament.TournamentID, TeamPlaySession.NoTimeRequirement, null, (response, t) => entered = t);
+		Done(() => entered != null);
+		Response<Tournament> joined = null;
+		entered.Join(null, (response, t) => joined = response);
+		Done(() => joined != null);
+		Assert.Null(joined.Error);
+		if (score != 0) {
+			Response<Tournament> submitted = null;
+			entered.SubmitScore(score, 1, (response, t) => submitted = response);
+			Done(() => submitted != null);
+			Assert.Null(submitted.Error);
+		}
+	}
+
 	[Fact]
 	public void Job1_ANewPlayerRegistersWithTheSavedProfile_AKnownPlayerLogsIn()
 	{
@@ -142,6 +186,7 @@ public class TeamPlayTests : IDisposable
 	public void Job2_AChangedNameAndLevelAreSentOnce_TheProfileDecodes()
 	{
 		var player = Register();
+		game.GameData.Fish.InterestingFish.Add(new FishCaughtData.FishCaughtEntry { Fish = new SavableFishEntry { FishID = "pike", Level = FishSize.Level.Large, Scale = 0.5f } });
 		game.GameData.Player.PlayerName = "Renamed Angler";
 		game.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(4);
 		Response<LocalPlayer> sent = null;
@@ -159,7 +204,7 @@ public class TeamPlayTests : IDisposable
 		Assert.NotEqual(0, game.GameData.Player.Level);
 		Assert.Equal(game.GameData.Player.Level, fetched.GetLevel());
 		Assert.StartsWith(RaputationCalculator.TitleForLevel(game.GameData.Player.Level), fetched.GetTitle());
-		Assert.Equal(game.GameData.Fish.InterestingFish.Count(), fetched.GetFish().Count);
+		Assert.Equal(FishSize.Level.Large, fetched.GetFish().Single(fish => fish.ReferenceFish.ID == "pike").Size.FishLevel);
 		Assert.Equal(TackleBox.Instance.Inventory.GetItems<Sponsorship>().Count(s => game.Inventory.OwnAny(s.ID)), fetched.GetSponsors().Count());
 	}
 
@@ -205,7 +250,24 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job4_JoiningPaysTheFeeInItsCurrency_OrIsRefusedWhenThePlayerCannotPay()
+	public void Job3_ATournamentsPosterShowsAllItsPrizes()
+	{
+		Register();
+		var lake = TackleBox.Instance.Lakes.First();
+		var tournament = Tournaments(lake, false).Single();
+		game.Tutorials.SetHasSeenTutorial(Tutorial.TournamentPoster);
+		using (var scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, game, GlobeMapController.Settings(lake, tournament, true))) {
+			scene.Until(() => scene.Globe && scene.Globe.Poster.gameObject.activeSelf, "the poster");
+			scene.Globe.Poster.ViewAllPrizes();
+			var prizes = ShownAfterTheAlerts<TournamentPrizesDialog>();
+			Assert.Equal("1st PLACE", prizes.FirstPlace.Title.text);
+			Assert.Equal(new[] { "2nd PLACE", "3rd PLACE", "4th PLACE", "5th PLACE", "TOP 10%" }, prizes.OtherPlaces.transform.parent.GetComponentsInChildren<TournamentPrizeRow>().Skip(1).Select(row => row.Title.text));
+			Assert.Equal(new[] { CurrencyType.Basic.ToString(100), "<color=white>`</color>20" }, prizes.FirstPlace.PrizeContainer.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text));
+		}
+	}
+
+	[Fact]
+	public void Job4_TheGlobeMapJoinsPayingTheFeeInItsCurrency_OrRefusesWhenThePlayerCannotPay()
 	{
 		Register();
 		var lake = TackleBox.Instance.Lakes.First();
@@ -214,19 +276,20 @@ public class TeamPlayTests : IDisposable
 		if (currency.Balance >= tournament.EntryFee) {
 			Assert.True(currency.Spend(currency.Balance - tournament.EntryFee + 1, "test"));
 		}
-		Assert.False(currency.Spend(tournament.EntryFee, "tournamentEntryFee"));
-		Assert.False(game.GameData.TeamPlay.PaidForTournament(tournament.TournamentID));
-
-		currency.AwardInGame(tournament.EntryFee, "test");
 		int balance = currency.Balance;
-		Response<Tournament> joined = null;
-		tournament.Join(null, (response, t) => joined = response);
-		Done(() => joined != null);
-		Assert.Null(joined.Error);
+		using (var scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, game, GlobeMapController.Settings())) {
+			scene.Until(() => scene.Globe && scene.Globe.SceneLoadTime != default(DateTime), "the globe map");
+			scene.Globe.JoinTournament(lake, tournament);
+			Assert.Equal(balance, currency.Balance);
+			Assert.False(tournament.Registered);
+			Assert.False(game.GameData.TeamPlay.PaidForTournament(tournament.TournamentID));
+
+			currency.AwardInGame(tournament.EntryFee, "test");
+			scene.Globe.JoinTournament(lake, tournament);
+			scene.Until(() => scene.LakeMap, "the lake map");
+		}
+		Assert.Equal(balance, currency.Balance);
 		Assert.True(tournament.Registered);
-		Assert.True(currency.Spend(tournament.EntryFee, "tournamentEntryFee"));
-		game.TeamPlay.JoinTournament(tournament);
-		Assert.Equal(balance - tournament.EntryFee, currency.Balance);
 		Assert.True(game.GameData.TeamPlay.PaidForTournament(tournament.TournamentID));
 		Assert.True(game.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
 		Assert.Equal(1, game.GameData.Player.TournamentsEntered);
@@ -256,22 +319,51 @@ public class TeamPlayTests : IDisposable
 		var player = Register();
 		var lake = TackleBox.Instance.Lakes.ElementAt(2);
 		var tournament = Joined(lake);
+		Entrant(tournament, 9);
 		Response<Tournament> submitted = null;
 		tournament.SubmitScore(7, 1, (response, t) => submitted = response);
 		Done(() => submitted != null);
+		Entrant(tournament, 5);
 
 		ScoreList<PlayerScore> top = null;
 		tournament.GetTopPlayersScores(DateTime.UtcNow, (response, t, scores) => top = scores);
 		Done(() => top != null);
-		Assert.Equal(player.PlayerID, top.Scores[0].PlayerID);
-		Assert.True(top.Scores[0].IsLocalPlayerScore);
-		Assert.Equal(7, top.Scores[0].Value);
+		Assert.Equal(new long[] { 9, 7, 5 }, top.Scores.Select(score => score.Value));
+		Assert.Equal(player.PlayerID, top.Scores[1].PlayerID);
+		Assert.True(top.Scores[1].IsLocalPlayerScore);
 		ScoreList<ClanScore> clans = null;
 		tournament.GetClanScores(DateTime.UtcNow, (response, t, scores) => clans = scores);
 		Done(() => clans != null);
 		Assert.Empty(clans.Scores);
-		Assert.Equal(1, tournament.PlayerScore.OverallRank);
-		Assert.Equal(1, tournament.RegisteredPlayers);
+		Assert.Equal(2, tournament.PlayerScore.OverallRank);
+		Assert.Equal(3, tournament.RegisteredPlayers);
+	}
+
+	[Fact]
+	public void Job6_BackOnTheGlobeMapAfterATournamentGameTheStandingsShowThePlayersPercentile()
+	{
+		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
+		try {
+			Register();
+			var lake = TackleBox.Instance.Lakes.First();
+			var tournament = Joined(lake);
+			Response<Tournament> submitted = null;
+			tournament.SubmitScore(3, 1, (response, t) => submitted = response);
+			Done(() => submitted != null);
+			for (int i = 0; i < 7; i++) {
+				Entrant(tournament, i < 5 ? 10 : 0);
+			}
+
+			using (var scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, game, GlobeMapController.Settings(lake, tournament, false))) {
+				var standings = ShownAfterTheAlerts<TournamentStandingsDialog>();
+				Done(() => standings.Losing.activeSelf);
+				Assert.Equal(string.Format("YOU - TOP {0:P0}", 6f / 8), standings.Percentile.text);
+				Assert.Equal(Enumerable.Repeat("Entrant", 5), standings.LosingRow.transform.parent.GetComponentsInChildren<TournamentStandingsScoreRow>().Select(row => row.Name.text));
+				standings.No();
+			}
+		} finally {
+			GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
+		}
 	}
 
 	[Fact]
@@ -285,6 +377,9 @@ public class TeamPlayTests : IDisposable
 			Response<Tournament> submitted = null;
 			tournament.SubmitScore(9, 1, (response, t) => submitted = response);
 			Done(() => submitted != null);
+			for (int i = 0; i < 59; i++) {
+				Entrant(tournament, i < 5 ? 10 : 0);
+			}
 
 			var testServer = (TestTeamPlayServer)typeof(TeamPlaySession).GetField("testServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.TeamPlay.Session);
 			testServer.ClockOffset = TimeSpan.FromDays(1);
@@ -295,9 +390,9 @@ public class TeamPlayTests : IDisposable
 
 			Assert.False(game.GameData.TeamPlay.IsInTournament(tournament.TournamentID));
 			var award = game.GameData.UnclaimedAwards.Single(a => a.AwardType == UnclaimedAwardData.UnclaimedAwardType.Tournament);
-			Assert.Equal("1st Place", tournament.CurrentPlayerPrize().Display);
+			Assert.Equal("Top 10%", tournament.CurrentPlayerPrize().Display);
 			Assert.Equal(1, game.GameData.Player.TournamentsPlaced);
-			Assert.Equal(1, game.GameData.Player.TournamentsWon);
+			Assert.Equal(0, game.GameData.Player.TournamentsWon);
 			Assert.NotNull(game.UnclaimedAwards.GetAward(award, tournament));
 		} finally {
 			GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
