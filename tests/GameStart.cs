@@ -68,7 +68,7 @@ public static class GameStart
 		Assert.True(Engine.StepUntil(() => AbstractSaveManager.AbstractInstance != null && RequestParameters.Instance.UserID != 0), "the start's session did not answer");
 	}
 
-	// What a new process starts without: no Sauron, no messages, a fresh engine on the server stand-in, nothing initialized, no Facebook session in memory, no save manager, the request parameters read afresh from its data folder.
+	// What a new process starts without: no Sauron, no messages, a fresh engine on the server stand-in, an inbox read from the data folder, no music, nothing initialized, no Facebook session in memory, no save manager, the request parameters read afresh from its data folder.
 	public static void NewProcess(string dataPath)
 	{
 		SauronShutdown.End();
@@ -82,6 +82,8 @@ public static class GameStart
 		Engine.DataPath = dataPath;
 		NotificationCenter.DefaultCenter.RemoveObserver(RequestParameters.Instance);
 		Activator.CreateInstance(typeof(RequestParameters), true);
+		typeof(InboxManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(typeof(InboxManager), true));
+		typeof(MusicManager).GetField("currentSituation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, MusicSituation.BeforeLaunch);
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
 		ClearSaveManager();
