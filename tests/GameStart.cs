@@ -10,7 +10,7 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-// The start as host/ joins it, against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console. Run starts a new install on a fresh data folder for a new player; RunAnotherInstall does so for the same player; Restart quits and starts again on the same install (or the one given); End stops building the scenes when they load (GameSplashScene's objects, the other scenes' DialogRoot) and signs out.
+// The start as host/ joins it, against the server stand-in (one per run): GameSplashScene, whose InitializationScript makes the save manager with the Facebook identity and joins the design console. Run starts a new install on a fresh data folder for a new player; RunAnotherInstall does so for the same player; Restart quits and starts again on the same install (or the one given); End stops building the scenes when they load (GameSplashScene's objects, the other scenes' DialogRoot), signs out and ends Sauron.
 public static class GameStart
 {
 	static void LevelLoaded(string name, bool additive)
@@ -57,6 +57,7 @@ public static class GameStart
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
+		SauronShutdown.End();
 	}
 
 	static void Start(string dataPath)
