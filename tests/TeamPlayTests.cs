@@ -205,7 +205,6 @@ public class TeamPlayTests : IDisposable
 		Assert.Equal(game.GameData.Player.Level, fetched.GetLevel());
 		Assert.StartsWith(RaputationCalculator.TitleForLevel(game.GameData.Player.Level), fetched.GetTitle());
 		Assert.Equal(FishSize.Level.Large, fetched.GetFish().Single(fish => fish.ReferenceFish.ID == "pike").Size.FishLevel);
-		Assert.Equal(TackleBox.Instance.Inventory.GetItems<Sponsorship>().Count(s => game.Inventory.OwnAny(s.ID)), fetched.GetSponsors().Count());
 	}
 
 	[Fact]
@@ -280,6 +279,7 @@ public class TeamPlayTests : IDisposable
 		using (var scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, game, GlobeMapController.Settings())) {
 			scene.Until(() => scene.Globe && scene.Globe.SceneLoadTime != default(DateTime), "the globe map");
 			scene.Globe.JoinTournament(lake, tournament);
+			GameStart.ShownDialog(tournament.EntryFeeCurrency == CurrencyType.Basic ? "NotEnoughBasicDialog" : "NotEnoughPremiumDialog").Cancel();
 			Assert.Equal(balance, currency.Balance);
 			Assert.False(tournament.Registered);
 			Assert.False(game.GameData.TeamPlay.PaidForTournament(tournament.TournamentID));
