@@ -428,6 +428,44 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
+	public void MainMenu_TheRewardsDoublePayoutVideoDoublesAClaimedChallengesCoinsIntoTheSave()
+	{
+		MainMenuController menu = GoToMainMenu();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
+		Save.GameData.Schedule.ConsecutiveDays = 7;
+		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
+		Save.GameData.UnclaimedAwards.Add(new UnclaimedAwardData(TackleBox.Instance.Challenges.Get("catchThree"), GameTime.Now));
+		int coins = Save.Currency.Basic.Balance;
+		menu.PressedRewards();
+		ClaimDialog rewards = Shown<ClaimDialog>();
+
+		Click(rewards, "Box/Rewards/List/DoublePayout/Watch");
+		Assert.True(Engine.StepUntil(() => Save.Schedule.PayoutsDoubledToday(), 300));
+		Engine.Step();
+		rewards.FirstRow.transform.parent.GetComponentsInChildren<ClaimDialogRow>().Single(row => row.isActiveAndEnabled).ClaimButton.onClick.Invoke();
+		Assert.Equal(coins + 30, Save.Currency.Basic.Balance);
+		Assert.Empty(Save.GameData.UnclaimedAwards);
+	}
+
+	[Fact]
+	public void MainMenu_TheRewardsDailyCatchVideoUnlocksAnOlderCatchToSellIntoTheSave()
+	{
+		MainMenuController menu = GoToMainMenu();
+		Save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
+		Save.GameData.Fish.RecentCatches.Add(new FishCaughtData.FishCaughtEntry { Fish = new SavableFishEntry { FishID = "bass", Level = FishSize.Level.Medium }, DateCaught = GameTime.Now.AddDays(-3) });
+		int coins = Save.Currency.Basic.Balance;
+		menu.PressedRewards();
+		ClaimDialog rewards = Shown<ClaimDialog>();
+		Assert.Null(rewards.DailyCatch.GetComponentInChildren<DailyCatchDialogRow>());
+
+		Click(rewards, "Box/DailyCatch/WatchVideo/Watch");
+		Assert.True(Engine.StepUntil(() => Save.GameData.Fish.UnlockedOldFish, 300));
+		Click(rewards, "Box/DailyCatch/List/Row/Sell");
+		Assert.Equal(coins + 5, Save.Currency.Basic.Balance);
+		Assert.Empty(Save.GameData.Fish.RecentCatches);
+	}
+
+	[Fact]
 	public void MainMenu_TheInboxShowsTheServersMessagesAndDeletesOne()
 	{
 		MainMenuController menu = GoToMainMenu();
