@@ -130,6 +130,24 @@ public class AdsTests : IDisposable
 	}
 
 	[Fact]
+	public void TheMulliganVideoAfterAMonsterSnapsTheLineResumesTheFight()
+	{
+		StartPastTheTutorial();
+		LakeLocation dock = TackleBox.Instance.LakeLocations.Get("minnetonkaDock");
+		using (FishingScene scene = GameplayTests.CastAtMinnetonka(new SoloGame(Save, dock.Lake, dock, GameTime.Now))) {
+			FishFightBehavior hooked = GameplayTests.JigAndHook(scene);
+			hooked.FishEntry.Size = new FishSize(FishSize.Level.Monster, 1f);
+			scene.Fight((fighting, tension) => true);
+			Assert.IsType<LineSnappedPhase>(scene.Phase);
+
+			GameStart.ShownDialog(d => d.TitleText == "Line Snapped!", "the second-chance offer").Yes();
+			scene.Until(() => scene.Phase is FightingPhase, "the resumed fight");
+			Assert.Same(hooked, scene.Phases.GetComponent<FightingPhase>().HookedFish);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
 	public void ABannerPointTakesAnIntegerRefreshIntervalFromTheConfig()
 	{
 		GameStart.Run();

@@ -133,7 +133,7 @@ public class GameplayTests : IDisposable
 		return scene;
 	}
 
-	static FishingScene CastAtMinnetonka(SoloGame game)
+	internal static FishingScene CastAtMinnetonka(SoloGame game)
 	{
 		return CastAt(game, null);
 	}
@@ -158,7 +158,7 @@ public class GameplayTests : IDisposable
 		return scene;
 	}
 
-	static FishFightBehavior JigAndHook(FishingScene scene)
+	internal static FishFightBehavior JigAndHook(FishingScene scene)
 	{
 		FishSwimBehavior biter = scene.JigUntilBite();
 		scene.Flick(new Vector2(0.5f, 0.3f), new Vector2(0.5f, 0.7f));
