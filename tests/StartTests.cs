@@ -410,24 +410,6 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void MainMenu_TheRewardsSellYesterdaysCatchIntoTheSave()
-	{
-		MainMenuController menu = GoToMainMenu();
-		Save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
-		Save.GameData.Fish.RecentCatches.Add(new FishCaughtData.FishCaughtEntry { Fish = new SavableFishEntry { FishID = "bass", Level = FishSize.Level.Medium }, DateCaught = GameTime.Now.AddDays(-1) });
-		int coins = Save.Currency.Basic.Balance;
-		menu.PressedRewards();
-		ClaimDialog rewards = Shown<ClaimDialog>();
-		Assert.Equal("Largemouth Bass #1", rewards.DailyCatch.GetComponentInChildren<DailyCatchDialogRow>().FishName.text);
-
-		Click(rewards, "Box/DailyCatch/List/Row/Sell");
-		Assert.Equal(coins + 5, Save.Currency.Basic.Balance);
-		Assert.Empty(Save.GameData.Fish.RecentCatches);
-		Click(rewards, "Box/Close");
-		Assert.True(Engine.StepUntil(() => rewards == null, 100));
-	}
-
-	[Fact]
 	public void MainMenu_TheRewardsDoublePayoutVideoDoublesAClaimedChallengesCoinsIntoTheSave()
 	{
 		MainMenuController menu = GoToMainMenu();
@@ -460,9 +442,12 @@ public class StartTests : IDisposable
 
 		Click(rewards, "Box/DailyCatch/WatchVideo/Watch");
 		Assert.True(Engine.StepUntil(() => Save.GameData.Fish.UnlockedOldFish, 300));
+		Assert.Equal("Largemouth Bass #1", rewards.DailyCatch.GetComponentInChildren<DailyCatchDialogRow>().FishName.text);
 		Click(rewards, "Box/DailyCatch/List/Row/Sell");
 		Assert.Equal(coins + 5, Save.Currency.Basic.Balance);
 		Assert.Empty(Save.GameData.Fish.RecentCatches);
+		Click(rewards, "Box/Close");
+		Assert.True(Engine.StepUntil(() => rewards == null, 100));
 	}
 
 	[Fact]

@@ -135,6 +135,20 @@ public class TeamPlayTests : IDisposable
 		return tournament;
 	}
 
+	// The registered player joins the lake's tournament and submits a score; then the entrants join, the first five scoring 10 and the rest nothing.
+	AldedexTournament ScoredAmong(Lake lake, long score, int entrants)
+	{
+		Register();
+		var tournament = Joined(lake);
+		Response<Tournament> submitted = null;
+		tournament.SubmitScore(score, 1, (response, t) => submitted = response);
+		Done(() => submitted != null);
+		for (int i = 0; i < entrants; i++) {
+			Entrant(tournament, i < 5 ? 10 : 0);
+		}
+		return tournament;
+	}
+
 	// Another player on the same team-play server, who joins the tournament and, given a score, submits it.
 	void Entrant(Tournament tournament, long score = 0)
 	{
@@ -344,15 +358,8 @@ public class TeamPlayTests : IDisposable
 	{
 		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
 		try {
-			Register();
 			var lake = TackleBox.Instance.Lakes.First();
-			var tournament = Joined(lake);
-			Response<Tournament> submitted = null;
-			tournament.SubmitScore(3, 1, (response, t) => submitted = response);
-			Done(() => submitted != null);
-			for (int i = 0; i < 7; i++) {
-				Entrant(tournament, i < 5 ? 10 : 0);
-			}
+			var tournament = ScoredAmong(lake, 3, 7);
 
 			using (var scene = new FishingScene("GlobeMap", GlobeMapController.LoadedNotification, game, GlobeMapController.Settings(lake, tournament, false))) {
 				var standings = ShownAfterTheAlerts<TournamentStandingsDialog>();
@@ -371,15 +378,8 @@ public class TeamPlayTests : IDisposable
 	{
 		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
 		try {
-			Register();
 			var lake = TackleBox.Instance.Lakes.First();
-			var tournament = Joined(lake);
-			Response<Tournament> submitted = null;
-			tournament.SubmitScore(9, 1, (response, t) => submitted = response);
-			Done(() => submitted != null);
-			for (int i = 0; i < 59; i++) {
-				Entrant(tournament, i < 5 ? 10 : 0);
-			}
+			var tournament = ScoredAmong(lake, 9, 59);
 
 			var testServer = (TestTeamPlayServer)typeof(TeamPlaySession).GetField("testServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.TeamPlay.Session);
 			testServer.ClockOffset = TimeSpan.FromDays(1);
