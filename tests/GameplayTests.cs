@@ -327,10 +327,9 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job10_TheLurePickerListsTheLuresForAFish_BuysOne_AndTheNextCastUsesIt()
+	public void Job10_TheLurePickerShowsItsTutorialUntilAFishIsChosen_ListsTheLuresForIt_BuysOne_AndTheNextCastUsesIt()
 	{
 		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
-		Save.Tutorials.SetHasSeenTutorial(Tutorial.ShopLures);
 		int coins = Save.Currency.Basic.Balance;
 		Lure spoon = TackleBox.Instance.Inventory.Get<Lure>("lure_spoon");
 		Assert.Equal(0, Save.Inventory[spoon.ID]);
@@ -338,7 +337,10 @@ public class GameplayTests : IDisposable
 			loadout.Lake.Loadout.ChooseLure();
 			loadout.Until(() => loadout.Shop && loadout.Shop.Lures.gameObject.activeSelf && !loadout.Shop.Home.activeSelf, "the lure picker");
 			InventorySelectionController picker = loadout.Shop.Lures;
+			Assert.NotNull(GameObject.Find("tutorial_shoplures"));
+			picker.ToggleDropdown();
 			picker.Dropdown.GetComponentsInChildren<InventoryFilterRow>(true).Single(row => row.Title.text == "Northern Pike").ApplyFilter();
+			loadout.Until(() => Save.Tutorials.HasSeenTutorial(Tutorial.ShopLures) && !GameObject.Find("tutorial_shoplures"), "the end of the lures tutorial");
 			InventorySelectionInstance[] listed = picker.Grid.GetComponentsInChildren<InventorySelectionInstance>().Where(cell => cell.DisplayedItem != null).ToArray();
 			Assert.Equal(new[] { spoon.ID }, listed.Select(cell => cell.DisplayedItem.ID));
 

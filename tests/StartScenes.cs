@@ -62,6 +62,7 @@ public static class StartScenes
 		menu.Title = new GameObject("Title", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
 
 		Overlay overlay = Overlay(menu);
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		root.SetActive(true);
 		overlay.gameObject.SetActive(true);
 		return menu;

@@ -279,10 +279,13 @@ public class StartTests : IDisposable
 		Assert.DoesNotContain("MainMenu", levels);
 	}
 
-	MainMenuController GoToMainMenu()
+	MainMenuController GoToMainMenu(Action setup = null)
 	{
 		StartAndWaitForTheSignInOffer();
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		if (setup != null) {
+			setup();
+		}
 		AldedexSaveManager.Instance.SaveData(false);
 		NewProcess(Engine.DataPath);
 		ReloadTo("MainMenu");
@@ -407,6 +410,27 @@ public class StartTests : IDisposable
 		Assert.True(menu.gameObject.activeSelf);
 		Assert.Same(menu, Overlay.ActiveOverlay.Owner);
 		Assert.True(shop == null);
+	}
+
+	[Fact]
+	public void MainMenu_AFirstRewardShowsTheClaimTutorial_WhichClaimingAndClosingTheRewardsEnds()
+	{
+		MainMenuController menu = GoToMainMenu(() => Save.GameData.UnclaimedAwards.Add(new UnclaimedAwardData(TackleBox.Instance.Challenges.Get("catchThree"), GameTime.Now)));
+		Assert.NotNull(GameObject.Find("tutorial_claimdialog"));
+		Assert.Equal(10000, UnityEngine.EventSystems.EventSystem.current.pixelDragThreshold);
+		Assert.False(Save.Schedule.FreeGiftAvailable());
+
+		menu.PressedRewards();
+		ClaimDialog rewards = Shown<ClaimDialog>();
+		rewards.FirstRow.transform.parent.GetComponentsInChildren<ClaimDialogRow>().Single(row => row.isActiveAndEnabled).ClaimButton.onClick.Invoke();
+		Click(rewards, "Box/Close");
+		Assert.NotNull(GameObject.Find("tutorial_claimdialog"));
+		Assert.True(Engine.StepUntil(() => Save.Tutorials.HasSeenTutorial(Tutorial.ClaimDialog), 10));
+		Engine.Step();
+		Assert.Null(GameObject.Find("tutorial_claimdialog"));
+		Assert.Equal(10, UnityEngine.EventSystems.EventSystem.current.pixelDragThreshold);
+		Assert.True(Save.Schedule.FreeGiftAvailable());
+		Assert.Empty(Save.GameData.UnclaimedAwards);
 	}
 
 	[Fact]

@@ -1,4 +1,4 @@
-// Stand-in for Unity's animation (Animator, AnimatorStateInfo, StateMachineBehaviour, AnimationCurve): plain holders of the values that the code sets and reads, and curves evaluated from their keys.
+// Stand-in for Unity's animation (Animator, AnimatorStateInfo, StateMachineBehaviour, AnimationCurve): plain holders of the values that the code sets and reads, and curves evaluated from their keys. An Animator's states (from its prefab) are each entered on a trigger, taken on the animator's next update, which calls OnStateEnter of the state's behaviours.
 using System.Collections.Generic;
 using System.Text;
 
@@ -27,12 +27,12 @@ namespace UnityEngine
 	{
 		private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 		private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-		private readonly HashSet<int> triggers = new HashSet<int>();
+		private readonly List<int> triggers = new List<int>();
+		private List<AnimatorState> states = new List<AnimatorState>();
 		private AnimatorStateInfo state;
 
 		public float speed { get; set; } = 1f;
 		public AnimatorControllerParameter[] parameters { get; } = new AnimatorControllerParameter[0];
-		public List<StateMachineBehaviour> behaviours { get; } = new List<StateMachineBehaviour>();
 
 		public static int StringToHash(string name)
 		{
@@ -80,10 +80,23 @@ namespace UnityEngine
 
 		public void SetTrigger(string name)
 		{
-			triggers.Add(StringToHash(name));
+			if (!triggers.Contains(StringToHash(name))) {
+				triggers.Add(StringToHash(name));
+			}
 		}
 
-		public void Update(float deltaTime) { }
+		public void Update(float deltaTime)
+		{
+			foreach (AnimatorState entered in states) {
+				if (triggers.Remove(StringToHash(entered.trigger))) {
+					state.shortNameHash = StringToHash(entered.name);
+					foreach (StateMachineBehaviour behaviour in entered.behaviours) {
+						behaviour.OnStateEnter(this, state, 0);
+					}
+					return;
+				}
+			}
+		}
 
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
@@ -98,13 +111,22 @@ namespace UnityEngine
 		public T[] GetBehaviours<T>() where T : StateMachineBehaviour
 		{
 			List<T> result = new List<T>();
-			foreach (StateMachineBehaviour behaviour in behaviours) {
-				if (behaviour is T) {
-					result.Add((T)behaviour);
+			foreach (AnimatorState s in states) {
+				foreach (StateMachineBehaviour behaviour in s.behaviours) {
+					if (behaviour is T) {
+						result.Add((T)behaviour);
+					}
 				}
 			}
 			return result.ToArray();
 		}
+	}
+
+	sealed class AnimatorState
+	{
+		public string name;
+		public string trigger;
+		public StateMachineBehaviour[] behaviours = new StateMachineBehaviour[0];
 	}
 
 	public abstract class StateMachineBehaviour : ScriptableObject

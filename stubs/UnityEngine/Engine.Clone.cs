@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Instantiate, a deep copy of a GameObject hierarchy with references inside the copy remapped.
+// Stand-in for the Unity engine: Instantiate, a deep copy of a GameObject hierarchy with references inside the copy remapped; an Animator's state machine behaviours are copied with it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -220,6 +220,9 @@ namespace UnityEngine
 				return null;
 			}
 			if (value is Object obj) {
+				if (obj is StateMachineBehaviour && !map.ContainsKey(obj)) {
+					map[obj] = obj.CloneObject();
+				}
 				return map.TryGetValue(obj, out object mapped) ? mapped : obj;
 			}
 			Type type = value.GetType();

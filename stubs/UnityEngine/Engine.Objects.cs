@@ -273,6 +273,15 @@ namespace UnityEngine
 			}
 		}
 
+		static void UpdateAnimators()
+		{
+			foreach (Component c in sceneComponents.ToArray()) {
+				if (c is Animator animator && !animator.isDestroyed && animator.m_Enabled && animator.m_GameObject.activeInHierarchy) {
+					animator.Update(Time.deltaTime);
+				}
+			}
+		}
+
 		static void SendApplicationMessage(Func<Messages, MethodInfo> message, object[] args)
 		{
 			foreach (Component c in sceneComponents.ToArray()) {

@@ -126,6 +126,7 @@ namespace UnityEngine
 			RunUpdates(m => m.Update);
 			RunInvokes();
 			ResumeCoroutines(ReadyAfterUpdate);
+			UpdateAnimators();
 			RunStarts();
 			RunUpdates(m => m.LateUpdate);
 			ResumeCoroutines(co => co.wait == WaitKind.EndOfFrame);

@@ -273,6 +273,15 @@ namespace UnityEngine
 			if (underlying != null) {
 				return Convert(element, underlying, context);
 			}
+			if (typeof(ScriptableObject).IsAssignableFrom(type) && element.ValueKind == JsonValueKind.Object && element.TryGetProperty("type", out JsonElement behaviourType)) {
+				object behaviour = Activator.CreateInstance(FindType(behaviourType.GetString()), true);
+				if (element.TryGetProperty("fields", out JsonElement fields)) {
+					foreach (JsonProperty field in fields.EnumerateObject()) {
+						SetMember(behaviour, field.Name, field.Value, context);
+					}
+				}
+				return behaviour;
+			}
 			if (typeof(Object).IsAssignableFrom(type) || type.IsInterface) {
 				bool sceneType = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || type.IsInterface;
 				if (element.ValueKind == JsonValueKind.Object && element.TryGetProperty("resource", out JsonElement resource)) {
