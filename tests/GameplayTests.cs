@@ -218,17 +218,68 @@ public class GameplayTests : IDisposable
 		}
 	}
 
+	// Sauron on the server stand-in, with the app config that it sends.
+	static void OnServersAppConfig()
+	{
+		SauronShutdown.End();
+		Engine.ServerUrl = ServerStandIn.Shared.Url;
+		Rebar.Sauron.Sauron.Initialize(AldedexServer.SharedSettings.EncryptionKey, null, null, null, "aldedex", "DEV", Rebar.Sauron.AppStore.Google, 0);
+		Assert.True(Engine.StepUntil(() => Rebar.Sauron.Sauron.Instance.GetConfig() != null, 600), "no app config");
+	}
+
 	[Fact]
-	public void Job3_YesterdaysSecretHotspotIsOfferedToKeep_NoDropsIt_AndTheOutingGoesOn()
+	public void Job3_YesterdaysSecretHotspotIsOfferedToKeep_YesPlaysTheVideoAndKeepsItForToday_NoDropsIt()
 	{
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
+		OnServersAppConfig();
 		SoloGame game = NewSoloGame("minnetonkaDock");
 		Save.Lakes.DiscoverSecretHotspot(new SoloGame(Save, game.Lake, game.Location, game.ReferenceTime.AddDays(-1)));
+		int coins = Save.Currency.Basic.Balance, bucks = Save.Currency.Premium.Balance, videos = 0;
+		NotificationCenter.DefaultCenter.AddObserver(note => videos++, Rebar.Sauron.AdAdapter.IncentivizedActionCompletedNotification);
 		using (FishingScene scene = StartOuting(game)) {
+			GameStart.ShownDialog("KeepHotspotDialog").Yes();
+			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
+			Assert.Equal(1, videos);
+			Assert.True(Save.Lakes.HasDiscoveredSecretHotspot(game));
+			Assert.Equal(game.ReferenceTime.Date, Save.GameData.Lakes.GetHotSpotExpirationDate(game.Location.ID));
+			Assert.Equal(coins, Save.Currency.Basic.Balance);
+			Assert.Equal(bucks, Save.Currency.Premium.Balance);
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+		SoloGame tomorrow = new SoloGame(Save, game.Lake, game.Location, game.ReferenceTime.AddDays(1));
+		using (FishingScene scene = StartOuting(tomorrow)) {
 			GameStart.ShownDialog("KeepHotspotDialog").No();
 			scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
-			Assert.False(Save.Lakes.SecretHotspotNeedsResolution(game));
-			Assert.False(Save.Lakes.HasDiscoveredSecretHotspot(game));
+			Assert.False(Save.Lakes.SecretHotspotNeedsResolution(tomorrow));
+			Assert.False(Save.Lakes.HasDiscoveredSecretHotspot(tomorrow));
+			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
+		}
+	}
+
+	[Fact]
+	public void Job3_AfterSoloOutingsWithoutAHotspot_YesToCastingHelpShowsItUntilAHotspotCast_AndTheNextCastIsNormal()
+	{
+		Save.GameData.Schedule.GamesWithoutHotspot = 3;
+		SoloGame game = NewSoloGame("minnetonkaDock");
+		ForceHotspotTutorial help = null;
+		using (FishingScene scene = CastAt(game, loadout => {
+			GameStart.ShownDialog(d => d.Message == "You aren't hitting hotspots. Do you want help with casting?", "the casting help offer").Yes();
+			loadout.Until(() => help = loadout.Lake.Tutorials.GetComponentInChildren<ForceHotspotTutorial>(), "the casting help");
+		})) {
+			Assert.Equal(HotspotType.None, game.LastCastResult.Hotspot);
+			Assert.True(help);
+			scene.Lake.Status.Recast();
+			scene.Until(() => scene.Phase is CastLinePhase && MessageQueue.ActiveQueue == null, "the cast phase");
+			Assert.True(help.DragReticleToHotspot.activeSelf);
+			LakeCastArea area = scene.Lake.LakeCastArea;
+			Vector2 reticle = scene.Lake.Camera3D.WorldToViewportPoint(area.CastTarget), hotspot = scene.Lake.Camera3D.WorldToViewportPoint(area.GetAreaCenter(area.ActiveHotspot));
+			scene.Flick(reticle + Vector2.down * 0.05f, hotspot + Vector2.down * 0.05f);
+			CastAgain(scene);
+			Assert.NotEqual(HotspotType.None, game.LastCastResult.Hotspot);
+			Assert.False(help);
+			scene.Lake.Status.Recast();
+			CastAgain(scene);
+			Assert.Null(scene.Lake.Tutorials.GetComponentInChildren<ForceHotspotTutorial>());
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 		}
 	}
