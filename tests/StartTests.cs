@@ -427,6 +427,8 @@ public class StartTests : IDisposable
 		rewards.FirstRow.transform.parent.GetComponentsInChildren<ClaimDialogRow>().Single(row => row.isActiveAndEnabled).ClaimButton.onClick.Invoke();
 		Assert.Equal(coins + 30, Save.Currency.Basic.Balance);
 		Assert.Empty(Save.GameData.UnclaimedAwards);
+		rewards.AchievementsToggle.isOn = true;
+		Assert.Equal(new[] { false, false, true }, new[] { "Rewards", "DailyCatch", "Achievements" }.Select(panel => rewards.transform.Find("Box/" + panel).gameObject.activeSelf));
 	}
 
 	[Fact]
@@ -438,6 +440,7 @@ public class StartTests : IDisposable
 		int coins = Save.Currency.Basic.Balance;
 		menu.PressedRewards();
 		ClaimDialog rewards = Shown<ClaimDialog>();
+		rewards.transform.Find("Box/Tabs/DailyCatch").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
 		Assert.Null(rewards.DailyCatch.GetComponentInChildren<DailyCatchDialogRow>());
 
 		Click(rewards, "Box/DailyCatch/WatchVideo/Watch");

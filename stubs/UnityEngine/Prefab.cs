@@ -212,7 +212,7 @@ namespace UnityEngine
 				GameObject go = ResolvePath(call.TryGetProperty("target", out JsonElement target) ? target.GetString() : "", context);
 				Object receiver = null;
 				if (call.TryGetProperty("component", out JsonElement componentName)) {
-					receiver = go.GetComponent(FindType(componentName.GetString()));
+					receiver = Reference(go, typeof(Object), call);
 				}
 				else {
 					foreach (Component c in go.components) {

@@ -316,10 +316,22 @@ namespace UnityEngine.UI
 		public class ToggleEvent : UnityEvent<bool> { }
 
 		private bool m_IsOn;
+		private ToggleGroup m_Group;
 
 		public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
-		public ToggleGroup group { get; set; }
 		public ToggleEvent onValueChanged { get; } = new ToggleEvent();
+
+		public ToggleGroup group
+		{
+			get { return m_Group; }
+			set
+			{
+				m_Group = value;
+				if (value != null) {
+					value.RegisterToggle(this);
+				}
+			}
+		}
 
 		public bool isOn
 		{
@@ -330,6 +342,9 @@ namespace UnityEngine.UI
 					return;
 				}
 				m_IsOn = value;
+				if (value && m_Group != null) {
+					m_Group.NotifyToggleOn(this);
+				}
 				onValueChanged.Invoke(value);
 			}
 		}
@@ -337,7 +352,25 @@ namespace UnityEngine.UI
 
 	public class ToggleGroup : UIBehaviour
 	{
+		protected List<Toggle> m_Toggles = new List<Toggle>();
+
 		public bool allowSwitchOff { get; set; }
+
+		public void RegisterToggle(Toggle toggle)
+		{
+			if (!m_Toggles.Contains(toggle)) {
+				m_Toggles.Add(toggle);
+			}
+		}
+
+		public void NotifyToggleOn(Toggle toggle)
+		{
+			foreach (Toggle other in m_Toggles) {
+				if (other != toggle) {
+					other.isOn = false;
+				}
+			}
+		}
 	}
 
 	public class Slider : Selectable
