@@ -57,6 +57,9 @@ public static class GameStart
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
+		if (Rebar.GameServices.IsLoggedIn()) {
+			Rebar.GameServices.LogOut();
+		}
 		SauronShutdown.End();
 	}
 

@@ -38,6 +38,9 @@ public class GameplayTests : IDisposable
 		if (Rebar.Saving.IdentityProviderFacebook.Instance.Authenticated) {
 			Rebar.Saving.IdentityProviderFacebook.Instance.Logout(null);
 		}
+		if (Rebar.GameServices.IsLoggedIn()) {
+			Rebar.GameServices.LogOut();
+		}
 		ClearMessages();
 		SauronShutdown.End();
 		Engine.Reset();
@@ -174,11 +177,13 @@ public class GameplayTests : IDisposable
 	public void Job3_AnOuting_CastJigBiteHookFightNetAndCatch_TheRecordBucketAndChallengeShowIt()
 	{
 		SoloGame game = NewSoloGame("minnetonkaDock");
+		Rebar.GameServices.Authenticate();
 		using (FishingScene scene = CastAtMinnetonka(game)) {
 			Assert.Equal(new[] { "FishingUI", "MinnetonkaLocation1" }, scene.Levels);
 			Assert.NotNull(game.LastCastResult);
 			JigAndHook(scene);
 			int caughtAtLake = Save.GameData.Fish.GetFishCountAtLake(game.Lake.ID);
+			int coins = Save.Currency.Basic.Balance;
 
 			scene.Fight((fighting, tension) => tension < 0.5f);
 			scene.Until(() => scene.Phase is FishCaughtPhase, "the fish netted");
@@ -190,6 +195,8 @@ public class GameplayTests : IDisposable
 			Assert.Equal(1, game.FishBucket.GetNumberOfFishInBucket());
 			Assert.Same(fish.ReferenceFish, Save.GameData.Fish.GetRecordsForLake(game.Lake, fish.ReferenceFish).ReferenceFish);
 			Assert.True(game.LastFishCaughtCountsTowardChallenge);
+			Assert.True(game.LastFishWasGreatCatch);
+			Assert.Equal(coins + 50, Save.Currency.Basic.Balance);
 			Assert.True(scene.Exceptions.Count == 0, string.Join("\n", scene.Exceptions));
 
 			scene.Lake.FishCaught.PressedNext();

@@ -75,6 +75,9 @@ public class StartTests : IDisposable
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
+		if (Rebar.GameServices.IsLoggedIn()) {
+			Rebar.GameServices.LogOut();
+		}
 		SauronShutdown.End();
 	}
 
@@ -478,10 +481,20 @@ public class StartTests : IDisposable
 		Rebar.LeaderboardsManager.SubmitScore("topAngler", 1);
 		List<Rebar.LeaderboardScore> scores = null;
 		Rebar.LeaderboardsManager.LoadScores("topAngler", Rebar.LeaderboardScope.Overall, false, loaded => scores = loaded);
+		Lake lake = TackleBox.Instance.Lakes.Get("lakeTutorial");
+		new SoloGame(Save, lake, lake.GetLocations().First(), GameTime.Now).CaughtFish(new FishEntry(TackleBox.Instance.Fish.Get("bass"), new FishSize(FishSize.Level.Large, 1f)));
+		Func<string, long> best = id => { long value = 0; Rebar.LeaderboardsManager.LoadScores(id, Rebar.LeaderboardScope.Overall, false, loaded => value = loaded.Single().Value); return value; };
 		menu.PressedLeaderboards();
-		LeaderboardsDialogRow top = Shown<LeaderboardsDialog>().Rungs.GetComponentInChildren<LeaderboardsDialogRow>();
+		LeaderboardsDialog dialog = Shown<LeaderboardsDialog>();
+		LeaderboardsDialogRow top = dialog.Rungs.GetComponentInChildren<LeaderboardsDialogRow>();
 		Assert.Equal("Local Player", top.Name.text);
 		Assert.Equal("<color=white>`</color>" + ((int)scores[0].Value).ToString("N0"), top.SingleRowScore.text);
+
+		dialog.transform.Find("Box/MostFish").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+		Assert.Equal(best("mostFish").ToString("N0"), top.SingleRowScore.text);
+		Click(dialog, "Box/Fish/Row/Cell1");
+		Assert.True(top.WeightContainer.activeSelf);
+		Assert.Equal(best("largestBass"), top.CurrentScore.Value);
 	}
 
 	[Fact]

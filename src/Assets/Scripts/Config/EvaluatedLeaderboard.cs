@@ -101,7 +101,7 @@ public class EvaluatedLeaderboard : EvaluatedAction {
 
         long score = (long)finalScore;
         LeaderboardsManager.SubmitScore(LeaderboardID, score, metadata.ToRaw(), 
-            !ChecksForHighScores ? FinishedSubmit(score, metadata) : null);
+            ChecksForHighScores ? FinishedSubmit(score, metadata) : null);
     }
 
     private System.Action<bool> FinishedSubmit(long score, GameLeaderboards.ScoreMetadata metadata) {
