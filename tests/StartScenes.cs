@@ -77,6 +77,13 @@ public static class StartScenes
 		shop.Rods = Child<ShopPage>(root, "Rods");
 		shop.Line = Child<ShopPage>(root, "Line");
 		shop.Funds = Child<ShopPage>(root, "Funds");
+		shop.Funds.ItemParent = Child(shop.Funds.gameObject, "Items", typeof(RectTransform)).transform;
+		ShopDisplayItem item = shop.Funds.ItemPrefab = Child<ShopDisplayItem>(shop.Funds.gameObject, "Item");
+		item.Name = Child<Text>(item.gameObject, "Name");
+		item.Description = Child<Text>(item.gameObject, "Description");
+		item.Price = Child<Text>(item.gameObject, "Price");
+		item.BuyButton = Child<Button>(item.gameObject, "Buy");
+		item.gameObject.SetActive(false);
 		shop.Other = Child<ShopPage>(root, "Other");
 		Overlay overlay = Overlay(shop);
 		root.SetActive(true);

@@ -464,6 +464,11 @@ public class StartTests : IDisposable
 		Rebar.Sauron.InboxDisplayer inbox = Shown<Rebar.Sauron.InboxDisplayer>();
 		Rebar.Sauron.InboxMessageDisplayer welcome = inbox.MessageContainer.GetComponentsInChildren<Rebar.Sauron.InboxMessageDisplayer>().Single(m => m.TitleBox.text == "Welcome to Aldedex");
 		Assert.Equal("Shop", welcome.Button.text);
+		Click(welcome, "Action");
+		Assert.Equal("Sack of Coins", Shown<ShopController>().Funds.ItemParent.GetChild(0).GetComponent<ShopDisplayItem>().Name.text);
+		menu.PressedInbox();
+		inbox = Shown<Rebar.Sauron.InboxDisplayer>();
+		welcome = inbox.MessageContainer.GetComponentsInChildren<Rebar.Sauron.InboxMessageDisplayer>().Single(m => m.TitleBox.text == "Welcome to Aldedex");
 
 		Click(welcome, "Delete");
 		Rebar.Sauron.InboxManager.Instance.CheckForMailNow();
