@@ -75,6 +75,9 @@ public class StartTests : IDisposable
 		if (IdentityProviderFacebook.Instance.Authenticated) {
 			IdentityProviderFacebook.Instance.Logout(null);
 		}
+		if (Rebar.GameServices.IsLoggedIn()) {
+			Rebar.GameServices.LogOut();
+		}
 		SauronShutdown.End();
 	}
 
@@ -451,6 +454,8 @@ public class StartTests : IDisposable
 		rewards.FirstRow.transform.parent.GetComponentsInChildren<ClaimDialogRow>().Single(row => row.isActiveAndEnabled).ClaimButton.onClick.Invoke();
 		Assert.Equal(coins + 30, Save.Currency.Basic.Balance);
 		Assert.Empty(Save.GameData.UnclaimedAwards);
+		rewards.AchievementsToggle.isOn = true;
+		Assert.Equal(new[] { false, false, true }, new[] { "Rewards", "DailyCatch", "Achievements" }.Select(panel => rewards.transform.Find("Box/" + panel).gameObject.activeSelf));
 	}
 
 	[Fact]
@@ -462,6 +467,7 @@ public class StartTests : IDisposable
 		int coins = Save.Currency.Basic.Balance;
 		menu.PressedRewards();
 		ClaimDialog rewards = Shown<ClaimDialog>();
+		rewards.transform.Find("Box/Tabs/DailyCatch").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
 		Assert.Null(rewards.DailyCatch.GetComponentInChildren<DailyCatchDialogRow>());
 
 		Click(rewards, "Box/DailyCatch/WatchVideo/Watch");
@@ -482,6 +488,11 @@ public class StartTests : IDisposable
 		Rebar.Sauron.InboxDisplayer inbox = Shown<Rebar.Sauron.InboxDisplayer>();
 		Rebar.Sauron.InboxMessageDisplayer welcome = inbox.MessageContainer.GetComponentsInChildren<Rebar.Sauron.InboxMessageDisplayer>().Single(m => m.TitleBox.text == "Welcome to Aldedex");
 		Assert.Equal("Shop", welcome.Button.text);
+		Click(welcome, "Action");
+		Assert.Equal("Sack of Coins", Shown<ShopController>().Funds.ItemParent.GetChild(0).GetComponent<ShopDisplayItem>().Name.text);
+		menu.PressedInbox();
+		inbox = Shown<Rebar.Sauron.InboxDisplayer>();
+		welcome = inbox.MessageContainer.GetComponentsInChildren<Rebar.Sauron.InboxMessageDisplayer>().Single(m => m.TitleBox.text == "Welcome to Aldedex");
 
 		Click(welcome, "Delete");
 		Rebar.Sauron.InboxManager.Instance.CheckForMailNow();
@@ -499,10 +510,20 @@ public class StartTests : IDisposable
 		Rebar.LeaderboardsManager.SubmitScore("topAngler", 1);
 		List<Rebar.LeaderboardScore> scores = null;
 		Rebar.LeaderboardsManager.LoadScores("topAngler", Rebar.LeaderboardScope.Overall, false, loaded => scores = loaded);
+		Lake lake = TackleBox.Instance.Lakes.Get("lakeTutorial");
+		new SoloGame(Save, lake, lake.GetLocations().First(), GameTime.Now).CaughtFish(new FishEntry(TackleBox.Instance.Fish.Get("bass"), new FishSize(FishSize.Level.Large, 1f)));
+		Func<string, long> best = id => { long value = 0; Rebar.LeaderboardsManager.LoadScores(id, Rebar.LeaderboardScope.Overall, false, loaded => value = loaded.Single().Value); return value; };
 		menu.PressedLeaderboards();
-		LeaderboardsDialogRow top = Shown<LeaderboardsDialog>().Rungs.GetComponentInChildren<LeaderboardsDialogRow>();
+		LeaderboardsDialog dialog = Shown<LeaderboardsDialog>();
+		LeaderboardsDialogRow top = dialog.Rungs.GetComponentInChildren<LeaderboardsDialogRow>();
 		Assert.Equal("Local Player", top.Name.text);
 		Assert.Equal("<color=white>`</color>" + ((int)scores[0].Value).ToString("N0"), top.SingleRowScore.text);
+
+		dialog.transform.Find("Box/MostFish").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+		Assert.Equal(best("mostFish").ToString("N0"), top.SingleRowScore.text);
+		Click(dialog, "Box/Fish/Row/Cell1");
+		Assert.True(top.WeightContainer.activeSelf);
+		Assert.Equal(best("largestBass"), top.CurrentScore.Value);
 	}
 
 	[Fact]
