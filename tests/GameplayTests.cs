@@ -35,14 +35,8 @@ public class GameplayTests : IDisposable
 	{
 		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = false;
 		Engine.ServerUrl = null;
-		if (Rebar.Saving.IdentityProviderFacebook.Instance.Authenticated) {
-			Rebar.Saving.IdentityProviderFacebook.Instance.Logout(null);
-		}
-		if (Rebar.GameServices.IsLoggedIn()) {
-			Rebar.GameServices.LogOut();
-		}
+		GameStart.End();
 		ClearMessages();
-		SauronShutdown.End();
 		Engine.Reset();
 	}
 

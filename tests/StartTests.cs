@@ -72,13 +72,7 @@ public class StartTests : IDisposable
 	{
 		Engine.StepUntil(() => !CheckingForMail, 3000);
 		Application.LevelLoaded -= LevelLoaded;
-		if (IdentityProviderFacebook.Instance.Authenticated) {
-			IdentityProviderFacebook.Instance.Logout(null);
-		}
-		if (Rebar.GameServices.IsLoggedIn()) {
-			Rebar.GameServices.LogOut();
-		}
-		SauronShutdown.End();
+		GameStart.End();
 	}
 
 	static Dialog ShownDialog(string message, string what)
