@@ -333,6 +333,7 @@ public class StartTests : IDisposable
 		GoToMainMenu();
 		Save.GameData.Player.PlayerName = "Angler";
 		Save.GameData.Player.Character = PlayerData.PlayerCharacterType.HumanMale;
+		Save.GameData.Player.SkinColor = PlayerData.PlayerSkinColor.Fairest;
 		Currency premium = Save.Currency.GetCurrency(CurrencyType.Premium);
 		premium.AwardInGame(10, "test");
 		int balance = premium.Balance;
@@ -353,8 +354,13 @@ public class StartTests : IDisposable
 
 		dialog.PlayerName.text = "Big Bass";
 		dialog.PlayerName.onEndEdit.Invoke(dialog.PlayerName.text);
+		dialog.Characters[1].isOn = true;
+		dialog.SkinColors[1].isOn = true;
 		Click(dialog, "Box/OK");
 		Assert.Equal("Big Bass", Save.GameData.Player.PlayerName);
+		Assert.Equal(PlayerData.PlayerCharacterType.HumanFemale, Save.GameData.Player.Character);
+		Assert.Equal(PlayerData.PlayerSkinColor.White, Save.GameData.Player.SkinColor);
+		Assert.False(dialog.Characters[0].isOn);
 		Assert.Equal(balance - 5, premium.Balance);
 		Assert.Equal("Big Bass", Overlay.ActiveOverlay.HUD.PlayerName.text);
 		GameStart.ShownDialog(d => d is PlayerCardDialog card && card.Name.text == "Big Bass", "the renamed player card");
@@ -518,6 +524,34 @@ public class StartTests : IDisposable
 		Click(dialog, "Box/Fish/Row/Cell1");
 		Assert.True(top.WeightContainer.activeSelf);
 		Assert.Equal(best("largestBass"), top.CurrentScore.Value);
+		dialog.Daily.isOn = true;
+		dialog.transform.Find("Box/TimeSpan/AllTime").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+		Assert.Equal(new[] { false, false, true }, dialog.TimeSpanSelector.GetComponentsInChildren<UnityEngine.UI.Toggle>().Select(toggle => toggle.isOn));
+
+		dialog.transform.Find("Box/TopAngler").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+		Assert.False(dialog.transform.Find("Box/MostFish").GetComponent<UnityEngine.UI.Toggle>().isOn);
+		Assert.Equal("<color=white>`</color>" + ((int)scores[0].Value).ToString("N0"), top.SingleRowScore.text);
+	}
+
+	[Fact]
+	public void MainMenu_ANewPlayerWithoutANameGetsTheStartDialog_WhichTakesANameAndALookToPlayAsAGuest()
+	{
+		GoToMainMenu(() => Save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog));
+		StartDialog start = Shown<StartDialog>();
+		Click(start, "Box/No");
+		ShownDialog("You must provide a name or log in to Facebook to continue.", "the name alert").Yes();
+		Engine.Step(2);
+		Assert.False(start.Dismissed);
+
+		start.PlayerInputText.text = "Guest Angler";
+		start.PlayerInputText.onEndEdit.Invoke(start.PlayerInputText.text);
+		start.transform.Find("Box/Character/Female").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+		Click(start, "Box/No");
+		ShownDialog("Are you sure you want to continue without logging in?", "the guest confirmation").Yes();
+		Assert.True(Engine.StepUntil(() => start == null, 100));
+		Assert.Equal("Guest Angler", Save.GameData.Player.PlayerName);
+		Assert.Equal(PlayerData.PlayerCharacterType.HumanFemale, Save.GameData.Player.Character);
+		Assert.Equal(PlayerData.PlayerSkinColor.White, Save.GameData.Player.SkinColor);
 	}
 
 	[Fact]

@@ -231,7 +231,7 @@ namespace UnityEngine
 				}
 				object argument = null;
 				if (call.TryGetProperty("argument", out JsonElement a)) {
-					argument = a.ValueKind == JsonValueKind.String ? a.GetString() : Reference(ResolvePath(a.GetProperty("ref").GetString(), context), typeof(Object), a);
+					argument = a.ValueKind == JsonValueKind.String ? a.GetString() : a.ValueKind == JsonValueKind.Number ? a.GetInt32() : Reference(ResolvePath(a.GetProperty("ref").GetString(), context), typeof(Object), a);
 				}
 				Engine.AddPersistentListener(unityEvent, receiver, method, argument);
 			}
