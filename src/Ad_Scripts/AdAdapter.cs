@@ -134,7 +134,7 @@ namespace Rebar.Sauron {
 			loadAdTimer = new System.Timers.Timer();
 			loadAdTimer.Interval = secondsBetweenChecks * 1000;
 			loadAdTimer.AutoReset = false;
-			loadAdTimer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) => { if (ShouldContinueChecking()) { RunNextLoadAdTimer(secondsBetweenChecks); } };
+			loadAdTimer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) => { ThreadingUtil.Instance.RunOnUnityMainThread(()=>{ if (ShouldContinueChecking()) { RunNextLoadAdTimer(secondsBetweenChecks); } }, 0); };
 			loadAdTimer.Start();
 		}
 
