@@ -71,7 +71,7 @@ public class FishingLine : InventoryItem
             string[] n = Name.Split(' ');
             string maxHit = n[n.Length - 2];
             int hit;
-            if (!int.TryParse(maxHit, out hit))
+            if (!int.TryParse(maxHit, out hit) && !int.TryParse(n[0], out hit))
                 hit = 4;
             WeightMultipliers = new[]
             {
