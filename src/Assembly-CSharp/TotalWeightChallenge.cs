@@ -18,11 +18,11 @@ public class TotalWeightChallenge : Challenge
         if (amount == 1)
             return string.Format(format, 1, "pound", time);
         else
-        if (!useAlternativeUnits || amount < 1600)
+        if (!useAlternativeUnits || amount < 2000)
             return string.Format(format, amount, "pounds", time);
         else
-        if (amount < 1680)
+        if (amount < 2100)
             return string.Format(format, 1, "ton", time);
-        return string.Format(format, (amount / 1600f).ToString("0.#"), "tons", time);
+        return string.Format(format, (amount / 2000f).ToString("0.#"), "tons", time);
     }
 }
