@@ -266,6 +266,9 @@ public class RemoteBundleManager {
 			}
 
 			var newToken = RemoteContentToken.GenerateToken(tokenResponse.text, out error);
+			if(newToken == null && string.IsNullOrEmpty(error)) {
+				error = "Invalid token response for " + RCI;
+			}
 			if(!string.IsNullOrEmpty(error)) {
 				CallAllListeners(listenerListKey, (callback) => {
 					callback.ContentNotRetrieved(error);
@@ -309,7 +312,7 @@ public class RemoteBundleManager {
 
 		string error;
 		var newToken = RemoteContentToken.GenerateToken(tokenResponse.text, out error);
-		if(!string.IsNullOrEmpty(error)) {
+		if(newToken == null || !string.IsNullOrEmpty(error)) {
 			yield break;
 		}
 		if(token != null && !newToken.Equals(token)) {
