@@ -52,7 +52,7 @@ public class PerformanceTuner : MonoBehaviour
         // unknown
         int waterTextureSize = 0;
         LakeController lake = GetComponent<LakeController>();
-        Water water = lake.AboveWaterContainer.GetComponentInChildren<Water>();
+        Water water = lake != null ? lake.AboveWaterContainer.GetComponentInChildren<Water>() : null;
         if (water)
         {
             waterTextureSize = water.textureSize;
