@@ -63,7 +63,7 @@ public class TimedList<T>
                 Array.Resize(ref Times, newDur);
                 Array.Resize(ref Objects, newDur);
             }
-            else
+            else if (Count == Times.Length)
             {
                 float oldestTime = Times[NextIndex != Times.Length ? NextIndex : 0];
                 if (time - oldestTime < MaxDuration)
