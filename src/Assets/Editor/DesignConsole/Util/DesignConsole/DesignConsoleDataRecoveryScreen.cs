@@ -114,11 +114,13 @@ namespace Rebar.Util.DesignConsole
 		{
 			int firstEarned = -1;
 			int firstSpent = -1;
+			TSaveGame firstGame = null;
 
 			Action<int> updater = (newBalance) =>
 			{
-				if (firstEarned == -1)
+				if (firstEarned == -1 || firstGame != LoadedGame)
 				{
+					firstGame = LoadedGame;
 					firstEarned = getEarned();
 					firstSpent = getSpent();
 				}
