@@ -86,7 +86,9 @@ public class HorizontalScrollSnap : UIBehaviour , IEventSystemHandler , IBeginDr
         Rect contentRect = this.scrollRect.content.rect;
 
         // Determine the number of pages for step size.
-        float stepSize = Mathf.RoundToInt(contentRect.width / ((RectTransform)scrollRect.transform).rect.width);
+        float stepSize = this.direction == SnapDirection.Horizontal
+            ? Mathf.RoundToInt(contentRect.width / ((RectTransform)scrollRect.transform).rect.width)
+            : Mathf.RoundToInt(contentRect.height / ((RectTransform)scrollRect.transform).rect.height);
 
         float startNormal, endNormal;
         if (this.direction == SnapDirection.Horizontal)
@@ -98,15 +100,21 @@ public class HorizontalScrollSnap : UIBehaviour , IEventSystemHandler , IBeginDr
             startNormal = this.scrollRect.verticalNormalizedPosition;
         }
 
+        if (stepSize <= 1)
+        {
+            yield break;
+        }
+
         float delta = 1 / (stepSize - 1);
         int target = Mathf.RoundToInt(startNormal / delta);
 
         // Check for speed in fast flicks.
-        if (scrollRect.velocity.x > MinSwipeToNextPageSpeed)
+        float flick = this.direction == SnapDirection.Horizontal ? scrollRect.velocity.x : scrollRect.velocity.y;
+        if (flick > MinSwipeToNextPageSpeed)
         {
             target--;
         }
-        else if (scrollRect.velocity.x < -MinSwipeToNextPageSpeed)
+        else if (flick < -MinSwipeToNextPageSpeed)
         {
             target++;
         }
