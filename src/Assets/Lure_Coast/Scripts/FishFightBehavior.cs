@@ -326,7 +326,7 @@ public class FishFightBehavior : MonoBehaviour
                 }
 
                 JumpIndex = 0;
-                SqrJumpStartDistance = SqrJumpDistances[0];
+                SqrJumpStartDistance = SqrJumpDistances.Length > 0 ? SqrJumpDistances[0] : -1f;
             }
         }
 
@@ -516,6 +516,11 @@ public class FishFightBehavior : MonoBehaviour
                     else
                     {
                         angle = Random.Range(-70, 70);
+                    }
+
+                    if (InvalidPositionTime > 0f)
+                    {
+                        pullTime = 0f;
                     }
                 }
             }
