@@ -140,16 +140,22 @@ public class TipSheetAdPage : MonoBehaviour, IInMobiNativeAdListener
 
     void OnEnable()
     {
-        FullScreenAd.Bind();
+        if (FullScreenAd != null)
+            FullScreenAd.Bind();
     }
 
     void OnDisable()
     {
-        FullScreenAd.Unbind();
+        if (FullScreenAd != null)
+            FullScreenAd.Unbind();
     }
 
     void OnApplicationPause(bool paused)
     {
+        if (FullScreenAd == null)
+        {
+            return;
+        }
         if (paused)
         {
             FullScreenAd.Pause();
@@ -162,7 +168,8 @@ public class TipSheetAdPage : MonoBehaviour, IInMobiNativeAdListener
 
     void OnDestroy()
     {
-        FullScreenAd.Dispose();
+        if (FullScreenAd != null)
+            FullScreenAd.Dispose();
     }
 
     #region Callbacks
