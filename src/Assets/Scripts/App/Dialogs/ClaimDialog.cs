@@ -280,7 +280,7 @@ public class ClaimDialog : StaticDialog
 
             row.gameObject.SetActive(true);
 
-            if (fishEntry.Fish.FishID != curFishEntryID || fishEntry.DateCaught != curDate)
+            if (fishEntry.Fish.FishID != curFishEntryID || fishEntry.DateCaught.Date != curDate)
             {
                 curRow = 1;
                 curFishEntryID = fishEntry.Fish.FishID;
