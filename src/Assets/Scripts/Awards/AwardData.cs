@@ -611,7 +611,9 @@ namespace Rebar.Saving
             {
                 if (Entries[i].Key == entry.Key)
                 {
-                    Entries[i] = Entries[i].Combine(entry);
+                    var combined = Entries[i].Combine(entry);
+                    if (combined == null) continue;
+                    Entries[i] = combined;
                     return;
                 }
             }
