@@ -16,6 +16,7 @@ public class AchievementChallenge : Challenge {
             if (achievement == null) {
                 achievement = TackleBox.Instance.AllActions.Get<EvaluatedAchievement>(AchievementID);
                 if (achievement == null || achievement.MaxSteps < 2 || achievement.TotalProgress == null) {
+                    achievement = null;
                     return null;
                 } else {
                     FishNumber = achievement.MaxSteps;
