@@ -45,7 +45,8 @@ public class ConflictSceneController : SceneController {
 	
 	public void ResolveConflict(bool useRemoteData) {
 		// Disable the EventSystem while resolution is happening
-		EventSystem.current.enabled = false;
+		EventSystem eventSystem = EventSystem.current;
+		eventSystem.enabled = false;
 		
 		// Show a wait message
 		PrefabDialogMessage waitMessage = new PrefabDialogMessage( "WaitDialog", (loadedObject) => {
@@ -67,6 +68,7 @@ public class ConflictSceneController : SceneController {
 				MessageQueue.DialogRoot = Overlay.ActiveOverlay.gameObject;
 			}
 			else {
+				eventSystem.enabled = true;
 				MessageQueue.SystemMessages.QueueAlert( syncResult.ToString() );
 			}
 		});
