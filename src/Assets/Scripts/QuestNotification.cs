@@ -40,7 +40,7 @@ public class QuestNotification : MonoBehaviour {
             {
                 if (quest.stateEnum == Prime31.GPGQuestState.COMPLETED)
                 {
-                    ShowQuest(new QuestBannerInfo(quest.name, quest.questDescription, quest.stateEnum == Prime31.GPGQuestState.CLAIMED));
+                    ShowQuest(new QuestBannerInfo(quest.name, quest.questDescription, true));
                 }
             }
         });
