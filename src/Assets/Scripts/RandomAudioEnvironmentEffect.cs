@@ -31,7 +31,11 @@ public class RandomAudioEnvironmentEffect : MonoBehaviour
 			MinimumFrequency = 10f;
 			MaximumFrequency = 15f;
 		}
-		ScheduleSound();
+		CancelInvoke("ScheduleSound");
+		if (Clips != null)
+		{
+			ScheduleSound();
+		}
 	}
 	
 	private void ScheduleSound()
