@@ -176,6 +176,10 @@ namespace Rebar.Sauron
 						break;
 					}
 				}
+				
+				string missingDataError = "Invalid response while transferring game data from the server";
+				Debug.LogError(missingDataError);
+				if (callback != null) callback(null, new Error(Error.Type.ServerError, missingDataError));
 			}
 		}
 	}
