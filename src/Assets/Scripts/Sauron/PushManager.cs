@@ -139,7 +139,7 @@ namespace Rebar.Sauron
         {
             if (Instance != null)
             {
-                if (Instance.needsToRegisterFromSessionController && !String.IsNullOrEmpty(Instance.token))
+                if (Instance.needsToRegisterFromSessionController && Instance.ArePushesEnabled() && !String.IsNullOrEmpty(Instance.token))
                 {
                     serverParameters.Add("registerSNSWithToken", Instance.token);
                 }
