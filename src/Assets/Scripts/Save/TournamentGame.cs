@@ -84,7 +84,7 @@ public class TournamentGame : Game
 
         TackleBox Box = TackleBox.Instance;
         int defaultTime = (5 * (this.RecastCount + 1));
-        int result = Box.GetIntValue("Recast.ElapsedTime", null, defaultTime);
+        int result = Box.GetIntValue("Recast.ElapsedTime", eval, defaultTime);
         return result;
     }
 
