@@ -512,14 +512,15 @@ namespace Rebar.Saving
 			if (listeners == null) {
 				listeners = syncResultListeners;
 			}
-			foreach(SyncResultListener nextListener in listeners) {
+			List<SyncResultListener> listenersToNotify = new List<SyncResultListener>(listeners);
+			listeners.Clear();
+			foreach(SyncResultListener nextListener in listenersToNotify) {
 				try {
 					nextListener(result);
 				} catch (Exception exception) {
 					Debug.LogException(exception);
 				}
 			}
-			listeners.Clear();
 		}
 		// -------------
 
