@@ -10,6 +10,7 @@ public class DesignConsoleTapjoyDataScreen : DesignConsoleScreen
 	public DesignConsoleTapjoyDataScreen()
 		: base("Tapjoy")
 	{
+		fakeTapjoyCurrency = AldedexSaveManager.Instance.TapjoyCurrency;
 		AddControl(new DesignConsoleSliderControl("Cached Tapjoy balance", -1f, 1000f, AldedexSaveManager.Instance.TapjoyCurrency, delegate(float f)
 		{
 			fakeTapjoyCurrency = (int)f;
