@@ -47,7 +47,7 @@ public class DesignConsoleTimeScreen : DesignConsoleScreen
 		DesignConsoleTextControl.DisplayOnce("  Time Source: " + timeSource);
 
 		Timestamp elapsedTime = Timestamp.NewElapsedRealtimeTimestamp();
-		Timestamp wallClockTime = TimeManager.Instance.ConvertElapsedRealtime(elapsedTime, " wallClock");
+		Timestamp wallClockTime = TimeManager.Instance.ConvertElapsedRealtime(elapsedTime, "wallClock");
 		Timestamp serverTime = TimeManager.Instance.ConvertElapsedRealtime(elapsedTime, timeSource);
 
 		double offset = (serverTime.TimestampMillis - wallClockTime.TimestampMillis) / 1000.0;
