@@ -150,7 +150,7 @@ namespace Rebar.Sauron.TeamPlay
             this.Session.GetTournaments(0, this.TournamentID, this.TournamentSchedule.LastUpdate, actionRequirement, (result, schedule, tournaments) => {
                 if (callback != null) {
                     Tournament me = null;
-                    foreach (Tournament tournament in tournaments) {
+                    foreach (Tournament tournament in tournaments ?? new Tournament[0]) {
                         if (tournament.TournamentID == this.TournamentID) {
                             me = tournament;
                             break;

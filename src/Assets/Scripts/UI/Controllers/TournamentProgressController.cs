@@ -168,7 +168,7 @@ public class TournamentProgressController : MonoBehaviour
 				{
 					TeamPlayCallback<Tournament> callback = delegate (Response<Tournament> innerResponse, Tournament inner)
 					{
-						if (inner.PlayerScore.OverallRank <= 5)
+						if (inner != null && inner.PlayerScore.OverallRank <= 5)
 						{
 							game.Tournament.RefreshScores(TimeUtil.BestGuessCurrentDateTime, LeaderboardType.OverallMVPs, delegate(Response<Tournament> responseIn, Tournament tournamentIn)
 							{
