@@ -101,6 +101,10 @@ public class GameplayTests : IDisposable
 		Assert.Equal(1, tooShort.AngleAccuracy);
 		Assert.Equal(10f, tooShort.Distance, 3);
 		Assert.Equal(0.75f, tooShort.Accuracy, 3);
+
+		area.SetCastTarget(new Vector3(0f, 0f, -5f), 100f);
+		CastResult behind = area.GetCastResult(0f, 20f, 1f, 25f, 0f, 1f);
+		Assert.Equal(area.GetAreaCenter(1), behind.Location);
 	}
 
 	[Fact]

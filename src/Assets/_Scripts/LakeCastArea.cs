@@ -82,7 +82,7 @@ public class LakeCastArea : MonoBehaviour
         value -= base.transform.position;
         if (value.z < 0f)
         {
-            value = Vector3.zero;
+            value = base.transform.rotation * Vector3.forward;
         }
         else
         {
