@@ -168,7 +168,7 @@ namespace Rebar.Util
         /// <param name="args">Parameters to the format string</param>
         public static void D(string message, params object[] args)
         {
-            message = string.Format(message, args);
+            if (args != null && args.Length > 0) message = string.Format(message, args);
             Debug.Log(CS_LOG + ": " + message);
             LogToFile('d', null, message);
         }
@@ -179,7 +179,7 @@ namespace Rebar.Util
         /// <param name="args">Parameters to the format string</param>
         public static void TagD(string tag, string message, params object[] args)
         {
-            message = string.Format(message, args);
+            if (args != null && args.Length > 0) message = string.Format(message, args);
             Debug.Log(CS_LOG + ":" + tag + ": " + message);
             LogToFile('d', tag, message);
         }
@@ -189,7 +189,7 @@ namespace Rebar.Util
         /// <param name="args">Parameters to the format string</param>
         public static void W(string message, params object[] args)
         {
-            message = string.Format(message, args);
+            if (args != null && args.Length > 0) message = string.Format(message, args);
             Debug.LogWarning(CS_LOG + ": " + message);
             LogToFile('w', null, message);
         }
@@ -200,7 +200,7 @@ namespace Rebar.Util
         /// <param name="args">Parameters to the format string</param>
         public static void TagW(string tag, string message, params object[] args)
         {
-            message = string.Format(message, args);
+            if (args != null && args.Length > 0) message = string.Format(message, args);
             Debug.LogWarning(CS_LOG + ":" + tag + ": " + message);
             LogToFile('w', tag, message);
         }
@@ -211,7 +211,7 @@ namespace Rebar.Util
         /// <param name="args">Parameters to the format string</param>
         public static void E(string message, Exception t, params object[] args)
         {
-            message = string.Format(message, args);
+            if (args != null && args.Length > 0) message = string.Format(message, args);
             Debug.LogError(CS_LOG + ": " + message);
             if (t != null) PrintStackTrace(t);
             LogToFile('e', null, message);
@@ -224,7 +224,7 @@ namespace Rebar.Util
         /// <param name="args">Parameters to the format string</param>
         public static void TagE(string tag, string message, Exception t, params object[] args)
         {
-            message = string.Format(message, args);
+            if (args != null && args.Length > 0) message = string.Format(message, args);
             Debug.LogError(CS_LOG + ":" + tag + ": " + message);
             if (t != null) PrintStackTrace(t);
             LogToFile('e', tag, message);
