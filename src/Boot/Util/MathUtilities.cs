@@ -35,12 +35,12 @@ namespace Rebar.Util
                 max = diff + 1;
                 divisor = Factorial(k);
             }
-            int result = 1;
+            long result = 1;
             for (int i = max; i <= n; i++)
             {
                 result *= i;
             }
-            return result / divisor;
+            return (int)(result / divisor);
         }
 
         /// <summary>Compute the sum of the first `max` natural numbers</summary>
