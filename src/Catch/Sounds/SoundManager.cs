@@ -63,9 +63,9 @@ public class SoundManager
     public static void Mute()
     {
         MutedCount++;
-        if (MutedCount == 1)
+        if (MutedCount == 1 && Mixer != null)
         {
-            Volumes[SoundCategory.Master] = -80;
+            Mixer.SetFloat(SoundCategory.Master + "Volume", -80f);
         }
     }
 
@@ -78,9 +78,9 @@ public class SoundManager
             Debug.LogWarning("Unmute without previous matching mute");
         }
 
-        if (MutedCount == 0)
+        if (MutedCount == 0 && Mixer != null)
         {
-            Volumes[SoundCategory.Master] = 0f;
+            Mixer.SetFloat(SoundCategory.Master + "Volume", Volumes[SoundCategory.Master]);
         }
     }
 
