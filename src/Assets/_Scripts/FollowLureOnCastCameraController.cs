@@ -82,7 +82,7 @@ public class FollowLureOnCastCameraController : CameraController
 
     private void LateUpdate()
     {
-        if (!target)
+        if (!target || Time.timeScale == 0)
         {
             return;
         }

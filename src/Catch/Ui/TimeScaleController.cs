@@ -38,7 +38,7 @@ public class TimeScaleController : MonoBehaviour
     {
         if (animating)
         {
-            remainingTime -= Time.deltaTime / Time.timeScale;
+            remainingTime -= Time.unscaledDeltaTime;
 
             if (remainingTime <= 0f)
             {
