@@ -145,6 +145,19 @@ namespace Rebar.Sauron.TeamPlay
             {
                 if (entry != newest)
                 {
+                    if (!isNewEntry)
+                    {
+                        if (entry.Previous == null)
+                        {
+                            oldest = entry.Next;
+                        }
+                        else
+                        {
+                            entry.Previous.Next = entry.Next;
+                        }
+                        entry.Next.Previous = entry.Previous;
+                        entry.Next = null;
+                    }
                     if (newest != null)
                     {
                         newest.Next = entry;
