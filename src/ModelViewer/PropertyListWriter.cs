@@ -8,7 +8,7 @@ namespace Rebar.Util {
     using System.Collections;
 
     public class PropertyListWriter {
-        private int writtenCount;
+        private int writtenCount = 1; // the root object at index 0 is never referenced
         private byte referenceSize;
         private readonly Dictionary<object, int> globalObjectTable = new Dictionary<object, int>();
         private readonly IList objects = new List<object>();
