@@ -193,6 +193,23 @@ namespace Rebar.Ui
 				ControlPoints[8][0] = transform.rotation.z;
 				ControlPoints[9][0] = transform.rotation.w;
 			}
+
+			AlignRotationSigns();
+		}
+
+		private void AlignRotationSigns()
+		{
+			for (int i = 1; i < ControlPoints[6].Length; i++)
+			{
+				float dot = 0f;
+				for (int c = 6; c < 10; c++)
+					dot += ControlPoints[c][i - 1] * ControlPoints[c][i];
+				if (dot < 0f)
+				{
+					for (int c = 6; c < 10; c++)
+						ControlPoints[c][i] = -ControlPoints[c][i];
+				}
+			}
 		}
 
 		protected override void Update(float[] values)
