@@ -21,11 +21,13 @@ namespace Rebar.Util.DesignConsole
 			
 			AddButton("Add Item", parameters =>
 			          {
-				if (data.Contains(newItemKeyControl.Text))
+				var keyType = data.GetType().IsGenericType ? data.GetType().GetGenericArguments()[0] : typeof(string);
+				object newKey = keyType.IsEnum ? Enum.Parse(keyType, newItemKeyControl.Text) : Convert.ChangeType(newItemKeyControl.Text, keyType);
+				if (data.Contains(newKey))
 				{
 					newItemKeyControl.Text = string.Empty;
 				} else {
-					data[newItemKeyControl.Text] = CreateEmptyInstance(valueType);
+					data[newKey] = CreateEmptyInstance(valueType);
 					
 					// Show new version of this screen (rebuilding controls is the only way to resize the arrays)
 					parameters.Displayer.PopScreen();
