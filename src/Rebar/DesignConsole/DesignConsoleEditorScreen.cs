@@ -78,7 +78,7 @@ namespace Rebar.Util.DesignConsole
 		{
 			if (type.IsArray)
 			{
-				AddCollectionButton(() => name + " (array of " + ((Array)getValue()).Length + " items)",
+				AddCollectionButton(() => name + (getValue() != null ? " (array of " + ((Array)getValue()).Length + " items)" : " (null array)"),
 				                    BrowseArray, new object[] { name, getValue, type.GetElementType(), setter } );
 			} else if (typeof(IList).IsAssignableFrom(type)) {
 				var data = (IList)getValue();
@@ -118,7 +118,7 @@ namespace Rebar.Util.DesignConsole
 				}
 				
 				AddCollectionButton(() => name + (data != null ? " (dictionary of " + data.Count + " items)" : " (null dictionary)"),
-				                    BrowseDictionary, new object[]{ name, getValue, valueType } );
+				                    BrowseDictionary, new object[]{ name, getValue, valueType, setter, type } );
 			} else if (setter == null) {
 				AddText("<b>" + name + "</b>: " + getValue());
 			} else if (type == typeof(string)) {
@@ -158,7 +158,7 @@ namespace Rebar.Util.DesignConsole
 		{
 			var context = (object[])parameters.Context;
 			var name = (string)context[0];
-			var data = (Array)((Func<object>)context[1])();
+			var data = (Array)((Func<object>)context[1])() ?? Array.CreateInstance((Type)context[2], 0);
 			var elementType = (Type)context[2];
 			var setter = (Action<object>)context[3];
 			
@@ -181,6 +181,21 @@ namespace Rebar.Util.DesignConsole
 			var name = (string)context[0];
 			var data = (IDictionary)((Func<object>)context[1])();
 			var valueType = (Type)context[2];
+			var setter = (Action<object>)context[3];
+			var dictionaryType = (Type)context[4];
+			
+			if (data == null && setter != null)
+			{
+				data = CreateEmptyInstance(dictionaryType) as IDictionary;
+				if (data != null)
+				{
+					setter(data);
+				}
+			}
+			if (data == null)
+			{
+				return;
+			}
 			
 			parameters.Displayer.PushScreen (new DesignConsoleDictionaryEditorScreen(WindowTitle + "->" + name, data, valueType));
 		}
