@@ -42,7 +42,14 @@ public class DeviceUID {
 					DoGetDeviceIDFromAndroid();
 				} else {
 					ThreadingUtil.Instance.RunOnUnityMainThread(delegate {
-						DoGetDeviceIDFromAndroid();
+						try {
+							DoGetDeviceIDFromAndroid();
+						} catch (Exception) {
+							lock(lockObject) {
+								haveMadeRequest = false;
+							}
+							throw;
+						}
 					}, 0f);
 				}
 			}
