@@ -65,6 +65,7 @@ public class SauronTimer {
 	public void ResumeForTesting() {
 		pausedForTesting = false;
 		if (runLaterReceipt != null) {
+			ThreadingUtil.Instance.CancelRunLater(runLaterReceipt);
 			runLaterReceipt = ThreadingUtil.Instance.RunLater(ThreadingUtil.FlattenCoroutine(Send(15)), 0);
 		}
 	}
