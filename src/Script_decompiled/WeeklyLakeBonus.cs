@@ -31,6 +31,10 @@ public class WeeklyLakeBonus : Item
 			if (affectedFish == null)
 			{
 				Lure lure = (Lure)TackleBox.Instance.Inventory.Get(LureID);
+				if (lure == null)
+				{
+					return new List<string>();
+				}
 				float maxAttraction = lure.FishAttraction.Max((KeyValuePair<string, float> e) => e.Value);
 				affectedFish = lure.FishAttraction.Where((KeyValuePair<string, float> e) => e.Value >= maxAttraction).Select((KeyValuePair<string, float> e) => e.Key).ToList();
 			}
@@ -42,9 +46,13 @@ public class WeeklyLakeBonus : Item
 	{
 		get
 		{
-			Fish fish = TackleBox.Instance.Fish.Get(AffectedFish[0]);
 			Lure lure = TackleBox.Instance.Inventory.Get<Lure>(LureID);
-			string text = Description.Replace("{fishName}", fish.Name);
+			string text = Description;
+			if (AffectedFish.Count > 0)
+			{
+				Fish fish = TackleBox.Instance.Fish.Get(AffectedFish[0]);
+				text = text.Replace("{fishName}", fish.Name);
+			}
 			if (lure != null)
 			{
 				text = text.Replace("{lureName}", lure.Name);
