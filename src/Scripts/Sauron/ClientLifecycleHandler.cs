@@ -30,20 +30,25 @@ public class ClientLifecycleHandler : LifecycleHandler {
     }
 
     private string GetOSVersionName() {
-        string systemInfo = SystemInfo.operatingSystem;
+        string systemInfo = SystemInfo.operatingSystem.Split('(', '/')[0];
         char[] chars = systemInfo.ToCharArray();
-        for(int i=systemInfo.Length-1;i >= 0;i--)
+        int end = systemInfo.Length - 1;
+        while(end >= 0 && !Char.IsDigit(chars[end]))
+        {
+            end--;
+        }
+        for(int i=end;i >= 0;i--)
         {
             if(Char.IsDigit(chars[i]) || chars[i].Equals('.'))
             {
                 continue;
             }
-            else if(i == systemInfo.Length -1)
+            else if(i == end)
             {
                 return "0";
             } else
             {
-                return systemInfo.Substring(i+1);
+                return systemInfo.Substring(i+1, end-i);
             }
         }
         return "0";
