@@ -44,7 +44,7 @@ namespace Rebar.Sauron.Util
         public String Text {
             get {
                 if (this.text == null)
-                    this.text = Encoding.UTF8.GetString(this.bytes);
+                    this.text = Encoding.UTF8.GetString(this.Bytes);
                 return this.text;
             }
             set {
