@@ -12,9 +12,16 @@ public class CountdownTimer : MonoBehaviour
     public string Format = "{0}:{1:D2}:{2:D2}";
     public event Action OnCountdownFinished;
     public event Action<TimeSpan> OnTimeElapsed;
+    private bool started;
+    private bool finished;
     private void Start()
     {
+        started = true;
         ResetTimer();
+    }
+    private void OnEnable()
+    {
+        if (started && !finished) { ResetTimer(); }
     }
     private DateTime toDate;
     public DateTime ToDate
@@ -23,6 +30,7 @@ public class CountdownTimer : MonoBehaviour
         set
         {
             toDate = value;
+            finished = false;
             ResetTimer();
         }
     }
@@ -47,6 +55,7 @@ public class CountdownTimer : MonoBehaviour
 
         if (remaining.Ticks < 0)
         {
+            finished = true;
             CancelInvoke("UpdateCountdown");
             Timer.text = string.Format(Format, 0, 0, 0);
             if (OnCountdownFinished != null)
