@@ -6,7 +6,7 @@ using Rebar.Sauron;
 using UnityEngine;
 using Xunit;
 
-// Issue 6 job 5: events from the start reach the sinks that GameSplashScene's SauronBehaviour sets (Facebook's kept here, where they
+// Events from the start reach the sinks that GameSplashScene's SauronBehaviour sets (Facebook's kept here, where they
 // wait until the game initializes Facebook at sign-in); the user funnel logs each of its steps once and nothing after the user leaves it.
 [Collection("Engine")]
 public class AnalyticsTests : IDisposable

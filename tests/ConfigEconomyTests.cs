@@ -26,7 +26,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job1_TheBuiltInTackleBoxHoldsTheShippedCatalogueAndAnswersItsValues()
+	public void TheBuiltInTackleBoxHoldsTheShippedCatalogueAndAnswersItsValues()
 	{
 		TackleBox box = TackleBox.Instance;
 		Assert.Same(box, ConfigurationFile.Instance);
@@ -43,7 +43,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job2_ADownloadedRevisionThatFailsTheSignatureCheckIsRefusedAndTheBuiltInStays()
+	public void ADownloadedRevisionThatFailsTheSignatureCheckIsRefusedAndTheBuiltInStays()
 	{
 		TackleBox builtIn = TackleBox.Instance;
 		Engine.ServerUrl = ServerStandIn.Shared.Url;
@@ -64,7 +64,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job3_BuyingABundleWithCoinsSpendsThePriceGivesTheContentsAndSaves_TooFewCoinsChangeNothing()
+	public void BuyingABundleWithCoinsSpendsThePriceGivesTheContentsAndSaves_TooFewCoinsChangeNothing()
 	{
 		SaveGame game = FreshGame();
 		var line = TackleBox.Instance.Store.Get("bundle_line_promix8");
@@ -86,7 +86,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job4_AnInAppPurchaseTheBillingStandInLeavesUnpaidGivesNothingAndReportsFailure()
+	public void AnInAppPurchaseTheBillingStandInLeavesUnpaidGivesNothingAndReportsFailure()
 	{
 		SaveGame game = FreshGame();
 		int bucks = game.Currency.Premium.Balance;
@@ -102,7 +102,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job5_AnAwardFromConfigGivesCurrencyItemsReputationAndALicence_AnUnclaimedAwardIsClaimedOnce()
+	public void AnAwardFromConfigGivesCurrencyItemsReputationAndALicence_AnUnclaimedAwardIsClaimedOnce()
 	{
 		SaveGame game = FreshGame();
 		game.Raputation.SetLevel(3);
@@ -130,7 +130,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job6_AChallengeChosenForALocationCountsMatchingFishAndLeavesAnUnclaimedAwardWhenDone()
+	public void AChallengeChosenForALocationCountsMatchingFishAndLeavesAnUnclaimedAwardWhenDone()
 	{
 		SaveGame game = FreshGame();
 		var locations = TackleBox.Instance.LakeLocations;
@@ -156,7 +156,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job7_APromoCodeFromTheConfigIsRedeemedOnceWithinItsDates()
+	public void APromoCodeFromTheConfigIsRedeemedOnceWithinItsDates()
 	{
 		SaveGame game = FreshGame();
 		GameplayConfigurationConstants.Instance.UseLocalTime = true;
@@ -176,7 +176,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job8_ReputationRaisesTheLevelUnlocksItsLocationsAndGivesEachLevelUpAward()
+	public void ReputationRaisesTheLevelUnlocksItsLocationsAndGivesEachLevelUpAward()
 	{
 		SaveGame game = FreshGame();
 		int coins = game.Currency.Basic.Balance;
@@ -193,7 +193,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job9_ALakesLicenceItsLocationsAndTheDaysSecretHotspot()
+	public void ALakesLicenceItsLocationsAndTheDaysSecretHotspot()
 	{
 		SaveGame game = FreshGame();
 		Lake tahoe = TackleBox.Instance.Lakes.Get("lakeTahoe");
@@ -222,7 +222,7 @@ public class ConfigEconomyTests
 	}
 
 	[Fact]
-	public void Job10_TheWeeksLakeReport_AndAPlayerWhoCannotAffordALicenceGetsTheCheapestFreeAfterTheStaticAdWhenNoVideoPlays()
+	public void TheWeeksLakeReport_AndAPlayerWhoCannotAffordALicenceGetsTheCheapestFreeAfterTheStaticAdWhenNoVideoPlays()
 	{
 		SaveGame game = FreshGame();
 		var bonuses = TackleBox.Instance.WeeklyLakeBonuses;

@@ -77,7 +77,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_Cast_StraightLandsInHotspot_CrookedShanksRight_ShortFallsShort()
+	public void Cast_StraightLandsInHotspot_CrookedShanksRight_ShortFallsShort()
 	{
 		LakeCastArea area = NewCastArea();
 		float target = area.CastTarget.magnitude;
@@ -108,7 +108,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job2_Population_ANormalCastGetsTheDefaultCountOfMediumFish_AHotspotCastTenMonstersAndOneLure()
+	public void Population_ANormalCastGetsTheDefaultCountOfMediumFish_AHotspotCastTenMonstersAndOneLure()
 	{
 		UnityEngine.Random.seed = 8;
 		FishPopulator populator = new FishPopulator(NewSoloGame("minnetonkaDock"));
@@ -172,7 +172,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_AnOuting_CastJigBiteHookFightNetAndCatch_TheRecordBucketAndChallengeShowIt()
+	public void AnOuting_CastJigBiteHookFightNetAndCatch_TheRecordBucketAndChallengeShowIt()
 	{
 		SoloGame game = NewSoloGame("minnetonkaDock");
 		Rebar.GameServices.Authenticate();
@@ -203,7 +203,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_ACatchThatWinsALureShowsWhichLure_AndTheMessagesQueuedAfterItRun()
+	public void ACatchThatWinsALureShowsWhichLure_AndTheMessagesQueuedAfterItRun()
 	{
 		SoloGame game = NewSoloGame("minnetonkaDock");
 		Lure spoon = TackleBox.Instance.Inventory.Get<Lure>("lure_spoon");
@@ -233,7 +233,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_YesterdaysSecretHotspotIsOfferedToKeep_YesPlaysTheVideoAndKeepsItForToday_NoDropsIt()
+	public void YesterdaysSecretHotspotIsOfferedToKeep_YesPlaysTheVideoAndKeepsItForToday_NoDropsIt()
 	{
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		OnServersAppConfig();
@@ -262,7 +262,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_AfterSoloOutingsWithoutAHotspot_YesToCastingHelpShowsItUntilAHotspotCast_AndTheNextCastIsNormal()
+	public void AfterSoloOutingsWithoutAHotspot_YesToCastingHelpShowsItUntilAHotspotCast_AndTheNextCastIsNormal()
 	{
 		Save.GameData.Schedule.GamesWithoutHotspot = 3;
 		SoloGame game = NewSoloGame("minnetonkaDock");
@@ -290,7 +290,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job4_TheLineSnapsInAFight_TheFishEscapesWithTheLureAndSomeLine()
+	public void TheLineSnapsInAFight_TheFishEscapesWithTheLureAndSomeLine()
 	{
 		SoloGame game = NewSoloGame("minnetonkaDock");
 		string lure = game.Player.SelectedLure.ID, line = game.Player.SelectedLine.ID;
@@ -313,7 +313,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job7_LeavingGoesToTheLakeMapWhileTheLicenceIsActive_ElseToTheGlobeMap()
+	public void LeavingGoesToTheLakeMapWhileTheLicenceIsActive_ElseToTheGlobeMap()
 	{
 		Lake minnetonka = TackleBox.Instance.LakeLocations.Get("minnetonkaDock").Lake;
 		Save.Expirables.PurchaseInGame(minnetonka.License);
@@ -324,7 +324,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job6_TheTutorialOuting_ANewPlayerCatchesAFishAndTheTutorialEnds()
+	public void TheTutorialOuting_ANewPlayerCatchesAFishAndTheTutorialEnds()
 	{
 		Assert.False(Save.Tutorials.HasSeenTutorial(Tutorial.Fishing));
 		UnityEngine.Random.seed = 3;
@@ -358,7 +358,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job9_TheLiveWellShowsTheLargestCatchOfEachSpecies()
+	public void TheLiveWellShowsTheLargestCatchOfEachSpecies()
 	{
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		Caught(NewSoloGame("minnetonkaDock"), "bass", FishSize.Level.Large);
@@ -383,7 +383,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job10_TheLurePickerShowsItsTutorialUntilAFishIsChosen_ListsTheLuresForIt_BuysOne_AndTheNextCastUsesIt()
+	public void TheLurePickerShowsItsTutorialUntilAFishIsChosen_ListsTheLuresForIt_BuysOne_AndTheNextCastUsesIt()
 	{
 		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
 		int coins = Save.Currency.Basic.Balance;
@@ -436,7 +436,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job5_ATournamentOuting_TimeRuns_ARecastCostsItsPenalty_TheFishIsScored_AndWhenTimeRunsOutTheScoreCanBeSubmitted()
+	public void ATournamentOuting_TimeRuns_ARecastCostsItsPenalty_TheFishIsScored_AndWhenTimeRunsOutTheScoreCanBeSubmitted()
 	{
 		LakeLocation location = TackleBox.Instance.LakeLocations.Get("minnetonkaDock");
 		AldedexTournament tournament = RunningTournament(location.Lake);
@@ -481,7 +481,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job8_TheGlobeMapSellsALicence_AndTheLakeMapStartsASoloGameAtTheChosenSpotAfterTheDownload()
+	public void TheGlobeMapSellsALicence_AndTheLakeMapStartsASoloGameAtTheChosenSpotAfterTheDownload()
 	{
 		Lake tahoe = TackleBox.Instance.Lakes.Get("lakeTahoe");
 		OnServer(tahoe);
@@ -510,7 +510,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job8_ALicenceThePlayerCannotAfford_SpendsNothing_AndYesOnNotEnoughCoinsOpensTheShopOnItsFunds()
+	public void ALicenceThePlayerCannotAfford_SpendsNothing_AndYesOnNotEnoughCoinsOpensTheShopOnItsFunds()
 	{
 		Lake tahoe = TackleBox.Instance.Lakes.Get("lakeTahoe");
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
@@ -530,7 +530,7 @@ public class GameplayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job8_TheGlobeMapJoinsATournament_TheLakeMapStartsItsGame_AndBackFromAnOutingResumesIt()
+	public void TheGlobeMapJoinsATournament_TheLakeMapStartsItsGame_AndBackFromAnOutingResumesIt()
 	{
 		Lake minnetonka = TackleBox.Instance.LakeLocations.Get("minnetonkaDock").Lake;
 		OnServer(minnetonka);

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 6 job 3: a ConcreteAdPoint fetches its house ads from the server stand-in, shows the one whose conditions hold,
+// A ConcreteAdPoint fetches its house ads from the server stand-in, shows the one whose conditions hold,
 // and a click on the ad runs its action. The ad's bundle holds the ad as a prefab in the engine stand-in's JSON form.
 [Collection("Engine")]
 public class HouseAdsTests : IDisposable

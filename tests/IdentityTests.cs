@@ -28,7 +28,7 @@ public class IdentityTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_FacebookSigninLinksTheSaveAndFillsTheProfile_AnotherAccountStartsTheErrorFlow()
+	public void FacebookSigninLinksTheSaveAndFillsTheProfile_AnotherAccountStartsTheErrorFlow()
 	{
 		GameStart.Run();
 		var game = GameStart.SignInFromTheOffer();
@@ -45,7 +45,7 @@ public class IdentityTests : IDisposable
 	}
 
 	[Fact]
-	public void Job2_ThePreviousSessionIsRestoredOnTheNextStart_SwitchingAccountResetsTheGameAndClearsTheIdentity()
+	public void ThePreviousSessionIsRestoredOnTheNextStart_SwitchingAccountResetsTheGameAndClearsTheIdentity()
 	{
 		GameStart.Run();
 		var linked = GameStart.SignInFromTheOffer().Identity.ID;
@@ -69,7 +69,7 @@ public class IdentityTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_GooglePlayUnlocksAchievementsPostsLeaderboardRanksAndOffersQuestAwards()
+	public void GooglePlayUnlocksAchievementsPostsLeaderboardRanksAndOffersQuestAwards()
 	{
 		var game = NewManager().CurrentSaveGame;
 		GameServices.Authenticate();
@@ -99,7 +99,7 @@ public class IdentityTests : IDisposable
 	}
 
 	[Fact]
-	public void Job4_ACaughtFishIsSharedOnFacebookWithItsText()
+	public void ACaughtFishIsSharedOnFacebookWithItsText()
 	{
 		var game = NewManager().CurrentSaveGame;
 		var lake = TackleBox.Instance.Lakes.Get("lakeTutorial");
@@ -113,7 +113,7 @@ public class IdentityTests : IDisposable
 	}
 
 	[Fact]
-	public void Job5_SignOutFromSettingsSavesToTheCloudAndStartsAFreshGame_SigningBackInBringsTheSaveBack()
+	public void SignOutFromSettingsSavesToTheCloudAndStartsAFreshGame_SigningBackInBringsTheSaveBack()
 	{
 		GameStart.Run();
 		var game = GameStart.SignInFromTheOffer();

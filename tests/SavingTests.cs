@@ -36,7 +36,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job1_NewGameIsSavedAsMk01AndLoadsBackEqual_BadChecksumGivesFreshGame()
+	public void NewGameIsSavedAsMk01AndLoadsBackEqual_BadChecksumGivesFreshGame()
 	{
 		var manager = NewManager();
 		NamedGame(manager, "Ada").Currency.Basic.AwardInGame(10, "test");
@@ -61,7 +61,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job2_CoinsAreAwardedSpentRefusedCappedAndKept()
+	public void CoinsAreAwardedSpentRefusedCappedAndKept()
 	{
 		var manager = NewManager();
 		var coins = manager.CurrentSaveGame.Currency.Basic;
@@ -78,7 +78,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job3_DefaultItemsAreOwnedAndItemsAreAwardedSpentSubtracted()
+	public void DefaultItemsAreOwnedAndItemsAreAwardedSpentSubtracted()
 	{
 		var inventory = NewManager().CurrentSaveGame.Inventory;
 		Assert.True(inventory.OwnAny("rod_spinner1"));
@@ -91,7 +91,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job4_LakeLicenceBoughtIsActiveUntilItsDate_BuyingAgainExtendsIt()
+	public void LakeLicenceBoughtIsActiveUntilItsDate_BuyingAgainExtendsIt()
 	{
 		var game = NewManager().CurrentSaveGame;
 		var licence = TackleBox.Instance.Lakes.Get("lakeMinnetonka").License;
@@ -121,7 +121,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job5_PromoIsClaimedOnce_MergedWithoutDoubling_TrustFundPaysDaily()
+	public void PromoIsClaimedOnce_MergedWithoutDoubling_TrustFundPaysDaily()
 	{
 		var manager = NewManager();
 		var game = NamedGame(manager, "Ada");
@@ -156,7 +156,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job6_TrivialSideLosesAutomatically_OtherwiseThePlayerResolvesAndNoPurchaseIsLost()
+	public void TrivialSideLosesAutomatically_OtherwiseThePlayerResolvesAndNoPurchaseIsLost()
 	{
 		var manager = NewManager();
 		string trivial = manager.SaveDataToString(manager.CurrentSaveGame);
@@ -186,7 +186,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job7_RecoveryOfTheSamePlayersRecordAndForSupport_AnotherPlayersRecordIsForbidden()
+	public void RecoveryOfTheSamePlayersRecordAndForSupport_AnotherPlayersRecordIsForbidden()
 	{
 		var manager = NewManager();
 		var facebook = IdentityProviderFacebook.Instance;
@@ -215,7 +215,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job8_CollectDifferencesListsWhatDiffers()
+	public void CollectDifferencesListsWhatDiffers()
 	{
 		var manager = NewManager();
 		var original = manager.CurrentSaveGame;
@@ -243,7 +243,7 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void Job9_TwoInstallsOfOnePlayer_TheGuestsSaveAndTheSecondToSyncAreMergedAndNoPurchaseIsLost()
+	public void TwoInstallsOfOnePlayer_TheGuestsSaveAndTheSecondToSyncAreMergedAndNoPurchaseIsLost()
 	{
 		try
 		{

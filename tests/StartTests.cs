@@ -99,7 +99,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_AFreshStartOffersSignInBeforeTheTutorialAndNoGoesToTheTutorialLake()
+	public void AFreshStartOffersSignInBeforeTheTutorialAndNoGoesToTheTutorialLake()
 	{
 		Application.LoadLevel(GameSplashScene.Name);
 		GameStart.ShownDialog("TutorialOrLogin").No();
@@ -111,7 +111,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_ASecondStartReadsTheSaveAndOnceTheTutorialIsDoneGoesToMainMenu()
+	public void ASecondStartReadsTheSaveAndOnceTheTutorialIsDoneGoesToMainMenu()
 	{
 		StartAndWaitForTheSignInOffer();
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
@@ -126,7 +126,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_ALastLakeWithAnActiveLicenceResumesAtItsMap()
+	public void ALastLakeWithAnActiveLicenceResumesAtItsMap()
 	{
 		StartAndWaitForTheSignInOffer();
 		Lake lake = TackleBox.Instance.Lakes.Get("lakeMinnetonka");
@@ -140,7 +140,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job2_RunOnLoadHandsTheNextControllerItsSaveAndSettings()
+	public void RunOnLoadHandsTheNextControllerItsSaveAndSettings()
 	{
 		StartAndWaitForTheSignInOffer();
 		Dictionary<string, object> settings = new Dictionary<string, object> { { "lake", "lakeTahoe" } };
@@ -154,7 +154,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_MessagesShowOneAtATimeByPriorityAndTheGameQueueIsClearedOnADataReload()
+	public void MessagesShowOneAtATimeByPriorityAndTheGameQueueIsClearedOnADataReload()
 	{
 		StartAndWaitForTheSignInOffer();
 		List<MessageQueue.MessageResult> results = new List<MessageQueue.MessageResult>();
@@ -175,7 +175,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job4_TheTickerDrawsTheHintsForTheLevelAndALinkedHintRunsItsAction()
+	public void TheTickerDrawsTheHintsForTheLevelAndALinkedHintRunsItsAction()
 	{
 		StartAndWaitForTheSignInOffer();
 		Save.GameData.Player.Raputation = RaputationCalculator.TotalRaputationForLevel(2);
@@ -198,7 +198,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job5_ATutorialStepIsShownOnceAndItsSeenBitIsSaved()
+	public void ATutorialStepIsShownOnceAndItsSeenBitIsSaved()
 	{
 		StartAndWaitForTheSignInOffer();
 		Save.Tutorials.Step(TutorialStep.LiveWellViewed);
@@ -247,7 +247,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job6_OnPauseTheDailyCatchTipSheetAndTournamentEndAreScheduled()
+	public void OnPauseTheDailyCatchTipSheetAndTournamentEndAreScheduled()
 	{
 		long tournamentID = SignInAndRegisterForTeamPlay();
 		Save.GameData.Fish.RecentCatches.Add(new FishCaughtData.FishCaughtEntry { DateCaught = GameTime.Now });
@@ -263,7 +263,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job6_ALaunchFromATournamentStartNotificationGoesToThatTournament()
+	public void ALaunchFromATournamentStartNotificationGoesToThatTournament()
 	{
 		long tournamentID = SignInAndRegisterForTeamPlay();
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
@@ -307,7 +307,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job7_SettingsKeepVolumesUnitsAndVibrationInThePreferences()
+	public void SettingsKeepVolumesUnitsAndVibrationInThePreferences()
 	{
 		GoToMainMenu().PressedSettings();
 		SettingsDialog settings = Shown<SettingsDialog>();
@@ -328,7 +328,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job7_ARenameFromTheHUDsPlayerCardCostsWhatTheConfigSaysAndASwearWordIsRefused()
+	public void ARenameFromTheHUDsPlayerCardCostsWhatTheConfigSaysAndASwearWordIsRefused()
 	{
 		GoToMainMenu();
 		Save.GameData.Player.PlayerName = "Angler";
@@ -367,7 +367,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job8_TheLevelUpDialogShowsWhatEachLevelNotYetShownUnlocks()
+	public void TheLevelUpDialogShowsWhatEachLevelNotYetShownUnlocks()
 	{
 		GoToMainMenu();
 		Save.GameData.Player.LastLevelUpDisplayed = 1;
@@ -383,7 +383,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job9_TheMainMenuPlaysItsThemeOnTheMusicGroupAndItsVolumeReachesTheMixer()
+	public void TheMainMenuPlaysItsThemeOnTheMusicGroupAndItsVolumeReachesTheMixer()
 	{
 		MainMenuController menu = GoToMainMenu();
 		AudioSource music = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(source => source.isPlaying && source.clip != null && source.clip.name == "MUS_Menu_Theme");
@@ -398,7 +398,7 @@ public class StartTests : IDisposable
 	}
 
 	[Fact]
-	public void Job10_TheShopOpensOverTheMainMenuAndBackReturnsToIt()
+	public void TheShopOpensOverTheMainMenuAndBackReturnsToIt()
 	{
 		MainMenuController menu = GoToMainMenu();
 		menu.PressedShop();

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 6 job 4: points earned on the Tapjoy offerwall reach the save as premium currency through AldedexSaveManager.UpdateTapjoyCurrency.
+// Points earned on the Tapjoy offerwall reach the save as premium currency through AldedexSaveManager.UpdateTapjoyCurrency.
 [Collection("Engine")]
 public class TapjoyTests
 {

@@ -11,7 +11,7 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-// One test per job of team play (issue 7), then the rules they rest on: through TeamPlay, TeamPlaySession and TournamentGame, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer); each test plays as its own linked account.
+// One test per job of team play, then the rules they rest on: through TeamPlay, TeamPlaySession and TournamentGame, over HTTP to the server stand-in (its /teamPlay/<api> is the game's TestTeamPlayServer); each test plays as its own linked account.
 [Collection("Engine")]
 public class TeamPlayTests : IDisposable
 {
@@ -176,7 +176,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job1_ANewPlayerRegistersWithTheSavedProfile_AKnownPlayerLogsIn()
+	public void ANewPlayerRegistersWithTheSavedProfile_AKnownPlayerLogsIn()
 	{
 		Assert.Equal(0UL, game.GameData.TeamPlay.PlayerID);
 		var player = Register();
@@ -197,7 +197,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job2_AChangedNameAndLevelAreSentOnce_TheProfileDecodes()
+	public void AChangedNameAndLevelAreSentOnce_TheProfileDecodes()
 	{
 		var player = Register();
 		game.GameData.Fish.InterestingFish.Add(new FishCaughtData.FishCaughtEntry { Fish = new SavableFishEntry { FishID = "pike", Level = FishSize.Level.Large, Scale = 0.5f } });
@@ -222,7 +222,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_ALakeListsItsCurrentAndUpcomingTournamentsFromTheirJson()
+	public void ALakeListsItsCurrentAndUpcomingTournamentsFromTheirJson()
 	{
 		Register();
 		var lake = TackleBox.Instance.Lakes.First();
@@ -263,7 +263,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job3_ATournamentsPosterShowsAllItsPrizes()
+	public void ATournamentsPosterShowsAllItsPrizes()
 	{
 		Register();
 		var lake = TackleBox.Instance.Lakes.First();
@@ -280,7 +280,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job4_TheGlobeMapJoinsPayingTheFeeInItsCurrency_OrRefusesWhenThePlayerCannotPay()
+	public void TheGlobeMapJoinsPayingTheFeeInItsCurrency_OrRefusesWhenThePlayerCannotPay()
 	{
 		Register();
 		var lake = TackleBox.Instance.Lakes.First();
@@ -310,7 +310,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job5_ATournamentGameSubmitsItsScoreWithThePasscode_TheStandingComesBack()
+	public void ATournamentGameSubmitsItsScoreWithThePasscode_TheStandingComesBack()
 	{
 		Register();
 		var lake = TackleBox.Instance.Lakes.ElementAt(1);
@@ -328,7 +328,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job6_StandingsListTopPlayersAndTheLocalRank()
+	public void StandingsListTopPlayersAndTheLocalRank()
 	{
 		var player = Register();
 		var lake = TackleBox.Instance.Lakes.ElementAt(2);
@@ -354,7 +354,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job6_BackOnTheGlobeMapAfterATournamentGameTheStandingsShowThePlayersPercentile()
+	public void BackOnTheGlobeMapAfterATournamentGameTheStandingsShowThePlayersPercentile()
 	{
 		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
 		try {
@@ -374,7 +374,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job7_AnEndedTournamentLeavesItsPrizeUnclaimed()
+	public void AnEndedTournamentLeavesItsPrizeUnclaimed()
 	{
 		GameplayConfigurationConstants.Instance.UseTestTeamPlayServer = true;
 		try {
@@ -400,7 +400,7 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
-	public void Job8_TheDailyStreakReachesABonusDayThatDoublesPayoutsForThatDayOnly()
+	public void TheDailyStreakReachesABonusDayThatDoublesPayoutsForThatDayOnly()
 	{
 		var schedule = game.GameData.Schedule;
 		game.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog);
