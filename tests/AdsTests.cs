@@ -9,7 +9,7 @@ using Rebar.Util;
 using UnityEngine;
 using Xunit;
 
-// The ads jobs of issues 6 and 16, from the start, with the app config that it downloads from the server stand-in.
+// Ads, from the start, with the app config that it downloads from the server stand-in.
 [Collection("Engine")]
 public class AdsTests : IDisposable
 {

@@ -70,8 +70,7 @@ public class ConfigEconomyTests
 		var line = TackleBox.Instance.Store.Get("bundle_line_promix8");
 		int coins = game.Currency.Basic.Balance;
 
-		var bought = line.Purchase(game, "test", 1);
-		Assert.IsType<PurchaseResult>(bought);
+		Assert.IsType<PurchaseResult>(line.Purchase(game, "test", 1));
 		Assert.Equal(coins - 25, game.Currency.Basic.Balance);
 		Assert.Equal(5, game.Inventory["line_promix8"]);
 		game = FreshGame();

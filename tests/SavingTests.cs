@@ -14,7 +14,7 @@ public class SavingTests
 	{
 		EvaluatorVariablesInitialization.StaticInitialization();
 		AwardDataParser.Instance = new AldedexAwardDataParser();
-		TackleBox tackleBox = TackleBox.Instance;
+		_ = TackleBox.Instance;
 	}
 
 	public SavingTests()
@@ -143,8 +143,7 @@ public class SavingTests
 		Assert.Equal(coins + 25, game.Currency.Basic.Balance);
 		Assert.Equal(premium + 10, game.Currency.Premium.Balance);
 
-		var fund = new TransactionData(game, "fund-1", GameTime.Now) { Contents = new AwardData().AddTrustFund(CurrencyType.Basic, 25, 10) };
-		game.Transactions.AddTransaction(fund);
+		game.Transactions.AddTransaction(new TransactionData(game, "fund-1", GameTime.Now) { Contents = new AwardData().AddTrustFund(CurrencyType.Basic, 25, 10) });
 		Assert.Equal(coins + 25, game.Currency.Basic.Balance);
 		Assert.True(game.Transactions.WithdrawAll(GameTime.Now));
 		Assert.False(game.Transactions.WithdrawAll(GameTime.Now));

@@ -75,7 +75,7 @@ public class StartTests : IDisposable
 		GameStart.End();
 	}
 
-	static Dialog ShownDialog(string message, string what)
+	static Dialog ShownMessage(string message, string what)
 	{
 		return GameStart.ShownDialog(d => d.MessageBox != null && d.Message.StartsWith(message), what);
 	}
@@ -342,7 +342,7 @@ public class StartTests : IDisposable
 		CharacterAppearanceDialog dialog = Shown<CharacterAppearanceDialog>();
 
 		Click(dialog, "Box/EditName");
-		Dialog price = ShownDialog("Do you want to change your name for ", "the rename price");
+		Dialog price = ShownMessage("Do you want to change your name for ", "the rename price");
 		Assert.Equal("Do you want to change your name for " + CurrencyType.Premium.ToString(5) + "?", price.Message);
 		price.Yes();
 		Engine.Step(2);
@@ -350,7 +350,7 @@ public class StartTests : IDisposable
 		dialog.PlayerName.text = "Big Shit";
 		dialog.PlayerName.onEndEdit.Invoke(dialog.PlayerName.text);
 		Assert.Equal("Angler", dialog.PlayerName.text);
-		ShownDialog("Please try again", "the refusal").Yes();
+		ShownMessage("Please try again", "the refusal").Yes();
 
 		dialog.PlayerName.text = "Big Bass";
 		dialog.PlayerName.onEndEdit.Invoke(dialog.PlayerName.text);
@@ -406,7 +406,7 @@ public class StartTests : IDisposable
 		Assert.Contains("ShopHome", levels);
 		Assert.False(menu.gameObject.activeSelf);
 		Assert.Same(shop, Overlay.ActiveOverlay.Owner);
-		ShownDialog("The shop is where", "the shop tip").Yes();
+		ShownMessage("The shop is where", "the shop tip").Yes();
 
 		Overlay.ActiveOverlay.PressedBack();
 		Engine.Step(2);
@@ -539,7 +539,7 @@ public class StartTests : IDisposable
 		GoToMainMenu(() => Save.Tutorials.SetHasSeenTutorial(Tutorial.ClaimDialog));
 		StartDialog start = Shown<StartDialog>();
 		Click(start, "Box/No");
-		ShownDialog("You must provide a name or log in to Facebook to continue.", "the name alert").Yes();
+		ShownMessage("You must provide a name or log in to Facebook to continue.", "the name alert").Yes();
 		Engine.Step(2);
 		Assert.False(start.Dismissed);
 
@@ -547,7 +547,7 @@ public class StartTests : IDisposable
 		start.PlayerInputText.onEndEdit.Invoke(start.PlayerInputText.text);
 		start.transform.Find("Box/Character/Female").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
 		Click(start, "Box/No");
-		ShownDialog("Are you sure you want to continue without logging in?", "the guest confirmation").Yes();
+		ShownMessage("Are you sure you want to continue without logging in?", "the guest confirmation").Yes();
 		Assert.True(Engine.StepUntil(() => start == null, 100));
 		Assert.Equal("Guest Angler", Save.GameData.Player.PlayerName);
 		Assert.Equal(PlayerData.PlayerCharacterType.HumanFemale, Save.GameData.Player.Character);
@@ -565,7 +565,7 @@ public class StartTests : IDisposable
 		finally {
 			Input.ReleasedKeys.Remove(KeyCode.Escape);
 		}
-		Dialog leave = ShownDialog("Do you really want to leave?", "the quit question");
+		Dialog leave = ShownMessage("Do you really want to leave?", "the quit question");
 		Assert.Equal(new[] { true, true, false }, leave.Buttons.Select(button => button.gameObject.activeSelf));
 		leave.Yes();
 		Assert.True(Engine.QuitRequested);

@@ -445,7 +445,7 @@ public class TeamPlayTests : IDisposable
 	[Fact]
 	public void LoggingInDropsASavedTournamentTheServerDoesNotKnow()
 	{
-		var player = Register();
+		Register();
 		var lake = TackleBox.Instance.Lakes.First();
 		long current = Tournaments(lake, false).Single().TournamentID;
 		long unknown = lake.TournamentScheduleID * 100000 + 1;
