@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using Facebook.Unity;
 using Rebar.Analytics;
@@ -15,6 +16,8 @@ public class AnalyticsTests : IDisposable
 	{
 		SauronShutdown.End();
 		typeof(AnalyticsManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(AnalyticsManager).GetField("FastStartAnalytics", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		((Queue<EventParameters>)typeof(FacebookAnalytics).GetField("queuedEvents", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		FB.LoggedAppEvents.Clear();
 	}
 

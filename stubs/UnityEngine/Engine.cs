@@ -153,9 +153,11 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (Transform root in roots.ToArray()) {
-				if (!root.isDestroyed) {
-					DestroyNow(root.gameObject);
+			while (roots.Exists(root => !root.isDestroyed)) {
+				foreach (Transform root in roots.ToArray()) {
+					if (!root.isDestroyed) {
+						DestroyNow(root.gameObject);
+					}
 				}
 			}
 			sceneObjects.Clear();
