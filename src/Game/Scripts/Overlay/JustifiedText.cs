@@ -59,11 +59,11 @@ public class JustifiedText : MonoBehaviour, IMeshModifier
                 }else if (vec3Space.x > 0)
                 {
                     int offset = j * 4;
-                    for (int offsetIndex = (offset + 3), vertextIndex = offset; vertextIndex <= offsetIndex; vertextIndex++)
+                    for (int offsetIndex = (offset + 3), vertexIndex = offset; vertexIndex <= offsetIndex; vertexIndex++)
                     {
-                        vertexHelper.PopulateUIVertex(ref vertex, vertextIndex);
+                        vertexHelper.PopulateUIVertex(ref vertex, vertexIndex);
                         vertex.position += vec3Space * SpaceMultiplier;
-                        vertexHelper.SetUIVertex(vertex, vertextIndex);
+                        vertexHelper.SetUIVertex(vertex, vertexIndex);
                     }
                 }
             }

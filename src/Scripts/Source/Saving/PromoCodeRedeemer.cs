@@ -49,13 +49,13 @@ namespace Rebar.Saving
 
         protected virtual void HandlePromoCodeResult(PromoCodeResult result)
         {
-            if (!DisplayErrorMesssage(result))
+            if (!DisplayErrorMessage(result))
             {
                 this.ClaimPromoCodes();
             }
         }
 
-        public bool DisplayErrorMesssage(PromoCodeResult result)
+        public bool DisplayErrorMessage(PromoCodeResult result)
         {
             if (result == PromoCodeResult.Success)
             {

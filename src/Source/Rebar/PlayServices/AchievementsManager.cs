@@ -26,10 +26,10 @@ namespace Rebar
 		public static event Action<string> AchievementUnlocked;
 		private static void AchievementUnlockComplete(string achievementID)
 		{
-			var thisArchievement = GetAchievementMetadata().Get(achievementID);
-			if (thisArchievement != null)
+			var metadata = GetAchievementMetadata().Get(achievementID);
+			if (metadata != null)
 			{
-				if (!thisArchievement.Completed) return; //Not marked as completed locally, don't report it
+				if (!metadata.Completed) return; //Not marked as completed locally, don't report it
 			}
 			else
 			{

@@ -29,7 +29,7 @@ public class GlobeController : MonoBehaviour {
 	private Vector3 startingRotation;
 	private float rotateTime;
 	private float remainingRotateTime;
-	private System.Action currentRoateCallback;
+	private System.Action currentRotateCallback;
 
 	//Elevation
 	private bool movingToTarget;
@@ -194,8 +194,8 @@ public class GlobeController : MonoBehaviour {
 			playerInputActive = true;
 			rotatingToTarget = false;
 
-			if(currentRoateCallback != null) {
-				currentRoateCallback();
+			if(currentRotateCallback != null) {
+				currentRotateCallback();
 			}
 
 		}
@@ -231,7 +231,7 @@ public class GlobeController : MonoBehaviour {
 			
 			rotateTime = time;
 			remainingRotateTime = time;
-			currentRoateCallback = callback;
+			currentRotateCallback = callback;
 
 			rotatingToTarget = true;
 
@@ -255,10 +255,10 @@ public class GlobeController : MonoBehaviour {
 
 	public float GetAngleDistanceFromTarget(float globeXRotation, float globeZRotation) {
 
-		Vector3 currRTF = GetZeroFocusedVector(transform.localEulerAngles);
-		Vector3 targRTF = GetZeroFocusedVector(new Vector3(globeXRotation, 0, globeZRotation));
+		Vector3 currentAngles = GetZeroFocusedVector(transform.localEulerAngles);
+		Vector3 targetAngles = GetZeroFocusedVector(new Vector3(globeXRotation, 0, globeZRotation));
 
-		return Mathf.Abs(targRTF.x - currRTF.x) + Mathf.Abs(targRTF.z - currRTF.z);
+		return Mathf.Abs(targetAngles.x - currentAngles.x) + Mathf.Abs(targetAngles.z - currentAngles.z);
 	}
 
 	Vector3 GetZeroFocusedVector(Vector3 input) {

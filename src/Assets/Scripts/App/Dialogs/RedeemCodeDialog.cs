@@ -24,7 +24,7 @@ public class RedeemCodeDialog : Dialog
         var promoCodes = Owner.SaveGame.PromoCodes;
         promoCodes.HandleCode(code, result =>
         {
-            if (!promoCodes.DisplayErrorMesssage(result))
+            if (!promoCodes.DisplayErrorMessage(result))
             {
                 Yes();
             }

@@ -62,9 +62,9 @@ public class DesignConsoleBrowseGameDataScreen : DesignConsoleScreen
 		parameters.Displayer.PushScreen(new DesignConsoleUnclaimedAwardsDataScreen(SaveGame));
 	}
 
-	private void GotoTeamPlayScreen(DesignConsoleButtonControl.ButtonClickParameters paramemters)
+	private void GotoTeamPlayScreen(DesignConsoleButtonControl.ButtonClickParameters parameters)
 	{
-		paramemters.Displayer.PushScreen(new DesignConsoleTeamPlayDataScreen(SaveGame));
+		parameters.Displayer.PushScreen(new DesignConsoleTeamPlayDataScreen(SaveGame));
 	}
 
 	private void ShowEncodedData(DesignConsoleButtonControl.ButtonClickParameters parameters)

@@ -210,7 +210,7 @@ namespace Rebar.Sauron
 				if (loadingAdapter is BannerAdAdapter)
 				{
 					SubscribeToLoadingNotifications(loadingAdapter);
-					AskAdapaterToLoadFreshAd();
+					AskAdapterToLoadFreshAd();
 				}
 				else
 				{
@@ -440,7 +440,7 @@ namespace Rebar.Sauron
 		}
 
 		protected abstract void TellAdapterToLoad(AdAdapter adapter);
-		protected virtual void AskAdapaterToLoadFreshAd() {}
+		protected virtual void AskAdapterToLoadFreshAd() {}
 
 		List<Dictionary<string, object>> ConvertDictionaryToArray(Dictionary<string, object> dictionary)
 		{

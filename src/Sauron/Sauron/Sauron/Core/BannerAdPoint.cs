@@ -170,7 +170,7 @@ namespace Rebar.Sauron
 			adapter.EnsureAdLoading(maxBannerWidth, maxBannerHeight);
 		}
 
-		protected override void AskAdapaterToLoadFreshAd() {
+		protected override void AskAdapterToLoadFreshAd() {
 			((BannerAdAdapter)loadingAdapter).DoLoadFreshBannerAd(maxBannerWidth, maxBannerHeight);
 		}
 	}
