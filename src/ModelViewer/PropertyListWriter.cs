@@ -144,7 +144,7 @@ namespace Rebar.Util {
             } else if (o is DateTime) {
                 writer.Write((byte) 0x33);
                 double val = PListDateFromDateTime((DateTime) o);
-                long doubleEquivLong = BitConverter.ToInt64(BitConverter.GetBytes((double) val), 0);
+                long doubleEquivLong = BitConverter.ToInt64(BitConverter.GetBytes(val), 0);
                 writeLong(writer, doubleEquivLong, 8);
                 currentOffset += 9;
             } else if (o is byte[]) {

@@ -30,10 +30,10 @@ namespace Rebar.Sauron.Util
         
         public Int32 Length {
             get {
-                return (Int32)((UInt32)((Byte)OriginalData[Start + 0x01] << 24) & 0xFF000000
-                             | (UInt32)((Byte)OriginalData[Start + 0x02] << 16) & 0x00FF0000
-                             | (UInt32)((Byte)OriginalData[Start + 0x03] << 8) & 0x0000FF00
-                             | (UInt32)(Byte)OriginalData[Start + 0x04] & 0x000000FF);
+                return (Int32)((UInt32)(OriginalData[Start + 0x01] << 24) & 0xFF000000
+                             | (UInt32)(OriginalData[Start + 0x02] << 16) & 0x00FF0000
+                             | (UInt32)(OriginalData[Start + 0x03] << 8) & 0x0000FF00
+                             | (UInt32)OriginalData[Start + 0x04] & 0x000000FF);
             }
         }
         

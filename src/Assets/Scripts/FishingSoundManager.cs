@@ -102,14 +102,13 @@ public class FishingSoundManager : MonoBehaviour
 	private void Cast()
 	{
 		var castResult = Controller.LakeController.Game.LastCastResult;
-		var badCast = castResult.Hotspot == HotspotType.Normal || castResult.Hotspot == HotspotType.Secret;
-		PlayManagedSound(ManagedSoundCasting, badCast ? SoundEffect.PerfectCast : SoundEffect.Casting);
+		var hitHotspot = castResult.Hotspot == HotspotType.Normal || castResult.Hotspot == HotspotType.Secret;
+		PlayManagedSound(ManagedSoundCasting, hitHotspot ? SoundEffect.PerfectCast : SoundEffect.Casting);
 	}
 	
 	private void Splash()
 	{
-		SoundEffect something = SoundEffect.LureSplash1 +  Random.Range(0, 3);
-		SoundManager.PlaySound(something);
+		SoundManager.PlaySound(SoundEffect.LureSplash1 +  Random.Range(0, 3));
 	}
 	
 	private void PlayFishSound(SoundEffect mediumSizeFishEffect, FishEntry fish)

@@ -88,14 +88,14 @@ public class GameTypeSelector : MonoBehaviour
                 DateTime now = GameTime.Now;
                 List<AldedexTournament> current = new List<AldedexTournament>();
                 List<AldedexTournament> eligibleUpcoming = new List<AldedexTournament>();
-                List<AldedexTournament> currentExpired = new List<AldedexTournament>();
-                List<AldedexTournament> upcomingExpired = new List<AldedexTournament>();
+                List<AldedexTournament> currentLocked = new List<AldedexTournament>();
+                List<AldedexTournament> upcomingLocked = new List<AldedexTournament>();
                 foreach (var tournament in FetchedTournaments) {
                     if (playerLevel < tournament.MinimumLevel) {
                         if (tournament.StartDate > now || tournament.BufferedEndDate < now) {
-                            upcomingExpired.Add(tournament);
+                            upcomingLocked.Add(tournament);
                         } else {
-                            currentExpired.Add(tournament);
+                            currentLocked.Add(tournament);
                         }
                     } else if (tournament.StartDate > now || tournament.BufferedEndDate < now) {
                         eligibleUpcoming.Add(tournament);
@@ -106,8 +106,8 @@ public class GameTypeSelector : MonoBehaviour
                 List<AldedexTournament> sortedTournaments = new List<AldedexTournament>();
                 sortedTournaments.AddRange(current.OrderBy(e => e.EndDate));
                 sortedTournaments.AddRange(eligibleUpcoming.OrderBy(e => e.StartDate));
-                sortedTournaments.AddRange(currentExpired.OrderBy(e => e.MinimumLevel).ThenBy(e => e.EndDate));
-                sortedTournaments.AddRange(upcomingExpired.OrderBy(e => e.MinimumLevel).ThenBy(e => e.StartDate));
+                sortedTournaments.AddRange(currentLocked.OrderBy(e => e.MinimumLevel).ThenBy(e => e.EndDate));
+                sortedTournaments.AddRange(upcomingLocked.OrderBy(e => e.MinimumLevel).ThenBy(e => e.StartDate));
 
                 Animator anim = GetComponent<Animator>();
                 anim.SetBool("LakeInfoVisible", false);
@@ -115,7 +115,6 @@ public class GameTypeSelector : MonoBehaviour
 
                 var templates = TournamentList.GetComponentsInChildren<TournamentInformationRow>(true);
 
-                int playerLevel2 = this.Owner.SaveGame.GameData.Player.Level;
                 int i = 0;
                 for (; i < sortedTournaments.Count; i++) {
                     AldedexTournament tournament = sortedTournaments[i];
@@ -126,7 +125,7 @@ public class GameTypeSelector : MonoBehaviour
                         row = (TournamentInformationRow)GameObject.Instantiate(templates[0]);
                         row.transform.SetParent(templates[0].transform.parent, false);
                     }
-					if( tournament.MaximumLevel > 0 && playerLevel2 > tournament.MaximumLevel )
+					if( tournament.MaximumLevel > 0 && playerLevel > tournament.MaximumLevel )
 					{
 						row.gameObject.SetActive(false);
 					}

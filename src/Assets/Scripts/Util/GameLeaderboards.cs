@@ -89,19 +89,19 @@ public static class GameLeaderboards {
 		// 9 bits -> Score Index		(0 - 511)
 		// - 24 bits 
 		public ScoreMetadata(ulong raw) {
-			Version = 	(int)(((ulong)raw >> 62) & 3);
+			Version = 	(int)((raw >> 62) & 3);
 			if(Version != CurrentVersion) {
 				// Unexpected version, don't bother trying to parse other information, will be better safe than sorry.
 				Lure = null;
 				Line = null;
 			}
 			else {
-				int lureIndex = (int)(((ulong)raw >> 54) & 255);
-				int lineIndex = (int)(((ulong)raw >> 49) & 31);
+				int lureIndex = (int)((raw >> 54) & 255);
+				int lineIndex = (int)((raw >> 49) & 31);
 				Lure		= InvItemAtIndex<Lure>(lureIndex);
 				Line		= InvItemAtIndex<FishingLine>(lineIndex);
 
-				ScoreIndex	= (int)(((ulong)raw >> 40) & 511);
+				ScoreIndex	= (int)((raw >> 40) & 511);
 			}
 		}
 

@@ -153,8 +153,8 @@ public class FightingPhase : InputPhase
 
         HookedFish = fishSwim.GetComponent<FishFightBehavior>();
 
-        ((Behaviour)fishSwim).enabled = false;
-        ((Behaviour)HookedFish).enabled = true;
+        fishSwim.enabled = false;
+        HookedFish.enabled = true;
 		
 		Lure.HookedFish = HookedFish;
 		Lake.FishingLine.AttatchedTo = HookedFish.LureAttatch;

@@ -590,9 +590,9 @@ namespace Rebar.Saving
 			case ErrorCode.DeserializationError:
 			case ErrorCode.ValidationError:
 			case ErrorCode.ForbiddenData:
-				var err1 = error.Exception;
-				if (err1 != null) {
-					Debug.LogException(err1);
+				var exception = error.Exception;
+				if (exception != null) {
+					Debug.LogException(exception);
 				}
 				DisplayMessage(Message.ErrorLoadingData, error.Code.ToUserFriendlyString());
 				break;
@@ -833,7 +833,7 @@ namespace Rebar.Saving
 		public Error LoadMainRecord(string mainRecordData, out TMainData mainData)
 		{
 			try {
-				Error loadError = (this as SaveManager<TMainData, TSaveGame, TGameData, TMergedTransactionData, TPromoCodeRedeemer>).LoadRecord(mainRecordData, out mainData);
+				Error loadError = LoadRecord(mainRecordData, out mainData);
 				if (loadError.Code != ErrorCode.NoError) {
 					return loadError;
 				}
@@ -1097,7 +1097,7 @@ namespace Rebar.Saving
 			using (var output = new MemoryStream()) {
 				using (var zipStream = new GZipOutputStream(output)) {
 					var binaryFormatter = new BinaryFormatter();
-					binaryFormatter.Serialize(zipStream, toSerialize as object);
+					binaryFormatter.Serialize(zipStream, toSerialize);
 				}
 
 				bytes = output.ToArray();

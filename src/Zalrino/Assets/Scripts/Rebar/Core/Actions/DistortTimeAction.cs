@@ -22,10 +22,9 @@ namespace Rebar.Ui
         {
             bool done = base.Update(dt);
 
-            float cleanTime, time;
-            time = cleanTime = Duration;
-            float originalTime = cleanTime != 0 ? Elapsed / cleanTime : 1;
-            float transformedTime = easeFunction(originalTime) * time;
+            float duration = Duration;
+            float originalTime = duration != 0 ? Elapsed / duration : 1;
+            float transformedTime = easeFunction(originalTime) * duration;
 
             float dtActionTime = transformedTime - action.Elapsed;
 
