@@ -150,7 +150,7 @@ public class SauronClient {
 	private void ParseResponse(ExtendedDataInputStream input, Dictionary<string, object> result, long responseTime, bool timestampReliable = true) {
 		for(int entries = 0; entries < 100; entries++) {
 			byte code = input.ReadByte();
-			if (code == 0) {
+			if (code == responseCodeEnd) {
 				// We just read 0 for the END response
 				return;
 			}

@@ -24,13 +24,13 @@ public static class AldedexExpirableItems
 
 	public static bool HasTipSheet(this ExpirablesManager self, DateTime referenceDate)
 	{
-		ExpirableItem expirableItem = TackleBox.Instance.Expirables.Get("tipSheet");
-		if (expirableItem != null && self.GetExpirationDate(expirableItem) > referenceDate)
+		ExpirableItem oneWeekTipSheet = TackleBox.Instance.Expirables.Get(OneWeekTipSheetID);
+		if (oneWeekTipSheet != null && self.GetExpirationDate(oneWeekTipSheet) > referenceDate)
 		{
 			return true;
 		}
-		ExpirableItem expirableItem2 = TackleBox.Instance.Expirables.Get("tipSheet90");
-		if (expirableItem2 != null && self.GetExpirationDate(expirableItem2) > referenceDate)
+		ExpirableItem subscriptionTipSheet = TackleBox.Instance.Expirables.Get(SubscriptionTipSheetID);
+		if (subscriptionTipSheet != null && self.GetExpirationDate(subscriptionTipSheet) > referenceDate)
 		{
 			return true;
 		}

@@ -20,22 +20,22 @@ public static class AldedexInventoryItems
 
 	public static Lure GetDefaultLure(this InventoryItemDatabase self)
 	{
-		return self.Get<Lure>("lure_originalfloater") ?? self.GetItems<Lure>().FirstOrDefault() ?? Lure.DefaultLure;
+		return self.Get<Lure>(DefaultLureID) ?? self.GetItems<Lure>().FirstOrDefault() ?? Lure.DefaultLure;
 	}
 
 	public static Rod GetDefaultRod(this InventoryItemDatabase self)
 	{
-		return self.Get<Rod>("rod_spinner1") ?? self.GetItems<Rod>().FirstOrDefault() ?? Rod.DefaultRod;
+		return self.Get<Rod>(DefaultRodID) ?? self.GetItems<Rod>().FirstOrDefault() ?? Rod.DefaultRod;
 	}
 
 	public static Reel GetDefaultReel(this InventoryItemDatabase self)
 	{
-		return self.Get<Reel>("reel_spinner1") ?? self.GetItems<Reel>().FirstOrDefault() ?? Reel.DefaultReel;
+		return self.Get<Reel>(DefaultReelID) ?? self.GetItems<Reel>().FirstOrDefault() ?? Reel.DefaultReel;
 	}
 
 	public static FishingLine GetDefaultLine(this InventoryItemDatabase self)
 	{
-		return self.Get<FishingLine>("line_promix4") ?? self.GetItems<FishingLine>().FirstOrDefault() ?? FishingLine.DefaultLine;
+		return self.Get<FishingLine>(DefaultLineID) ?? self.GetItems<FishingLine>().FirstOrDefault() ?? FishingLine.DefaultLine;
 	}
 
 	public static void Setup()

@@ -51,11 +51,11 @@ public class WeeklyLakeBonus : Item
 			if (AffectedFish.Count > 0)
 			{
 				Fish fish = TackleBox.Instance.Fish.Get(AffectedFish[0]);
-				text = text.Replace("{fishName}", fish.Name);
+				text = text.Replace(FishTextTagInReport, fish.Name);
 			}
 			if (lure != null)
 			{
-				text = text.Replace("{lureName}", lure.Name);
+				text = text.Replace(LureTextTagInReport, lure.Name);
 			}
 			return text;
 		}
@@ -67,9 +67,8 @@ public class WeeklyLakeBonus : Item
 		{
 			if (lake == null)
 			{
-				int num = base.ID.IndexOf('-') + 1;
-				int count = base.ID.Length - num;
-				string id = base.ID.Substring(num, count);
+				int lakeIDStart = base.ID.IndexOf('-') + 1;
+				string id = base.ID.Substring(lakeIDStart);
 				lake = TackleBox.Instance.Lakes.Get(id);
 			}
 			return lake;

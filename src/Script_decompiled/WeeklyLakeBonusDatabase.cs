@@ -41,7 +41,7 @@ public class WeeklyLakeBonusDatabase : ItemDatabase<WeeklyLakeBonus>
 		{
 			return 0;
 		}
-		int weekOfYear = CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstDay, DayOfWeek.Thursday);
+		int weekOfYear = CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstDay, FirstDayOfWeeklyBonus);
 		int num = weekOfYear % Weeks;
 		return num;
 	}

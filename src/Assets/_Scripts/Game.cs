@@ -282,7 +282,7 @@ public abstract class Game
 	protected void HighScorePosted(Rebar.Util.Notification notification)
 	{
 		int rank = notification.UserInfo.Get("rank", 0);
-		if (rank >= 1 && rank <= 10)
+		if (rank >= 1 && rank <= GreatCatchRankLimit)
 		{
 			AwardIDAdditions.GetAwardData(AwardID.GreatCatch, this.SaveGame).ApplyAwards(this.SaveGame, "highScore");
 			this.LastFishWasGreatCatch = true;

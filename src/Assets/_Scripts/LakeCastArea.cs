@@ -140,7 +140,7 @@ public class LakeCastArea : MonoBehaviour
     public void SetSecretHotspot(float anglePercent, float distancePercent, float radius)
     {
         float distance = this.MaxDistance * Mathf.Lerp(this.MinSecretHotspotDistance, this.DangerZoneDistance, distancePercent);
-        float angle = this.AngleSpread * anglePercent * 0.0174532924f;
+        float angle = this.AngleSpread * anglePercent * Mathf.Deg2Rad;
         this.SecretHotspot = Vector3.RotateTowards(this.GetAreaLeftEdge(0) - base.transform.position, this.GetAreaRightEdge(this.RealCastAreas.Length - 1) - base.transform.position, angle, 0f).normalized * distance + base.transform.position;
         this.SecretHotspotRadius = radius;
     }
@@ -163,19 +163,19 @@ public class LakeCastArea : MonoBehaviour
                 Vector3 leftEdge = position + leftRotation * (Vector3.forward * distance);
                 Vector3 rightEdge = position + rightRotation * (Vector3.forward * distance);
                 Vector3 center = (rightEdge + leftEdge) / 2f;
-                float totalWidth = (rightEdge - leftEdge).magnitude;
+                float areaWidth = (rightEdge - leftEdge).magnitude;
                 float hotSpotWidth = this.CastAreas[i].HotSpotWidth;
                 if (hotSpotWidth > 0f)
                 {
                     hotSpotWidth = 1f;
                 }
-                float hotSpotRadius = hotSpotWidth * (totalWidth / 2f);
+                float hotSpotRadius = hotSpotWidth * (areaWidth / 2f);
                 LakeCastArea.CalculatedCastingArea calculatedCastingArea = new LakeCastArea.CalculatedCastingArea();
                 calculatedCastingArea.LeftEdge = leftEdge;
                 calculatedCastingArea.Center = center;
                 calculatedCastingArea.RightEdge = rightEdge;
                 calculatedCastingArea.HotSpotRadius = hotSpotRadius;
-                calculatedCastingArea.TotalWidth = totalWidth;
+                calculatedCastingArea.TotalWidth = areaWidth;
                 this.RealCastAreas[i] = calculatedCastingArea;
                 start = end;
             }
@@ -210,7 +210,7 @@ public class LakeCastArea : MonoBehaviour
         float targetDistance = direction.magnitude;
         direction = direction / targetDistance * distance;
         Vector3 edgeDirection = ((angleOffset >= 0f) ? this.GetMaxRightEdge() : this.GetMaxLeftEdge()) - base.transform.position;
-        float angle = Mathf.Abs(angleOffset) * angleRange * 0.0174532924f;
+        float angle = Mathf.Abs(angleOffset) * angleRange * Mathf.Deg2Rad;
         direction = Vector3.RotateTowards(direction, edgeDirection, angle, 0f);
         Vector3 landingPoint = direction + base.transform.position;
         landingPoint = Vector3.Lerp(landingPoint, this.CastTarget, accuracyModifier);
@@ -257,7 +257,7 @@ public class LakeCastArea : MonoBehaviour
         float areaDistance = this.CastAreas[areaIndex].Distance;
         LakeCastArea.CalculatedCastingArea calculatedCastingArea = this.RealCastAreas[areaIndex];
         float accuracy = 1f - Mathf.Abs(areaDistance - distance) / this.MaxDistance;
-        if (calculatedCastingArea.HotSpotRadius < 1.401298E-45f)
+        if (calculatedCastingArea.HotSpotRadius < float.Epsilon)
         {
             accuracy *= 0.75f;
         }

@@ -7,7 +7,7 @@ namespace Rebar.Util.DesignConsole
     {
         public DesignConsoleVersionScreen() : base("Version Information")
         {
-            AddText(Application.productName + " " + "v. " + "1.0.1" + " (build " + 588 + ")");
+            AddText(Application.productName + " " + "v. " + "1.0.1" + " (build " + Rebar.Sauron.AppVersion.BuildNumber + ")");
             AddText("Build name: " + "google");
             AddText("Built on " + BuildInfo.BuildDate + " by " + "Builder\u0027s iMac");
             AddText("Engine Version: " + Application.unityVersion);

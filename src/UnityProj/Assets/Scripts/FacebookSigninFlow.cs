@@ -204,15 +204,15 @@ public class FacebookSigninFlow
                 {
                     var bestFacebookDisplayName = IdentityProviderFacebook.Instance.HumanReadableIdentity;
                     // truncate the name if it's too long.
-                    if (bestFacebookDisplayName.Length > 15)
+                    if (bestFacebookDisplayName.Length > StartDialog.NameLengthLimit)
                     {
                         // try the facebook short name.
                         bestFacebookDisplayName = IdentityProviderFacebook.Instance.ShortHumanReadableIdentity;
 
-                        if(bestFacebookDisplayName.Length > 15)
+                        if(bestFacebookDisplayName.Length > StartDialog.NameLengthLimit)
                         {
                             // cut it off more.
-                            bestFacebookDisplayName = bestFacebookDisplayName.Substring(0, 15);
+                            bestFacebookDisplayName = bestFacebookDisplayName.Substring(0, StartDialog.NameLengthLimit);
                         }
                     }
                     this.saveGame.GameData.Player.TemporaryPlayerName = bestFacebookDisplayName;

@@ -65,16 +65,16 @@ public class ChooseEquipmentPhase: GenericPhase
     private void AwardFreeEquipmentToThePoor()
     {
         PoorHouse.PoorHouseWorkFinished -= AwardFreeEquipmentToThePoor;
-        var lure = PoorHouse.HasNoAccessToLures(Lake.SaveGame);
-        var line = PoorHouse.HasNoAccessToLines(Lake.SaveGame);
+        var needsLure = PoorHouse.HasNoAccessToLures(Lake.SaveGame);
+        var needsLine = PoorHouse.HasNoAccessToLines(Lake.SaveGame);
 
-        if (lure)
+        if (needsLure)
         {
             Lake.SaveGame.Inventory.AwardInGame("lure_originalfloater", 1);
             Lake.Game.Player.SelectedLure = TackleBox.Instance.Inventory.Get<Lure>("lure_originalfloater");
         }
 
-        if (line)
+        if (needsLine)
         {
             Lake.SaveGame.Inventory.AwardInGame("line_promix4", 5);
             Lake.Game.Player.SelectedLine = TackleBox.Instance.Inventory.Get<FishingLine>("line_promix4");
@@ -105,7 +105,7 @@ public class ChooseEquipmentPhase: GenericPhase
             string itemNames = (needsLine && needsLure) ? "a free lure and some fishing line" : (needsLine ? "some free fishing line" : "a free lure");
             MessageQueue.GameMessages.QueueMessage("The local Tackle Shop noticed your empty tacklebox and wallet. The manager has offered you " + itemNames + " if you watch a short video ad.", "Handouts!", delegate (MessageQueue.MessageResult r)
             {
-                if (r.Result == 0)
+                if (r.Result == DialogResult.Yes)
                 {
                     PoorHouse.PoorHouseWorkFinished += AwardFreeEquipmentToThePoor;
                     PoorHouse.PutThePoorToWork(PoorHouse.WorkReason.Equipment, Lake.SaveGame);

@@ -1,4 +1,5 @@
 namespace Rebar.Util.DesignConsole {
+	using Rebar.Sauron;
 	using Rebar.Saving;
 	
 	using UnityEngine;
@@ -18,7 +19,7 @@ namespace Rebar.Util.DesignConsole {
 				Time.timeScale = value;
 			});
 
-			this.AddButton("Version Info (build " + 588 + ")", this.ShowVersion);
+			this.AddButton("Version Info (build " + AppVersion.BuildNumber + ")", this.ShowVersion);
 		}
 
 		protected void AddPlayerSettings() {

@@ -48,13 +48,13 @@ public class LeaderboardsDialog : StaticDialog
 		TopAnglerLeaderboard = allActions.GetLeaderboards(GameLeaderboards.LeaderboardType.TournamentPoints, lake).FirstOrDefault();
 		FishCountLeaderboard = allActions.GetLeaderboards(GameLeaderboards.LeaderboardType.FishCount, lake).FirstOrDefault();
 		List<EvaluatedLeaderboard> leaderboards = allActions.GetLeaderboards(GameLeaderboards.LeaderboardType.FishWeight, lake);
-		int rowCount = Mathf.CeilToInt((float)leaderboards.Count / 3f);
+		int rowCount = Mathf.CeilToInt((float)leaderboards.Count / CellsPerRow);
 		int childCount = FishSelector.transform.childCount;
 		GameObject original = FishSelector.transform.GetChild(0).gameObject;
 		for (int i = childCount; i < rowCount; i++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(original);
-			gameObject.transform.SetParent(original.transform.parent, worldPositionStays: false);
+			GameObject row = UnityEngine.Object.Instantiate(original);
+			row.transform.SetParent(original.transform.parent, worldPositionStays: false);
 		}
 		for (int j = rowCount; j < childCount; j++)
 		{
@@ -181,9 +181,9 @@ public class LeaderboardsDialog : StaticDialog
 		}
 		PrefabDialogMessage waitMessage = new PrefabDialogMessage("WaitDialog", delegate(GameObject loadedObject)
 		{
-			WaitDialog component = loadedObject.GetComponent<WaitDialog>();
-			component.TitleText = null;
-			component.Message = "Loading Player Profile...";
+			WaitDialog waitDialog = loadedObject.GetComponent<WaitDialog>();
+			waitDialog.TitleText = null;
+			waitDialog.Message = "Loading Player Profile...";
 		});
 		bool canceled = false;
 		MessageQueue.GameMessages.QueueMessage(waitMessage, delegate
