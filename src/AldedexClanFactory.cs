@@ -22,7 +22,7 @@ public class AldedexClanFactory : IClanFactory {
 		return this.DefaultClan;
 	}
 
-	public void Retain(ulong objectID, Clan tournament) {
+	public void Retain(ulong objectID, Clan clan) {
 	}
 
 	public bool Release(ulong objectID) {

@@ -27,7 +27,7 @@ namespace Rebar.Sauron {
 
 		public bool AdReady { get; protected set; }
 
-		int timeout;
+		int checkCount;
 		protected bool notified;
 
 		protected virtual void LoadedAd() {
@@ -122,7 +122,7 @@ namespace Rebar.Sauron {
 
 
 		protected void BeginListeningForAdsLoading(float secondsBetweenChecks) {
-			timeout = 0;
+			checkCount = 0;
 			notified = false;
 			if (loadAdTimer != null) {
 				loadAdTimer.Stop();
@@ -140,12 +140,12 @@ namespace Rebar.Sauron {
 
 		bool ShouldContinueChecking() {
 			if (notified) { return false; } // We've already notified, we can stop checking now.
-			timeout++;
-			if (timeout < 20) { return true; } // Continue checking
+			checkCount++;
+			if (checkCount < 20) { return true; } // Continue checking
 			// We waited for 20 checks, we should let someone know that we are taking a bit too long
 			notified = true; // Also set notified here, so that if the adAdapter does actually succeed in getting loaded,
 			             // we won't notify all other listeners already registered for LoadedAdNotification otherwise
-			timeout = 0;
+			checkCount = 0;
 			FailedToLoadAd("Failed to load an ad in a timely manner.", false, AdLoadFailureType.AdditionalFail);
 			return false; // Stop checking.
 		}

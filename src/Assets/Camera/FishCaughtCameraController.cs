@@ -61,13 +61,13 @@ public class FishCaughtCameraController : CameraController
         var tanHalfFOV = Mathf.Tan(Camera.fieldOfView * Mathf.Deg2Rad * 0.5f);
         var tanHalfHFOV = tanHalfFOV * Camera.aspect;
 
-        float distanceY = Target.bounds.extents.x / tanHalfHFOV;
-        float distanceX = Target.bounds.extents.y / tanHalfFOV;
+        float distanceToFitWidth = Target.bounds.extents.x / tanHalfHFOV;
+        float distanceToFitHeight = Target.bounds.extents.y / tanHalfFOV;
 
-        distanceY /= AvailableScreenArea.width;
-        distanceX /= AvailableScreenArea.height;
+        distanceToFitWidth /= AvailableScreenArea.width;
+        distanceToFitHeight /= AvailableScreenArea.height;
 
-        float distance = Mathf.Max(new float[]{distanceX, distanceY, MinDistance});
+        float distance = Mathf.Max(new float[]{distanceToFitHeight, distanceToFitWidth, MinDistance});
 
         float planeWidth = distance * tanHalfHFOV * 2;
         float planeHeight = distance * tanHalfFOV * 2;

@@ -40,7 +40,7 @@ public class RandomAudioEnvironmentEffect : MonoBehaviour
 	
 	private void ScheduleSound()
 	{
-		var delayMin = Mathf.Max(0, Random.Range(MinimumFrequency, MaximumFrequency) - ElapsedDelay);
+		var delay = Mathf.Max(0, Random.Range(MinimumFrequency, MaximumFrequency) - ElapsedDelay);
 		ElapsedDelay = 0f;
 		var index = Random.Range(0, Clips.Length);
 		Source.clip = Clips[index];
@@ -50,10 +50,10 @@ public class RandomAudioEnvironmentEffect : MonoBehaviour
 		} else {
 			Source.volume = 1;
 		}
-		Source.PlayScheduled(AudioSettings.dspTime + delayMin);
+		Source.PlayScheduled(AudioSettings.dspTime + delay);
 		
 		// Setting up the wait timer
-		Invoke("ScheduleSound", delayMin + Source.clip.length);
+		Invoke("ScheduleSound", delay + Source.clip.length);
 		
 		PreviousStart = Time.unscaledTime;
 	}

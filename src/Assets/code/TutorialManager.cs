@@ -343,13 +343,13 @@ public class TutorialManager
         Dialog WrappedDialog;
         public Component Show(object previousResult, TutorialStepCompletion onComplete)
         {
-            var test = WrappedStep.Show(previousResult, (result, advanceBy) =>
+            var shownDialog = WrappedStep.Show(previousResult, (result, advanceBy) =>
             {
                 var shouldHideForever = WrappedDialog != null && WrappedDialog.HideForever;
                 Owner.SetHasSeenTutorial(ToMarkAsViewed, shouldHideForever);
                 onComplete(result, shouldHideForever ? int.MaxValue : advanceBy);
             });
-            WrappedDialog = test.gameObject.GetComponent<Dialog>();
+            WrappedDialog = shownDialog.gameObject.GetComponent<Dialog>();
             if (WrappedDialog == null)
             {
                 Debug.LogWarning("Invalid wrapped tutorial step for hiding " + ToMarkAsViewed + " forever");
@@ -358,7 +358,7 @@ public class TutorialManager
             {
                 WrappedDialog.HideForeverAvailable = true;
             }
-            return test;
+            return shownDialog;
         }
     }
     private class InvisibleActionTutorialStep : IDialogTutorialStep
@@ -432,8 +432,8 @@ public class TutorialManager
             Message.Queue = this;
             Message.Show();
             // get the dialog that we just created
-            var lastOne = MessageQueue.DialogRoot.transform;
-            return lastOne.GetChild(lastOne.childCount - 1);
+            var dialogRoot = MessageQueue.DialogRoot.transform;
+            return dialogRoot.GetChild(dialogRoot.childCount - 1);
         }
 
         public void MessageDismissed(IQueueableMessage closedMessage, DialogResult result, Dictionary<string, object> userInfo = null)
@@ -562,7 +562,7 @@ public class TutorialManager
             NotifyTutorialBegan(tutorial);
         }
 
-        var callback = messages[index].Show(previousResult, (result, advanceBy) =>
+        var shownDialog = messages[index].Show(previousResult, (result, advanceBy) =>
         {
             if (ActiveTutorial != null && ActiveTutorial.name == name)
             {
@@ -570,9 +570,9 @@ public class TutorialManager
             }
             ShowTutorialMessageSequence(tutorial, name, messages, index + 1 + advanceBy, result, repeatable);
         });
-        if (callback)
+        if (shownDialog)
         {
-            ActiveTutorial = callback.gameObject;
+            ActiveTutorial = shownDialog.gameObject;
             ActiveTutorial.name = name;
         }
     }

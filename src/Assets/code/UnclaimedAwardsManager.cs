@@ -83,10 +83,10 @@ public class UnclaimedAwardsManager
 
     private void UpdateTournamentAward(AwardData award, AldedexTournament tournament)
     {
-        var teams = award.GetTournamentPoints();
-        if (teams != null)
+        var tournamentPoints = award.GetTournamentPoints();
+        if (tournamentPoints != null)
         {
-            teams.SetLake(tournament.Lake);
+            tournamentPoints.SetLake(tournament.Lake);
         }
 
         var sponsorships = AldedexInventoryItems.GetSponsorships(SaveGame.Inventory);
@@ -100,10 +100,10 @@ public class UnclaimedAwardsManager
             {
                 award.AddBasicCurrency(Mathf.RoundToInt((int)basic.Amount * bonusMultiplier));
             }
-            basic = award.GetPremiumCurrency();
-            if (basic != null)
+            var premium = award.GetPremiumCurrency();
+            if (premium != null)
             {
-                award.AddPremiumCurrency(Mathf.RoundToInt((int)basic.Amount * bonusMultiplier));
+                award.AddPremiumCurrency(Mathf.RoundToInt((int)premium.Amount * bonusMultiplier));
             }
         }
     }

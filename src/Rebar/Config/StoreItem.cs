@@ -33,10 +33,10 @@ public abstract class StoreItem : Item {
 				throw new System.ArgumentException("Store item ID " + ID + " (" + Name + ") has no price and no In App Purchase ID. All items must reference an IAP product, or have a price, even if it is ¢0");
 			}
 			CurrencyType currency;
-			bool hasDisplayPrice;
-			if (CurrencyConfiguration.ParseCurrency(price, out currency, out priceFunction, out hasDisplayPrice)) {
+			bool isConstantPrice;
+			if (CurrencyConfiguration.ParseCurrency(price, out currency, out priceFunction, out isConstantPrice)) {
 				VirtualCurrency = currency;
-				if (hasDisplayPrice) {
+				if (isConstantPrice) {
 					displayPrice = DisplayPrice;
 				}
 			} else {

@@ -41,10 +41,10 @@ namespace Rebar.Saving
 		/// Expiration dates are specified in the local time zone.</returns>
 		public DateTime GetExpirationDate(ExpirableItem item)
 		{
-			DateTime t1 = Transactions.GetExpirationDate(item);
-			DateTime t2 = Expirables.GetExpirationDate(item.ID);
+			DateTime transactionExpiration = Transactions.GetExpirationDate(item);
+			DateTime inGameExpiration = Expirables.GetExpirationDate(item.ID);
 
-			return t1 > t2 ? t1 : t2;
+			return transactionExpiration > inGameExpiration ? transactionExpiration : inGameExpiration;
 		}
 
 		/// <summary>

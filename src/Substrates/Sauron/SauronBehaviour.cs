@@ -120,16 +120,16 @@ namespace Rebar.Sauron {
 
             if (!string.IsNullOrEmpty(AppID) && !string.IsNullOrEmpty(BuildType))
             {
-                bool thisEdition = EnableIosAnalytics;
-                bool thisGoogle = EnableGoogleAnalyticsiOS;
-                bool thisFacebook = EnableFacebookAnalyticsiOS;
-                thisGoogle = EnableGoogleAnalyticsAndroid;
-                thisEdition = EnableAndroidAnalytics;
-                thisFacebook = EnableFacebookAnalyticsAndroid;
+                bool analyticsEnabled = EnableIosAnalytics;
+                bool googleAnalyticsEnabled = EnableGoogleAnalyticsiOS;
+                bool facebookAnalyticsEnabled = EnableFacebookAnalyticsiOS;
+                googleAnalyticsEnabled = EnableGoogleAnalyticsAndroid;
+                analyticsEnabled = EnableAndroidAnalytics;
+                facebookAnalyticsEnabled = EnableFacebookAnalyticsAndroid;
 
-                if (thisEdition)
+                if (analyticsEnabled)
                 {
-                    AnalyticsManager.AnalyticsInstance = new CompoundAnalytics(thisGoogle, thisFacebook, EnableUnityAnalytics);
+                    AnalyticsManager.AnalyticsInstance = new CompoundAnalytics(googleAnalyticsEnabled, facebookAnalyticsEnabled, EnableUnityAnalytics);
                 }
 
                 // Check referrer

@@ -120,31 +120,31 @@ public static class LakeDownloadManager
         Downloaders[contentName] = d;
 
         // first check if you've already got it.
-        var cached = RemoteBundleManager.Instance.IsCached(content);
+        var shouldFetch = RemoteBundleManager.Instance.IsCached(content);
 
         switch (allowance)
         {
             case LakeDownloadAllowance.Always:
                 {
-                    cached = true;
+                    shouldFetch = true;
                     break;
                 }
 
             case LakeDownloadAllowance.WifiOnly:
                 {
-                    cached = cached ||
+                    shouldFetch = shouldFetch ||
                         ApplicationUtils.InternetReachability == NetworkReachability.ReachableViaLocalAreaNetwork;
                     break;
                 }
 
             default:
                 {
-                    cached = cached || false;
+                    shouldFetch = shouldFetch || false;
                     break;
                 }
         }
 
-        if (cached)
+        if (shouldFetch)
         {
             RemoteBundleManager.Instance.GetContentAsync(content, d, float.PositiveInfinity);
         }

@@ -105,14 +105,14 @@ public class SmallCaps : Text, IMeshModifier
         {
             Match match = matches[i];
             builder.Append(match.Groups[1].Value);
-            var bigs = match.Groups[2].Value;
-            if (bigs.Length <= 0)
+            var lowercaseRun = match.Groups[2].Value;
+            if (lowercaseRun.Length <= 0)
             {
                 continue;
             }
 
             builder.Append(smallStart);
-            builder.Append(smallCharsOperator(bigs));
+            builder.Append(smallCharsOperator(lowercaseRun));
 
             builder.Append("</size>");
         }
@@ -138,7 +138,7 @@ public class SmallCaps : Text, IMeshModifier
         int height = lines[0].height;
         var baselineOffset = new Vector3(0, height * SmallCapsBaselineOffset, 0);
 
-        var vertexHelper = new UIVertex();
+        var vertex = new UIVertex();
         for (var i = 0; i < newText.Length; i++)
         {
             var c = newText[i];
@@ -148,9 +148,9 @@ public class SmallCaps : Text, IMeshModifier
             }
             for (var j = 0; j < 4; ++j)
             {
-                verts.PopulateUIVertex(ref vertexHelper, i * 4 + j);
-                vertexHelper.position += baselineOffset;
-                verts.SetUIVertex(vertexHelper, i * 4 + j);
+                verts.PopulateUIVertex(ref vertex, i * 4 + j);
+                vertex.position += baselineOffset;
+                verts.SetUIVertex(vertex, i * 4 + j);
             }
         }
     }

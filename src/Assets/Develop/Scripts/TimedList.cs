@@ -59,9 +59,9 @@ public class TimedList<T>
             if (isNextFull)
             {
                 // grow the queue.
-                int newDur = Math.Min(MaxCapacity, Times.Length * 3 / 2 + 1);
-                Array.Resize(ref Times, newDur);
-                Array.Resize(ref Objects, newDur);
+                int newCapacity = Math.Min(MaxCapacity, Times.Length * 3 / 2 + 1);
+                Array.Resize(ref Times, newCapacity);
+                Array.Resize(ref Objects, newCapacity);
             }
             else if (Count == Times.Length)
             {
@@ -69,10 +69,10 @@ public class TimedList<T>
                 if (time - oldestTime < MaxDuration)
                 {
                     // if it wasn't full, obviously NextTime != OldestTime
-                    int newDur =
+                    int newCapacity =
                         Math.Min(MaxCapacity, Times.Length * 3 / 2 + 1);
-                    float[] newTimes = new float[newDur];
-                    T[] newObjs = new T[newDur];
+                    float[] newTimes = new float[newCapacity];
+                    T[] newObjs = new T[newCapacity];
                     int tailLength = Times.Length - NextIndex;
 
                     Array.Copy(Times, NextIndex, newTimes, 0, tailLength);
@@ -119,7 +119,7 @@ public class TimedList<T>
             return default(T);
         }
 
-        int loopScrap = 0;
+        int stepsTaken = 0;
         float threshold = Math.Max(0f, Times[curIndex] - maximumAllowedTimePassedSinceMostRecentEntry);
 
         // we don't want to have accidentally have curIndex increment past Count.
@@ -134,7 +134,7 @@ public class TimedList<T>
             lastValidIndex = curIndex;
             curIndex = GetPreviousIndex(curIndex);
         }
-        while (++loopScrap < Count);
+        while (++stepsTaken < Count);
 
         time = Times[lastValidIndex];
         return Objects[lastValidIndex];

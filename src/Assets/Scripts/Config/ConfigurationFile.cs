@@ -84,9 +84,9 @@ namespace Rebar.Config
 		public virtual void Unload()
 		{
 			EvaluatorVariables context = EvaluatorVariables.Instance;
-			foreach (string value in this.variables.Keys)
+			foreach (string variableName in this.variables.Keys)
 			{
-				context.RemoveVariable(value);
+				context.RemoveVariable(variableName);
 			}
 			this.Inventory.Unload();
 			this.Store.Unload();

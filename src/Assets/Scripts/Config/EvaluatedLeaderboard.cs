@@ -112,10 +112,10 @@ public class EvaluatedLeaderboard : EvaluatedAction {
                     if (newScores != null && newScores.Count > 0) {
                         string playerID = GameServices.PlayerID;
                         string raw = metadata.ToRaw();
-                        foreach (LeaderboardScore lia in newScores) {
-                            if (lia.PlayerID == playerID && lia.GetScoreContext() == raw && lia.Rank >= 1) {
+                        foreach (LeaderboardScore newScore in newScores) {
+                            if (newScore.PlayerID == playerID && newScore.GetScoreContext() == raw && newScore.Rank >= 1) {
                                 NotificationCenter.DefaultCenter.PostNotification(HighScorePostedNotification,
-                                    this, new Dictionary<string, object>{{ RankKey, (int)lia.Rank }});
+                                    this, new Dictionary<string, object>{{ RankKey, (int)newScore.Rank }});
                                 break;
                             }
                         }

@@ -140,19 +140,19 @@ public class AldedexLocalNotifications
         }
         DateTime nextThursday = TimeUtil.GetNextDateOnDayOfWeek(GameTime.Now, DayOfWeek.Thursday).Date;
         scheduledDate = nextThursday + new TimeSpan(18,57,0);
-        DateTime weekAfterNextThursday = nextThursday.AddDays(1);
+        DateTime dayAfterNextThursday = nextThursday.AddDays(1);
 
-        if (orderExpiration < weekAfterNextThursday)
+        if (orderExpiration < dayAfterNextThursday)
         {
             return false;
         }
-        LocalNotification dailyNotification = new LocalNotification();
-        dailyNotification.SetID(TipSheetAvailableID);
-        dailyNotification.Action = "Check The Report";
-        dailyNotification.Title = "New Aldedex Report";
-        dailyNotification.Body = "The latest issue of the Aldedex Report is out now";
-        dailyNotification.FireDate = scheduledDate;
-        LocalNotificationManager.ScheduleLocalNotification(dailyNotification);
+        LocalNotification tipSheetNotification = new LocalNotification();
+        tipSheetNotification.SetID(TipSheetAvailableID);
+        tipSheetNotification.Action = "Check The Report";
+        tipSheetNotification.Title = "New Aldedex Report";
+        tipSheetNotification.Body = "The latest issue of the Aldedex Report is out now";
+        tipSheetNotification.FireDate = scheduledDate;
+        LocalNotificationManager.ScheduleLocalNotification(tipSheetNotification);
         return true;
     }
 

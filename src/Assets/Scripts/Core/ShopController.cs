@@ -140,8 +140,8 @@ public class ShopController : OverlaySceneController
 
     public void ShowFunds()
     {
-        var sim = TackleBox.Instance.Store;
-        SwitchToShopPage(Funds, sim.GetItems("premium").Concat(sim.GetItems("basic")).ToArray());
+        var store = TackleBox.Instance.Store;
+        SwitchToShopPage(Funds, store.GetItems("premium").Concat(store.GetItems("basic")).ToArray());
         SaveGame.Tutorials.Step(TutorialStep.FundsDisplayed);
     }
 

@@ -51,10 +51,10 @@ public class SaveDataPlistSerializerStrategy : PocoPlistSerializerStrategy
     
     public override object DeserializeObject(object value, Type type)
     {
-        System.Func<object, object> doDeseralization;
-        if (Deserializers != null && Deserializers.TryGetValue(type, out doDeseralization))
+        System.Func<object, object> deserializer;
+        if (Deserializers != null && Deserializers.TryGetValue(type, out deserializer))
         {
-            return doDeseralization(value);
+            return deserializer(value);
         }
         return base.DeserializeObject(value, type);
     }

@@ -311,14 +311,14 @@ public class InventorySelectionController : MonoBehaviour
             {
                 lure.LoadOverrideIcon(SelectedImage);
                 UseButton.interactable = CurrentGame != null && SaveGame.Inventory.OwnAny(lure.ID);
-                var item1 = lure.GetStoreItem();
-                BuyButton.interactable = item1.GetUnlocked(SaveGame);
+                var storeItem = lure.GetStoreItem();
+                BuyButton.interactable = storeItem.GetUnlocked(SaveGame);
                 PatternDisplay.gameObject.SetActive(true);
                 PatternDisplay.SetLure(SaveGame, lure);
-                if (item1 as StoreItemBundle != null)
+                if (storeItem as StoreItemBundle != null)
                 {
                     PurchaseInfo.SetActive(true);
-                    Cost.text = item1.DisplayPrice;
+                    Cost.text = storeItem.DisplayPrice;
                 }
                 else
                 {

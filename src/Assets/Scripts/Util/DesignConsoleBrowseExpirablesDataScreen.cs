@@ -20,24 +20,24 @@ namespace Rebar.Util.DesignConsole
 
             foreach (var item in configurationFile.Expirables)
             {
-                var iAssumeIKnowWhatIAmDoing = item;
-                var expirationDate = manager.GetExpirationDate(iAssumeIKnowWhatIAmDoing);
+                var expirable = item;
+                var expirationDate = manager.GetExpirationDate(expirable);
                 var now = GameTime.Now;
                 if (expirationDate > now)
                 {
-                    DesignConsoleTextControl.DisplayOnce("<b>" + iAssumeIKnowWhatIAmDoing.Name + "</b>: " + expirationDate);
+                    DesignConsoleTextControl.DisplayOnce("<b>" + expirable.Name + "</b>: " + expirationDate);
                     if (DesignConsoleButtonControl.DisplayOnce("Refresh"))
-                        manager.PurchaseInGame(iAssumeIKnowWhatIAmDoing);
+                        manager.PurchaseInGame(expirable);
                     if (DesignConsoleButtonControl.DisplayOnce("Expire Now"))
-                        this.SaveGame.GameDataBase.Expirables.SetExpirationDate(iAssumeIKnowWhatIAmDoing.ID, now, this.SaveGame);
+                        this.SaveGame.GameDataBase.Expirables.SetExpirationDate(expirable.ID, now, this.SaveGame);
                     if (DesignConsoleButtonControl.DisplayOnce("Expire In 15 Seconds"))
-                        this.SaveGame.GameDataBase.Expirables.SetExpirationDate(iAssumeIKnowWhatIAmDoing.ID, now.AddSeconds(15), this.SaveGame);
+                        this.SaveGame.GameDataBase.Expirables.SetExpirationDate(expirable.ID, now.AddSeconds(15), this.SaveGame);
                 }
                 else
                 {
-                    DesignConsoleTextControl.DisplayOnce("<b>" + iAssumeIKnowWhatIAmDoing.Name + "</b>: inactive");
+                    DesignConsoleTextControl.DisplayOnce("<b>" + expirable.Name + "</b>: inactive");
                     if (DesignConsoleButtonControl.DisplayOnce("Purchase"))
-                        manager.PurchaseInGame(iAssumeIKnowWhatIAmDoing);
+                        manager.PurchaseInGame(expirable);
                 }
             }
         }

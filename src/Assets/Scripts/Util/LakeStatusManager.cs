@@ -15,20 +15,20 @@ public class LakeStatusManager {
 
 
 	public void FinishedFishing(Game game) {
-		var gameData = SaveGame.GameData.Lakes;
-		gameData.SetStatus(game.Location.ID, LakeData.LocationStatus.Available);
-		gameData.SetStatus(game.Lake.ID, LakeData.LocationStatus.Available);
+		var lakeData = SaveGame.GameData.Lakes;
+		lakeData.SetStatus(game.Location.ID, LakeData.LocationStatus.Available);
+		lakeData.SetStatus(game.Lake.ID, LakeData.LocationStatus.Available);
 	}
 
 	public void UnlockLocations(int level) {
-		var gameData = SaveGame.GameData.Lakes;
+		var lakeData = SaveGame.GameData.Lakes;
 		foreach(LakeLocation location in TackleBox.Instance.LakeLocations.GetAllUnlocked(level)) {
-			if(gameData.GetStatus(location.ID) == LakeData.LocationStatus.Locked) {
-				gameData.SetStatus(location.ID, LakeData.LocationStatus.New);
+			if(lakeData.GetStatus(location.ID) == LakeData.LocationStatus.Locked) {
+				lakeData.SetStatus(location.ID, LakeData.LocationStatus.New);
 			}
 
-			if(gameData.GetStatus(location.Lake.ID) == LakeData.LocationStatus.Locked) {
-				gameData.SetStatus(location.Lake.ID, LakeData.LocationStatus.New);
+			if(lakeData.GetStatus(location.Lake.ID) == LakeData.LocationStatus.Locked) {
+				lakeData.SetStatus(location.Lake.ID, LakeData.LocationStatus.New);
 
 				NotificationCenter.DefaultCenter.PostNotification
 					(

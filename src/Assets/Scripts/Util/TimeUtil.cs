@@ -128,23 +128,23 @@ namespace Rebar.Util
 
 		public static DateTime ConvertSecondsSince1970ToDateTime (double secondsSince1970)
 		{
-			DateTime unity1970 = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			return unity1970.AddSeconds (secondsSince1970);
+			DateTime unixEpoch = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+			return unixEpoch.AddSeconds (secondsSince1970);
 		}
 
 		public static DateTime ConvertMillisecondsSince1970ToDateTime (long millisecondsSince1970)
 		{
 			long ticks;
-			DateTime unity1970 = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			ticks = unity1970.Ticks;
+			DateTime unixEpoch = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+			ticks = unixEpoch.Ticks;
 			ticks += millisecondsSince1970 * TimeSpan.TicksPerMillisecond;
 			return new DateTime (ticks, DateTimeKind.Utc);
 		}
 
 		public static double ToSecondsSince1970 (this DateTime date)
 		{
-		    DateTime unity1970 = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-		    return (date.ToUniversalTime() - unity1970).TotalSeconds;
+		    DateTime unixEpoch = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+		    return (date.ToUniversalTime() - unixEpoch).TotalSeconds;
 		}
 
 		public static DateTime BestGuessCurrentDateTime

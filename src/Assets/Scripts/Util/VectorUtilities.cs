@@ -127,13 +127,13 @@ namespace Rebar.Util
         /// </summary>
         public static bool IsInCameraFrustum(this Vector3 point, Camera camera)
         {
-            Vector3 screenPoint = camera.WorldToViewportPoint(point);
+            Vector3 viewportPoint = camera.WorldToViewportPoint(point);
 
             // |x| = [0, 1] if in horizontal view
             // |y| = [0, 1] if in vertical view
             // |z| = [0, ...] if in field of view (close clipping -> far clipping plane)
-            return screenPoint.x > 0 && screenPoint.x < 1 && screenPoint.y > 0 && screenPoint.y < 1 && 
-                screenPoint.z > camera.nearClipPlane && screenPoint.z < camera.farClipPlane;
+            return viewportPoint.x > 0 && viewportPoint.x < 1 && viewportPoint.y > 0 && viewportPoint.y < 1 && 
+                viewportPoint.z > camera.nearClipPlane && viewportPoint.z < camera.farClipPlane;
         }
     }
 }

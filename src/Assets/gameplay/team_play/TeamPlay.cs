@@ -385,7 +385,7 @@ public class TeamPlay
 		}
 
 		if (localPlayerDirty) {
-			TeamPlayCallback<LocalPlayer> completionCallback = delegate(Response<LocalPlayer> response, LocalPlayer LocalPlayer)
+			TeamPlayCallback<LocalPlayer> completionCallback = delegate(Response<LocalPlayer> response, LocalPlayer localPlayer)
 			{
 				if (response.Error == null) {
 					Debug.Log("Update profile succeeded!");
@@ -396,7 +396,7 @@ public class TeamPlay
 				}
 				
 				if (callback != null) {
-					callback(response, LocalPlayer);
+					callback(response, localPlayer);
 				}
 			};
 

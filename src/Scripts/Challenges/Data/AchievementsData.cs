@@ -99,17 +99,17 @@ public class AchievementsData : ReflectionSerializable
 		if (TrackedDates.ContainsKey(id))
 		{
 			TrackedDate tracked = TrackedDates[id];
-			DateTime myDate = now.Date;
-			if (tracked.Date == myDate)
+			DateTime today = now.Date;
+			if (tracked.Date == today)
 			{
 				return;
 			}
-			DateTime yester = now.AddDays(-1).Date;
-			if (tracked.Date == yester)
+			DateTime yesterday = now.AddDays(-1).Date;
+			if (tracked.Date == yesterday)
 			{
 				if (!tracked.WasReset)
 				{
-					TrackedDates[id] = new TrackedDate(tracked.Count, yester, true);
+					TrackedDates[id] = new TrackedDate(tracked.Count, yesterday, true);
 					TrackedData.Remove(id);
 				}
 				return;

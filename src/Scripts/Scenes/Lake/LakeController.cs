@@ -289,13 +289,13 @@ public class LakeController : SceneController
 
 	void SetSecretHotspot(System.DateTime day)
 	{
-		int temp = Random.seed;
+		int oldSeed = Random.seed;
 		Random.seed = (int)(day.Date.Ticks/10000000L) + Game.Location.SortOrder;
 		LakeCastArea.SetSecretHotspot(
 			Random.value,
 			Random.value,
 			Mathf.Lerp(.5f, 1.25f, Random.value));
-		Random.seed = temp;
+		Random.seed = oldSeed;
 	}
 
 	void ShowSecretHotspotMarker() {
@@ -554,13 +554,13 @@ public class LakeController : SceneController
 			fishFightBehavior.SqrJumpStartDistance = 10000;
 		};
 
-		DesignConsoleButtonControl makeSureFish = new DesignConsoleButtonControl("Make Fish Jump Big", delegate(DesignConsoleButtonControl.ButtonClickParameters parameters)
+		DesignConsoleButtonControl makeFishJumpBigButton = new DesignConsoleButtonControl("Make Fish Jump Big", delegate(DesignConsoleButtonControl.ButtonClickParameters parameters)
 		{
 			makeFishJump(true);
 			parameters.Displayer.CloseConsole();
 		});
 
-		DesignConsoleButtonControl makeLittleFish = new DesignConsoleButtonControl("Make Fish Jump Little", delegate(DesignConsoleButtonControl.ButtonClickParameters parameters)
+		DesignConsoleButtonControl makeFishJumpLittleButton = new DesignConsoleButtonControl("Make Fish Jump Little", delegate(DesignConsoleButtonControl.ButtonClickParameters parameters)
 		{
 			makeFishJump(false);
 			parameters.Displayer.CloseConsole();
@@ -571,7 +571,7 @@ public class LakeController : SceneController
 			{
 				return Input != null && Input.GetComponent<FightingPhase>().enabled;
 			}, 
-			makeSureFish, makeLittleFish);
+			makeFishJumpBigButton, makeFishJumpLittleButton);
 
 		result.AddButton("Fish Bucket", ShowFishBucketControls);
 		
@@ -618,8 +618,8 @@ public class LakeController : SceneController
 				rootTransforms.Add(t.root);
 			}
 			
-			foreach (Transform roott in rootTransforms) {
-				GameObject root = roott.gameObject;
+			foreach (Transform rootTransform in rootTransforms) {
+				GameObject root = rootTransform.gameObject;
 				screen.AddButton("Browse " + root.name, (DesignConsoleButtonControl.ButtonClickParameters p) => {
 					p.Displayer.PushScreen(new DesignConsoleBrowseGameObjectsScreen(root.name, root));
 				});
@@ -703,12 +703,12 @@ public class LakeController : SceneController
 			FishingLine.Caught(Fisherman.DisplayFishPosition.position);
 			
 			newFish.GetComponentInChildren<Renderer>().useLightProbes = false;
-			RotateFishOnLine fisheiness = newFish.AddComponent<RotateFishOnLine>();
-			fisheiness.Frequency = 0.5f;
-			fisheiness.Magnitude = 20;
-			fisheiness = newFish.AddComponent<RotateFishOnLine>();
-			fisheiness.Frequency = 0.7f;
-			fisheiness.Magnitude = 30;
+			RotateFishOnLine rotator = newFish.AddComponent<RotateFishOnLine>();
+			rotator.Frequency = 0.5f;
+			rotator.Magnitude = 20;
+			rotator = newFish.AddComponent<RotateFishOnLine>();
+			rotator.Frequency = 0.7f;
+			rotator.Magnitude = 30;
 			
 			newFish.transform.parent = LakeCastArea.PopulationArea.transform;
 			newFish.transform.position = Fisherman.Rod.Nub.position + Vector3.down * 0.5f;

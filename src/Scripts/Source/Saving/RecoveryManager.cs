@@ -73,19 +73,19 @@ namespace Rebar.Saving {
                             MessageQueue.SystemMessages.QueueAlert("The data returned by the server could not be decoded. Please try again or contact support for more assistance.", "Decoding Error");
                             return;
                         }
-                        Rebar.Saving.Error error2 = Rebar.Saving.AbstractSaveManager.AbstractInstance.LoadRecoveryData(dataString, false);
-                        if (error2.Code == Rebar.Saving.ErrorCode.IncompatibleData) {
+                        Rebar.Saving.Error loadError = Rebar.Saving.AbstractSaveManager.AbstractInstance.LoadRecoveryData(dataString, false);
+                        if (loadError.Code == Rebar.Saving.ErrorCode.IncompatibleData) {
                             MessageQueue.SystemMessages.QueueAlert("You must upgrade to the latest version of the application before you can load this data", "Upgrade Required.", delegate (MessageQueue.MessageResult result) {
                                 Sauron.Instance.GetAppInstanceManager().AppVariation.Store.OpenStore();
                             });
                             return;
                         }
-                        if (error2.Code == Rebar.Saving.ErrorCode.ForbiddenData) {
-                            MessageQueue.SystemMessages.QueueAlert("This data is associated with the account for " + error2.UserInfo.Get("requiredUser", "<invalid account>") + ". You must sign into this account before you can load this recovery data. " + RecoveryManager.SavedMessage, "Sign in to restore");
+                        if (loadError.Code == Rebar.Saving.ErrorCode.ForbiddenData) {
+                            MessageQueue.SystemMessages.QueueAlert("This data is associated with the account for " + loadError.UserInfo.Get("requiredUser", "<invalid account>") + ". You must sign into this account before you can load this recovery data. " + RecoveryManager.SavedMessage, "Sign in to restore");
                             return;
                         }
-                        if (error2.Code != Rebar.Saving.ErrorCode.None) {
-                            MessageQueue.SystemMessages.QueueAlert("The data returned by the server is corrupt. (" + (int)error2.Code + ") Please try again or contact support for more assistance.", "Decoding Error");
+                        if (loadError.Code != Rebar.Saving.ErrorCode.None) {
+                            MessageQueue.SystemMessages.QueueAlert("The data returned by the server is corrupt. (" + (int)loadError.Code + ") Please try again or contact support for more assistance.", "Decoding Error");
                             return;
                         }
                         // Note: at this point, we should be simply waiting for AbstractSaveManager to select us as the primary. So, we don't need to actually DO anything; everything else should flow naturally from the Sauron and identity provider saves

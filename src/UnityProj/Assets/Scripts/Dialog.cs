@@ -77,12 +77,12 @@ public class Dialog : MonoBehaviour
             return null;
         }
 
-        var dialog = Instantiate(DialogPrefab);
-        var result2 = dialog.GetComponent<Dialog>();
-        result2.Initialize(message, title, yes, no, cancel, displayDelay);
-        result2.transform.SetParent(parent.transform, false);
-        result2.Callback = callback;
-        return result2;
+        var dialogObject = Instantiate(DialogPrefab);
+        var dialog = dialogObject.GetComponent<Dialog>();
+        dialog.Initialize(message, title, yes, no, cancel, displayDelay);
+        dialog.transform.SetParent(parent.transform, false);
+        dialog.Callback = callback;
+        return dialog;
     }
 
     public void Initialize(string message, string title, string yes, string no, string cancel, float displayDelay = 0f)

@@ -13,9 +13,9 @@ public class TournamentPrizeRow : MonoBehaviour
 		
 		// Upper-case every word that doesn't start with a number
 		var titleWords = prizeTitle.Split(' ');
-		for (int ii = 0; ii < titleWords.Length; ii++) {
-			if (titleWords[ii].Length > 0 && !char.IsNumber(titleWords[ii][0])) {
-				titleWords[ii] = titleWords[ii].ToUpper();
+		for (int wordIndex = 0; wordIndex < titleWords.Length; wordIndex++) {
+			if (titleWords[wordIndex].Length > 0 && !char.IsNumber(titleWords[wordIndex][0])) {
+				titleWords[wordIndex] = titleWords[wordIndex].ToUpper();
 			}
 		}
 		prizeTitle = string.Join(" ", titleWords);
@@ -24,25 +24,25 @@ public class TournamentPrizeRow : MonoBehaviour
 		
 		Text[] prizeRows = PrizeContainer.GetComponentsInChildren<Text>();
 		
-		int ii2 = 0;
-		while (ii2 < teamPlayPrizeGroup.Prizes.Count) {
-			var prize = teamPlayPrizeGroup.Prizes[ii2];
+		int rowIndex = 0;
+		while (rowIndex < teamPlayPrizeGroup.Prizes.Count) {
+			var prize = teamPlayPrizeGroup.Prizes[rowIndex];
 			
 			Text row;
-			if (ii2 < prizeRows.Length) {
-				row = prizeRows[ii2];
+			if (rowIndex < prizeRows.Length) {
+				row = prizeRows[rowIndex];
 			} else {
 				row = Instantiate(prizeRows[0]);
 				row.transform.SetParent(prizeRows[0].transform.parent, false);
 			}
 			
 			row.text = prize.GetDisplayString();
-			ii2++;
+			rowIndex++;
 		}
 		
-		while (ii2 < prizeRows.Length) {
-			prizeRows[ii2].gameObject.SetActive(false);
-			ii2++;
+		while (rowIndex < prizeRows.Length) {
+			prizeRows[rowIndex].gameObject.SetActive(false);
+			rowIndex++;
 		}
 	}
 }

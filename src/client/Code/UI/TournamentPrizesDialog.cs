@@ -20,17 +20,17 @@ public class TournamentPrizesDialog : Dialog
 			if (prizeWinnings.Length == 1) {
 				OtherPlaces.gameObject.SetActive(false);
 			} else {
-				for (int ii = 1; ii < prizeWinnings.Length; ii++)
+				for (int prizeIndex = 1; prizeIndex < prizeWinnings.Length; prizeIndex++)
 				{
 					TournamentPrizeRow row;
-					if (ii == 1) {
+					if (prizeIndex == 1) {
 						row = OtherPlaces;
 					} else {
 						row = Instantiate(OtherPlaces);
 						row.transform.SetParent(OtherPlaces.transform.parent, false);
 					}
 					
-					row.Initialize(prizeWinnings[ii]);
+					row.Initialize(prizeWinnings[prizeIndex]);
 				}
 			}
 		}

@@ -129,26 +129,26 @@ public class Item {
 		}
 	}
 
-	protected T GetResource<T>(string resourceScene) where T : UnityEngine.Object {
+	protected T GetResource<T>(string resourceName) where T : UnityEngine.Object {
 		if (resources == null) {
 			return null;
 		}
-		ResourceInfo ri = resources.Get(resourceScene, (ResourceInfo)null);
-		if (ri == null) {
+		ResourceInfo info = resources.Get(resourceName, (ResourceInfo)null);
+		if (info == null) {
 			return null;
 		}
-		return ri.LoadedResource as T;
+		return info.LoadedResource as T;
 	}
 
-	protected void UnloadResource(string resourceScene) {
+	protected void UnloadResource(string resourceName) {
 		if (resources == null) {
 			return;
 		}
-		ResourceInfo ri = resources.Get(resourceScene, (ResourceInfo)null);
-		if (ri != null) {
-			ri.Loading = false;
-			ri.LoadedResource = null;
-			Resources.UnloadAsset(ri.LoadedResource);
+		ResourceInfo info = resources.Get(resourceName, (ResourceInfo)null);
+		if (info != null) {
+			info.Loading = false;
+			info.LoadedResource = null;
+			Resources.UnloadAsset(info.LoadedResource);
 		}
 	}
 

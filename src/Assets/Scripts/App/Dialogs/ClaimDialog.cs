@@ -349,13 +349,13 @@ public class ClaimDialog : StaticDialog
             }
         }
 
-       foreach(KeyValuePair<string, ChallengeData> uaw in challenges)
+       foreach(KeyValuePair<string, ChallengeData> challengeEntry in challenges)
        {
-           var location = TackleBox.Instance.LakeLocations.Get(uaw.Key);
+           var location = TackleBox.Instance.LakeLocations.Get(challengeEntry.Key);
 
            if(location!=null)
            {
-               var challenge = uaw.Value;
+               var challenge = challengeEntry.Value;
                aldedexChallenges.Add(new RowInfo((() => { return ((ClaimDialogRow)UnityEngine.Object.Instantiate(FirstRow)).Setup(saveGame, location, challenge); }), challenge.StartDate));
            }
        }
@@ -375,13 +375,12 @@ public class ClaimDialog : StaticDialog
            gpgQuests.Add(new RowInfo((() => { return ((ClaimDialogRow)UnityEngine.Object.Instantiate(FirstRow)).Setup(saveGame, thisQuest); }), quest.acceptedTimestamp));
        }
 
-       foreach(var uaw in unclaimedAwards)
+       foreach(var award in unclaimedAwards)
        {
-           var ua = uaw;
            ClaimDialogRow prefab = FirstRow;
            List<RowInfo> rowList;
 
-           switch (ua.AwardType)
+           switch (award.AwardType)
            {
                case UnclaimedAwardData.UnclaimedAwardType.Challenge:
                    rowList = aldedexChallenges;
@@ -391,10 +390,10 @@ public class ClaimDialog : StaticDialog
                    rowList = tournaments;
                    break;
                default:
-                   Debug.LogWarning("Unknown unclaimed award type: " + ua.AwardType);
+                   Debug.LogWarning("Unknown unclaimed award type: " + award.AwardType);
                    continue;
            }
-           rowList.Add(new RowInfo(() => ((ClaimDialogRow) UnityEngine.Object.Instantiate(prefab)).Setup(saveGame, ua), ua.CompletedDate));
+           rowList.Add(new RowInfo(() => ((ClaimDialogRow) UnityEngine.Object.Instantiate(prefab)).Setup(saveGame, award), award.CompletedDate));
        }
 
        bool isAny=false;

@@ -61,14 +61,14 @@ public class MapPanelController : MonoBehaviour {
 		var water = selectedLake.GetWaterCondition(Owner.Owner.SceneLoadTime);
 		WaterCondition.text = water.Description();
 
-		var fishNames = from loc in selectedLake.GetLocations()
+		var fishIDs = from loc in selectedLake.GetLocations()
 			from fish in loc.GetFishInLocation()
 			select fish;
-		var f = from id in fishNames.Distinct()
+		var lakeFish = from id in fishIDs.Distinct()
 				select TackleBox.Instance.Fish.Get(id) into entry
 				orderby entry.SortOrder
 				select entry;
-		var enumerator = f.GetEnumerator();
+		var enumerator = lakeFish.GetEnumerator();
 		int i;
 		for (i = 0; i < FishLabels.Length; i++) {
 			if (!enumerator.MoveNext()) {

@@ -41,34 +41,34 @@ namespace Rebar.Sauron
 			
 			SauronBehaviour.AssignBackButtonOverride(BackPressedInterruptionListener);
 			
-			EventInfo dfti = chartboostClass.GetEvent("didFailToLoadInterstitial");
-			MethodInfo dfti_method = typeof(ChartboostInterstitialAdapter).GetMethod("DidFailToLoadInterstitialEvent", BindingFlags.NonPublic | BindingFlags.Instance);
-			Delegate dfti_del = Delegate.CreateDelegate(dfti.EventHandlerType, this, dfti_method);
-			dfti.AddEventHandler(null, dfti_del);
+			EventInfo didFailToLoadEvent = chartboostClass.GetEvent("didFailToLoadInterstitial");
+			MethodInfo didFailToLoadMethod = typeof(ChartboostInterstitialAdapter).GetMethod("DidFailToLoadInterstitialEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+			Delegate didFailToLoadHandler = Delegate.CreateDelegate(didFailToLoadEvent.EventHandlerType, this, didFailToLoadMethod);
+			didFailToLoadEvent.AddEventHandler(null, didFailToLoadHandler);
 			
-			EventInfo ddi = chartboostClass.GetEvent("didDismissInterstitial");
-			Delegate ddi_del = Delegate.CreateDelegate(ddi.EventHandlerType, this, "DidDismissInterstitialEvent");
-			ddi.AddEventHandler(null, ddi_del);
+			EventInfo didDismissEvent = chartboostClass.GetEvent("didDismissInterstitial");
+			Delegate didDismissHandler = Delegate.CreateDelegate(didDismissEvent.EventHandlerType, this, "DidDismissInterstitialEvent");
+			didDismissEvent.AddEventHandler(null, didDismissHandler);
 			
-			EventInfo dci = chartboostClass.GetEvent("didCloseInterstitial");
-			Delegate dci_del = Delegate.CreateDelegate(dci.EventHandlerType, this, "DidCloseInterstitialEvent");
-			dci.AddEventHandler(null, dci_del);
+			EventInfo didCloseEvent = chartboostClass.GetEvent("didCloseInterstitial");
+			Delegate didCloseHandler = Delegate.CreateDelegate(didCloseEvent.EventHandlerType, this, "DidCloseInterstitialEvent");
+			didCloseEvent.AddEventHandler(null, didCloseHandler);
 			
-			EventInfo dcl = chartboostClass.GetEvent("didClickInterstitial");
-			Delegate dcl_del = Delegate.CreateDelegate(dcl.EventHandlerType, this, "DidClickInterstitialEvent");
-			dcl.AddEventHandler(null, dcl_del);
+			EventInfo didClickEvent = chartboostClass.GetEvent("didClickInterstitial");
+			Delegate didClickHandler = Delegate.CreateDelegate(didClickEvent.EventHandlerType, this, "DidClickInterstitialEvent");
+			didClickEvent.AddEventHandler(null, didClickHandler);
 			
-			EventInfo dci2 = chartboostClass.GetEvent("didCacheInterstitial");
-			Delegate dci2_del = Delegate.CreateDelegate(dci2.EventHandlerType, this, "DidCacheInterstitialEvent");
-			dci2.AddEventHandler(null, dci2_del);
+			EventInfo didCacheEvent = chartboostClass.GetEvent("didCacheInterstitial");
+			Delegate didCacheHandler = Delegate.CreateDelegate(didCacheEvent.EventHandlerType, this, "DidCacheInterstitialEvent");
+			didCacheEvent.AddEventHandler(null, didCacheHandler);
 			
-			EventInfo ddi2 = chartboostClass.GetEvent("didDisplayInterstitial");
-			Delegate ddi2_del = Delegate.CreateDelegate(ddi2.EventHandlerType, this, "DidShowInterstitialEvent");
-			ddi2.AddEventHandler(null, ddi2_del);
+			EventInfo didDisplayEvent = chartboostClass.GetEvent("didDisplayInterstitial");
+			Delegate didDisplayHandler = Delegate.CreateDelegate(didDisplayEvent.EventHandlerType, this, "DidShowInterstitialEvent");
+			didDisplayEvent.AddEventHandler(null, didDisplayHandler);
 			
 			try {
-				MethodInfo doCSWDTD = chartboostClass.GetMethod("DoInitLikeValdaRelWantsToDo");
-				doCSWDTD.Invoke(null, new string[]{appID, appSignature});
+				MethodInfo initMethod = chartboostClass.GetMethod("DoInitLikeValdaRelWantsToDo");
+				initMethod.Invoke(null, new string[]{appID, appSignature});
 			}
 			catch(Exception e) {
 				nativeFailure = true;
@@ -172,8 +172,8 @@ namespace Rebar.Sauron
 		}
 		
 		public bool IsImpressionVisible() {
-			MethodInfo isImp = chartboostClass.GetMethod("isImpressionVisible");
-			return (bool)isImp.Invoke(null, null);
+			MethodInfo isImpressionVisible = chartboostClass.GetMethod("isImpressionVisible");
+			return (bool)isImpressionVisible.Invoke(null, null);
 		}
 	}
 }

@@ -256,7 +256,7 @@ public class CastLinePhase: InputPhase
 		if (WaterSurface.Raycast(cameraRay, out distance))
 		{
 			bool move = true;
-			var currentPanAngle = Lake.LakeCastArea.PanAngleSpread;
+			var maxPanAngle = Lake.LakeCastArea.PanAngleSpread;
 			if (CurrentPosition.x < EdgePanStart)
 			{
 				if (StartPanAngle == 0)
@@ -264,7 +264,7 @@ public class CastLinePhase: InputPhase
 					StartPanAngle = Pan;
 				}
 
-				Pan = Mathf.Min(Pan, Mathf.Lerp(-currentPanAngle, StartPanAngle, Mathf.InverseLerp(EdgePanBuffer, EdgePanStart, CurrentPosition.x)));
+				Pan = Mathf.Min(Pan, Mathf.Lerp(-maxPanAngle, StartPanAngle, Mathf.InverseLerp(EdgePanBuffer, EdgePanStart, CurrentPosition.x)));
 			}
 			else if (CurrentPosition.x > 1 - EdgePanStart)
 			{
@@ -273,7 +273,7 @@ public class CastLinePhase: InputPhase
 					StartPanAngle = Pan;
 				}
 
-				Pan = Mathf.Max(Pan, Mathf.Lerp(StartPanAngle, currentPanAngle, Mathf.InverseLerp(1 - EdgePanStart, 1 - EdgePanBuffer, CurrentPosition.x)));
+				Pan = Mathf.Max(Pan, Mathf.Lerp(StartPanAngle, maxPanAngle, Mathf.InverseLerp(1 - EdgePanStart, 1 - EdgePanBuffer, CurrentPosition.x)));
 			}
 			else
 			{
@@ -336,8 +336,8 @@ public class CastLinePhase: InputPhase
 
 	private CastResult GetCastResult()
 	{
-		float flickDistance;
-		if (!CheckFlicked(FlickMinDistance, FlickMaxDistance, out flickDistance))
+		float flickPercent;
+		if (!CheckFlicked(FlickMinDistance, FlickMaxDistance, out flickPercent))
 		{
 			return null;
 		}
@@ -349,7 +349,7 @@ public class CastLinePhase: InputPhase
 			return null;
 		}
 
-		float distance = flickDistance * ChosenRod.MaxDistance;
+		float distance = flickPercent * ChosenRod.MaxDistance;
 		float anglePercentInBounds = flickAngle / (FlickAreaAngleSpread / 2);
 
 		var result = Lake.LakeCastArea.GetCastResult(anglePercentInBounds, distance, 
@@ -362,7 +362,7 @@ public class CastLinePhase: InputPhase
 	{
 		var lure = GameObject.Instantiate(LurePrefab) as GameObject;
 		
-		var lineAttachPoint = (Vector3)Lake.Fisherman.Rod.Nub.position;
+		var lineAttachPoint = Lake.Fisherman.Rod.Nub.position;
 		var reticlePosition = castResult.Location;
 		var lureCastCurve = (reticlePosition + lineAttachPoint) / 2;
 		float speedPercent = (castResult.SpeedAccuracy / 2f);

@@ -36,13 +36,13 @@ namespace Rebar.Saving
 			// Remove any expired data.
 			DateTime now = Now;
 			List<string> keysToRemove = null;
-			foreach (var key in ExpirationDates)
+			foreach (var entry in ExpirationDates)
 			{
-				if (key.Value < now)
+				if (entry.Value < now)
 				{
 					if (keysToRemove == null)
 						keysToRemove = new List<string>();
-					keysToRemove.Add (key.Key);
+					keysToRemove.Add (entry.Key);
 				}
 			}
 			if (keysToRemove != null)
@@ -55,11 +55,11 @@ namespace Rebar.Saving
 		private static Dictionary<string, DateTime> Cleaned(DateTime now, Dictionary<string, DateTime> dict)
 		{
 			var cleanedDict = new Dictionary<string, DateTime> ();
-			foreach (var key in dict)
+			foreach (var entry in dict)
 			{
-				if (key.Value >= now)
+				if (entry.Value >= now)
 				{
-					cleanedDict.Add (key.Key, key.Value);
+					cleanedDict.Add (entry.Key, entry.Value);
 				}
 			}
 			return cleanedDict;

@@ -142,11 +142,11 @@ namespace Rebar.Saving
 
 		private static void DictToString(StringBuilder builder, Dictionary<string, SecureValue> dict)
 		{
-			foreach(var kvp in dict.Keys)
+			foreach(var itemID in dict.Keys)
 			{
-				var item = ConfigurationFile.Instance.Inventory.Get(kvp);
-				string name = item == null ? "Unknown Item (" + kvp + ")" : item.Name;
-				builder.AppendFormat("{0}={1}, ", name, dict[kvp]);
+				var item = ConfigurationFile.Instance.Inventory.Get(itemID);
+				string name = item == null ? "Unknown Item (" + itemID + ")" : item.Name;
+				builder.AppendFormat("{0}={1}, ", name, dict[itemID]);
 			}
 			if (dict.Count > 0)
 				builder.Remove(builder.Length - 2, 2);

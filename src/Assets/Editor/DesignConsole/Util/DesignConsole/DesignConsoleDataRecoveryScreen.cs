@@ -247,8 +247,8 @@ namespace Rebar.Util.DesignConsole
 
 		private void LoadDataIntoGame()
 		{
-			var bagGameString = LoadedGameDataToString();
-			var error = SaveManagerInstance.LoadRecoveryData(bagGameString, true);
+			var loadedGameData = LoadedGameDataToString();
+			var error = SaveManagerInstance.LoadRecoveryData(loadedGameData, true);
 
 			if (error.Code != ErrorCode.None)
 			{
@@ -336,10 +336,10 @@ namespace Rebar.Util.DesignConsole
 
 				parameters.Displayer.PushScreen(screen);
 
-				var bagGameString = LoadedGameDataToString();
-				var bagGameStringBytes = Encoding.UTF8.GetBytes(bagGameString);
+				var loadedGameData = LoadedGameDataToString();
+				var loadedGameDataBytes = Encoding.UTF8.GetBytes(loadedGameData);
 
-				GameDataTransfer.Instance.TransferToServer(bagGameStringBytes, 
+				GameDataTransfer.Instance.TransferToServer(loadedGameDataBytes, 
 															true,
 															true, 
 															true,

@@ -243,8 +243,8 @@ public class JiggingPhase : InputPhase
 		Debug.DrawRay(Lure.transform.position, LureVelocity);
 		
 		// Update Findicator
-		Vector3 lakePosition = Lake.Boat.transform.position;
-		lurePosition.y = lakePosition.y;
+		Vector3 boatPosition = Lake.Boat.transform.position;
+		lurePosition.y = boatPosition.y;
 		
 		Vector3 distanceV = lurePosition - Lake.Boat.transform.position;
 		float distance = distanceV.magnitude;

@@ -76,31 +76,31 @@ public class TournamentPoster : MonoBehaviour
             UnlockedTrip.SetActive(false);
 		}
 
-        var tournamentIndex = 0;
+        var placeIndex = 0;
         foreach (var prizeSet in tournament.Winnings) {
-            if (tournamentIndex == CurrencyRewards.Length) break;
+            if (placeIndex == CurrencyRewards.Length) break;
 
             var prizes = prizeSet.Prizes;
             var prize = prizes.GetPremiumCurrency() ?? prizes.GetBasicCurrency();
             if (prize != null) {
-                CurrencyRewards[tournamentIndex].text = prize.GetDisplayString();
+                CurrencyRewards[placeIndex].text = prize.GetDisplayString();
             } else {
-                CurrencyRewards[tournamentIndex].text = "-";
+                CurrencyRewards[placeIndex].text = "-";
             }
 
             var points = prizes.GetTournamentPoints();
             if (points != null) {
-                TournamentPointRewards[tournamentIndex].text = points.GetDisplayString();
+                TournamentPointRewards[placeIndex].text = points.GetDisplayString();
             } else {
-                TournamentPointRewards[tournamentIndex].text = "-";
+                TournamentPointRewards[placeIndex].text = "-";
             }
 
-            tournamentIndex++;
+            placeIndex++;
         }
 
-        for (; tournamentIndex < CurrencyRewards.Length; ++tournamentIndex) {
-            CurrencyRewards[tournamentIndex].text = "-";
-            TournamentPointRewards[tournamentIndex].text = "-";
+        for (; placeIndex < CurrencyRewards.Length; ++placeIndex) {
+            CurrencyRewards[placeIndex].text = "-";
+            TournamentPointRewards[placeIndex].text = "-";
         }
     }
 

@@ -107,8 +107,8 @@ public class SettingsDialog : StaticDialog
 
 	private void UpdateFacebookButton(Notification note)
 	{
-		bool flag = IdentityProviderFacebook.Instance.AuthenticationState == IdentityProvider.State.Authenticated;
-		FacebookLogoutButton.SetActive(flag);
-		FacebookConnectButton.SetActive(!flag);
+		bool signedIn = IdentityProviderFacebook.Instance.AuthenticationState == IdentityProvider.State.Authenticated;
+		FacebookLogoutButton.SetActive(signedIn);
+		FacebookConnectButton.SetActive(!signedIn);
 	}
 }

@@ -52,10 +52,10 @@ public class FacebookSignoutFlow
 	{
 		waitMessage = new PrefabDialogMessage("WaitDialog", delegate(GameObject loadedObject)
 		{
-			WaitDialog component = loadedObject.GetComponent<WaitDialog>();
-			component.CancelButtonVisible = true;
-			component.TitleText = "Switch Accounts";
-			component.Message = "Saving game...";
+			WaitDialog waitDialog = loadedObject.GetComponent<WaitDialog>();
+			waitDialog.CancelButtonVisible = true;
+			waitDialog.TitleText = "Switch Accounts";
+			waitDialog.Message = "Saving game...";
 		});
 		Queue.QueueMessage(waitMessage, CancelSignOut);
 		switch (AldedexSaveManager.Instance.SaveData(true, true, false, delegate(AbstractSaveManager.SyncResult syncResult)
@@ -84,9 +84,9 @@ public class FacebookSignoutFlow
 							{
 								Queue.QueueMessage(new PrefabDialogMessage("ConfirmDialog", delegate(GameObject confirmObject)
 								{
-									ConfirmDialog component2 = confirmObject.GetComponent<ConfirmDialog>();
-									component2.CriticalMessage = "Your unsaved progress will be lost.";
-									component2.Message = "Are you sure you want to continue sign out?";
+									ConfirmDialog confirmDialog = confirmObject.GetComponent<ConfirmDialog>();
+									confirmDialog.CriticalMessage = "Your unsaved progress will be lost.";
+									confirmDialog.Message = "Are you sure you want to continue sign out?";
 								}), delegate(MessageQueue.MessageResult confirmResult)
 								{
 									if (confirmResult.Result == DialogResult.No)

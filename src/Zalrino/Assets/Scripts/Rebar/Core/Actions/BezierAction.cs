@@ -75,19 +75,19 @@ namespace Rebar.Ui
 
         private void UpdateValues(float t)
         {
-            for (int array = 0; array < ControlPoints.Length; ++array)
+            for (int curveIndex = 0; curveIndex < ControlPoints.Length; ++curveIndex)
             {
-                switch (ControlPoints[array].Length)
+                switch (ControlPoints[curveIndex].Length)
                 {
                     case 1:
                     {
-                        outputValues[array] = ControlPoints[array][0];
+                        outputValues[curveIndex] = ControlPoints[curveIndex][0];
                         break;
                     }
                     case 2:
                     {
-                        float linterp = (ControlPoints[array][1] - ControlPoints[array][0])*t + ControlPoints[array][0];
-                        outputValues[array] = linterp;
+                        float linterp = (ControlPoints[curveIndex][1] - ControlPoints[curveIndex][0])*t + ControlPoints[curveIndex][0];
+                        outputValues[curveIndex] = linterp;
                         break;
                     }
                     case 3:
@@ -97,20 +97,20 @@ namespace Rebar.Ui
 
                         //QuadraticBezier - hardcoded here rather than delegating off to an Interpolator for now
                         //since that's the most common bezier method, plus it's a lot easier to read.
-                        float quadBezier = oneMinusTSquared * ControlPoints[array][0] + 2 * oneMinusT * t * ControlPoints[array][1] + t * t * ControlPoints[array][2];
-                        outputValues[array] = quadBezier;
+                        float quadBezier = oneMinusTSquared * ControlPoints[curveIndex][0] + 2 * oneMinusT * t * ControlPoints[curveIndex][1] + t * t * ControlPoints[curveIndex][2];
+                        outputValues[curveIndex] = quadBezier;
                         break;
                     }
                     default:
                     {
-                        int highestIndex = ControlPoints[array].Length - 1; //highestIndex is the same as in the general Bezier equation - it's one less than the total number of points.  So B(t) = P0(1-t)^highestIndex + P1*highestIndex t(1-t)^(highestIndex-1) + ... + Phighest t^(highestIndex), i.e. normal polynomials with different coefficients.
-                        outputValues[array] = 0;
+                        int highestIndex = ControlPoints[curveIndex].Length - 1; //highestIndex is the same as in the general Bezier equation - it's one less than the total number of points.  So B(t) = P0(1-t)^highestIndex + P1*highestIndex t(1-t)^(highestIndex-1) + ... + Phighest t^(highestIndex), i.e. normal polynomials with different coefficients.
+                        outputValues[curveIndex] = 0;
 
                         float oneMinusT = 1-t;
                         for (int pointIndex = 0; pointIndex <= highestIndex; ++pointIndex)
                         {
                             float value = (float)Math.Pow(oneMinusT, highestIndex - pointIndex) * (float)Math.Pow(t, pointIndex) * MathUtilities.Binomial(highestIndex, pointIndex);
-                            outputValues[array] += value * ControlPoints[array][pointIndex];
+                            outputValues[curveIndex] += value * ControlPoints[curveIndex][pointIndex];
                         }
                         break;
                     }
