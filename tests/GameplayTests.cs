@@ -147,6 +147,8 @@ public class GameplayTests : IDisposable
 		Save.Inventory.AwardInGame(game.Player.SelectedLine.ID, 10);
 		FishingScene scene = StartOuting(game);
 		scene.Until(() => scene.Phase is ChooseEquipmentPhase, "the loadout");
+		// The day's secret hotspot lies where the date puts it; at the left edge it is clear of the straight cast below, whatever the day.
+		scene.Lake.LakeCastArea.SetSecretHotspot(0f, 1f, 0.5f);
 		if (atLoadout != null) {
 			atLoadout(scene);
 		}
@@ -533,6 +535,7 @@ public class GameplayTests : IDisposable
 	public void TheGlobeMapJoinsATournament_TheLakeMapStartsItsGame_AndBackFromAnOutingResumesIt()
 	{
 		Lake minnetonka = TackleBox.Instance.LakeLocations.Get("minnetonkaDock").Lake;
+		OnServersAppConfig();
 		OnServer(minnetonka);
 		Save.Tutorials.SetHasSeenTutorial(Tutorial.Fishing);
 		AldedexTournament tournament = RunningTournament(minnetonka);
