@@ -1070,6 +1070,7 @@ namespace Rebar.Saving
 					using (var input = new MemoryStream(dataBytes, 0, dataBytes.Length - HashLength)) {
 						using (var unzipStream = new GZipInputStream(input)) {
 							var binaryFormatter = new BinaryFormatter();
+							binaryFormatter.Binder = new RecordBinder(typeof(T));
 							object data = binaryFormatter.Deserialize(unzipStream);
 
 							loadedRecord = data as T;
@@ -1085,6 +1086,25 @@ namespace Rebar.Saving
 					Debug.LogException(exception);
 					return new Error(ErrorCode.DeserializationError, exception);
 				}
+			}
+		}
+
+		// A record holds only its own type (whose members are byte arrays), so no other type is made from its bytes
+		private sealed class RecordBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			private readonly Type recordType;
+
+			public RecordBinder(Type recordType)
+			{
+				this.recordType = recordType;
+			}
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				if (typeName != recordType.FullName) {
+					throw new System.Runtime.Serialization.SerializationException("Expected " + recordType + " but the record holds " + typeName);
+				}
+				return recordType;
 			}
 		}
 
