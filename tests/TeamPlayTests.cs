@@ -443,6 +443,16 @@ public class TeamPlayTests : IDisposable
 	}
 
 	[Fact]
+	public void AnAnswerThatIsNotGzippedCallsBackWithABadResponse()
+	{
+		var session = new TeamPlaySession("aldedex", new Rebar.Sauron.Util.TestServer(new Rebar.Sauron.Util.TestResponse(System.Text.Encoding.UTF8.GetBytes("Bad Gateway"), null, null)));
+		Response<LocalPlayer> answered = null;
+		session.Login("key", 0, new TournamentNotificationKey(), (response, player) => answered = response);
+		Done(() => answered != null);
+		Assert.Equal(ErrorType.BadResponse, answered.Error.Type);
+	}
+
+	[Fact]
 	public void LoggingInDropsASavedTournamentTheServerDoesNotKnow()
 	{
 		Register();

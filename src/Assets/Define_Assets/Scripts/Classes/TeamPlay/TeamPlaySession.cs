@@ -508,8 +508,8 @@ namespace Rebar.Sauron.TeamPlay {
 
 				byte[] compressedBytes = request.Bytes;
 
-				byte[] decompressed = GZipUtil.Decompress(compressedBytes);
 				try {
+					byte[] decompressed = GZipUtil.Decompress(compressedBytes);
 					response = responseProcessor(decompressed);
 				} catch(Exception e) {
 					Debug.LogError("Exception processing response: " + e);
