@@ -122,10 +122,11 @@ namespace Rebar.Saving
 				return raw;
 			if (raw == null)
 			{
-				if (type.IsValueType)
+				if (type.IsValueType && Nullable.GetUnderlyingType(type) == null)
 					throw new SerializationException("Null for a value of type " + type.Name);
 				return null;
 			}
+			type = Nullable.GetUnderlyingType(type) ?? type;
 			if (type == typeof(SecureValue))
 				return new SecureValue(Convert.ToInt32(raw, CultureInfo.InvariantCulture));
 			if (type == typeof(string))
@@ -225,7 +226,15 @@ namespace Rebar.Saving
 		static object ConvertCollection(object raw, Type type, Type elementType)
 		{
 			var list = AsList(raw, type);
-			var collection = Activator.CreateInstance(type, true);
+			if (type.IsArray)
+			{
+				var array = Array.CreateInstance(elementType, list.Count);
+				for (int i = 0; i < list.Count; i++)
+					array.SetValue(ConvertValue(list[i], elementType), i);
+				return array;
+			}
+			var concrete = type.IsInterface ? typeof(List<>).MakeGenericType(elementType) : type;
+			var collection = Activator.CreateInstance(concrete, true);
 			var add = typeof(ICollection<>).MakeGenericType(elementType).GetMethod("Add");
 			var arguments = new object[1];
 			foreach (var element in list)
