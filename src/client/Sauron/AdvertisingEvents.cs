@@ -83,7 +83,13 @@ public class AdvertisingEvents {
         // handle platform differences in the action string
         if(action_info.StartsWith(";") && action_info.Length > 1) {
             char platform_char = action_info[1];
-            string platform = ";"+platform_char+"android=";
+            string platform = ";"+platform_char+
+                #if UNITY_IOS
+                    "ios="
+                #else
+                    "android="
+                #endif
+                ;
             var ind2 = action_info.IndexOf(platform);
             if(ind2 >= 0) {
                 var start = ind2 + platform.Length;
