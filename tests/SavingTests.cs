@@ -199,10 +199,11 @@ public class SavingTests
 			game.Identity.ID = "someone-else";
 			string theirs = manager.SaveDataToString(game);
 			game.Identity.ID = facebook.Identity;
-			game.GameData.Player.PlayerName = "Mine";
+			game.GameData.Player.PlayerName = null;
 
 			Assert.Equal(ErrorCode.ForbiddenData, manager.LoadRecoveryData(theirs, false).Code);
 			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(mine, false).Code);
+			Assert.True(Engine.StepUntil(() => manager.CurrentSaveGame.GameData.Player.PlayerName == "Mine"));
 			Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(theirs, true).Code);
 			Assert.True(Engine.StepUntil(() => manager.CurrentSaveGame.GameData.Player.PlayerName == "Support"));
 		}

@@ -397,6 +397,10 @@ namespace Rebar.Saving
 
 				if (backingResult != null) {
 					Backing.PutData(backingResult);
+					if (!recoveryDataForSupport) {
+						// The game in memory is not the record just put: the sync replaces it, and nothing saves over the record before then
+						conflicted = true;
+					}
 				}
 				waitingRecoveryData = null;
 
