@@ -91,6 +91,16 @@ public static class GameStart
 		typeof(InitializationScript).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(IdentityProviderFacebook).GetProperty("Instance").SetValue(null, Activator.CreateInstance(typeof(IdentityProviderFacebook), true));
 		ClearSaveManager();
+		NoLakeLoaded();
+	}
+
+	// No lake scene loaded and no lake download under way: an earlier test's download, ended by its reset or not, leaves neither.
+	public static void NoLakeLoaded()
+	{
+		BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+		((System.Collections.Generic.HashSet<string>)typeof(LakeDownloadManager).GetField("LoadedScenes", statics).GetValue(null)).Clear();
+		((System.Collections.IDictionary)typeof(LakeDownloadManager).GetField("Downloaders", statics).GetValue(null)).Clear();
+		((System.Collections.Generic.HashSet<AssetBundle>)typeof(PrefabLoader).GetField("sceneBundles", statics).GetValue(null)).Clear();
 	}
 
 	static void ClearSaveManager()

@@ -27,6 +27,7 @@ public class GameplayTests : IDisposable
 			new GameObject("Init").AddComponent<InitializationScript>().Initialize();
 		}
 		AldedexSaveManager.ResetInstanceForTest(null);
+		GameStart.NoLakeLoaded();
 		GameStart.NewPlayer();
 		Rebar.Sauron.Sauron.Initialize("gameplay", null, null, null, "aldedex", "DEV", Rebar.Sauron.AppStore.Google, 0);
 	}
